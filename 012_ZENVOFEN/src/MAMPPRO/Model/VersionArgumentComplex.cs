@@ -1,0 +1,11 @@
+namespace MAMPPRO.Model
+{
+    /// <summary>
+    /// Bundles an int argument with the Model so both travel as one object.
+    /// </summary>
+    public class VersionArgumentComplex
+    {
+        public int argument { get; set; }
+        public Model dataContext { get; set; }
+    }
+}

@@ -1,0 +1,12 @@
+namespace MAMPPRO.Model
+{
+    /// <summary>
+    /// Carries the argument and Model back together with the LatestMampVersion result.
+    /// </summary>
+    public class VersionResultComplex
+    {
+        public int argument { get; set; }
+        public LatestMampVersion version { get; set; }
+        public Model dataContext { get; set; }
+    }
+}

@@ -1,0 +1,21 @@
+using System.Windows;
+using System.Windows.Forms;
+using System.Windows.Controls;
+using MAMPPRO.Helper;
+using MAMPPRO.Model;
+namespace MAMPPRO
+{
+    /// <summary>
+    /// Interaktionslogik für SplashScreen.xaml
+    /// </summary>
+    public partial class SplashScreen : WindowBase
+    {
+        /// <summary>
+        /// The constructor body is empty, so the version, beta and 64-bit labels are filled in
+        /// elsewhere.
+        /// </summary>
+        public SplashScreen()
+        {
+        }
+    }
+}

@@ -1,0 +1,29 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace MAMPPRO.UserControls
+{
+    /// <summary>
+    /// Interaction logic for LineNumbersUserControl.xaml
+    /// </summary>
+    public partial class LineNumbersUserControl : UserControl
+    {
+        public static DependencyProperty DescriptionProperty = DependencyProperty.Register("UserControltbtbLinenumber", typeof(string), typeof(LineNumbersUserControl));
+
+        public LineNumbersUserControl()
+        {
+            // This creates tbLinenumber from the XAML, which the property needs.
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// The number is stored only as the TextBlock's text, so it reads back exactly as set, with
+        /// no parsing or validation.
+        /// </summary>
+        public string UserControltbtbLinenumber
+        {
+            get { return tbLinenumber.Text; }
+            set { tbLinenumber.Text = value; }
+        }
+    }
+}

@@ -1,0 +1,962 @@
+using BRIDATIACore;
+using BRIDATIACore.Enums;
+using BRIDATIACore.Helpers;
+using BRIDATIACore.Interfaces;
+using BRIDATIACore.Model;
+using BRIDATIACore.Settings;
+using BRIDATIACore.Utility;
+using ELTEZO.Helper;
+using ELTEZO.Interfaces;
+using ELTEZO.Static;
+using ELTEZO.Utility;
+using ZENVOFEN.Services;
+using ZENVOFEN.Utility;
+using ZENVOFEN.ViewModels;
+using ZENVOFEN.Windows;
+using MahApps.Metro.Controls.Dialogs;
+using Prism.Mvvm;
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.ServiceProcess;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Threading;
+using Telerik.Windows.Controls;
+using Telerik.Windows.Controls.GridView;
+using Infrastructure.Services;
+using static BRIDATIACore.Utility.NetworkHelper;
+using AutoMapper;
+using System.Windows.Controls;
+using Process = System.Diagnostics.Process;
+using Prism.Events;
+using ELTEZO.Model;
+using KellermanSoftware.CompareNetObjects;
+using BRIDATIACore.Classes;
+using BRIDATIACore.Static;
+using Telerik.Windows.Zip;
+using static BRIDATIACore.Settings.Settings;
+using System.Reflection;
+using System.Net.Cache;
+using CefSharp;
+
+namespace ZENVOFEN.Views
+{
+    public partial class ControlPanel : WindowBase
+    {
+        #region "init"
+        /// <summary>
+        /// Runs before the window closes and may cancel it. The steps are ordered: the prompts that
+        /// can cancel come first, so nothing is shut down if the user backs out. After that come
+        /// the browser engine, the editor windows, the tool windows, an optional relaunch, the
+        /// saved layout and the server stop.
+        /// </summary>
+        private void MainWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+        {
+            // Unsaved panel changes are pending. Answering No keeps the window open, and any other
+            // answer lets the close go ahead without saving.
+            if(data.SavingIsEnabled)
+            {
+                MessageBoxIconOkCancel wnd = new MessageBoxIconOkCancel(true, ELTEZO.Properties.Resources.ControlPanel_haveenteredchanges, string.Empty, ELTEZO.Properties.Resources.ControlPanel_SavechangesTitle);
+                wnd.ShowDialog();
+                if (wnd.clickedNo)
+                {
+                    e.Cancel = true;
+                    return;
+                }
+            }
+
+            // Any host in the flat list with a cloud operation still running triggers a second
+            // confirmation before exit.
+            if(data.HostsCollection.GetFlatVirtualHostList(true).Where(x => x.IsCloudWorking == true).ToList().Count > 0)
+            {
+                if(MessageBox.Show(System.Windows.Application.Current.MainWindow, "BRIDATIA PRO is currently working with Cloud data. Are you sure that you want to exit BRIDATIA PRO?", "Cloud operations", MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.No)
+                {
+                    e.Cancel = true;
+                    return;
+                }
+            }
+
+            // The browser engine is shut down only after both prompts have passed, so a cancelled
+            // close leaves it running.
+            Cef.Shutdown();
+            
+            // This can set e.Cancel when an editor file is unsaved and auto-save is off.
+            WorkSpaceWindowsClose(e);
+            
+            if (overviewWnd != null)
+            {
+                if (overviewWnd.IsVisible)
+                {
+                    overviewWnd.Hide();
+                }
+
+                overviewWnd.Close();
+            }
+
+            if(assetsWnd != null)
+            {
+                if(assetsWnd.IsVisible)
+                {
+                    assetsWnd.Hide();
+                }
+                assetsWnd.Close();
+            }
+
+            if(scrapPadWnd != null)
+            {
+                if(scrapPadWnd.IsVisible)
+                {
+                    scrapPadWnd.Hide();
+                }
+
+                scrapPadWnd.Close();
+            }
+
+            // The relaunch goes through the launcher executable, and the current log and layout
+            // flags are carried over as command-line switches. For example, with logging on and
+            // layouts marked for deletion, the args become " <std> /logenable /deletelayouts".
+            if (RestartELTEZO == true)
+            {
+                log.Add2Log("I", "Restarting BRIDATIA PRO.");
+                log.AddToLog("I", "Restart.");
+                string args = " " + Constants.commandLineLauncherStd;
+
+                if (IsLogEnabled())
+                {
+                    args += " /logenable";
+                }
+
+                if(deleteLayouts)
+                {
+                    args += " /deletelayouts";
+                }
+
+                log.AddToLog("I", "Restart args: " + args);
+                OpenDocumentOnSystemOpenExe(Settings.GetBaseELTEZOFolder() + "LauncherELTEZO.exe", args);
+            }
+
+            // The flag is cleared so a later close does not relaunch again.
+            RestartELTEZO = false;
+            log.Add2Log("F", "Closing BRIDATIA PRO application.");
+            SaveMainWindowPosition();
+            // Servers are stopped on exit only when the user has chosen that. Otherwise the
+            // exit-finish path runs directly.
+            if (data.StopWhenBRIDATIAStop == true)
+            {
+                ShowLoadingIndicatorUI();
+                TerminateActiveServers(null, BRIDATIAMySQLPort, BRIDATIAMySQLDataDir, webserver, ChangeAccessRightsForFilesAndFoldersForServiceUser, false, BRIDATIACore.Utility.Conversions.basicconverttodec(data.mysqlpassword), data.mysqlport, data.IsSMTPEnabled);
+            }
+            else
+            {
+                FinishedStartStopServersForExit();
+            }
+        }
+
+        /// <summary>
+        /// If an unsaved editor window exists and auto-save is off, the close is cancelled and that
+        /// window is shown and activated with a message. The other windows are then left loaded. e
+        /// may be null, in which case only the window is shown.
+        /// </summary>
+        private void WorkSpaceWindowsClose(System.ComponentModel.CancelEventArgs e)
+        {
+            windowmanager.CheckIfAnyFileIsDirty();
+            Window w = windowmanager.GetFirstWindowUnsaved();
+
+            if (w != null)
+            {
+                if (data.EditorSaveAuto)
+                {
+                    windowmanager.SaveAllDocuments();
+                }
+                else
+                {
+                    if (e != null)
+                    {
+                        e.Cancel = true;
+                    }
+                    (w.DataContext as Workspace).MessageOnActivate = "File is not saved. Please save file before exiting BRIDATIA PRO.";
+                    if (!w.IsVisible)
+                    {
+                        w.Visibility = Visibility.Visible;
+                    }
+                    w.Activate();
+                    return;
+                }
+            }
+
+            windowmanager.UnloadAllWindows();
+        }
+
+        /// <summary>
+        /// When the window is maximized, only the maximized flag is written. This keeps the last
+        /// normal bounds in the registry for restoring later. Any failure here is logged and never
+        /// stops the close.
+        /// </summary>
+        private void SaveMainWindowPosition()
+        {
+            string regpath = BRIDATIACore.ConfiguratorFour.GetRegistryPathForELTEZO();
+            
+            try
+            {
+                if (this.WindowState == WindowState.Maximized)
+                {
+                    Settings.SetRegistryKey(regpath, Constants.registryNotMaximized, false.ToString());
+                }
+                else
+                {
+                    Settings.SetRegistryKey(regpath, Constants.registryNotMaximized, true.ToString());
+                    Settings.SetRegistryKey(regpath, Constants.registryWindowTop, this.Top.ToString());
+                    Settings.SetRegistryKey(regpath, Constants.registryWindowLeft, this.Left.ToString());
+                    Settings.SetRegistryKey(regpath, Constants.registryWindowHeight, this.Height.ToString());
+                    Settings.SetRegistryKey(regpath, Constants.registryWindowWidth, this.Width.ToString());
+                }
+            }
+            catch (Exception err)
+            {
+                log.Add2Log("E", "Error in saving window position in registry save method.");
+                log.Add2Log("E", FileManager.GetAllMessagesFromExceptionAndInnerException(err));
+            }
+        }
+
+        /// <summary>
+        /// This overload takes a bool so it can serve as a callback that reports a result. The
+        /// value is ignored.
+        /// </summary>
+        private void FinishedStartStopServersForExit(bool res)
+        {
+            FinishedStartStopServersForExit();
+        }
+
+        private void FinishedStartStopServersForExit()
+        {
+        }
+
+        #endregion
+
+        #region "Main Func"
+
+        /// <summary>
+        /// The registry keys are written before the folder and service checks run.
+        /// </summary>
+        private void DoMainInit()
+        {
+            InitilizeRegistry();
+			CheckAllDirectoriesAndFolders();
+        }
+
+        private void InitilizeRegistry()
+        {
+            string regKeyBRIDATIAPathRoot = Constants.registrySoftwareBranch + "\\" + Constants.companyName + "\\" + Constants.appName + "\\";
+            // This marks the install in the registry and records the base path under the software
+            // branch, company and app name key.
+            Settings.SetRegistryKey(regKeyBRIDATIAPathRoot, Constants.registryIsPro, "1");
+            Settings.SetRegistryKey(regKeyBRIDATIAPathRoot, Constants.registryBRIDATIAPathKey, Settings.GetBaseBridatiaPath());
+        }
+
+        private void CheckAllDirectoriesAndFolders()
+        {
+            ProVersionFileStructureManager directoryHandler = new ProVersionFileStructureManager();
+            directoryHandler.AreAllELTEZOFoldersPresent();
+            directoryHandler.AreAllELTEZOServicesInstalledExt();
+
+            if (!CheckIfHostsFileIsWriteable())
+            {
+                ShowErrorHostsFileBlocked();
+            }
+
+            CheckFileAccessRights();            
+        }
+
+        private void CheckFileAccessRights()
+        {
+            log.Add2Log("I", "Public ELTEZO folder: " + BRIDATIACore.Settings.Settings.GetAllUsersBRIDATIAFolder());
+            log.Add2Log("I", "Get current user ELTEZO folder: " + BRIDATIACore.Settings.Settings.GetCurrentUserBRIDATIAFolder());
+            workerCheckInstallServices.RunWorkerAsync();
+        }
+
+        private void ShowErrorHostsFileBlocked()
+        {
+            log.Add2Log("E", "Hosts file write is blocked! Probably Antivirus blocks writing to hosts file or problem with permissions.");
+            MessageBox.Show(System.Windows.Application.Current.MainWindow, ELTEZO.Properties.Resources.ControlPanel_HostsFileBlocked, ELTEZO.Properties.Resources.ControlPanel_HostsFileBlockedCaption, MessageBoxButton.OK, MessageBoxImage.Error);
+        }
+
+        /// <summary>
+        /// The file is opened for write and closed again at once, to test permission without
+        /// writing anything. A missing hosts file is only logged, and the method still returns
+        /// true. Only an exception on open gives false.
+        /// </summary>
+        public bool CheckIfHostsFileIsWriteable()
+        {
+            string path = Environment.GetFolderPath(Environment.SpecialFolder.System) + Constants.hostsfilelocation;
+
+            try
+            {
+                if (FileManager.FileExists(path))
+                {
+                    File.OpenWrite(path).Dispose();
+                }
+                else
+                {
+                    log.Add2Log("E", "Hosts file does not exist!");
+                }
+            }
+            catch (Exception err)
+            {
+                log.Add2Log("E", "Could not open file for write '" + path + "'. Blocked write.");
+                log.Add2Log("E", FileManager.GetAllMessagesFromExceptionAndInnerException(err));
+                return false;
+            }
+
+            return true;
+        }
+
+        #endregion
+
+        #region "main button clicks"
+
+        private void WebStart_Click(object sender, RoutedEventArgs e)
+        {
+        }
+
+        private void StartAll_Click(object sender, RoutedEventArgs e)
+        {
+            StartOrStopServers();
+        }
+
+        private void SaveAll_Click(object sender, RoutedEventArgs e)
+        {
+            ShowRestartDialog();
+        }
+
+        /// <summary>
+        /// The short background sleeps push each step to a later continuation. Both UI steps run on
+        /// the captured synchronization context, so this must start on the UI thread. The data is
+        /// reloaded first, and then host id 1 is selected if it exists.
+        /// </summary>
+        private void RevertAll_Click(object sender, RoutedEventArgs e)
+        {
+            Task.Factory.StartNew(() =>
+            {
+                Thread.Sleep(1);
+            }).ContinueWith(continuation =>
+            {
+                if (System.Windows.MessageBox.Show(System.Windows.Application.Current.MainWindow, ELTEZO.Properties.Resources.ControlPanel_discardchanges, ELTEZO.Properties.Resources.ControlPanel_Discardsavechanges, MessageBoxButton.OKCancel, MessageBoxImage.Question) == System.Windows.MessageBoxResult.OK)
+                {
+                    global::Infrastructure.Services.ModelRepository.InitilizeData(data as Infrastructure.Services.Model);
+                    data.DataContextChangedState = false;
+                    InitializeCloneDataFromDbContext();
+                }
+            }, TaskScheduler.FromCurrentSynchronizationContext()).ContinueWith(continuation =>
+            {
+                Thread.Sleep(1);
+            }).ContinueWith(continuation =>
+            {
+                var defaultHost = data.HostsCollection.SingleOrDefault(x => x.id == 1);
+
+                if (defaultHost != null)
+                {
+                    data.SelectedVirtualHost = defaultHost;
+                }
+            }, TaskScheduler.FromCurrentSynchronizationContext());
+        }
+
+		/// <summary>
+		/// Yes applies the changes and restarts the servers, No applies them without a restart, and
+		/// Cancel or closing the dialog does nothing.
+		/// </summary>
+		private async void ShowRestartDialog()
+		{
+			MetroDialogSettings mds = new MetroDialogSettings()
+			{
+				AffirmativeButtonText = "Yes",
+				NegativeButtonText = "No",
+				FirstAuxiliaryButtonText = "Cancel",
+				ColorScheme = this.MetroDialogOptions.ColorScheme
+			};
+
+			MessageDialogResult result = await DialogManager.ShowMessageAsync(this, ELTEZO.Properties.Resources.ControlPanel_restartserverstitle, ELTEZO.Properties.Resources.ControlPanel_restartservers, MessageDialogStyle.AffirmativeAndNegativeAndSingleAuxiliary, mds);
+
+			if (result == MessageDialogResult.Affirmative)
+			{
+				ApplyChangesAndRestartServers(null);
+			}
+			else if (result == MessageDialogResult.Negative)
+			{
+				ApplyChangesAndRestartServers(null, null, false);
+			}
+		}
+
+        #endregion
+
+        #region "server procedures"
+		
+		/// <summary>
+		/// This toggles the servers. If the Apache service, the web server or the MySQL service is
+		/// active, everything is stopped. Otherwise everything is started.
+		/// </summary>
+		private void StartOrStopServers()
+		{
+			// When the template check says to skip, neither starting nor stopping happens.
+			if (TemplateChecker.DoISkip())
+			{
+				ShowSkipWindow();
+				return;
+			}
+
+			if (ServiceHelper.IsServiceActive(Constants.apacheservicename) || (IsRunningWebserver()) || ServiceHelper.IsServiceActive(Constants.mysqlservicename))
+			{
+				if (webserver == null)
+				{
+					log.Add2Log("E", "Error - Web Server is null in ControlPanel.");
+				}
+
+				TerminateActiveServers(null, BRIDATIAMySQLPort, BRIDATIAMySQLDataDir, webserver, ChangeAccessRightsForFilesAndFoldersForServiceUser, false, BRIDATIACore.Utility.Conversions.basicconverttodec(data.mysqlpassword), data.mysqlport, data.IsSMTPEnabled);
+			}
+			else
+			{
+				StartApps();
+			}
+		}		
+
+        /// <summary>
+        /// A missing web server instance counts as not running.
+        /// </summary>
+        private bool IsRunningWebserver()
+        {
+            if(webserver == null)
+            {
+                return false;
+            }
+
+            return webserver.IsRunning();
+        }
+
+        private bool IsWebserverName(string name)
+        {
+            if(webserver == null)
+            {
+                return false;
+            }
+
+            return webserver.GetName() == name;
+        }
+        
+		/// <summary>
+		/// the actual wrapper - starts the configurator -> configurators starts apps
+		/// </summary>
+		protected void StartApps()
+		{
+			try
+			{
+				if (TemplateChecker.DoISkip())
+				{
+					ShowSkipWindow();
+					return;
+				}
+
+				if (changeStartStopButtonState != null)
+				{
+					log.Add2Log("I", "Change Start Stop Button State.");
+					changeStartStopButtonState(0);
+				}
+
+				if (showLoadingIndicator != null)
+				{
+					showLoadingIndicator();
+				}
+
+				// Log clearing runs first, and StartAppsContinue is passed in as the callback that
+				// carries on the start.
+				ClearLogsOnStartup(new ServiceHelper.HandleRequest(this.StartAppsContinue));
+			}
+			catch (Exception err)
+			{
+				log.Add2Log("E", "Error in start servers.");
+				log.Add2Log("E", FileManager.GetAllMessagesFromExceptionAndInnerException(err));
+			}
+		}
+
+		private void StartAppsContinue()
+		{
+			try
+			{
+				log.Add2Log("I", "Start Apps, first checking ports.");
+				int pwpapacheport;
+				int pwpmysqlport;
+				int pwpsslport;
+				int smtpport;
+				bool isSMTPEnabled = false;
+
+				// Every AppSettings row is copied in turn, so the last row read wins. The mapper
+				// gives a separate copy, which outlives the context disposed at the end of the
+				// using block.
+				using (var db = new Infrastructure.Services.Model())
+				{
+					foreach (var app in db.AppSettings.Select(a => a))
+					{
+						var config = new MapperConfiguration(cfg => cfg.CreateMap<AppSettings, AppSettings>());
+						var mapper = config.CreateMapper();
+						var dest = mapper.Map<AppSettings, AppSettings>(app);
+
+						WindowBase.appDataSettings = dest;
+					}
+				}
+
+				if (WindowBase.appDataSettings != null)
+				{
+					log.Add2Log("I", "apacheport:" + WindowBase.appDataSettings.apacheport.ToString());
+					log.Add2Log("I", "mysqlport:" + WindowBase.appDataSettings.mysqlport.ToString());
+					log.Add2Log("I", "sslport:" + WindowBase.appDataSettings.sslport.ToString());
+					log.Add2Log("I", "smtpRelayPort:" + WindowBase.appDataSettings.smtpRelayPort.ToString());
+				}
+				else
+				{
+					log.Add2Log("E", "App settings are not valid??");
+				}
+
+				// These reads run even when the null branch above was taken. In that case the
+				// resulting exception is caught and logged below.
+				pwpapacheport = WindowBase.appDataSettings.apacheport;
+				pwpmysqlport = WindowBase.appDataSettings.mysqlport;
+				pwpsslport = WindowBase.appDataSettings.sslport;
+				smtpport = WindowBase.appDataSettings.smtpRelayPort;
+				isSMTPEnabled = WindowBase.appDataSettings.IsSMTPEnabled;
+
+				log.Add2Log("I", "Starting checking ports from base.");
+
+				if(portCheckOKHandler == null)
+				{
+					log.Add2Log("E", "Port Checking Handler is null?.");
+				}
+
+				// The port checker chooses the next step. It calls the OK handler to continue the
+				// start, or the failed handler when a port is taken.
+				CheckAllPorts portChecker = new CheckAllPorts(hostController, portCheckOKHandler, portCheckFailedHandler, pwpapacheport, pwpmysqlport, pwpsslport, smtpport, isSMTPEnabled, WindowBase.appDataSettings.ActivateMemcached, WindowBase.appDataSettings.memcachePort, WindowBase.appDataSettings.ActivateNginx, WindowBase.appDataSettings.NginxPort, WindowBase.appDataSettings.NginxSSLport, WindowBase.appDataSettings.ActivateRedis, WindowBase.appDataSettings.RedisPort);
+				portChecker.StartCheckingPorts();
+
+			}
+			catch (Exception err)
+			{
+				log.Add2Log("E", "Exception during servers start.");
+				log.Add2Log("E", FileManager.GetAllMessagesFromExceptionAndInnerException(err));
+			}
+		}
+
+        /// <summary>
+        /// The defaults "root" and 8889 apply only when the caller passes nothing. Every call here
+        /// passes the values from data explicitly.
+        /// </summary>
+        protected void TerminateActiveServers(ServiceHelper.HandleRequestWithBool request, int mysqlport, string mysqlDBdir, IWebServer webServer, ServiceHelper.HandleRequestWithBoolAndDelegateAsArgumentAndBool requestChangeFoldersFilesAccessRights, bool changeFolderFileRights,
+                                                string ElteZoMySQLPassword = "root", int ElteZoMySQLProcessPort = 8889, bool IsSMTPEnabled = true)
+        {
+            if (showLoadingIndicator != null)
+            {
+                showLoadingIndicator();
+            }
+
+            var psm = new ProccessStartManagerFour(stoppedElteZocesses, request, mysqlport, requestChangeFoldersFilesAccessRights, changeFolderFileRights, data.ActiveServers, mysqlDBdir, 
+                                                    Settings.GetAllUsersDBFolder(), ElteZoMySQLPassword, ElteZoMySQLProcessPort, IsSMTPEnabled, webprocserverApache, webprocserverNginx);
+
+            // A null web server is logged with a stack trace. The stop still proceeds with null.
+            if(webServer == null)
+            {
+                log.Add2Log("E", "Error - Web Server is null in WindowBase on TerminateActiveServers.");
+                StackTrace st = new StackTrace();
+                log.Add2Log("E", "Error StackTrace:" + st.ToString());
+            }
+
+            psm.StopProcessesParallel((ServiceHelper.HandleRequest)null, webServer);
+        }
+      
+        /// <summary>
+        /// Callback run after the processes have stopped. Services are stopped as well only in
+        /// service-oriented mode. Otherwise nothing further happens here.
+        /// </summary>
+        private void stoppedElteZocesses(BRIDATIACore.Utility.ServiceHelper.HandleRequestWithBool request,
+                                          BRIDATIACore.Utility.ServiceHelper.HandleRequestWithBoolAndDelegateAsArgumentAndBool changeFoldersHandler,
+                                          bool changeFolderFileRights,
+                                          bool IsSMTPEnabled)
+        {
+            if (ServiceOriented())
+            {
+                if (changeStartStopButtonState != null)
+                {
+                    changeStartStopButtonState(1);
+                }
+
+                if (showLoadingIndicator != null)
+                {
+                    showLoadingIndicator();
+                }
+
+                bool dnsServiceNeeded = Settings.IsDNSServiceNeeded();
+                var ssm = new ServicesStartManagerFour(WindowBase.appDataSettings, finishedrequest, dnsServiceNeeded, changeFoldersHandler, changeFolderFileRights, data.ActiveServers, IsSMTPEnabled,
+                                                        data.ActivateApache, data.ActivateNginx, data.ActivateMySQL, data.ActivateDynDNS);
+                ssm.StopServices(request);
+            }
+        }
+
+        /// <summary>
+        /// The predefined app configuration is loaded off the UI thread. The follow-up runs on the
+        /// dispatcher whether the load failed or not, and a failure is only logged. With startapps
+        /// true the servers are started. Otherwise the indicator is hidden and the pending
+        /// host-save and configuration-done handlers run.
+        /// </summary>
+        protected void StartConfigurator(bool startapps)
+        {
+            if (showLoadingIndicator != null)
+            {
+                showLoadingIndicator();
+            }
+
+            string path = GetBaseBridatiaPath();
+            // The base path is made to end with a backslash, so "C:\\x" becomes "C:\\x\\".
+            if(path.EndsWith("\\") == false)
+            {
+                path += "\\";
+            }
+
+            log.Add2Log("I", "path is: " + path);
+
+			Task.Factory.StartNew(() =>
+			{			
+				ConfiguratorFour confOld = new ConfiguratorFour(Settings.GetAllUsersBRIDATIAFolder(), true);
+				confOld.LoadAppPredefineds();
+				
+			}).ContinueWith(obj =>
+			{
+				if (obj.Exception != null)
+				{
+					log.Add2Log("E", "There was an error in configuration create.");
+					log.Add2Log("E", FileManager.GetAllMessagesFromExceptionAndInnerException(obj.Exception));
+				}
+
+				Dispatcher.Invoke(DispatcherPriority.Send, new Action(() => {
+					
+					if (startapps)
+					{
+						StartApps();
+					}
+					else
+					{
+						if (hideLoadingIndicator != null)
+						{
+							hideLoadingIndicator();
+						}
+
+						// Both the handler and its host must be set, otherwise the save step is
+						// skipped.
+						if(handlerSaveBeforeExtraAdding != null && hostBeforeExtraAdding != null)
+						{
+							handlerSaveBeforeExtraAdding(hostBeforeExtraAdding);
+						}
+
+						if(configurationDoneHandlerFunc != null)
+						{
+							log.Add2Log("I", "Executing handler after auto-generating host.");
+							configurationDoneHandlerFunc();
+						}
+					}
+					
+				}));
+			});
+        }
+		
+		/// <summary>
+		/// opens an application on the system and returns whether or not opened
+		/// </summary>
+		/// <param name="exe"></param>
+		/// <param name="args"></param>
+		/// <returns></returns>
+		private bool OpenDocumentOnSystemOpenExe(string exe, string args)
+		{
+			ProcessStartInfo info = new ProcessStartInfo() { FileName = exe, Arguments = args, UseShellExecute = true };
+			System.Diagnostics.Process.Start(info);
+			return true;
+		}
+
+		/// <summary>
+		/// The page is tried at three places in turn: basepath + page, then the executable's
+		/// folder, then that folder's parent. The last candidate is started even if it does not
+		/// exist, and a failed start shows a warning and returns false.
+		/// </summary>
+		protected bool OpenDocumentOnSystemVersion5(string basepath, string page)
+		{
+			string path = string.Empty;
+
+			try
+			{
+				path = basepath + page;
+				log.Add2Log("I", "Path1: " + path);
+
+				if (File.Exists(path) == false)
+				{
+					path = FileManager.ClearExcessBackSlashes(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\" + page);
+				}
+
+				log.Add2Log("I", "Path2: " + path);
+				if (File.Exists(path) == false)
+				{
+					path = FileManager.ClearExcessBackSlashes(FileManager.GetDirectoryParent(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location)) + "\\" + page);
+					log.Add2Log("I", "Parent path: " + path);
+				}
+
+				log.Add2Log("I", "Path3: " + path);
+				ProcessStartInfo info = new ProcessStartInfo() { FileName = path, UseShellExecute = true };
+				Process prc = Process.Start(info);
+				return true;
+			}
+			catch (Exception)
+			{
+				System.Windows.MessageBox.Show(Application.Current.MainWindow, ELTEZO.Properties.Resources.WindowBase_Couldnotopen + " " + page, ELTEZO.Properties.Resources.WindowBase_CouldnotopenTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
+				log.Add2Log("E", "Could not start sys tray: " + path);
+			}
+
+			return false;
+		}
+
+		/// <summary>
+		/// Must run on the UI thread, because the continuations capture its synchronization
+		/// context. The two 10 ms sleeps give the new process time to show a window before it is
+		/// brought to the foreground. Any failure to do that is ignored.
+		/// </summary>
+		protected bool OpenDocumentOnSystemUIThread(string page)
+		{
+		    try
+		    {
+				ProcessStartInfo info = new ProcessStartInfo() { FileName = page, UseShellExecute = true };
+				Process prc = Process.Start(info);
+
+				// Process.Start can return null when the shell reuses an existing process. The
+				// foreground step is skipped then.
+				if (prc != null)
+				{
+					Task.Factory.StartNew(() =>
+					{
+						Thread.Sleep(10);
+					}).ContinueWith(delegate (Task cont)
+					{
+					}, TaskScheduler.FromCurrentSynchronizationContext()).ContinueWith(delegate (Task cont)
+					{
+						Thread.Sleep(10);
+					}).ContinueWith(delegate (Task cont)
+					{
+						try
+						{
+							ExternalProcess.SetExternalWindowToForeground(prc);
+						}
+						catch (Exception) { }
+					}, TaskScheduler.FromCurrentSynchronizationContext());
+				}
+
+				return true;
+		    }
+		    catch(Exception err)
+		    {
+				System.Windows.MessageBox.Show(Application.Current.MainWindow, ELTEZO.Properties.Resources.WindowBase_Couldnotopen + " " + page, ELTEZO.Properties.Resources.WindowBase_CouldnotopenTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
+		        log.Add2Log("E", "Exception in the opening php info.");
+		        log.Add2Log("E", FileManager.GetAllMessagesFromExceptionAndInnerException(err));
+		    }
+
+			return false;
+		}
+
+		/// <summary>
+		/// thread issue resolved
+		/// </summary>
+		/// <param name="page"></param>
+		/// <returns></returns>
+		protected bool OpenDocumentOnSystem(string page)
+		{
+			Dispatcher.Invoke(DispatcherPriority.Send, new Action(() => {
+				OpenDocumentOnSystemUIThread(page);
+			}));
+
+			return true;
+		}
+
+        /// <summary>
+        /// this is a more complex function to call the whole monty
+        /// </summary>
+        /// <param name="removeservers"></param>
+        /// <returns></returns>
+        protected bool ApplyChanges(bool removeservers, int mysqlport, string BRIDATIAMySQLDataDir,  IWebServer webserver, ServiceHelper.HandleRequestWithBoolAndDelegateAsArgumentAndBool requestChangeFoldersFilesAccessRights, ServiceHelper.HandleRequest CheckPHPVersionsPresenceFCGIMode, bool restart = true, bool changeFolderFileRights = false,
+                                  string ElteZoMysqlpassword = "root", int ElteZoMysqlport = 8889, bool IsSMTPEnabled = true)
+        {
+            // The FCGI PHP check runs first, if given. The rename list must be built before
+            // UpdateNamesOnCloud reads it.
+            try
+            {
+                if(CheckPHPVersionsPresenceFCGIMode != null)
+                {
+                    CheckPHPVersionsPresenceFCGIMode();
+                }
+
+                ServiceHelper.HandleRequestWithBool request = new ServiceHelper.HandleRequestWithBool(this.ConfigureConfAndRestart);
+                DoPreSaveRestartConfiguration();
+                UpdateNamesOnCloud();
+
+                UpdateWebApps();
+
+                // On restart, the stop callback reconfigures and then restarts the servers.
+                // Without a restart, the access-rights handler is called directly and then
+                // configures through the same method. That handler must not be null on this path.
+                if (restart == true)
+                {
+                    log.Add2Log("I", "Stopping services");
+                    TerminateActiveServers(request, mysqlport, BRIDATIAMySQLDataDir, webserver, requestChangeFoldersFilesAccessRights, changeFolderFileRights, ElteZoMysqlpassword, ElteZoMysqlport, IsSMTPEnabled);
+                }
+                else
+                {
+                    requestChangeFoldersFilesAccessRights(false, new ServiceHelper.HandleRequestWithBool(ConfigureConfAndRestart), false);
+                }
+
+                return true;
+            }
+            catch (Exception)
+            {
+
+            }
+
+            return false;
+        }
+
+        private void UpdateWebApps()
+        {
+            ExecutorOverScript scriptExec = new ExecutorOverScript();
+            scriptExec.DoExecuteBRIDATIAWebStartFeedUpdate();
+        }
+
+        /// <summary>
+        /// Renames run on a background task, one at a time, because each is waited on before the
+        /// next. Entries where either name is empty, or where both names match, are skipped.
+        /// </summary>
+        private void UpdateNamesOnCloud()
+        {
+            if(changeCloudNamesList.Count > 0)
+            {
+                data.IsCloudWorking = true;
+
+                Task.Factory.StartNew(() =>
+                {
+                    CloudOperations cloudManager = new CloudOperations(log, data, null, CloudLayerChangeState, CloudLayerSetMessage, PostProgressInit, PostProgressChange, PostMessageHandler, SaveMetaData, MessageCloudChanges, eventAggregator);
+                    cloudManager.handlerAfterCloudNameChange = CloudOperationSaveHostAfter;
+
+                    foreach (var item in changeCloudNamesList)
+                    {
+                        if (string.IsNullOrEmpty(item.newName) == false && string.IsNullOrEmpty(item.oldName) == false)
+                        {
+                            if (item.oldName != item.newName)
+                            {
+                                cloudManager.ChangeFileOnCloud(item.newName, item.oldName, item.GUID).Wait();
+                            }
+                        }
+                    }
+                });
+            }
+        }
+
+        /// <summary>
+        /// The list is rebuilt from scratch on each save. It holds only hosts whose local name
+        /// changed, that have a cloud file id, and that are flagged for a cloud name change. The
+        /// old name comes from CloudNameForChangedHost and the new one from servername.
+        /// </summary>
+        private void DoPreSaveRestartConfiguration()
+        {
+            changeCloudNamesList = new List<CloudOldNameNewName>();
+
+            foreach (var item in data.HostsCollection.Where(x => x.LocalServerNameChanged == true && string.IsNullOrEmpty(x.cloudFileId) == false).ToList())
+            {
+                if(item.CloudNameChange == true)
+                {
+                    var res = new CloudOldNameNewName();
+                    var newName = item.servername;
+
+                    res.cloudFileId = item.cloudFileId;
+                    res.oldName = item.CloudNameForChangedHost;
+                    res.newName = newName;
+                    res.GUID = item.GUID;
+                    changeCloudNamesList.Add(res);
+                }
+            }
+        }
+
+        /// <summary>
+        /// we execute the configurator at that point to re-create all the configs
+        /// </summary>
+        protected void ConfigureConfAndRestart(bool startapps = true)
+        {
+            log.Add2Log("I", "Start  ConfigureConfAndRestarting Servers");
+
+            if (showLoadingIndicator != null)
+            {
+                showLoadingIndicator();
+            }
+
+            StartConfigurator(startapps);
+        }
+
+        #endregion
+
+        #region "services"
+
+        /// <summary>
+        /// Starts the service only if it is currently stopped. It returns true once the start is
+        /// requested, and false if it was not stopped or on any error.
+        /// </summary>
+        protected bool ServiceRun(string serviceName)
+        {
+            try
+            {
+                ServiceController sc = new ServiceController();
+                sc.ServiceName = serviceName;
+
+                if (sc.Status.ToString() == Constants.serviceStatusStopped)
+                {
+                    sc.Start();
+                    return true;
+                }
+            }
+            catch (Exception)
+            {
+
+            }
+
+            return false;
+        }
+
+        /// <summary>
+        /// Blocks until the service reports Running and then calls request on the same thread.
+        /// Without a timeout, a service that never reaches Running keeps this waiting.
+        /// </summary>
+        protected bool ServiceRun(string serviceName, ServiceHelper.HandleRequest request)
+        {
+            try
+            {
+                ServiceController sc = new ServiceController();
+                sc.ServiceName = serviceName;
+
+                if (sc.Status.ToString() == Constants.serviceStatusStopped)
+                {
+                    sc.Start();
+                    sc.WaitForStatus(ServiceControllerStatus.Running);
+                    request();
+                    return true;
+                }
+            }
+            catch (Exception)
+            {
+            }
+
+            return false;
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,29 @@
+using System.Windows.Forms;
+
+using System.Windows;
+using System.Windows.Controls;
+
+
+using BRIDATIACore;
+using BRIDATIACore.Model;
+using BRIDATIACore.Settings;
+using BRIDATIACore.Utility;
+using ZENVOFEN.Utility;
+
+
+namespace ZENVOFEN.Windows
+{
+    /// <summary>
+    /// Interaction logic for StartWindow.xaml
+    /// </summary>
+    public partial class StartWindow : WindowBase
+    {
+        /// <summary>
+        /// No InitializeComponent call is made here, so elements declared in the XAML are not
+        /// loaded by this constructor.
+        /// </summary>
+        public StartWindow()
+        {
+        }
+    }
+}

@@ -1,0 +1,183 @@
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Net.NetworkInformation;
+using System.Net.Sockets;
+using System.Text;
+
+namespace servprocManagmentBRIDATIA
+{
+    public class NetworkHelper
+    {
+        #region "Callback-Delegate"
+        public delegate void HandleError(string app, int port);
+        public delegate void HandleChangeWithNumberId(int id);
+        public delegate void HandleRequest();
+        public delegate void HandleRequestInBoolOutVoid(bool type);
+        public delegate void HandleRequestInIntOutVoid(int type);
+        #endregion
+
+        /// <summary>
+        /// Get all the ip addresses
+        /// </summary>
+        /// <returns></returns>
+        public static List<string> GetInterNetworkIPAddress()
+        {
+            var result = new List<string>();
+
+            var host = Dns.GetHostEntry(Dns.GetHostName());
+            foreach (var ip in host.AddressList)
+            {
+                if (ip.AddressFamily == AddressFamily.InterNetwork)
+                {
+                    result.Add(ip.ToString());
+                }
+            }
+            return result;
+        }
+
+        /// <summary>
+        ///  Determines if the port on the localhost is available
+        /// </summary>
+        /// <param name="port"></param>
+        /// <returns></returns>
+        public static bool IsPortAvailable(int port)
+        {
+            try
+            {
+                IPAddress localAddr = Dns.GetHostEntry("localhost").AddressList[0];
+                var l = new TcpListener(localAddr, port);
+                l.Start();
+                l.Stop();
+                return true;
+            }
+            catch (SocketException)
+            {
+            }
+            catch (Exception)
+            {
+            }
+            return false;
+        }
+
+
+
+        /// <summary>
+        /// Get the host name from a given text
+        /// </summary>
+        /// <param name="text"></param>
+        /// <param name="hostname"></param>
+        /// <returns></returns>
+        public static bool GetVirtualHostNameFromText( string text, out string hostname)
+        {
+            hostname = null;
+            if (text != null && text.Length > 0 && !string.IsNullOrEmpty(text) && !string.IsNullOrWhiteSpace(text)
+                && Uri.CheckHostName(text) != UriHostNameType.Unknown)
+            {
+                hostname = text;
+                return true;
+            }
+            return false;
+        }
+
+
+        /// <summary>
+        /// Build entire link
+        /// </summary>
+        /// <param name="defapacheport"></param>
+        /// <param name="defsslport"></param>
+        /// <param name="servername"></param>
+        /// <param name="isSsl"></param>
+        /// <returns></returns>
+        public static string CreateLinkToOpenSite(int defapacheport, int defsslport, string servername, bool isSsl, string hostport)
+        {
+            var url = "http://";
+            if (isSsl)
+            {
+                url = "https://";
+            }
+
+            url = url + servername;
+
+            if (!string.IsNullOrEmpty(hostport) && !string.IsNullOrWhiteSpace(hostport))
+            {
+                url = url + ":" + hostport;
+                return url;
+            }
+            else
+            {
+                if (isSsl)
+                {
+                    if (defsslport != 443)
+                    {
+                        url = url + ":" + defsslport.ToString();
+                        return url;
+                    }
+                }
+                else
+                {
+                    if (defapacheport != 80)
+                    {
+                        url = url + ":" + defapacheport.ToString();
+                        return url;
+                    }
+                }
+            }
+            return url;
+        }
+
+
+
+
+        /// <summary>
+        /// Sends a ping to the bridatia download server
+        /// PING sends an ICMP echo request packets out to test the connectivity. 
+        /// ICMP stands for Internet Control Message Protocol.
+        /// </summary>
+        /// <returns>true once the ping has been sent</returns>
+        public static bool CheckIfInternetConnectionIsOn()
+        {
+            var pingSender = new Ping();
+            var options = new PingOptions();
+            // Use the default Ttl value of 128
+            options.DontFragment = true;
+            // Create a buffer of 32 bytes of data to be transmitted.
+            var data = string.Empty;
+            for (var i = 0; i < 32; i++)
+            {
+                data += "a";
+            }
+            var buffer = Encoding.ASCII.GetBytes(data);
+            // Timeout is in milliseconds.
+            var timeout = 120;
+            pingSender.Send(Constants.mampdownloadsite, timeout, buffer, options);
+            return true;
+        }
+
+
+        public static string RandomizeBRIDATIARepositoryServerName()
+        {
+            var c = new Random();
+            var k = c.Next(1, 11);
+            return "packages" + k.ToString();
+        }
+
+
+        public static bool CheckIfLocalPortIsOpen(int port)
+        {
+            try
+            {
+                var tcpClientA = new TcpClient();
+                tcpClientA.Connect("127.0.0.1", port);
+                tcpClientA.Close();
+                return true;
+
+            }
+            catch (Exception)
+            {
+            }
+            return false;
+        }
+
+    }
+}

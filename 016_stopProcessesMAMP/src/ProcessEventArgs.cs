@@ -1,0 +1,22 @@
+using System;
+
+namespace stopProcessesMAMP
+{
+	/// <summary>
+	/// Carries a text message with process events.
+	/// </summary>
+	public class ProcessEventArgs : EventArgs 
+	{
+		private string _message;
+		public string message
+		{
+			get { return _message; }
+			set { _message = value; }
+		}
+
+		public ProcessEventArgs(string msg) 
+		{
+			this.message = msg;
+		}
+	}
+}
