@@ -1,3 +1,6 @@
+using MAMPCore;
+using MAMPCore.Settings;
+using MAMPCore.Utility;
 using System.Text.RegularExpressions;
 namespace stopProcessesMAMP
 {

@@ -1,6 +1,6 @@
 using System.Threading;
 
-namespace servprocManagmentBRIDATIA
+namespace MAMPCore.Utility
 {
     public class ServicesStartManager
     {
@@ -75,9 +75,9 @@ namespace servprocManagmentBRIDATIA
         private void StopMAMPDNSService()
         {
             request = StopSMTPServer;
-            if (ServiceHelper.IsServiceActive(Constants.serviceNameBridatiaDNS))
+            if (ServiceHelper.IsServiceActive(Constants.serviceNameMampDNS))
             {
-                ServiceHelper.ServiceStop(Constants.serviceNameBridatiaDNS, request);
+                ServiceHelper.ServiceStop(Constants.serviceNameMampDNS, request);
                 return;
             }
 
@@ -103,11 +103,11 @@ namespace servprocManagmentBRIDATIA
         /// <param name="request"></param>
         public static void StopMAMPDNSServiceSimple(ServiceHelper.HandleRequest request)
         {
-            if (ServiceHelper.IsServiceActive(Constants.serviceNameBridatiaDNS))
+            if (ServiceHelper.IsServiceActive(Constants.serviceNameMampDNS))
             {
                 var t = new Thread(() =>
                 {
-                    ServiceHelper.ServiceStop(Constants.serviceNameBridatiaDNS, request);
+                    ServiceHelper.ServiceStop(Constants.serviceNameMampDNS, request);
                 });
                 t.Start();
                 return;
@@ -132,9 +132,9 @@ namespace servprocManagmentBRIDATIA
             {
                 ServiceHelper.ServiceStop(Constants.servicenamemamppro, null);
             }
-            if (ServiceHelper.IsServiceActive(Constants.serviceNameBridatiaDNS))
+            if (ServiceHelper.IsServiceActive(Constants.serviceNameMampDNS))
             {
-                ServiceHelper.ServiceStop(Constants.serviceNameBridatiaDNS, null);
+                ServiceHelper.ServiceStop(Constants.serviceNameMampDNS, null);
             }
             if (ServiceHelper.IsServiceActive(Constants.servicenameemailrelay))
             {

@@ -1,4 +1,4 @@
-namespace stopProcessesMAMP
+namespace MAMPCore.Settings
 {
     using System;
     using System.Configuration;
@@ -9,6 +9,7 @@ namespace stopProcessesMAMP
     using System.Runtime.CompilerServices;
     using System.Text;
     using Microsoft.Win32;
+    using MAMPCore.Utility;
 
     /// <summary>
     /// Static helpers for install, per-user and all-users paths, registry and app config settings,

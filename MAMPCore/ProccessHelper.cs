@@ -3,8 +3,9 @@ using System.Diagnostics;
 using System.Collections.Generic;
 using System.Management;
 
-namespace stopProcessesMAMP
+namespace MAMPCore.Utility
 {
+	using Settings = MAMPCore.Settings.Settings;
 
 	public class ProccessHelper
 	{

@@ -5,7 +5,7 @@ using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Text;
 
-namespace servprocManagmentBRIDATIA
+namespace MAMPCore.Utility
 {
     public class NetworkHelper
     {

@@ -1,6 +1,7 @@
-namespace stopProcessesMAMP
+namespace MAMPCore.Interfaces
 {
     using System;
+    using MAMPCore.Utility;
 
     /// <summary>
     /// A server the tool can start and stop. Operations report completion through OperationSuccess,

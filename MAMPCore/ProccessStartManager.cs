@@ -3,9 +3,11 @@ using System.ComponentModel;
 using System.Threading;
 using System.Management;
 using System.Collections.Generic;
+using MAMPCore.Interfaces;
 
-namespace stopProcessesMAMP
+namespace MAMPCore.Utility
 {
+	using Settings = MAMPCore.Settings.Settings;
 	/// <summary>
 	/// Starts the web server and then MySQL in the background. Stops them in the reverse order: web
 	/// server first, then MySQL through mysqladmin.

@@ -1,7 +1,8 @@
-namespace stopProcessesMAMP
+namespace MAMPCore.Utility
 {
     using System;
     using System.IO;
+    using Settings = MAMPCore.Settings.Settings;
 
     /// <summary>
     /// Appends log text through FileManager. All instances share one static switch.

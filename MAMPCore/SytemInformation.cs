@@ -1,4 +1,4 @@
-namespace stopProcessesMAMP
+namespace MAMPCore.Helpers
 {
     using System;
     using System.Collections.Generic;
@@ -6,6 +6,7 @@ namespace stopProcessesMAMP
     using System.IO;
     using System.Linq;
     using System.Text;
+    using MAMPCore.Utility;
 
     /// <summary>
     /// Diagnostic text about the OS, region, user and drives, plus OS-dependent PHP selection and

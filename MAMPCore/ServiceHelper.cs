@@ -2,7 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 using System.ServiceProcess;
 
-namespace servprocManagmentBRIDATIA
+namespace MAMPCore.Utility
 {
     static public class ServiceHelper
     {

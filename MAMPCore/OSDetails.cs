@@ -1,4 +1,4 @@
-namespace checkMAMPservers
+namespace MAMPCore.Helpers
 {
     public class OSDetails
     {

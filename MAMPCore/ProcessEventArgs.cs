@@ -1,6 +1,6 @@
 using System;
 
-namespace stopProcessesMAMP
+namespace MAMPCore.Utility
 {
 	/// <summary>
 	/// Carries a text message with process events.

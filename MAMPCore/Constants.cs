@@ -1,0 +1,55 @@
+namespace MAMPCore
+{
+    /// <summary>
+    /// Names and paths shared by the suite's programs. Paths are relative to the install base
+    /// (Settings.GetBaseMampPath()) unless a caller roots them elsewhere; folders end in a backslash.
+    /// </summary>
+    public static class Constants
+    {
+        // Process names, as Process.GetProcessesByName sees them (no extension).
+        public const string PROC_APACHE = "httpd";
+        public const string PROC_NGINX = "nginx";
+        public const string PROC_MYSQL = "mysqld";
+        public const string PROC_PHP_CGI = "php-cgi";
+
+        // The suite's own programs.
+        public const string appName = "MAMP";
+        public const string appNamePRO = "MAMPPRO";
+        public const string appSysTray = "MibeBex";
+        public const string appServprocManagment = "servprocManagment";
+
+        // Pid files and configuration.
+        public const string apacheprocesspidpath = @"bin\apache\logs\httpd.pid";
+        public const string NginxProcessPidPath = @"bin\nginx\logs\nginx.pid";
+        public const string mysqlprocesspidpath = @"db\mysql\";
+        public const string mainconfPath = @"conf\";
+        public const string mysqlconfpath = @"conf\mysql\my.ini";
+        public const string mainlogsPath = @"logs\";
+
+        // Per-user settings database, under Settings.GetCurrentUserMAMPFolder().
+        public const string pathtoCurrentUserSqlLiteDb = @"db\settings.sqlite";
+
+        // Logging switches: a file of this name in the base folder, or this command-line argument.
+        public const string fileUseDirectLog = "usedirectlog.txt";
+        public const string commandLineDebug = "/debug";
+
+        // Registry.
+        public const string registrySoftwareBranch = "SOFTWARE";
+        public const string companyName = "Calmero";
+        public const string registryCurrentUser = "HKEY_CURRENT_USER";
+        public const string registryIsPro = "IsPro";
+
+        // Windows services.
+        public const string apacheservicename = "MAMPApache";
+        public const string mysqlservicename = "MAMPMySQL";
+        public const string servicenamemamppro = "MAMPPROService";
+        public const string serviceNameMampDNS = "MAMPDNSService";
+        public const string servicenameemailrelay = "MAMPEmailRelay";
+        public const string serviceStatusRunning = "Running";
+        public const string serviceStatusStopped = "Stopped";
+        public const int serviceruntimeout = 30;
+
+        // Host pinged to tell whether the internet is reachable.
+        public const string mampdownloadsite = "localhost";
+    }
+}

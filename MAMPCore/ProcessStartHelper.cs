@@ -1,0 +1,115 @@
+namespace MAMPCore.Utility
+{
+    using System;
+    using System.Diagnostics;
+    using System.IO;
+    using System.Threading;
+
+    /// <summary>
+    /// Starts the stack's programs: path + filename with arguments, in the program's folder unless
+    /// a working directory is given.
+    /// </summary>
+    public static class ProcessStartHelper
+    {
+        private static Process Start(string path, string filename, string arguments, string workingDirectory = null, bool redirect = false)
+        {
+            var file = FileManager.ClearExcessBackSlashes(path + filename);
+            var folder = workingDirectory ?? FileManager.ClearExcessBackSlashes(path);
+            var startInfo = new ProcessStartInfo(file, arguments ?? string.Empty)
+            {
+                UseShellExecute = false,
+                CreateNoWindow = true,
+                RedirectStandardOutput = redirect,
+                RedirectStandardError = redirect,
+                // A working directory is not mapped by MONO_IOMAP, so it takes this system's separator.
+                WorkingDirectory = folder.Replace('\\', Path.DirectorySeparatorChar),
+            };
+            return Process.Start(startInfo);
+        }
+
+        /// <summary>
+        /// Starts the program and returns its process id at once.
+        /// </summary>
+        public static int DoShellExecuteCommandProcessIDBlockUI(string path, string filename, string arguments, string workingDirectory = null)
+        {
+            return Start(path, filename, arguments, workingDirectory).Id;
+        }
+
+        /// <summary>
+        /// Starts the program on a background thread; the process id goes to result, a failure to
+        /// start goes to error.
+        /// </summary>
+        public static void DoShellExecuteCommandProcessIDErrorResultHandler(string path, string filename, string arguments,
+            ServiceHelper.HandleRequestWithProcessID result, ServiceHelper.HandleErrorRequest error)
+        {
+            new Thread(() =>
+            {
+                int id;
+                try
+                {
+                    id = Start(path, filename, arguments).Id;
+                }
+                catch (Exception e)
+                {
+                    error?.Invoke(e);
+                    return;
+                }
+                result?.Invoke(id);
+            }) { IsBackground = true }.Start();
+        }
+
+        /// <summary>
+        /// Runs the program to its end: exit code 0 calls request, anything else (or a failure to
+        /// start) calls error.
+        /// </summary>
+        public static void DoShellExecuteCommandWithErrorHandler(string path, string filename, string arguments,
+            ServiceHelper.HandleRequest request, ServiceHelper.HandleRequest error)
+        {
+            bool succeeded;
+            try
+            {
+                using (var process = Start(path, filename, arguments))
+                {
+                    process.WaitForExit();
+                    succeeded = process.ExitCode == 0;
+                }
+            }
+            catch (Exception e)
+            {
+                SimpleLogger.Add2LogDirectly("Could not run " + filename + ": " + e.Message);
+                succeeded = false;
+            }
+            if (succeeded)
+            {
+                request?.Invoke();
+            }
+            else
+            {
+                error?.Invoke();
+            }
+        }
+
+        /// <summary>
+        /// Runs the program to its end on the calling thread and returns what it printed; a failure
+        /// to start is logged and gives an empty string.
+        /// </summary>
+        public static string DoShellExecuteCommandWithResultNonThread(string path, string filename, string arguments)
+        {
+            try
+            {
+                using (var process = Start(path, filename, arguments, null, true))
+                {
+                    var error = process.StandardError.ReadToEndAsync();
+                    var output = process.StandardOutput.ReadToEnd();
+                    process.WaitForExit();
+                    return output + error.Result;
+                }
+            }
+            catch (Exception e)
+            {
+                SimpleLogger.Add2LogDirectly("Could not run " + filename + ": " + e.Message);
+                return string.Empty;
+            }
+        }
+    }
+}
