@@ -6,14 +6,6 @@ using System.Management;
 
 namespace checkMAMPservers
 {
-    public class PermissionData
-    {
-        public bool success { get; set; }
-        public string name { get; set; }
-        public string path { get; set; }
-        public System.Security.AccessControl.FileSystemRights rights { get; set; }
-    }
-
     public class ProccessHelper
     {
         public ProccessHelper()
