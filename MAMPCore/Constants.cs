@@ -51,5 +51,21 @@ namespace MAMPCore
 
         // Host pinged to tell whether the internet is reachable.
         public const string mampdownloadsite = "localhost";
+
+        // Checking and clearing the stack (001, 015): config paths, web-server names, the other
+        // Windows services and the suite's other programs by process name.
+        public const string apacheconfpath = @"conf\apache\httpd.conf";
+        public const string phpoptionalfolder = @"bin\php\";
+        public const string apache_app = "apache";
+        public const string nginx_app = "nginx";
+        public const string servicenamenginx = "MAMPPRO-NGINX";
+        public const string serviceNameMemcached = "MAMPMemcached";
+        public const string serviceNameRedis = "MAMPRedis";
+        public const string appNamePRO4 = "MAMPPRO4";
+        public const string MAMPDNSServiceExecutable = "MAMPDNSService";
+        public const string MAMPPROServiceExecutable = "MAMPPROService";
+        public const string MAMPMemcachedExecutable = "MAMPMemcached";
+        public const string MemcachedExecutable = "memcached";
+        public const string MAMPNGINXExecutable = "MAMPNGINX";
     }
 }

@@ -140,5 +140,44 @@ namespace MAMPCore.Utility
             }
             return versions;
         }
+
+        /// <summary>
+        /// The value of an appSettings key in a program's .exe.config (MAMP.exe.config in the base
+        /// folder when no path is given); empty when the file or the key is missing.
+        /// </summary>
+        public static string GetValueFromMAMPAppConfFile(string key, string path = null)
+        {
+            try
+            {
+                var doc = System.Xml.Linq.XDocument.Parse(LoadTextFromFile(path ?? Settings.GetBaseMampPath() + "MAMP.exe.config"));
+                foreach (var add in doc.Root.Element("appSettings").Elements("add"))
+                {
+                    if ((string)add.Attribute("key") == key)
+                    {
+                        return (string)add.Attribute("value") ?? string.Empty;
+                    }
+                }
+            }
+            catch (Exception)
+            {
+            }
+            return string.Empty;
+        }
+
+        /// <summary>
+        /// Deletes the file if it is there; false when it could not be deleted.
+        /// </summary>
+        public static bool DeleteFile(string filename)
+        {
+            try
+            {
+                File.Delete(filename);
+                return true;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
     }
 }

@@ -76,9 +76,11 @@ namespace MAMPCore.Utility
 					}
 				}
 			} else if (name == Constants.PROC_PHP_CGI) {
-				// For PHP CGI the result of this check is discarded and the method still returns
-				// -1, so callers never get a pid for this name.
-				IsProcessActiveByNameInMemory (name);
+				// PHP CGI writes no pid file: a php-cgi found in memory gives its own pid.
+				if (IsProcessActiveByNameInMemory (name)) {
+					foreach (int id in GetProccessIDsByName (name))
+						return id;
+				}
 			}
 			// Returned when there is no file, a file that is unreadable or not an integer, or a
 			// name that is not handled.

@@ -335,5 +335,54 @@ namespace MAMPCore.Utility
 				ProccessHelper.KillProcessAndChildren ((int)ProccessHelper.GetLatestProcessID (Constants.PROC_MYSQL));
 			}	
 		}
+
+		/// <summary>
+		/// Only logs and reports whether any listed program is running. Nothing is stopped.
+		/// </summary>
+		public static bool CheckAnyMAMPandPROappIsRunnig ()
+		{
+			bool res = false;
+			foreach (int pid in ProccessHelper.GetProccessIDsByName (Constants.appName)) {
+				res = true;
+				SimpleLogger.Add2LogDirectly ("MAMP is active: " + pid);
+			}
+			foreach (int pid in ProccessHelper.GetProccessIDsByName (Constants.appNamePRO)) {
+				res = true;
+				SimpleLogger.Add2LogDirectly ("MAMP PRO is active: " + pid);
+			}
+			foreach (int pid in ProccessHelper.GetProccessIDsByName (Constants.appNamePRO4)) {
+				res = true;
+				SimpleLogger.Add2LogDirectly ("MAMP PRO4 is active: " + pid);
+			}
+			foreach (int pid in ProccessHelper.GetProccessIDsByName (Constants.appSysTray)) {
+				res = true;
+				SimpleLogger.Add2LogDirectly ("MAMPPRO systray app is active: " + pid);
+			}
+			foreach (int pid in ProccessHelper.GetProccessIDsByName (Constants.appServprocManagment)) {
+				res = true;
+				SimpleLogger.Add2LogDirectly ("appServprocManagment is active: " + pid);
+			}
+			foreach (int pid in ProccessHelper.GetProccessIDsByName (Constants.MAMPDNSServiceExecutable)) {
+				res = true;
+				SimpleLogger.Add2LogDirectly ("MAMPDNSServiceExecutable is active: " + pid);
+			}
+			foreach (int pid in ProccessHelper.GetProccessIDsByName (Constants.MAMPPROServiceExecutable)) {
+				res = true;
+				SimpleLogger.Add2LogDirectly ("MAMPPROServiceExecutable is active: " + pid);
+			}
+			foreach (int pid in ProccessHelper.GetProccessIDsByName (Constants.MAMPMemcachedExecutable)) {
+				res = true;
+				SimpleLogger.Add2LogDirectly ("MAMPMemcachedExecutable is active: " + pid);
+			}
+			foreach (int pid in ProccessHelper.GetProccessIDsByName (Constants.MemcachedExecutable)) {
+				res = true;
+				SimpleLogger.Add2LogDirectly ("MemcachedExecutable is active: " + pid);
+			}
+			foreach (int pid in ProccessHelper.GetProccessIDsByName (Constants.MAMPNGINXExecutable)) {
+				res = true;
+				SimpleLogger.Add2LogDirectly ("MAMPNGINXExecutable is active: " + pid);
+			}
+			return res;
+		}
 	}
 }

@@ -2,6 +2,11 @@ using System;
 using System.Linq;
 using System.ServiceProcess;
 using System.Text.RegularExpressions;
+using MAMPCore;
+using MAMPCore.Interfaces;
+using MAMPCore.Servers;
+using MAMPCore.Settings;
+using MAMPCore.Utility;
 
 namespace checkMAMPservers
 {
@@ -11,7 +16,7 @@ namespace checkMAMPservers
         /// Needed for port number determination and also for 
         /// determining apache is configured on port 80 or 8080 (alternative)
         /// </summary>
-        Parser parse{get;set;}
+        ParserMAMPConfFiles parse{get;set;}
 
         /// <summary>
         /// Constructor
@@ -20,7 +25,7 @@ namespace checkMAMPservers
 
             // The parser is built from the base path plus fixed relative config paths, so both
             // config files are located relative to the installation root.
-            parse = new Parser(Settings.GetBaseMampPath() + Constants.apacheconfpath, 
+            parse = new ParserMAMPConfFiles(Settings.GetBaseMampPath() + Constants.apacheconfpath, 
                 Settings.GetBaseMampPath() + Constants.mysqlconfpath);
 
         }
@@ -80,7 +85,7 @@ namespace checkMAMPservers
             {
                 return 1;
             }
-            if (ServiceHelper.IsServiceActive(Constants.servicememcached))
+            if (ServiceHelper.IsServiceActive(Constants.serviceNameMemcached))
             {
                 return 1;
             }
@@ -99,7 +104,7 @@ namespace checkMAMPservers
         {
          // A second parser is built here rather than reusing the one from the constructor; both
          // read the same two config files.
-         Parser parse = new Parser(Settings.GetBaseMampPath() + Constants.apacheconfpath,
+         ParserMAMPConfFiles parse = new ParserMAMPConfFiles(Settings.GetBaseMampPath() + Constants.apacheconfpath,
                 Settings.GetBaseMampPath() + Constants.mysqlconfpath);
 
          string MampProPath = Settings.GetBaseMampPath() + "MAMP.exe.config";
@@ -119,7 +124,7 @@ namespace checkMAMPservers
         /// <summary>
         /// Helper method to create web server objet from choosen web server app name
         /// </summary>
-        protected IWebServer ChooseWebServer(string serverName, Parser parse)
+        protected IWebServer ChooseWebServer(string serverName, ParserMAMPConfFiles parse)
         {
             IWebServer req = null;
 

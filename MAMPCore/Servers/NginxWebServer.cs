@@ -1,9 +1,12 @@
 using System;
-using System.Windows;
-using static checkMAMPservers.ServiceHelper;
+using MAMPCore.Interfaces;
+using MAMPCore.Utility;
+using static MAMPCore.Utility.ServiceHelper;
 
-namespace checkMAMPservers
+namespace MAMPCore.Servers
 {
+    using Settings = MAMPCore.Settings.Settings;
+
     public class NginxWebServer : BaseWebServer, IWebServer
     {
         private int port;
@@ -28,7 +31,7 @@ namespace checkMAMPservers
         public bool IsRunning()
         {
             // Both nginx and php-cgi must be active; either one alone counts as not running.
-            return ProccessHelper.IsProcessActiveByName(Constants.PROC_NGINX, silent: true) && ProccessHelper.IsProcessActiveByName(Constants.PROC_PHP_CGI, silent: true);
+            return ProccessHelper.IsProcessActiveByName(Constants.PROC_NGINX) && ProccessHelper.IsProcessActiveByName(Constants.PROC_PHP_CGI);
         }
 
         public void StartProcesses()

@@ -1,10 +1,14 @@
 using System;
 using System.Security.Principal;
 using System.Threading;
+using MAMPCore.Interfaces;
+using MAMPCore.Utility;
 
 
-namespace checkMAMPservers
+namespace MAMPCore.Servers
 {
+    using Settings = MAMPCore.Settings.Settings;
+
     /// <summary>
     /// Start and stop Apache 
     /// </summary>
