@@ -9,6 +9,8 @@ using System.IO;
 
 namespace CloudProviders
 {
+    using CloudProviders = CloudProvider;
+
     /// <summary>
     /// A single entry from a remote listing; Size and FileHash are nullable or may be empty when
     /// the provider gives no value.
@@ -40,8 +42,8 @@ namespace CloudProviders
 
         public CloudPath(string path = null, PathType type = PathType.Unknown)
         {
-            RawPath = path ?? "";
             Type = type;
+            RawPath = path ?? "";
         }
 
         public PathType Type { get; private set; }

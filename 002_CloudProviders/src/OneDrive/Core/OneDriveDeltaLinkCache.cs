@@ -145,14 +145,16 @@ namespace CloudProviders.OneDrive.Core
         }
 
         /// <summary>
-        /// Hashes the argument exactly as given, without FormatRemotePath or the placeholder, and
-        /// takes no lock. It matches only when that raw form equals the key Save hashed. Any error
-        /// gives false.
+        /// Hashes the argument the way Save and Load do (formatted, the root as the placeholder)
+        /// and takes no lock. Any error gives false.
         /// </summary>
         public static bool Exist(string remoteDirectory = "")
         {
             try
             {
+                remoteDirectory = remoteDirectory.FormatRemotePath();
+                if (String.IsNullOrEmpty(remoteDirectory)) remoteDirectory = directoryPlaceholder;
+
                 string path = CacheFilePath;
                 DirectoryInfo directory = new DirectoryInfo(path);
                 FileInfo[] files = directory.GetFiles();
@@ -176,8 +178,8 @@ namespace CloudProviders.OneDrive.Core
         }
 
         /// <summary>
-        /// An empty argument deletes every delta file. Otherwise the argument is hashed as given,
-        /// like Exist, and only the first match is deleted. Errors are swallowed.
+        /// An empty argument deletes every delta file. Otherwise the argument is hashed as Save
+        /// does, and only the first match is deleted. Errors are swallowed.
         /// </summary>
         public static void Clear(string remoteDirectory = "")
         {
@@ -199,6 +201,8 @@ namespace CloudProviders.OneDrive.Core
                     }
                     else
                     {
+                        remoteDirectory = remoteDirectory.FormatRemotePath();
+                        if (String.IsNullOrEmpty(remoteDirectory)) remoteDirectory = directoryPlaceholder;
                         FileInfo[] files = directory.GetFiles();
                         foreach (FileInfo fi in files)
                         {
