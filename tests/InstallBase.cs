@@ -13,6 +13,7 @@ namespace Suite.Tests
     {
         public static readonly string Out = Path.Combine(FindRoot(), "out");
         public readonly string Dir = Path.Combine(Path.GetTempPath(), "suite-" + Guid.NewGuid().ToString("N"));
+        private readonly System.Collections.Generic.List<Process> started = new System.Collections.Generic.List<Process>();
 
         public InstallBase()
         {
@@ -58,7 +59,9 @@ namespace Suite.Tests
                 File.Copy("/bin/sleep", copy);
                 Process.Start("chmod", "+x \"" + copy + "\"").WaitForExit();
             }
-            return Process.Start(new ProcessStartInfo(copy, "300") { UseShellExecute = false });
+            var process = Process.Start(new ProcessStartInfo(copy, "300") { UseShellExecute = false });
+            started.Add(process);
+            return process;
         }
 
         /// <summary>Runs a program of the base folder under Mono and returns its exit code and output.</summary>
@@ -81,6 +84,10 @@ namespace Suite.Tests
 
         public void Dispose()
         {
+            foreach (var process in started)
+            {
+                try { process.Kill(); } catch (Exception) { }
+            }
             try { Directory.Delete(Dir, true); } catch (Exception) { }
         }
     }
