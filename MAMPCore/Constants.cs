@@ -51,5 +51,8 @@ namespace MAMPCore
 
         // Host pinged to tell whether the internet is reachable.
         public const string mampdownloadsite = "localhost";
+
+        // Help page on the cloud settings, opened from the cloud view.
+        public const string MAMPROCloudLearnMore = "https://documentation.vendor.example/en/pro-windows/cloud/";
     }
 }

@@ -140,5 +140,31 @@ namespace MAMPCore.Utility
             }
             return versions;
         }
+
+        /// <summary>
+        /// Joins a folder (relative ones are placed under basePath) and a file name into one path;
+        /// with relativeToBase the base folder is taken off the front again. Null when the parts
+        /// cannot be joined.
+        /// </summary>
+        public static string CreateFullPath(string folder, string filename, string basePath, bool relativeToBase)
+        {
+            try
+            {
+                var full = CheckAndCreateRootedPath(folder, basePath);
+                if (!string.IsNullOrEmpty(filename))
+                {
+                    full = ClearExcessBackSlashes(full + "\\" + filename);
+                }
+                if (relativeToBase && full.StartsWith(basePath, StringComparison.OrdinalIgnoreCase))
+                {
+                    full = full.Substring(basePath.Length);
+                }
+                return full;
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+        }
     }
 }

@@ -179,5 +179,20 @@ namespace MAMPCore.Utility
             return false;
         }
 
+        /// <summary>
+        /// Opens a page, file or program with the system's default handler; false when that fails.
+        /// </summary>
+        public static bool OpenDocumentOnSystem(string page)
+        {
+            try
+            {
+                System.Diagnostics.Process.Start(page);
+                return true;
+            }
+            catch (Exception)
+            {
+            }
+            return false;
+        }
     }
 }

@@ -141,5 +141,41 @@ namespace MAMPCore.Utility
                 ServiceHelper.ServiceStop(Constants.servicenameemailrelay, null);
             }
         }
+
+        /// <summary>
+        /// Starts the stack's services on another thread, one after the other: Apache, MySQL, the
+        /// MAMPPRO service and, when asked, the DNS service; then calls finishedrequest. A service
+        /// that fails to start ends the chain and goes to exceptionHandler.
+        /// </summary>
+        public void StartServices()
+        {
+            var t = new Thread(() =>
+            {
+                try
+                {
+                    ServiceHelper.ServiceRun(Constants.apacheservicename, null);
+                    ServiceHelper.ServiceRun(Constants.mysqlservicename, null);
+                    ServiceHelper.ServiceRun(Constants.servicenamemamppro, null);
+                    if (StartDynDNS)
+                    {
+                        ServiceHelper.ServiceRun(Constants.serviceNameMampDNS, null);
+                    }
+                }
+                catch (System.Exception e)
+                {
+                    if (exceptionHandler != null)
+                    {
+                        exceptionHandler(e);
+                    }
+                    return;
+                }
+
+                if (finishedrequest != null)
+                {
+                    finishedrequest();
+                }
+            });
+            t.Start();
+        }
     }
 }

@@ -21,13 +21,13 @@ namespace LauncherMAMPPRO
         {
             base.OnStartup(e);
 
-            log.AddToLog("I", "Launcher start.");
+            log.Add2Log("I", "Launcher start.");
 
             // The target is resolved next to this assembly rather than the working directory, so
             // starting from a shortcut elsewhere still finds the subfolder.
             string executingDirectory = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             string executeThisPage = executingDirectory + "\\netcoreapp3.1\\MAMPPRO.exe";
-            log.AddToLog("I", "Launcher path: " + executeThisPage);
+            log.Add2Log("I", "Launcher path: " + executeThisPage);
             OpenDocumentOnSystem(executeThisPage);
             // Shutdown runs whether or not the start succeeded, after any warning box has been
             // closed.
@@ -68,7 +68,7 @@ namespace LauncherMAMPPRO
             catch (Exception ex)
             {
                 MessageBox.Show("We could not start MAMP PRO. Please check your logs and try again.", "Launcher",  MessageBoxButton.OK, MessageBoxImage.Exclamation);
-                log.AddToLog("E", "Launcher exception:" + GetAllMessagesFromExceptionAndInnerException(ex));
+                log.Add2Log("E", "Launcher exception:" + GetAllMessagesFromExceptionAndInnerException(ex));
 
                 return false;
             }

@@ -15,9 +15,17 @@ namespace servprocManagmentBRIDATIA
         public MainWindow()
         {
             this.InitializeComponent();
-            // Stopping starts as soon as the window is built, so the app shuts the stack down on
-            // launch without waiting for a click.
-            this.stop_Click(null, null);
+            // The work starts as soon as the window is built: the tray runs this program with
+            // "stop" to shut the stack down and with no argument to start it.
+            if (Array.IndexOf(Environment.GetCommandLineArgs(), "stop") > 0)
+            {
+                this.stop_Click(null, null);
+            }
+            else
+            {
+                this.ActionDescription.Content = Properties.Resources.Main_ServicesStartingCaption;
+                new ServiceController(this.StartOk, this.StartFailed).StartServices();
+            }
         }
 
         /// <summary>

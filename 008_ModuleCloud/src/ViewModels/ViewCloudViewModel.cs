@@ -7,13 +7,10 @@ using Prism.Mvvm;
 using Prism.Events;
 
 using Infrastructure.Aggregators;
-using Infrastructure.Imaging;
 using Infrastructure.Services;
 
 using MAMPCore;
 using MAMPCore.Utility;
-using MAMPCore.Extensions;
-using Infrastructure.Utility;
 using System.Windows.Forms;
 
 namespace ModuleCloud.ViewModels

@@ -1,4 +1,5 @@
 using System;
+using MAMPCore.Utility;
 
 namespace servprocManagmentBRIDATIA.Utility
 {
@@ -42,6 +43,14 @@ namespace servprocManagmentBRIDATIA.Utility
             {
                 actionsOk();
             }
+        }
+
+        public void StartServices()
+        {
+            ServicesStartManager.exceptionHandler = FailedStartingService;
+            serviceManager = new ServicesStartManager(FinishedStart, true);
+
+            serviceManager.StartServices();
         }
 
         public void StopServices()

@@ -1,0 +1,42 @@
+using Prism.Events;
+using Prism.Mvvm;
+
+namespace Infrastructure.Services
+{
+    /// <summary>
+    /// The bindable settings data behind the views; each setter raises PropertyChanged with the
+    /// property's name.
+    /// </summary>
+    public class Model : BindableBase, IModel
+    {
+        public IEventAggregator eventAggregator { get; set; }
+
+        private int _memcachePort;
+        public int memcachePort
+        {
+            get { return _memcachePort; }
+            set { SetProperty(ref _memcachePort, value); }
+        }
+
+        private string _CloudLogFile;
+        public string CloudLogFile
+        {
+            get { return _CloudLogFile; }
+            set { SetProperty(ref _CloudLogFile, value); }
+        }
+
+        private string _logmemcache;
+        public string logmemcache
+        {
+            get { return _logmemcache; }
+            set { SetProperty(ref _logmemcache, value); }
+        }
+
+        private string _smtplogfile;
+        public string smtplogfile
+        {
+            get { return _smtplogfile; }
+            set { SetProperty(ref _smtplogfile, value); }
+        }
+    }
+}
