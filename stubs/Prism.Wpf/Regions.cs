@@ -40,9 +40,14 @@ namespace Prism.Regions
 
     public class Region : IRegion
     {
-        public Region(string name, DependencyObject host = null)
+        public Region(string name)
         {
             Name = name;
+        }
+
+        /// <summary>Shows the region's views in the control that holds the region's name.</summary>
+        internal void ShowIn(DependencyObject host)
+        {
             if (host is ItemsControl items)
             {
                 Views.CollectionChanged += (s, e) => { if (e.NewItems != null) foreach (var v in e.NewItems) items.Items.Add(v); };
@@ -75,7 +80,9 @@ namespace Prism.Regions
             var manager = ContainerLocator.Container?.Resolve<IRegionManager>();
             if (manager != null && e.NewValue is string name)
             {
-                manager.Regions.Add(new Region(name, d));
+                var region = new Region(name);
+                region.ShowIn(d);
+                manager.Regions.Add(region);
             }
         }
 

@@ -1,0 +1,82 @@
+using System.Net.Sockets;
+using Infrastructure;
+using Infrastructure.Aggregators;
+using Infrastructure.Services;
+using ModuleMemcached;
+using ModuleMemcached.ViewModels;
+using Prism.Events;
+using Prism.Ioc;
+using Prism.Regions;
+using Prism.Unity;
+using Xunit;
+
+namespace Suite.Tests
+{
+    /// <summary>
+    /// The memcached module against Debian's memcached on 127.0.0.1:11211 (.ci/run starts it), and
+    /// the Prism stand-in as the modules use it. Under Mono a method that names a WPF type cannot
+    /// be compiled (no PresentationFramework), so the view model's command methods (they end in a
+    /// MessageBox) and the modules' OnInitialized (it names the view) do not run here: the tests
+    /// take the same steps those methods take.
+    /// </summary>
+    public class ModulesTests
+    {
+        private const int MemcachedPort = 11211;
+
+        [Fact]
+        public void StatsAnswerReachesTheViewModelThroughTheViewerEvent()
+        {
+            var events = new EventAggregator();
+            var vm = new ViewMemcachedViewModel(new Model { memcachePort = MemcachedPort }, events);
+
+            var stats = new TelnetClient("localhost", vm.data.memcachePort).SendCommand("stats\n");
+            events.GetEvent<ShowTextInViewerAgreggator>().Publish(stats);
+
+            Assert.Contains("STAT pid ", vm.TelnetResponseText);
+            Assert.EndsWith("END\r\n", vm.TelnetResponseText);
+        }
+
+        [Fact]
+        public void FlushAllEmptiesTheCache()
+        {
+            var client = new TelnetClient("localhost", MemcachedPort);
+            Assert.Equal("STORED\r\n", client.SendCommand("set issue8key 0 0 5\r\nhello\r\n"));
+
+            Assert.Contains("OK", client.SendCommand("flush_all\n"));
+
+            Assert.Equal("END\r\n", client.SendCommand("get issue8key\r\n"));
+        }
+
+        [Fact]
+        public void NoServerOnThePortThrows()
+        {
+            var free = new TcpListener(System.Net.IPAddress.Loopback, 0);
+            free.Start();
+            var port = ((System.Net.IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+
+            Assert.ThrowsAny<SocketException>(() => new TelnetClient("127.0.0.1", port).SendCommand("stats\n"));
+        }
+
+        public class PlainView
+        {
+        }
+
+        [Fact]
+        public void RegionGetsTheViewsRegisteredBeforeAndAfterItJoins()
+        {
+            var container = new UnityContainerExtension();
+            container.RegisterSingleton<IRegionManager, RegionManager>();
+            ContainerLocator.SetContainerExtension(container);
+            var regionManager = container.Resolve<IRegionManager>();
+
+            regionManager.RegisterViewWithRegion(RegionNames.ContentRegion, typeof(PlainView));
+            regionManager.Regions.Add(new Region(RegionNames.ContentRegion));
+            regionManager.RegisterViewWithRegion(RegionNames.ContentRegion, typeof(PlainView));
+
+            var views = regionManager.Regions[RegionNames.ContentRegion].Views;
+            Assert.Equal(2, views.Count);
+            Assert.All(views, v => Assert.IsType<PlainView>(v));
+        }
+    }
+}
