@@ -1,0 +1,63 @@
+// Stand-in for MahApps.Metro: MetroWindow is a plain WPF window, ProgressRing a plain control, and
+// the message dialog is WPF's MessageBox with the buttons the dialog style asks for. Only the
+// members the suite calls; written from their callers.
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Markup;
+using MahApps.Metro.Controls.Dialogs;
+
+[assembly: XmlnsDefinition("http://metro.mahapps.com/winfx/xaml/controls", "MahApps.Metro.Controls")]
+
+namespace MahApps.Metro.Controls
+{
+    public class MetroWindow : Window
+    {
+        public MetroDialogSettings MetroDialogOptions { get; set; } = new MetroDialogSettings();
+    }
+
+    public class ProgressRing : Control
+    {
+        public static readonly DependencyProperty IsActiveProperty =
+            DependencyProperty.Register("IsActive", typeof(bool), typeof(ProgressRing), new PropertyMetadata(true));
+
+        public bool IsActive
+        {
+            get => (bool)GetValue(IsActiveProperty);
+            set => SetValue(IsActiveProperty, value);
+        }
+    }
+}
+
+namespace MahApps.Metro.Controls.Dialogs
+{
+    public enum MetroDialogColorScheme { Theme, Accented, Inverted }
+
+    public enum MessageDialogStyle { Affirmative, AffirmativeAndNegative, AffirmativeAndNegativeAndSingleAuxiliary }
+
+    public enum MessageDialogResult { Canceled, Negative, Affirmative, FirstAuxiliary }
+
+    public class MetroDialogSettings
+    {
+        public string AffirmativeButtonText { get; set; } = "OK";
+        public string NegativeButtonText { get; set; } = "Cancel";
+        public string FirstAuxiliaryButtonText { get; set; }
+        public MetroDialogColorScheme ColorScheme { get; set; }
+    }
+
+    public static class DialogManager
+    {
+        /// <summary>Affirmative is OK (or Yes), Negative No, the auxiliary button Cancel.</summary>
+        public static Task<MessageDialogResult> ShowMessageAsync(MetroWindow window, string title, string message,
+            MessageDialogStyle style = MessageDialogStyle.Affirmative, MetroDialogSettings settings = null)
+        {
+            var buttons = style == MessageDialogStyle.Affirmative ? MessageBoxButton.OK
+                : style == MessageDialogStyle.AffirmativeAndNegative ? MessageBoxButton.YesNo : MessageBoxButton.YesNoCancel;
+            var answer = MessageBox.Show(window, message, title, buttons);
+            var result = answer == MessageBoxResult.OK || answer == MessageBoxResult.Yes ? MessageDialogResult.Affirmative
+                : answer == MessageBoxResult.No ? MessageDialogResult.Negative
+                : style == MessageDialogStyle.AffirmativeAndNegativeAndSingleAuxiliary ? MessageDialogResult.FirstAuxiliary : MessageDialogResult.Canceled;
+            return Task.FromResult(result);
+        }
+    }
+}
