@@ -67,5 +67,7 @@ namespace MAMPCore
         public const string MAMPMemcachedExecutable = "MAMPMemcached";
         public const string MemcachedExecutable = "memcached";
         public const string MAMPNGINXExecutable = "MAMPNGINX";
+        // Help page on the cloud settings, opened from the cloud view.
+        public const string MAMPROCloudLearnMore = "https://documentation.vendor.example/en/pro-windows/cloud/";
     }
 }
