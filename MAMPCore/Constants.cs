@@ -51,5 +51,24 @@ namespace MAMPCore
 
         // Host pinged to tell whether the internet is reachable.
         public const string mampdownloadsite = "localhost";
+
+        // 006's service: name and description, the event log it watches and the sources it
+        // mirrors (compared lowercased), and its named pipes.
+        public const string mampproservicefullname = "MAMP PRO Service";
+        public const string mampproservicedescription = "Publishes MAMP PRO virtual hosts through Bonjour and checks the access rights of their folders.";
+        public const string eventLog_Application = "Application";
+        public const string mysql_app = "mysql";
+        public const string eventLog_apacheservice = "apache service";
+        public const string NamedPipeMAMPRO = "MAMPPROState";
+        public const string NamedPipeMAMPRODNS = "MAMPPROCommand";
+        public const string NamedPipeMAMPRO_DNSService = "DNSService";
+        public const string NamedPipeMAMPRO_SMTPService = "SMTPService";
+        public const string NamedPipeMAMPRO_StateRunning = "Running";
+
+        // Data files the main app writes for the services, encoded with Conversions.basicconverttoencfile.
+        public const string servicesbindataAppSettings = @"bin\servicesdata\appsettings.bin";
+        public const string servicesbindataHostsCollection = @"bin\servicesdata\hosts.bin";
+        public const string servicesbindataDNSProviders = @"bin\servicesdata\dnsproviders.bin";
+        public const string servicesbindataPublicIp = @"bin\servicesdata\publicip.bin";
     }
 }

@@ -140,5 +140,82 @@ namespace MAMPCore.Utility
             }
             return versions;
         }
+
+        /// <summary>
+        /// The access rights the current user holds on a folder. success is false when the folder
+        /// or its access list cannot be read. Where Windows access lists are not (Mono on Unix),
+        /// the rights come from the folder's owner, group and other permission bits.
+        /// </summary>
+        public static PermissionData DirectoryHasPermission(string path)
+        {
+            var data = new PermissionData { name = path, path = path };
+            try
+            {
+                if (!Directory.Exists(path))
+                {
+                    return data;
+                }
+#if MONO_POSIX
+                var info = new Mono.Unix.UnixDirectoryInfo("/" + ChangeBackSlashToSlash(path).Trim('/'));
+                uint user = Mono.Unix.Native.Syscall.geteuid();
+                var groups = new uint[Mono.Unix.Native.Syscall.getgroups(0, new uint[0])];
+                Mono.Unix.Native.Syscall.getgroups(groups);
+                // The owner's, the group's or the others' rwx bits, whichever apply to this user.
+                Func<Mono.Unix.UnixFileSystemInfo, int> bitsOf = f =>
+                    f.OwnerUserId == user ? (int)f.FileAccessPermissions >> 6
+                    : f.OwnerGroupId == Mono.Unix.Native.Syscall.getegid() || Array.IndexOf(groups, (uint)f.OwnerGroupId) >= 0 ? ((int)f.FileAccessPermissions >> 3) & 7
+                    : (int)f.FileAccessPermissions & 7;
+                int bits = bitsOf(info);
+                System.Security.AccessControl.FileSystemRights rights = 0;
+                if ((bits & 4) != 0) rights |= System.Security.AccessControl.FileSystemRights.Read;
+                if ((bits & 2) != 0) rights |= System.Security.AccessControl.FileSystemRights.Write;
+                if ((bits & 1) != 0) rights |= System.Security.AccessControl.FileSystemRights.ExecuteFile;
+                if ((bits & 3) == 3) rights |= System.Security.AccessControl.FileSystemRights.DeleteSubdirectoriesAndFiles;
+                // A folder is deleted through its parent, which takes write and search rights there.
+                if (info.Parent != null && (bitsOf(info.Parent) & 3) == 3) rights |= System.Security.AccessControl.FileSystemRights.Delete;
+                if (info.OwnerUserId == user) rights |= System.Security.AccessControl.FileSystemRights.ChangePermissions;
+                data.rights = rights;
+#else
+                var identity = System.Security.Principal.WindowsIdentity.GetCurrent();
+                var rules = new DirectoryInfo(path).GetAccessControl(System.Security.AccessControl.AccessControlSections.Access).GetAccessRules(true, true, typeof(System.Security.Principal.SecurityIdentifier));
+                System.Security.AccessControl.FileSystemRights allow = 0, deny = 0;
+                foreach (System.Security.AccessControl.FileSystemAccessRule rule in rules)
+                {
+                    if (rule.IdentityReference.Equals(identity.User) || identity.Groups.Contains(rule.IdentityReference))
+                    {
+                        if (rule.AccessControlType == System.Security.AccessControl.AccessControlType.Allow) allow |= rule.FileSystemRights; else deny |= rule.FileSystemRights;
+                    }
+                }
+                data.rights = allow & ~deny;
+#endif
+                data.success = true;
+            }
+            catch (Exception)
+            {
+                data.success = false;
+            }
+            return data;
+        }
+
+        /// <summary>
+        /// The message and stack trace of an exception and of its inner exception, one per line.
+        /// </summary>
+        public static string GetAllMessagesFromExceptionAndInnerException(Exception e)
+        {
+            var text = new System.Text.StringBuilder();
+            if (e != null)
+            {
+                text.AppendLine("Main Exception:");
+                text.AppendLine(e.Message);
+                text.AppendLine(e.StackTrace);
+                if (e.InnerException != null)
+                {
+                    text.AppendLine("InnerException Exception:");
+                    text.AppendLine(e.InnerException.Message);
+                    text.AppendLine(e.InnerException.StackTrace);
+                }
+            }
+            return text.ToString();
+        }
     }
 }

@@ -78,6 +78,7 @@ namespace MAMPPROService
                 MAMPCore.Utility.SimpleLogger.Add2LogDirectly("App settings loaded, init service.");
                 // Stores a mapped copy of the deserialized settings, so appDataSettings does not
                 // share the same instance as set.
+                AutoMapper.Mapper.Initialize(cfg => cfg.CreateMap<AppSettings, AppSettings>());
                 appDataSettings = AutoMapper.Mapper.Map<AppSettings, AppSettings>(set);
 
                 MAMPCore.Utility.SimpleLogger.Add2LogDirectly("Initilizing VirtualHostController");

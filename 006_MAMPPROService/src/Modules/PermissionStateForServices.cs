@@ -22,7 +22,7 @@ namespace MAMPPROService.Modules
 
             foreach (var item in hosts)
             {                
-                var perm = PermissionState.DirectoryHasPermission(item.documentroot);
+                var perm = FileManager.DirectoryHasPermission(item.documentroot);
                 perm.name = item.servername;
                 alllist.allpaths.Add(perm);
             }
@@ -49,7 +49,7 @@ namespace MAMPPROService.Modules
             alllist.computeruser = WindowsIdentity.GetCurrent().Name;
             alllist.allpaths = new List<PermissionData>();
             // Assumes GetBaseMampPath ends with a separator, because htdocs is appended directly.
-            var perm = PermissionState.DirectoryHasPermission(Settings.GetBaseMampPath() + "htdocs" + @"\");
+            var perm = FileManager.DirectoryHasPermission(Settings.GetBaseMampPath() + "htdocs" + @"\");
             perm.name = "MAMP htdocs folder";
             alllist.allpaths.Add(perm);
 

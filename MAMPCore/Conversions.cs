@@ -1,0 +1,55 @@
+namespace MAMPCore.Utility
+{
+    using System;
+    using System.IO;
+    using System.IO.Compression;
+    using System.Text;
+
+    /// <summary>
+    /// The encoding of the data files the services and the main app exchange and of the stored
+    /// passwords: UTF-8 text as Base64; a data file's text is gzip-compressed before that. Every
+    /// reader and writer goes through these methods, and each decoder reverses its encoder.
+    /// </summary>
+    public static class Conversions
+    {
+        public static string basicconverttoenc(this string text)
+        {
+            return Convert.ToBase64String(Encoding.UTF8.GetBytes(text));
+        }
+
+        public static string basicconverttodec(this string text)
+        {
+            return Encoding.UTF8.GetString(Convert.FromBase64String(text));
+        }
+
+        public static string basicconverttoencfile(string text)
+        {
+            using (var packed = new MemoryStream())
+            {
+                using (var zip = new GZipStream(packed, CompressionMode.Compress))
+                {
+                    var bytes = Encoding.UTF8.GetBytes(text);
+                    zip.Write(bytes, 0, bytes.Length);
+                }
+                return Convert.ToBase64String(packed.ToArray());
+            }
+        }
+
+        /// <summary>
+        /// An empty text (a data file that is missing or unreadable) is no encoded file and throws.
+        /// </summary>
+        public static string basicconverttodecfile(string text)
+        {
+            var bytes = Convert.FromBase64String(text);
+            if (bytes.Length == 0)
+            {
+                throw new InvalidDataException("No encoded data.");
+            }
+            using (var zip = new GZipStream(new MemoryStream(bytes), CompressionMode.Decompress))
+            using (var reader = new StreamReader(zip, Encoding.UTF8))
+            {
+                return reader.ReadToEnd();
+            }
+        }
+    }
+}

@@ -1,0 +1,15 @@
+namespace MAMPCore.Model
+{
+    /// <summary>
+    /// One virtual host, as the hosts data file (Constants.servicesbindataHostsCollection) carries it.
+    /// </summary>
+    public class VirtualHosts
+    {
+        public int id { get; set; }
+        public string servername { get; set; }
+        public string documentroot { get; set; }
+        public string phpversion { get; set; }
+        /// <summary>Whether the host is published through Bonjour.</summary>
+        public bool bonjour { get; set; }
+    }
+}
