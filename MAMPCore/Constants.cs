@@ -51,5 +51,14 @@ namespace MAMPCore
 
         // Host pinged to tell whether the internet is reachable.
         public const string mampdownloadsite = "localhost";
+
+        // Windows services of the tray's status lights (the nginx name is 005's ServiceName).
+        public const string servicenamenginx = "MAMPPRO-NGINX";
+        public const string serviceNameMemcached = "MAMPMemcached";
+        public const string serviceNameRedis = "MAMPRedis";
+
+        // Per-user registry value (under Settings.GetRegistryPathForMamp()) naming the active
+        // configuration, a Settings.Configurations value.
+        public const string registryActiveConfiguration = "ActiveConfiguration";
     }
 }

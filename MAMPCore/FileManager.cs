@@ -2,6 +2,7 @@ namespace MAMPCore.Utility
 {
     using System;
     using System.Collections.Generic;
+    using System.Diagnostics;
     using System.Globalization;
     using System.IO;
     using Settings = MAMPCore.Settings.Settings;
@@ -139,6 +140,27 @@ namespace MAMPCore.Utility
                 }
             }
             return versions;
+        }
+
+        /// <summary>
+        /// The message of the exception and of each inner exception, one per line.
+        /// </summary>
+        public static string GetAllMessagesFromExceptionAndInnerException(Exception exception)
+        {
+            var messages = new List<string>();
+            for (var e = exception; e != null; e = e.InnerException)
+            {
+                messages.Add(e.Message);
+            }
+            return string.Join(Environment.NewLine, messages);
+        }
+
+        /// <summary>
+        /// Opens the text file with the program the system's shell gives it.
+        /// </summary>
+        public static void ShellOpenTextFile(string filename)
+        {
+            Process.Start(new ProcessStartInfo(filename) { UseShellExecute = true });
         }
     }
 }

@@ -141,5 +141,37 @@ namespace MAMPCore.Utility
                 ServiceHelper.ServiceStop(Constants.servicenameemailrelay, null);
             }
         }
+
+        /// <summary>
+        /// Starts the web and database services, and the DNS service when asked, on a thread of
+        /// its own; then calls finishedrequest. A failure goes to exceptionHandler.
+        /// </summary>
+        public void StartServices()
+        {
+            var t = new Thread(() =>
+            {
+                try
+                {
+                    ServiceHelper.ServiceRun(Constants.apacheservicename, null);
+                    ServiceHelper.ServiceRun(Constants.mysqlservicename, null);
+                    if (StartDynDNS)
+                    {
+                        ServiceHelper.ServiceRun(Constants.serviceNameMampDNS, null);
+                    }
+                    if (finishedrequest != null)
+                    {
+                        finishedrequest();
+                    }
+                }
+                catch (System.Exception e)
+                {
+                    if (exceptionHandler != null)
+                    {
+                        exceptionHandler(e);
+                    }
+                }
+            });
+            t.Start();
+        }
     }
 }

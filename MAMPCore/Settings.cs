@@ -4,6 +4,7 @@ namespace MAMPCore.Settings
     using System.Configuration;
     using System.Diagnostics;
     using System.IO;
+    using System.Linq;
     using System.Management;
     using System.Reflection;
     using System.Runtime.CompilerServices;
@@ -598,6 +599,35 @@ namespace MAMPCore.Settings
         public static string GetPROBetaVersionWithCaption()
         {
             return "Beta " + GetPROBetaVersion();
+        }
+
+        /// <summary>
+        /// The id of the active configuration's settings row: the current user's registry value,
+        /// Development when it is missing or not a number.
+        /// </summary>
+        public static int GetActiveConfigurationId()
+        {
+            string value = GetRegistryKey(Constants.registryCurrentUser + @"\" + GetRegistryPathForMamp(), Constants.registryActiveConfiguration);
+            int id;
+            if (int.TryParse(value, out id))
+            {
+                return id;
+            }
+            return (int)Configurations.Development;
+        }
+
+        /// <summary>
+        /// The DNS service is needed when the active configuration activates dynamic DNS. No
+        /// settings row means not needed.
+        /// </summary>
+        public static bool IsDNSServiceNeeded()
+        {
+            using (var context = new MAMPCore.Model.Model())
+            {
+                int id = GetActiveConfigurationId();
+                var settings = context.AppSettingsData.SingleOrDefault(a => a.id == id);
+                return settings != null && settings.ActivateDynDNS;
+            }
         }
     }
 }

@@ -1,4 +1,4 @@
-using BRIDATIACore.Utility;
+using MAMPCore.Utility;
 using MibeBex.Properties;
 
 using System;
@@ -26,7 +26,7 @@ namespace MibeBex
             this.Text = Resources.About_Title;
             lblAppName.Text = Resources.SysTray_MAMPPROsystray;
             lblPoweredby.Text = Resources.About_poweredby+" BRIDATIA GmbH";
-            btnOk.Text = Resources.BRIDATIA_OK;
+            btnOk.Text = Resources.MAMP_OK;
             linkLabel1.Text = "www.vendor.example";            
             // Click is wired instead of LinkClicked, so a click anywhere on the label opens the
             // site.

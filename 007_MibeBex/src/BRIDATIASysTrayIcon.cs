@@ -1,9 +1,9 @@
 using Logger;
 
-using BRIDATIACore;
-using BRIDATIACore.Model;
-using BRIDATIACore.Settings;
-using BRIDATIACore.Utility;
+using MAMPCore;
+using MAMPCore.Model;
+using Settings = MAMPCore.Settings.Settings;
+using MAMPCore.Utility;
 using MibeBex.Properties;
 
 using System;
@@ -11,7 +11,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using System.Windows.Threading;
 
 namespace MibeBex
 {
@@ -35,7 +34,7 @@ namespace MibeBex
         private Thread threadMemcachedServer;
         private Thread threadRedisServer;
         private LoggerToFile log;
-        private Dispatcher dispatcher;
+        private Control dispatcher;
         private AppSettings data;
 
         /// <summary>
@@ -67,9 +66,6 @@ namespace MibeBex
         {
             log.Add2Log("I", "Starting display.");
 
-            //Save the current UI thread dispatcher (it will be always the creator thread).
-            dispatcher = Dispatcher.CurrentDispatcher;
-
             ni.MouseClick += new MouseEventHandler(ni_MouseClick);
             ni.Icon = Resources.StatusMenuIconActive;
             ni.Text = "BRIDATIA PRO";
@@ -78,6 +74,10 @@ namespace MibeBex
             // The menu must exist before polling starts, because item lookups read
             // ni.ContextMenuStrip without a null check.
             ni.ContextMenuStrip = new SysTrayMenu().Create();
+            // The menu, whose handle is made here on the UI thread, marshals the polling threads'
+            // changes onto this thread (Mono has no WPF Dispatcher).
+            dispatcher = ni.ContextMenuStrip;
+            var handle = dispatcher.Handle;
             log.Add2Log("I", "Starting check and notify from background.");
             CheckAndNotifyFromBackground();
         }
@@ -137,7 +137,7 @@ namespace MibeBex
             // Only a left click opens the app; the right click is left to the context menu.
             if (e.Button == MouseButtons.Left)
             {
-                OpenBRIDATIAApp();
+                OpenMAMPApp();
             }
         }
 
@@ -194,7 +194,7 @@ namespace MibeBex
                 {
                     if (IsServiceOriented)
                     {
-                    if (ServiceHelper.IsServiceActive(Constants.serviceNameBridatiaDNS))
+                    if (ServiceHelper.IsServiceActive(Constants.serviceNameMampDNS))
                     {
                         SwitchStatusLights(Resources.SysTray_DynDNS, true);
                     }

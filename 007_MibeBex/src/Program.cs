@@ -1,8 +1,8 @@
 using Logger;
 
-using BRIDATIACore;
-using BRIDATIACore.Settings;
-using BRIDATIACore.Utility;
+using MAMPCore;
+using MAMPCore.Settings;
+using MAMPCore.Utility;
 
 using System;
 using System.Diagnostics;
@@ -21,8 +21,8 @@ namespace MibeBex
             // Must run before the first Model is created, which already happens in the tray icon's
             // base constructor. Entity connection strings using |DataDirectory| then resolve to
             // the per-user folder.
-            AppDomain.CurrentDomain.SetData("DataDirectory", Settings.GetCurrentUserBRIDATIAFolder());
-            LoggerToFile log = new LoggerToFile(FileManager.ClearExcessBackSlashes(Settings.GetBaseBridatiaPath() + @"logs\" + @"systray.log"));
+            AppDomain.CurrentDomain.SetData("DataDirectory", Settings.GetCurrentUserMAMPFolder());
+            LoggerToFile log = new LoggerToFile(FileManager.ClearExcessBackSlashes(Settings.GetBaseMampPath() + @"logs\" + @"systray.log"));
             var thisprocessname = Process.GetCurrentProcess().ProcessName;
             log.Add2Log("I", "MAMPPRO Sys Tray ProcessName: " + thisprocessname);
             // The count includes this process, so 1 means no other instance is running. A second

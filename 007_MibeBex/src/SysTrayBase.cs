@@ -1,8 +1,8 @@
-using BRIDATIACore;
-using BRIDATIACore.Interfaces;
-using BRIDATIACore.Model;
-using BRIDATIACore.Settings;
-using BRIDATIACore.Utility;
+using MAMPCore;
+using MAMPCore.Interfaces;
+using MAMPCore.Model;
+using Settings = MAMPCore.Settings.Settings;
+using MAMPCore.Utility;
 using MibeBex.Properties;
 
 using System;
@@ -34,7 +34,7 @@ namespace MibeBex
         public SysTrayBase()
         {
             // Relative paths used later resolve against the base installation folder.
-            Environment.CurrentDirectory = Settings.GetBaseMAMPPROFolder();
+            Environment.CurrentDirectory = Settings.GetBaseMampPath();
             ServicesStartManager.exceptionHandler = new ServiceHelper.HandleErrorRequest(FailedStartingService);
             SimpleLogger.Add2LogDirectly("Initializing data from user settings database.");
             using (Model context = new Model())
@@ -61,7 +61,7 @@ namespace MibeBex
         {
             // This is computed outside the try, so an exception here reaches the caller instead of
             // returning false.
-            string httpdinipath = FileManager.CheckAndCreateRootedPath(logfilename, Settings.GetBaseBridatiaPath());
+            string httpdinipath = FileManager.CheckAndCreateRootedPath(logfilename, Settings.GetBaseMampPath());
 
             try
             {
@@ -112,7 +112,7 @@ namespace MibeBex
         {            
             // The same executable both starts the servers (empty argument) and stops them
             // ("stop").
-            OpenDocumentOnSystem(Settings.GetBaseMAMPPROFolder() + @"servprocManagment.exe", "");
+            OpenDocumentOnSystem(Settings.GetBaseMampPath() + @"servprocManagment.exe", "");
         }
 
         private void StartingProcessOK(string result)
@@ -145,7 +145,7 @@ namespace MibeBex
         }
         protected void TerminateActiveServers(ServiceHelper.HandleRequest request)
         {
-            OpenDocumentOnSystem(Settings.GetBaseMAMPPROFolder() + @"servprocManagment.exe", "stop");
+            OpenDocumentOnSystem(Settings.GetBaseMampPath() + @"servprocManagment.exe", "stop");
         }
 
         protected void StopServiceFailed(Exception exc)
@@ -160,12 +160,12 @@ namespace MibeBex
             System.Windows.Forms.MessageBox.Show(Resources.ControlPanel_Couldnotstartservices, Resources.ControlPanel_TabPHPErrors, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
             SimpleLogger.Add2LogDirectly("Error:" + FileManager.GetAllMessagesFromExceptionAndInnerException(e));
         }
-        protected void OpenBRIDATIAApp()
+        protected void OpenMAMPApp()
         {
             try
             {
                 // The base folder must end with a separator, because the concatenation adds none.
-                string launcherFile = Settings.GetBaseMAMPPROFolder()+@"LauncherMAMPPRO.exe";
+                string launcherFile = Settings.GetBaseMampPath()+@"LauncherMAMPPRO.exe";
                 if (!FileManager.FileExists(launcherFile))
                 {
                     SimpleLogger.Add2LogDirectly("Could not locate Launcher executable.");
@@ -178,7 +178,7 @@ namespace MibeBex
                 SimpleLogger.Add2LogDirectly("Error:" + FileManager.GetAllMessagesFromExceptionAndInnerException(e1));
             }  
         }
-        protected void OpenBRIDATIAStartPage()
+        protected void OpenMAMPStartPage()
         {
             // apacheport is an int, so the digit filter keeps its digits. For example, 8888
             // becomes ":8888", and the start page path is appended after it.

@@ -1,12 +1,8 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using MAMPCore.Business;
-using MAMPCore.Data;
 using MAMPCore.Utility;
 using MibeBex.Properties;
-using MibeBex.Utility;
-using LoggerService;
 
 namespace MibeBex
 {

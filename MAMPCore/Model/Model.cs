@@ -1,0 +1,107 @@
+namespace MAMPCore.Model
+{
+    using System;
+    using System.Data.Common;
+    using System.Data.Entity;
+    using System.Data.Entity.Core.Common;
+    using System.Data.Entity.Core.Metadata.Edm;
+    using System.Data.Entity.Infrastructure;
+    using System.Data.SQLite;
+    using System.Data.SQLite.EF6;
+    using System.IO;
+    using System.Linq;
+
+    /// <summary>
+    /// Entity Framework 6 context over the per-user SQLite settings database,
+    /// |DataDirectory|db\settings.sqlite. The programs set DataDirectory (AppDomain data) to the
+    /// current user's folder before the first Model is created.
+    /// </summary>
+    [DbConfigurationType(typeof(ModelConfiguration))]
+    public class Model : DbContext
+    {
+        static Model()
+        {
+            Database.SetInitializer(new CreateWhenMissing());
+        }
+
+        public Model()
+            : base(new SQLiteConnection(GetConnectionString()), true)
+        {
+        }
+
+        /// <summary>
+        /// One row per configuration; Settings.GetActiveConfigurationId names the active one.
+        /// </summary>
+        public virtual DbSet<AppSettings> AppSettingsData { get; set; }
+
+        /// <summary>
+        /// |DataDirectory| expanded here, with the separators of this system, because the SQLite
+        /// engine opens the file itself.
+        /// </summary>
+        public static string GetConnectionString()
+        {
+            return "data source=" + GetDatabaseFile();
+        }
+
+        public static string GetDatabaseFile()
+        {
+            string path = AppDomain.CurrentDomain.GetData("DataDirectory") + Constants.pathtoCurrentUserSqlLiteDb;
+            return path.Replace('\\', Path.DirectorySeparatorChar);
+        }
+
+        protected override void OnModelCreating(DbModelBuilder modelBuilder)
+        {
+            modelBuilder.Entity<AppSettings>().ToTable("AppSettings").HasKey(a => a.id);
+        }
+
+        /// <summary>
+        /// The SQLite provider cannot create databases. A user who has none yet (the main app makes
+        /// it on its first start) gets an empty one, with a table for each set, so readers find no
+        /// rows instead of failing.
+        /// </summary>
+        private class CreateWhenMissing : IDatabaseInitializer<Model>
+        {
+            public void InitializeDatabase(Model context)
+            {
+                var file = GetDatabaseFile();
+                if (File.Exists(file))
+                {
+                    return;
+                }
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(file)));
+                var workspace = ((IObjectContextAdapter)context).ObjectContext.MetadataWorkspace;
+                foreach (var set in workspace.GetItems<EntityContainer>(DataSpace.SSpace).SelectMany(c => c.EntitySets))
+                {
+                    var columns = set.ElementType.Properties.Select(p => "\"" + p.Name + "\" " + p.TypeName
+                        + (set.ElementType.KeyMembers.Contains(p) ? " PRIMARY KEY" : string.Empty));
+                    context.Database.ExecuteSqlCommand("CREATE TABLE \"" + set.Table + "\" (" + string.Join(", ", columns) + ")");
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Registers the SQLite provider in code, so no program needs it in its .config file.
+    /// </summary>
+    public class ModelConfiguration : DbConfiguration
+    {
+        public ModelConfiguration()
+        {
+            SetProviderFactory("System.Data.SQLite", SQLiteFactory.Instance);
+            SetProviderFactory("System.Data.SQLite.EF6", SQLiteProviderFactory.Instance);
+            SetProviderServices("System.Data.SQLite", (DbProviderServices)SQLiteProviderFactory.Instance.GetService(typeof(DbProviderServices)));
+            SetProviderFactoryResolver(new FactoryResolver());
+        }
+
+        /// <summary>
+        /// The .NET Standard build of System.Data.SQLite names no factory for its connections.
+        /// </summary>
+        private class FactoryResolver : IDbProviderFactoryResolver
+        {
+            public DbProviderFactory ResolveProviderFactory(DbConnection connection)
+            {
+                return connection is SQLiteConnection ? SQLiteFactory.Instance : DbProviderFactories.GetFactory(connection);
+            }
+        }
+    }
+}
