@@ -184,7 +184,7 @@ namespace MibeBex
             // becomes ":8888", and the start page path is appended after it.
             var intport = Convert.ToInt32(System.Text.RegularExpressions.Regex.Replace(apacheport.ToString(), "[^0-9]", string.Empty));
             var port = ":" + intport.ToString();
-            OpenDocumentOnSystem("http://localhost" + port + "/BRIDATIA/", "");
+            OpenDocumentOnSystem("http://localhost" + port + "/MAMP/", "");
         }
     }
 

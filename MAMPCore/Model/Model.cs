@@ -2,6 +2,7 @@ namespace MAMPCore.Model
 {
     using System;
     using System.Data.Common;
+    using System.ComponentModel.DataAnnotations.Schema;
     using System.Data.Entity;
     using System.Data.Entity.Core.Common;
     using System.Data.Entity.Core.Metadata.Edm;
@@ -51,7 +52,9 @@ namespace MAMPCore.Model
 
         protected override void OnModelCreating(DbModelBuilder modelBuilder)
         {
+            // Ids are the configurations' numbers (Settings.Configurations), not generated.
             modelBuilder.Entity<AppSettings>().ToTable("AppSettings").HasKey(a => a.id);
+            modelBuilder.Entity<AppSettings>().Property(a => a.id).HasDatabaseGeneratedOption(DatabaseGeneratedOption.None);
         }
 
         /// <summary>
