@@ -87,5 +87,9 @@ namespace MAMPCore
         public const string servicesbindataHostsCollection = @"bin\servicesdata\hosts.bin";
         public const string servicesbindataDNSProviders = @"bin\servicesdata\dnsproviders.bin";
         public const string servicesbindataPublicIp = @"bin\servicesdata\publicip.bin";
+
+        // Per-user registry value (under Settings.GetRegistryPathForMamp()) naming the active
+        // configuration, a Settings.Configurations value.
+        public const string registryActiveConfiguration = "ActiveConfiguration";
     }
 }

@@ -2,6 +2,7 @@ namespace MAMPCore.Utility
 {
     using System;
     using System.Collections.Generic;
+    using System.Diagnostics;
     using System.Globalization;
     using System.IO;
     using Settings = MAMPCore.Settings.Settings;
@@ -281,6 +282,14 @@ namespace MAMPCore.Utility
                 }
             }
             return text.ToString();
+        }
+
+        /// <summary>
+        /// Opens the text file with the program the system's shell gives it.
+        /// </summary>
+        public static void ShellOpenTextFile(string filename)
+        {
+            Process.Start(new ProcessStartInfo(filename) { UseShellExecute = true });
         }
     }
 }

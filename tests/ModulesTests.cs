@@ -13,15 +13,26 @@ using Xunit;
 namespace Suite.Tests
 {
     /// <summary>
-    /// The memcached module against Debian's memcached on 127.0.0.1:11211 (.ci/run starts it), and
+    /// The memcached module against Debian's memcached, started on 127.0.0.1 for these tests, and
     /// the Prism stand-in as the modules use it. Under Mono a method that names a WPF type cannot
     /// be compiled (no PresentationFramework), so the view model's command methods (they end in a
     /// MessageBox) and the modules' OnInitialized (it names the view) do not run here: the tests
     /// take the same steps those methods take.
     /// </summary>
-    public class ModulesTests
+    public class ModulesTests : IClassFixture<ModulesTests.Memcached>
     {
-        private const int MemcachedPort = 11211;
+        private const int MemcachedPort = 11311;
+
+        /// <summary>A memcached for these tests only: 001 counts any running memcached as the stack's.</summary>
+        public sealed class Memcached : System.IDisposable
+        {
+            private readonly System.Diagnostics.Process server = System.Diagnostics.Process.Start(
+                new System.Diagnostics.ProcessStartInfo("memcached", "-u root -l 127.0.0.1 -p " + MemcachedPort + " -U 0") { UseShellExecute = false });
+
+            public Memcached() { System.Threading.Thread.Sleep(300); }
+
+            public void Dispose() { server.Kill(); server.WaitForExit(); }
+        }
 
         [Fact]
         public void StatsAnswerReachesTheViewModelThroughTheViewerEvent()
