@@ -87,5 +87,8 @@ namespace MAMPCore
         public const string servicesbindataHostsCollection = @"bin\servicesdata\hosts.bin";
         public const string servicesbindataDNSProviders = @"bin\servicesdata\dnsproviders.bin";
         public const string servicesbindataPublicIp = @"bin\servicesdata\publicip.bin";
+
+        // 005's nginx service: its log file under the base folder's logs\.
+        public const string nginxServiceLogFile = "nginxservice.log";
     }
 }

@@ -81,10 +81,11 @@ namespace MAMPNGINX
 			}
 		}
 		/// <summary>
-		/// Public overload so console mode can start the service without the service control
-		/// manager; it passes null args.
+		/// Public method so console mode can start the service without the service control
+		/// manager; it passes null args. Named apart from OnStart(string[]), like OnStopConsole, as
+		/// Mono's mono-service looks OnStart up by name alone.
 		/// </summary>
-		public void OnStart()
+		public void OnStartConsole()
 		{
 			this.OnStart(null);
 		}

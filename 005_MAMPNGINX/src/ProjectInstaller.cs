@@ -93,7 +93,7 @@ namespace MAMPNGINX
                     Console.WriteLine("Starting MAMPPRO NGinx in console mode...");
                     //Create and run an instance of our Win32 service class.
                     NginxService s = new NginxService();
-                    s.OnStart();
+                    s.OnStartConsole();
                     Console.WriteLine("MAMPPRO NGinx running in console mode; press any key to stop");
                     Console.ReadKey(true);
                     s.OnStopConsole();

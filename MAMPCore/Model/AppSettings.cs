@@ -10,5 +10,8 @@ namespace MAMPCore.Model
         public string phpversion { get; set; }
         /// <summary>Stored in Conversions.basicconverttoenc form.</summary>
         public string mysqlpassword { get; set; }
+        /// <summary>The dynamic-DNS service's log file and update interval (the nginx service logs them).</summary>
+        public string dnsservicelogfile { get; set; }
+        public int DnsUpdateInterval { get; set; }
     }
 }
