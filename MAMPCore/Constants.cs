@@ -91,5 +91,7 @@ namespace MAMPCore
         // Per-user registry value (under Settings.GetRegistryPathForMamp()) naming the active
         // configuration, a Settings.Configurations value.
         public const string registryActiveConfiguration = "ActiveConfiguration";
+        // 005's nginx service: its log file under the base folder's logs\.
+        public const string nginxServiceLogFile = "nginxservice.log";
     }
 }

@@ -21,5 +21,6 @@ namespace MAMPCore.Model
         public string logmemcache { get; set; }
         public string RedisLogFile { get; set; }
         public bool ActivateDynDNS { get; set; }
+        public int DnsUpdateInterval { get; set; }
     }
 }
