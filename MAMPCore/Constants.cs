@@ -87,5 +87,9 @@ namespace MAMPCore
         public const string servicesbindataHostsCollection = @"bin\servicesdata\hosts.bin";
         public const string servicesbindataDNSProviders = @"bin\servicesdata\dnsproviders.bin";
         public const string servicesbindataPublicIp = @"bin\servicesdata\publicip.bin";
+
+        // The dynamic-DNS service (004): display name and description.
+        public const string mampServiceDNSfullname = "MAMP PRO DNS Service";
+        public const string mampServiceDNSDescription = "Keeps the dynamic DNS records of MAMP PRO virtual hosts at the machine's public IP address.";
     }
 }

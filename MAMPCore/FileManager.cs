@@ -282,5 +282,18 @@ namespace MAMPCore.Utility
             }
             return text.ToString();
         }
+
+        /// <summary>
+        /// Writes the text as the file's whole content.
+        /// </summary>
+        public static void SaveTextToFile(string filename, string text)
+        {
+            File.WriteAllText(filename, text);
+        }
+
+        public static bool IsPathAbsolute(string path)
+        {
+            return Path.IsPathRooted(path);
+        }
     }
 }

@@ -10,5 +10,19 @@ namespace MAMPCore.Model
         public string phpversion { get; set; }
         /// <summary>Stored in Conversions.basicconverttoenc form.</summary>
         public string mysqlpassword { get; set; }
+
+        // The dynamic-DNS service (004): its log file (absolute, or relative to logs\), the minutes
+        // between updates, and each provider's account; the passwords are stored in
+        // Conversions.basicconverttoenc form.
+        public string dnsservicelogfile { get; set; }
+        public int DnsUpdateInterval { get; set; }
+        public string DynDNSUserName { get; set; }
+        public string DynDnsPassword { get; set; }
+        public string EasyDynDnsUsername { get; set; }
+        public string EasyDynDnsPassword { get; set; }
+        public string NoIpUsername { get; set; }
+        public string NoIpPassword { get; set; }
+        public string DnsOMaticUsername { get; set; }
+        public string DnsOMaticPassword { get; set; }
     }
 }

@@ -11,5 +11,8 @@ namespace MAMPCore.Model
         public string phpversion { get; set; }
         /// <summary>Whether the host is published through Bonjour.</summary>
         public bool bonjour { get; set; }
+
+        /// <summary>The dynamic-DNS provider that keeps the host's record (DNSProviders.id); 0 for none.</summary>
+        public int dnsprovider { get; set; }
     }
 }
