@@ -93,5 +93,8 @@ namespace MAMPCore
         public const string registryActiveConfiguration = "ActiveConfiguration";
         // 005's nginx service: its log file under the base folder's logs\.
         public const string nginxServiceLogFile = "nginxservice.log";
+        // The dynamic-DNS service (004): display name and description.
+        public const string mampServiceDNSfullname = "MAMP PRO DNS Service";
+        public const string mampServiceDNSDescription = "Keeps the dynamic DNS records of MAMP PRO virtual hosts at the machine's public IP address.";
     }
 }

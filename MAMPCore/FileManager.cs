@@ -291,5 +291,18 @@ namespace MAMPCore.Utility
         {
             Process.Start(new ProcessStartInfo(filename) { UseShellExecute = true });
         }
+
+        /// <summary>
+        /// Writes the text as the file's whole content.
+        /// </summary>
+        public static void SaveTextToFile(string filename, string text)
+        {
+            File.WriteAllText(filename, text);
+        }
+
+        public static bool IsPathAbsolute(string path)
+        {
+            return Path.IsPathRooted(path);
+        }
     }
 }

@@ -21,6 +21,18 @@ namespace MAMPCore.Model
         public string logmemcache { get; set; }
         public string RedisLogFile { get; set; }
         public bool ActivateDynDNS { get; set; }
+
+        // The dynamic-DNS service (004): dnsservicelogfile above (absolute, or relative to logs\), the
+        // minutes between updates, and each provider's account; the passwords are stored in
+        // Conversions.basicconverttoenc form.
         public int DnsUpdateInterval { get; set; }
+        public string DynDNSUserName { get; set; }
+        public string DynDnsPassword { get; set; }
+        public string EasyDynDnsUsername { get; set; }
+        public string EasyDynDnsPassword { get; set; }
+        public string NoIpUsername { get; set; }
+        public string NoIpPassword { get; set; }
+        public string DnsOMaticUsername { get; set; }
+        public string DnsOMaticPassword { get; set; }
     }
 }
