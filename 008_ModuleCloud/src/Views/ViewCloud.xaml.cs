@@ -5,7 +5,7 @@ namespace ModuleCloud.Views
 	public partial class ViewCloud : UserControl
 	{
 		/// <summary>
-		/// The view only hosts the encryption checkbox.
+		/// The matching view model is attached by the Prism view model locator set in the XAML.
 		/// </summary>
 		public ViewCloud()
 		{

@@ -11,6 +11,7 @@ namespace ModulesSMTP.ViewModels
     public class ViewSMTPViewModel : BindableBase
     {
         ICommand _chooseEmailLogCommand;
+        ICommand _openEmailLogCommand;
 
         public IModel data { get; set; }
 
@@ -22,6 +23,7 @@ namespace ModulesSMTP.ViewModels
         {
             this.data = data;
             ChooseEmailLogCommand = new DelegateCommand(openChooseDir);
+            OpenEmailLogCommand = new DelegateCommand(openEmailLog);
 
         }
 
@@ -45,6 +47,19 @@ namespace ModulesSMTP.ViewModels
             }
         }
 
+        void openEmailLog()
+        {
+            // Opens the relay's log file (relative paths under the base path) with the system's
+            // program for it, as the tray opens its logs; a file that cannot be opened stays shut.
+            try
+            {
+                FileManager.ShellOpenTextFile(FileManager.CheckAndCreateRootedPath((data as Infrastructure.Services.Model).smtplogfile, Settings.GetBaseMampPath()));
+            }
+            catch (System.Exception)
+            {
+            }
+        }
+
         public ICommand ChooseEmailLogCommand
         {
             get
@@ -55,6 +70,19 @@ namespace ModulesSMTP.ViewModels
             set
             {
                 _chooseEmailLogCommand = value;
+            }
+        }
+
+        public ICommand OpenEmailLogCommand
+        {
+            get
+            {
+                return _openEmailLogCommand;
+            }
+
+            set
+            {
+                _openEmailLogCommand = value;
             }
         }
     }
