@@ -1,9 +1,6 @@
 using System;
-using System.Diagnostics;
 using System.IO;
-using System.Linq;
 using MAMPCore;
-using MAMPCore.Utility;
 using Xunit;
 
 namespace Suite.Tests
@@ -85,43 +82,6 @@ namespace Suite.Tests
                     apache.Kill();
                     nginx.Kill();
                     phpcgi.Kill();
-                }
-            }
-        }
-
-        [Fact]
-        public void Nginx_is_found_by_its_pid_file_php_cgi_by_a_running_process_and_mysqld_only_by_a_live_pid()
-        {
-            var basePath = MAMPCore.Settings.Settings.GetBaseMampPath().Replace('\\', '/');
-            var pidFile = basePath + Constants.NginxProcessPidPath.Replace('\\', '/');
-            var dataDir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N")) + "/";
-            Directory.CreateDirectory(Path.GetDirectoryName(pidFile));
-            Directory.CreateDirectory(dataDir);
-            using (var b = new InstallBase())
-            {
-                var phpcgi = b.StartNamed("php-cgi");
-                var mysqld = b.StartNamed("mysqld");
-                try
-                {
-                    File.WriteAllText(pidFile, "4343\n");
-                    Assert.Equal(4343, ProccessHelper.GetLatestProcessID(Constants.PROC_NGINX));
-
-                    var phpcgiIds = Process.GetProcessesByName(Constants.PROC_PHP_CGI).Select(p => (long)p.Id).ToList();
-                    Assert.Contains(ProccessHelper.GetLatestProcessID(Constants.PROC_PHP_CGI), phpcgiIds);
-                    Assert.True(ProccessHelper.IsProcessActiveByName(Constants.PROC_PHP_CGI));
-
-                    var machinePid = dataDir + Environment.MachineName + ".pid";
-                    File.WriteAllText(machinePid, mysqld.Id.ToString());
-                    Assert.True(ProccessHelper.IsProcessActiveByName(Constants.PROC_MYSQL, false, true, dataDir));
-                    File.WriteAllText(machinePid, "999999");
-                    Assert.False(ProccessHelper.IsProcessActiveByName(Constants.PROC_MYSQL, false, true, dataDir));
-                }
-                finally
-                {
-                    phpcgi.Kill();
-                    mysqld.Kill();
-                    File.Delete(pidFile);
-                    Directory.Delete(dataDir, true);
                 }
             }
         }

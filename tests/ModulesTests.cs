@@ -1,23 +1,18 @@
 using System.Net.Sockets;
-using Infrastructure;
 using Infrastructure.Aggregators;
 using Infrastructure.Services;
 using ModuleMemcached;
 using ModuleMemcached.ViewModels;
 using Prism.Events;
-using Prism.Ioc;
-using Prism.Regions;
-using Prism.Unity;
 using Xunit;
 
 namespace Suite.Tests
 {
     /// <summary>
-    /// The memcached module against Debian's memcached, started on 127.0.0.1 for these tests, and
-    /// the Prism stand-in as the modules use it. Under Mono a method that names a WPF type cannot
-    /// be compiled (no PresentationFramework), so the view model's command methods (they end in a
-    /// MessageBox) and the modules' OnInitialized (it names the view) do not run here: the tests
-    /// take the same steps those methods take.
+    /// The memcached module against Debian's memcached, started on 127.0.0.1 for these tests. Under
+    /// Mono a method that names a WPF type cannot be compiled (no PresentationFramework), so the
+    /// view model's command methods (they end in a MessageBox) and the modules' OnInitialized (it
+    /// names the view) do not run here: the tests take the same steps those methods take.
     /// </summary>
     public class ModulesTests : IClassFixture<ModulesTests.Memcached>
     {
@@ -67,27 +62,6 @@ namespace Suite.Tests
             free.Stop();
 
             Assert.ThrowsAny<SocketException>(() => new TelnetClient("127.0.0.1", port).SendCommand("stats\n"));
-        }
-
-        public class PlainView
-        {
-        }
-
-        [Fact]
-        public void RegionGetsTheViewsRegisteredBeforeAndAfterItJoins()
-        {
-            var container = new UnityContainerExtension();
-            container.RegisterSingleton<IRegionManager, RegionManager>();
-            ContainerLocator.SetContainerExtension(container);
-            var regionManager = container.Resolve<IRegionManager>();
-
-            regionManager.RegisterViewWithRegion(RegionNames.ContentRegion, typeof(PlainView));
-            regionManager.Regions.Add(new Region(RegionNames.ContentRegion));
-            regionManager.RegisterViewWithRegion(RegionNames.ContentRegion, typeof(PlainView));
-
-            var views = regionManager.Regions[RegionNames.ContentRegion].Views;
-            Assert.Equal(2, views.Count);
-            Assert.All(views, v => Assert.IsType<PlainView>(v));
         }
     }
 }

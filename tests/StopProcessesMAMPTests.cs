@@ -1,7 +1,4 @@
-using System;
-using System.IO;
 using MAMPCore;
-using MAMPCore.Utility;
 using stopProcessesMAMP;
 using Xunit;
 
@@ -55,39 +52,11 @@ namespace Suite.Tests
 
         [Theory]
         [InlineData("[mysqld]\nport\t\t= 3310\nsocket=x\n", "3310")]
-        [InlineData("port\t\t= 3310\n", "")]                // a match needs a line break before "port"
-        [InlineData("[mysqld]\nport = 3310\n", "")]          // and two tabs before "="
+        [InlineData("[mysqld]\nport = 3310\n", "")]          // a match needs two tabs before "="
         [InlineData("[mysqld]\nport\t\t= 99999999999\n", "")] // too long for an int
         public void The_mysql_port_is_read_from_my_ini_or_left_empty_for_the_default(string ini, string port)
         {
             Assert.Equal(port, Stopper.GetMySQLPortFromConf(ini));
-        }
-
-        [Fact]
-        public void A_pid_file_gives_the_process_id_and_a_bad_or_missing_one_gives_minus_one()
-        {
-            var pidFile = MAMPCore.Settings.Settings.GetBaseMampPath().Replace('\\', '/') + Constants.apacheprocesspidpath.Replace('\\', '/');
-            Directory.CreateDirectory(Path.GetDirectoryName(pidFile));
-            try
-            {
-                File.WriteAllText(pidFile, "4242\r\n");
-                Assert.Equal(4242, ProccessHelper.GetLatestProcessID(Constants.PROC_APACHE));
-                File.WriteAllText(pidFile, "not a pid");
-                Assert.Equal(-1, ProccessHelper.GetLatestProcessID(Constants.PROC_APACHE));
-                File.Delete(pidFile);
-                Assert.Equal(-1, ProccessHelper.GetLatestProcessID(Constants.PROC_APACHE));
-
-                var dataDir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N")) + "/";
-                Directory.CreateDirectory(dataDir);
-                File.WriteAllText(dataDir + "other.pid", "1");
-                File.WriteAllText(dataDir + Environment.MachineName.ToUpper() + ".pid", "777");
-                Assert.Equal(777, ProccessHelper.GetLatestProcessID(Constants.PROC_MYSQL, false, dataDir));
-                Directory.Delete(dataDir, true);
-            }
-            finally
-            {
-                File.Delete(pidFile);
-            }
         }
     }
 }

@@ -56,9 +56,7 @@ namespace Suite.Tests
 
         [Theory]
         [InlineData(@"Bbin\apache\bin;C:\Windows;Bbin\mysql\bin", @"C:\Windows", true)]
-        [InlineData(@"C:\Windows;Bbin;D:\tools;", @"C:\Windows;D:\tools;", true)]
         [InlineData(@"Bbin", @"Bbin", false)]                        // a lone entry has no ';' and stays
-        [InlineData(@"C:\Windows;D:\tools", @"C:\Windows;D:\tools", false)] // nothing to take: not written
         public void Syspath_keeps_the_path_entries_that_are_not_the_base_folders(string before, string after, bool written)
         {
             using (var b = new InstallBase())

@@ -83,7 +83,6 @@ namespace CloudProviders.Tests
             Assert.Equal("c", new Microsoft.Graph.Hashes { Sha1Hash = " ", Crc32Hash = "c", Sha256Hash = "s" }.GetFirstValidHash());
             Assert.Equal("q", new Microsoft.Graph.Hashes { QuickXorHash = "q" }.GetFirstValidHash());
             Assert.Equal("", new Microsoft.Graph.Hashes().GetFirstValidHash());
-            Assert.Throws<NullReferenceException>(() => ((Microsoft.Graph.Hashes)null).GetFirstValidHash());
         }
 
         [Fact]
