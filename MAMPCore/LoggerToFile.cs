@@ -8,7 +8,7 @@ namespace Logger
     /// Appends timestamped lines with a level ("I", "E", ...) to one log file. A relative path is
     /// placed in the base folder's logs folder; without a path the file is logs\app.log.
     /// </summary>
-    public class LoggerToFile
+    public class LoggerToFile : ILogger
     {
         private readonly string path;
 
@@ -19,6 +19,11 @@ namespace Logger
         public LoggerToFile(string path)
         {
             this.path = FileManager.CheckAndCreateRootedPath(path, Settings.GetGeneralMAMPLogsFolder());
+        }
+
+        public void AddToLog(string level, string text)
+        {
+            Add2Log(level, text);
         }
 
         public string GetPathToLogFile()

@@ -4,6 +4,7 @@ using System.Net;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Text;
+using MAMPCore.Model;
 
 namespace MAMPCore.Utility
 {
@@ -15,6 +16,21 @@ namespace MAMPCore.Utility
         public delegate void HandleRequest();
         public delegate void HandleRequestInBoolOutVoid(bool type);
         public delegate void HandleRequestInIntOutVoid(int type);
+        public delegate bool HandleParamString(string param);
+        public delegate bool HandleOpenWebPage(string page);
+        public delegate string HandleCompareString();
+        public delegate void HandleRequestRemoteOperationResult(bool success, RemoteResult result);
+        public delegate void HandleProgressInitOperation(int min, int max, int current, bool isIndeterminate, bool show);
+        public delegate void HandleProgressChange(int current, string message, bool show);
+        public delegate void HandleRequestInHostString(VirtualHosts host, string text);
+        public delegate void HandleRequestApplyChangesAndRestartServers(object sender, EventArgs e, bool startServers, HandleRequest finished);
+        public delegate void HandleRequestAutoInstallPostDispatcher(bool showProgress, string message, bool progressChanged, int percentage);
+        public delegate string HandleGenerateDatabaseName(string servername, string packagename);
+        public delegate bool HandleCheckDatabase(string databaseName, bool showMessages = true);
+        public delegate void HandleSaveBeforeAddingExtra(VirtualHosts host);
+        public delegate void HandleCloudLayerChangeState(bool state);
+        public delegate void HandleCloudLayerSetMessage(string message, VirtualHosts host);
+        public delegate void HandleCloudProgress(int number, VirtualHosts host);
         #endregion
 
         /// <summary>
@@ -155,7 +171,7 @@ namespace MAMPCore.Utility
         }
 
 
-        public static string RandomizeBRIDATIARepositoryServerName()
+        public static string RandomizeMAMPRepositoryServerName()
         {
             var c = new Random();
             var k = c.Next(1, 11);

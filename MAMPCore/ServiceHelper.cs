@@ -33,6 +33,8 @@ namespace MAMPCore.Utility
         /// </summary>
         public delegate void HandleRequestWithDelegateAsArgument(HandleRequestWithBool delArgument);
 
+        public delegate void HandleRequestWithBoolAndDelegateAsArgumentAndBool(bool condition, HandleRequestWithBool delArgument, bool secondCondition);
+
         #endregion "Callback-Delegate"
 
         #region "Win32 lib-functions"
