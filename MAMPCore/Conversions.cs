@@ -1,6 +1,8 @@
 namespace MAMPCore.Utility
 {
     using System;
+    using System.Collections.Generic;
+    using System.Linq;
     using System.IO;
     using System.IO.Compression;
     using System.Text;
@@ -50,6 +52,27 @@ namespace MAMPCore.Utility
             {
                 return reader.ReadToEnd();
             }
+        }
+
+        public static string EncodeBase64(string text)
+        {
+            return basicconverttoenc(text);
+        }
+
+        /// <summary>
+        /// A package's description in the app's language, else in English, else the first one.
+        /// </summary>
+        public static string GetPackageDescriptionBasedOnLanguage(Dictionary<string, string> info)
+        {
+            if (info == null || info.Count == 0)
+            {
+                return string.Empty;
+            }
+            if (info.TryGetValue(MAMPCore.Settings.Settings.GetCurrentLanguageCode(), out var text) || info.TryGetValue("en", out text))
+            {
+                return text;
+            }
+            return info.Values.First();
         }
     }
 }

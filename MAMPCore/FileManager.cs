@@ -5,6 +5,10 @@ namespace MAMPCore.Utility
     using System.Diagnostics;
     using System.Globalization;
     using System.IO;
+    using System.IO.Compression;
+    using System.Linq;
+    using System.Reflection;
+    using System.Text;
     using Settings = MAMPCore.Settings.Settings;
 
     /// <summary>
@@ -295,14 +299,355 @@ namespace MAMPCore.Utility
         /// <summary>
         /// Writes the text as the file's whole content.
         /// </summary>
-        public static void SaveTextToFile(string filename, string text)
+        public static void SaveTextToFile(string filename, string text, Encoding encoding = null)
         {
-            File.WriteAllText(filename, text);
+            if (encoding == null)
+            {
+                File.WriteAllText(filename, text);
+            }
+            else
+            {
+                File.WriteAllText(filename, text, encoding);
+            }
         }
 
         public static bool IsPathAbsolute(string path)
         {
             return Path.IsPathRooted(path);
+        }
+
+        public static string ClearExcessSlashes(string path)
+        {
+            while (path.Contains("//"))
+            {
+                path = path.Replace("//", "/");
+            }
+            return path;
+        }
+
+        public static string AppendBackSlashOnEndPath(string path)
+        {
+            return path.EndsWith(@"\") ? path : path + @"\";
+        }
+
+        /// <summary>
+        /// A folder path with its trailing backslash; null or empty stays as it is.
+        /// </summary>
+        public static string FixPathIfNotFinishedWithSlash(string path)
+        {
+            return string.IsNullOrEmpty(path) ? path : AppendBackSlashOnEndPath(path);
+        }
+
+        public static bool DoesDirectoryExists(string path)
+        {
+            return Directory.Exists(path);
+        }
+
+        public static bool IsDirectory(string path)
+        {
+            return Directory.Exists(path);
+        }
+
+        public static bool IsFile(string path)
+        {
+            return File.Exists(path);
+        }
+
+        /// <summary>
+        /// Creates the folder when it is missing; with clear, an existing folder is emptied first.
+        /// A failure is logged when a log is given and otherwise passed on.
+        /// </summary>
+        public static void CheckAndCreateDirectory(string path, bool clear = false, Logger.ILogger log = null)
+        {
+            try
+            {
+                if (clear && Directory.Exists(path))
+                {
+                    DeleteAllFilesAndFoldersInDirectory(path);
+                }
+                Directory.CreateDirectory(path);
+            }
+            catch (Exception e) when (log != null)
+            {
+                log.Add2Log("E", "Cannot create folder " + path + ": " + e.Message);
+            }
+        }
+
+        /// <summary>
+        /// Deletes the folder with all it holds; true when it is gone.
+        /// </summary>
+        public static bool DeleteDirectory(string path)
+        {
+            try
+            {
+                if (Directory.Exists(path))
+                {
+                    Directory.Delete(path, true);
+                }
+                return true;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+
+        public static bool RemoveDirectory(string path)
+        {
+            return DeleteDirectory(path);
+        }
+
+        /// <summary>
+        /// Empties the folder and keeps it; false when something could not be deleted.
+        /// </summary>
+        public static bool DeleteAllFilesAndFoldersInDirectory(string path)
+        {
+            try
+            {
+                var dir = new DirectoryInfo(path);
+                foreach (var file in dir.GetFiles())
+                {
+                    file.Delete();
+                }
+                foreach (var sub in dir.GetDirectories())
+                {
+                    sub.Delete(true);
+                }
+                return true;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+
+        public static bool DoesDirectoryContainFiles(string path)
+        {
+            return Directory.EnumerateFileSystemEntries(path).Any();
+        }
+
+        /// <summary>
+        /// Copies the folder's files and subfolders into the destination, which is created.
+        /// </summary>
+        public static void CopyAllFilesFromSourceToDestination(string source, string destination, bool overwrite = true)
+        {
+            Directory.CreateDirectory(destination);
+            foreach (var file in Directory.GetFiles(source))
+            {
+                File.Copy(file, Path.Combine(destination, Path.GetFileName(file)), overwrite);
+            }
+            foreach (var dir in Directory.GetDirectories(source))
+            {
+                CopyAllFilesFromSourceToDestination(dir, Path.Combine(destination, Path.GetFileName(dir)), overwrite);
+            }
+        }
+
+        /// <summary>
+        /// Copies a file; a destination that is a folder gets the file under its own name.
+        /// </summary>
+        public static void CopyFile(string source, string destination, bool overwrite)
+        {
+            if (Directory.Exists(destination))
+            {
+                destination = Path.Combine(destination, Path.GetFileName(source));
+            }
+            File.Copy(source, destination, overwrite);
+        }
+
+        public static void RenameFile(string source, string destination)
+        {
+            File.Move(source, destination);
+        }
+
+        public static void RenameDirectory(string source, string destination)
+        {
+            Directory.Move(source, destination);
+        }
+
+        /// <summary>
+        /// Full paths of the files and folders directly in the folder.
+        /// </summary>
+        public static List<string> GetAllFileAndDirectoryNamesFromDirectory(string path)
+        {
+            return Directory.GetFileSystemEntries(path).ToList();
+        }
+
+        /// <summary>
+        /// Full paths of every file in the folder and its subfolders.
+        /// </summary>
+        public static List<string> GetAllFilesFromDirectory(string path)
+        {
+            return Directory.GetFiles(path, "*", SearchOption.AllDirectories).ToList();
+        }
+
+        public static long GetFileSize(string filename)
+        {
+            return new FileInfo(filename).Length;
+        }
+
+        /// <summary>
+        /// Bytes of every file in the folder and its subfolders.
+        /// </summary>
+        public static long GetDirectorySize(string path)
+        {
+            return GetAllFilesFromDirectory(path).Sum(f => new FileInfo(f).Length);
+        }
+
+        public static string GetFileNameFromPath(string path)
+        {
+            return Path.GetFileName(path);
+        }
+
+        public static string GetFileNameWithoutExtension(string path)
+        {
+            return Path.GetFileNameWithoutExtension(path);
+        }
+
+        /// <summary>
+        /// The extension without its dot, in lower case.
+        /// </summary>
+        public static string GetFileNameExtension(string path)
+        {
+            return Path.GetExtension(path).TrimStart('.').ToLowerInvariant();
+        }
+
+        /// <summary>
+        /// The last folder name of a folder path (a trailing backslash is allowed).
+        /// </summary>
+        public static string GetDirectoryNameFromPath(string path)
+        {
+            return Path.GetFileName(path.TrimEnd('\\', '/'));
+        }
+
+        /// <summary>
+        /// The folder that holds a file, with a trailing backslash.
+        /// </summary>
+        public static string GetDirectoryPathFromFileNamePath(string path)
+        {
+            return AppendBackSlashOnEndPath(Path.GetDirectoryName(path));
+        }
+
+        /// <summary>
+        /// The parent of a folder, with a trailing backslash.
+        /// </summary>
+        public static string GetDirectoryParent(string path)
+        {
+            return AppendBackSlashOnEndPath(Path.GetDirectoryName(path.TrimEnd('\\', '/')));
+        }
+
+        /// <summary>
+        /// The folder of a file path; a relative one is placed under basePath (the base folder
+        /// when none is given).
+        /// </summary>
+        public static string GetDirectoryPath(string filename, string basePath = null)
+        {
+            return GetDirectoryPathFromFileNamePath(CheckAndCreateRootedPath(filename, basePath ?? Settings.GetBaseMampPath()));
+        }
+
+        public static string GetFullPathFromFilePath(string path)
+        {
+            return Path.GetFullPath(path);
+        }
+
+        /// <summary>
+        /// Extracts a zip archive into the folder, replacing files that are there.
+        /// </summary>
+        public static void ZipDecompress(string zipfile, string destination)
+        {
+            using (var archive = ZipFile.OpenRead(zipfile))
+            {
+                foreach (var entry in archive.Entries)
+                {
+                    var target = Path.Combine(destination, entry.FullName);
+                    if (string.IsNullOrEmpty(entry.Name))
+                    {
+                        Directory.CreateDirectory(target);
+                        continue;
+                    }
+                    Directory.CreateDirectory(Path.GetDirectoryName(target));
+                    entry.ExtractToFile(target, true);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The file version of the assembly as major.minor.
+        /// </summary>
+        public static string GetMAMPFileVersion(Assembly assembly)
+        {
+            var version = FileVersionInfo.GetVersionInfo(assembly.Location);
+            return version.FileMajorPart + "." + version.FileMinorPart;
+        }
+
+        public static string GetMAMPBuildVersion(Assembly assembly)
+        {
+            return FileVersionInfo.GetVersionInfo(assembly.Location).FileBuildPart.ToString();
+        }
+
+        public static string GetMAMPPROMajorFileVersion(Assembly assembly)
+        {
+            return FileVersionInfo.GetVersionInfo(assembly.Location).FileMajorPart.ToString();
+        }
+
+        public static double GetMAMPFileVersionAsDouble(Assembly assembly)
+        {
+            return GetDoubleFromFileVersion(GetMAMPFileVersion(assembly));
+        }
+
+        /// <summary>
+        /// "major.minor[.more]" as the number major.minor; 0 when it does not parse.
+        /// </summary>
+        public static double GetDoubleFromFileVersion(string version)
+        {
+            var parts = (version ?? string.Empty).Split('.');
+            double.TryParse(parts.Length > 1 ? parts[0] + "." + parts[1] : parts[0], NumberStyles.Float, CultureInfo.InvariantCulture, out var result);
+            return result;
+        }
+
+        /// <summary>
+        /// Extensions the editor opens as another one it highlights (template and config files).
+        /// </summary>
+        public static string FixWellKnowApplicationExtensions(string extension)
+        {
+            switch (extension)
+            {
+                case "phtml":
+                case "inc":
+                    return "php";
+                case "htm":
+                case "tpl":
+                    return "html";
+                case "conf":
+                case "ini":
+                case "htaccess":
+                    return "txt";
+                default:
+                    return extension;
+            }
+        }
+
+        /// <summary>
+        /// The editor's highlighting name for an extension; anything not known gets "PHP".
+        /// </summary>
+        public static string ReturnApplicationHiglightForExtension(string extension)
+        {
+            switch (extension)
+            {
+                case "html":
+                    return "HTML";
+                case "js":
+                    return "JavaScript";
+                case "css":
+                    return "CSS";
+                case "xml":
+                    return "XML";
+                case "sql":
+                    return "TSQL";
+                case "txt":
+                    return "Text";
+                default:
+                    return "PHP";
+            }
         }
     }
 }

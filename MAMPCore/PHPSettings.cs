@@ -19,6 +19,15 @@ namespace MAMPCore.Utility
         }
 
         /// <summary>
+        /// The newest installed PHP version, when it is 5.4 or newer (key as in
+        /// FileManager.GetPHPVersionsFromDirectoryNoPhpPrefix); none throws.
+        /// </summary>
+        public static KeyValuePair<double, string> GetLatest54PHPVersion()
+        {
+            return FileManager.GetPHPVersionsFromDirectoryNoPhpPrefix().Where(v => v.Key >= 5.004).OrderBy(v => v.Key).Last();
+        }
+
+        /// <summary>
         /// The hosts grouped by the PHP version they run, the settings' default version first; a
         /// host without a version runs the default one.
         /// </summary>

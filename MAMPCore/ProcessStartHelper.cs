@@ -111,5 +111,97 @@ namespace MAMPCore.Utility
                 return string.Empty;
             }
         }
+
+        /// <summary>
+        /// Runs the program to its end on a background thread; what it printed goes to result, a
+        /// failure to start goes to error.
+        /// </summary>
+        public static void DoShellExecuteCommandErrorResultHandler(string path, string filename, string arguments,
+            ServiceHelper.HandleRequestWithResult result, ServiceHelper.HandleErrorRequest error)
+        {
+            new Thread(() =>
+            {
+                string output;
+                try
+                {
+                    using (var process = Start(path, filename, arguments, null, true))
+                    {
+                        var errorText = process.StandardError.ReadToEndAsync();
+                        output = process.StandardOutput.ReadToEnd();
+                        process.WaitForExit();
+                        output += errorText.Result;
+                    }
+                }
+                catch (Exception e)
+                {
+                    error?.Invoke(e);
+                    return;
+                }
+                result?.Invoke(output);
+            }) { IsBackground = true }.Start();
+        }
+
+        /// <summary>
+        /// Runs the program to its end on the calling thread: each line it prints goes to output,
+        /// all of it to result at the end, a failure to start to error. Returns the process id
+        /// (0 when it did not start).
+        /// </summary>
+        public static int DoShellExecuteCommandErrorResultEventOutputBlockUI(string path, string filename, string arguments,
+            ServiceHelper.HandleRequestWithResult result, ServiceHelper.HandleErrorRequest error, ServiceHelper.HandleRequestWithResult output)
+        {
+            try
+            {
+                using (var process = Start(path, filename, arguments, null, true))
+                {
+                    var all = new System.Text.StringBuilder();
+                    DataReceivedEventHandler onLine = (sender, e) =>
+                    {
+                        if (e.Data == null)
+                        {
+                            return;
+                        }
+                        lock (all)
+                        {
+                            all.AppendLine(e.Data);
+                        }
+                        output?.Invoke(e.Data);
+                    };
+                    process.OutputDataReceived += onLine;
+                    process.ErrorDataReceived += onLine;
+                    process.BeginOutputReadLine();
+                    process.BeginErrorReadLine();
+                    process.WaitForExit();
+                    result?.Invoke(all.ToString());
+                    return process.Id;
+                }
+            }
+            catch (Exception e)
+            {
+                error?.Invoke(e);
+                return 0;
+            }
+        }
+
+        /// <summary>
+        /// Starts a program with its window shown (through the shell) from a background thread;
+        /// started goes to ok, a failure to error.
+        /// </summary>
+        public static void DoStartProcessShowWindowFromBackground(string path, string filename, string arguments,
+            ServiceHelper.HandleRequest ok, ServiceHelper.HandleErrorRequest error)
+        {
+            new Thread(() =>
+            {
+                try
+                {
+                    Process.Start(new ProcessStartInfo(path + filename, arguments ?? string.Empty) { UseShellExecute = true });
+                }
+                catch (Exception e)
+                {
+                    error?.Invoke(e);
+                    return;
+                }
+                ok?.Invoke();
+            }) { IsBackground = true }.Start();
+        }
     }
 }

@@ -265,6 +265,103 @@ namespace MAMPCore.Settings
             return str;
         }
 
+        /// <summary>
+        /// The folder of the main app's programs, which is the install base.
+        /// </summary>
+        public static string GetBaseMAMPPROFolder()
+        {
+            return GetBaseMampPath();
+        }
+
+        public static string GetAllUsersDB56Folder()
+        {
+            return (GetAllUsersDBFolder() + @"mysql56\");
+        }
+
+        public static string GetAllUsersDB57Folder()
+        {
+            return (GetAllUsersDBFolder() + @"mysql57\");
+        }
+
+        public static string GetAllUsersDBBackupFolder()
+        {
+            return (GetAllUsersDBFolder() + @"backup\");
+        }
+
+        public static string GetAllUsersMampWebAppFeedFolder()
+        {
+            return (GetAllUsersMampWebAppFolder() + @"feed\");
+        }
+
+        /// <summary>
+        /// The bin folder of a MySQL version under the base folder (Constants.APP_MYSQL, APP_MYSQL56, ...).
+        /// </summary>
+        public static string GetPathMySQLBinFolder(string mysqlApp)
+        {
+            return (GetBaseMampPath() + @"bin\" + mysqlApp + @"\bin\");
+        }
+
+        public static string GetCurrentAssetFolder()
+        {
+            return (GetCurrentUserMAMPFolder() + @"assets\");
+        }
+
+        public static string GetCurrentRemoteFolder()
+        {
+            return (GetCurrentUserMAMPFolder() + @"remote\");
+        }
+
+        public static string GetCurrentUserCloudPackDocumentRootFolder()
+        {
+            return (GetCurrentUserMAMPFolder() + @"cloudpack\");
+        }
+
+        public static string GetCurrentUserEditorLayoutsFolder()
+        {
+            return (GetCurrentUserMAMPFolder() + @"layouts\");
+        }
+
+        public static string GetCurrentUserScrapPadWindowFolder()
+        {
+            return (GetCurrentUserMAMPFolder() + @"scrappad\");
+        }
+
+        public static string GetCurrentUserSnapshotFolder()
+        {
+            return (GetCurrentUserMAMPFolder() + @"snapshots\");
+        }
+
+        public static string GetCurrentUserDesktopFolder()
+        {
+            return FileManager.FixPathIfNotFinishedWithSlash(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory));
+        }
+
+        /// <summary>
+        /// Creates the folder of the per-user settings database when it is missing; the Model
+        /// creates the database itself on first use.
+        /// </summary>
+        public static void CurrentUserSqlLiteSettingsDBCheckAndCreate()
+        {
+            FileManager.CheckAndCreateDirectory(GetCurrentUserSqliteDBFolder());
+        }
+
+        /// <summary>
+        /// The bundle is 64-bit when its Apache is.
+        /// </summary>
+        public static bool IsThis64BitBinariesDistro()
+        {
+            return MAMPCore.Helpers.SytemInformation.CheckIfExeIs64bit(GetBaseMampPath() + Constants.ApacheExePath);
+        }
+
+        /// <summary>
+        /// Where the PHP version bundles of this app version are downloaded from.
+        /// </summary>
+        public static string GetRepositoryForMAMPPROPHPVersions(Assembly assembly)
+        {
+            return string.Format(Constants.mamprepository_server, NetworkHelper.RandomizeMAMPRepositoryServerName())
+                + "php/" + FileManager.GetMAMPPROMajorFileVersion(assembly) + "/";
+        }
+
         public static string GetAllUsersBinFolder()
         {
             return (GetAllUsersMAMPFolder() + @"bin\");
@@ -317,6 +414,11 @@ namespace MAMPCore.Settings
         public static string GetTemplateApacheConfPath()
         {
             return (GetCurrentUserTemplatesFolder() + "httpd.conf");
+        }
+
+        public static string GetTemplateNginxConfPath()
+        {
+            return (GetCurrentUserTemplatesFolder() + "nginx.conf");
         }
 
         public static string GetTemplateApacheSSLConfPath()
@@ -589,6 +691,14 @@ namespace MAMPCore.Settings
         public static long GetAppVersion()
         {
             return 1;
+        }
+
+        /// <summary>
+        /// The main app's file version as major.minor.
+        /// </summary>
+        public static string GetAppVersionFormated()
+        {
+            return FileManager.GetMAMPFileVersion(Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly());
         }
 
         public static string GetPROBetaVersion()
