@@ -52,7 +52,7 @@ namespace ZENVOFEN.Views
             // handed to the tool window.
             var pass = Conversions.basicconverttodec(appDataSettings.mysqlpassword);
             // Owner is set so the modal tool window stays over this panel.
-            var verify = new MySQLCheckCommandWindow(MySQLToolsCommandEnum.VERIFY, pass);
+            var verify = new MySQLCheckCommandWindow(MySQLToolsCommandEnum.Check, pass);
             verify.Owner = this;
             verify.ShowDialog();
         }
@@ -63,7 +63,7 @@ namespace ZENVOFEN.Views
                 return;
             }
             var pass = Conversions.basicconverttodec(appDataSettings.mysqlpassword);
-            var verify = new MySQLCheckCommandWindow(MySQLToolsCommandEnum.REPAIR, pass);
+            var verify = new MySQLCheckCommandWindow(MySQLToolsCommandEnum.Repair, pass);
             verify.Owner = this;
             verify.ShowDialog();
         }
@@ -74,7 +74,7 @@ namespace ZENVOFEN.Views
                 return;
             }
             var pass = Conversions.basicconverttodec(appDataSettings.mysqlpassword);
-            var verify = new MySQLCheckCommandWindow(MySQLToolsCommandEnum.UPGRADE, pass);
+            var verify = new MySQLCheckCommandWindow(MySQLToolsCommandEnum.Upgrade, pass);
             verify.Owner = this;
             verify.ShowDialog();
         }

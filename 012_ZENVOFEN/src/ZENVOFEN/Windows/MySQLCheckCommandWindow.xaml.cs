@@ -39,14 +39,14 @@ namespace ZENVOFEN.Windows
                 );
 
             };
-            // Any command other than Repair or Update falls through to the check texts.
+            // Any command other than Repair or Upgrade falls through to the check texts.
             if (commandType == MySQLToolsCommandEnum.Repair)
             {
                 this.Title = MAMPPRO.Properties.Resources.MySQLTools_RepairCaption;
                 this.lblCommandActionHeader.Content = MAMPPRO.Properties.Resources.MySQLTools_RepairText;
                 this.DoCommand.Content = MAMPPRO.Properties.Resources.MySQLTools_RepairCommand;
             }
-            else if (commandType == MySQLToolsCommandEnum.Update)
+            else if (commandType == MySQLToolsCommandEnum.Upgrade)
             {
                 this.Title = MAMPPRO.Properties.Resources.MySQLTools_UpgradeCaption;
                 this.lblCommandActionHeader.Content = MAMPPRO.Properties.Resources.MySQLTools_UpgradeText;
@@ -87,7 +87,7 @@ namespace ZENVOFEN.Windows
                 commandArgs = " " + string.Format(Constants.mysqlCmdRepairMysqlCommand, mysqlPassDecoded, appDataSettings.mysqlport.ToString());
 
             }
-            else if (commandType == MySQLToolsCommandEnum.Update)
+            else if (commandType == MySQLToolsCommandEnum.Upgrade)
             {
                 log.Add2Log("I", "Selected upgrade command.");
                 commandArgs = " " + string.Format(Constants.mysqlCmdUpgradeMysqlCommand, mysqlPassDecoded, appDataSettings.mysqlport.ToString());
@@ -102,9 +102,9 @@ namespace ZENVOFEN.Windows
             string loggedArgs = string.IsNullOrEmpty(mysqlPassDecoded) ? commandArgs : commandArgs.Replace(mysqlPassDecoded, "****");
             log.Add2Log("I", "Starting mysql command:" + loggedArgs);
 
-            // Check and repair both run mysqlcheck with different arguments; only Update runs
+            // Check and repair both run mysqlcheck with different arguments; only Upgrade runs
             // mysql_upgrade.
-            if (commandType != MySQLToolsCommandEnum.Update)
+            if (commandType != MySQLToolsCommandEnum.Upgrade)
             {
                 //names other then mysqlupgrade have exe added to the arguments so we don't need to specify it in the shell window
                 ProcessStartHelper.DoShellExecuteCommandErrorResultEventOutput(Settings.GetBaseMampPath(), "bin\\mysql\\bin\\mysqlcheck.exe", commandArgs, ResultWithString, ExceptionResult, SendChunckOfData);
