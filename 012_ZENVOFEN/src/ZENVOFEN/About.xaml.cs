@@ -48,7 +48,7 @@ namespace ZENVOFEN
             {
                 // The date is reformatted in the current culture's short date form before display.
                 MessageForSerialBox = dt.ToShortDateString();
-                tbRegType.Text = MAMPPRO.Properties.Resources.Splash_DemoActivUntil; ;
+                tbRegType.Text = ZENVOFEN.Properties.Resources.Splash_DemoActivUntil; ;
                 log.Add2Log("I", "This is demo version.");
                 log.Add2Log("I", "Valid until:" + MessageForSerialBox);
             }

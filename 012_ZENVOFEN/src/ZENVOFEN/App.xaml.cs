@@ -2,11 +2,11 @@ using AutoMapper;
 using Infrastructure.Services;
 using Logger;
 using Microsoft.Win32;
-using BRIDATIACore;
-using BRIDATIACore.Helpers;
-using BRIDATIACore.Model;
-using BRIDATIACore.Utility;
-using ELTEZO.Properties;
+using MAMPCore;
+using MAMPCore.Helpers;
+using MAMPCore.Model;
+using MAMPCore.Utility;
+using ZENVOFEN.Properties;
 using ZENVOFEN.Windows;
 using Newtonsoft.Json;
 using System;
@@ -21,7 +21,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
-using Settings = BRIDATIACore.Settings.Settings;
+using Settings = MAMPCore.Settings.Settings;
 
 namespace ZENVOFEN
 {
@@ -33,7 +33,7 @@ namespace ZENVOFEN
         protected override void OnStartup(StartupEventArgs e)
         {
             base.OnStartup(e);
-            log = new LoggerToFile(FileManager.ClearExcessBackSlashes(Settings.GetBaseBridatiaPath() + @"\logs\" + Constants.elteZoLogFile));
+            log = new LoggerToFile(FileManager.ClearExcessBackSlashes(Settings.GetBaseMampPath() + @"\logs\" + Constants.elteZoLogFile));
             log.Add2Log("S", "BRIDATIA PRO start.");
             // Registers the code page encodings that .NET Core does not provide by default. This
             // happens before anything that may ask for one.
@@ -56,7 +56,7 @@ namespace ZENVOFEN
                 if (s.ToLower().Contains("deletelayouts"))
                 {
                     // The layout folder is cleared before CheckStartup runs.
-                    if (!BRIDATIACore.Utility.FileManager.DeleteAllFilesAndFoldersInDirectory(Settings.GetCurrentUserEditorLayoutsFolder()))
+                    if (!MAMPCore.Utility.FileManager.DeleteAllFilesAndFoldersInDirectory(Settings.GetCurrentUserEditorLayoutsFolder()))
                     {
                         log.Add2Log("E", "Layout folder could not be cleared.");
                     }
@@ -79,7 +79,7 @@ namespace ZENVOFEN
         {
             // Explicit shutdown keeps the process alive while only startup dialogs are open. Every
             // exit before the main window must go through ExitApp or Shutdown.
-            // ShowBRIDATIAControlPanelWindow later switches this to OnMainWindowClose.
+            // ShowMAMPControlPanelWindow later switches this to OnMainWindowClose.
             Application.Current.ShutdownMode = ShutdownMode.OnExplicitShutdown;
             ServicePointManager.Expect100Continue = true;
             // Replaces the protocol set for ServicePointManager-based connections with TLS 1.2
@@ -90,7 +90,7 @@ namespace ZENVOFEN
             ServicePointManager.ServerCertificateValidationCallback += new System.Net.Security.RemoteCertificateValidationCallback(AllwaysGoodCertificate);
         }
 
-        private bool BRIDATIAIsInstalled;
+        private bool MAMPIsInstalled;
         private bool Is32bitInstaller = true;
 
 
@@ -98,7 +98,7 @@ namespace ZENVOFEN
         /// <summary>
         /// Check the registry for BRIDATIA
         /// </summary>
-        private bool CheckBRIDATIAIsInstalled()
+        private bool CheckMAMPIsInstalled()
         {
             log.Add2Log("I", "Checking if BRIDATIA is in list of installed applications.");
 
@@ -130,7 +130,7 @@ namespace ZENVOFEN
                 }
                 // The uninstall entry is required only when the services start file is missing
                 // from the base folder. The executable check below applies in both cases.
-                if (!FileManager.FileExistsInBridatiaFolder(Constants.fileServicesStart))
+                if (!FileManager.FileExistsInMampFolder(Constants.fileServicesStart))
                 {
                     if (!MAMPMACFound)
                     {
@@ -142,8 +142,8 @@ namespace ZENVOFEN
 
             // Relies on the base path ending with a separator, since the file name is joined by
             // plain concatenation.
-            if (FileManager.FileExists(Settings.GetBaseBridatiaPath() + "BRIDATIA.exe") ||
-                 FileManager.FileExists(Settings.GetBaseBridatiaPath() + "BRIDATIA4.exe"))
+            if (FileManager.FileExists(Settings.GetBaseMampPath() + "BRIDATIA.exe") ||
+                 FileManager.FileExists(Settings.GetBaseMampPath() + "BRIDATIA4.exe"))
             {
                 log.Add2Log("I", "BRIDATIA is installed on this machine.");
             }
@@ -187,7 +187,7 @@ namespace ZENVOFEN
 
                 // A failure to read the version shows this message and ends startup. A failed
                 // upgrade below is only logged, and startup continues.
-                MessageBox.Show(ELTEZO.Properties.Resources.ELTEZO_DBVersion_Missing, ELTEZO.Properties.Resources.ELTEZO_UserSettingsData_Caption, MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show(ZENVOFEN.Properties.Resources.MAMPPRO_DBVersion_Missing, ZENVOFEN.Properties.Resources.MAMPPRO_UserSettingsData_Caption, MessageBoxButton.OK, MessageBoxImage.Error);
                 throw exc;
             }
             if (needUpgrade)
@@ -229,7 +229,7 @@ namespace ZENVOFEN
 
         private void CheckStartup()
         {
-            string reg = ConfiguratorFour.GetRegistryPathForELTEZO();
+            string reg = ConfiguratorFour.GetRegistryPathForMamp();
             string lang = Settings.GetRegistryKey(Constants.registryCurrentUser + @"\" + reg, Constants.registryLanguage);
 
             //check if we are running as administrator
@@ -259,14 +259,14 @@ namespace ZENVOFEN
                 }
 
 
-            BRIDATIAIsInstalled = false;
+            MAMPIsInstalled = false;
             if (log == null)
             {
-                log = new LoggerToFile(FileManager.ClearExcessBackSlashes(Settings.GetBaseBridatiaPath() + @"\logs\" + Constants.elteZoLogFile));
+                log = new LoggerToFile(FileManager.ClearExcessBackSlashes(Settings.GetBaseMampPath() + @"\logs\" + Constants.elteZoLogFile));
             }
             log.Add2Log("S", "BRIDATIA PRO start.");
-            BRIDATIAIsInstalled = true;
-            if (!BRIDATIAIsInstalled)
+            MAMPIsInstalled = true;
+            if (!MAMPIsInstalled)
             {
                 log.Add2Log("E", "Error - BRIDATIA is not installed.");
             }
@@ -276,7 +276,7 @@ namespace ZENVOFEN
                 {
                     log.Add2Log("I", "BRIDATIA PRO executable: " + Assembly.GetExecutingAssembly().Location);
                     log.Add2Log("I", "BRIDATIA PRO working folder: " + Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location));
-                    log.Add2Log("I", "Base BRIDATIA working folder: " + Settings.GetBaseBridatiaPath());
+                    log.Add2Log("I", "Base BRIDATIA working folder: " + Settings.GetBaseMampPath());
                     log.Add2Log("I", "Start cheking user db file.");
                     // Creates or checks the user db file before its version is read. Any failure
                     // shows the message and ends startup.
@@ -293,7 +293,7 @@ namespace ZENVOFEN
                 log.Add2Log("I", "Setting datadirectory app domain.");
                 // Set before CheckUserDBVersion and before the first Model context below is
                 // created.
-                AppDomain.CurrentDomain.SetData("DataDirectory", Settings.GetCurrentUserBRIDATIAFolder());
+                AppDomain.CurrentDomain.SetData("DataDirectory", Settings.GetCurrentUserMAMPFolder());
                 CheckUserDBVersion();
             }
 
@@ -325,7 +325,7 @@ namespace ZENVOFEN
                 return;
             }
 
-            if (!BRIDATIACore.Utility.FileManager.FileExists(Settings.GetPathToCurrentUserDb()))
+            if (!MAMPCore.Utility.FileManager.FileExists(Settings.GetPathToCurrentUserDb()))
             {
                 log.Add2Log("E", "Not having userdb file, maybe BRIDATIA PRO was never started before? Creating userdb settings now.");
                 // Creates the user folder before the db file inside it.
@@ -423,7 +423,7 @@ namespace ZENVOFEN
                 // the system start flag is cleared, so after this runs the two are never both
                 // true.
                 AppSettings appSettings = dataContext.AppSettings.SingleOrDefault(x => x.id == 1);
-                if (appSettings.SystemStartApacheMySQL && appSettings.StartWhenBRIDATIAStart)
+                if (appSettings.SystemStartApacheMySQL && appSettings.StartWhenMAMPStart)
                 {
                     appSettings.SystemStartApacheMySQL = false;
                     doUpdate = true;
@@ -562,16 +562,16 @@ namespace ZENVOFEN
 
 
 
-                    FileManager.SaveTextToFile(Settings.GetBaseBridatiaPath() + Constants.servicesbindataAppSettings, enc, null);
+                    FileManager.SaveTextToFile(Settings.GetBaseMampPath() + Constants.servicesbindataAppSettings, enc, null);
 
 
                     payload = JsonConvert.SerializeObject(dataContext.HostsCollection, Formatting.Indented);
                     enc = Conversions.basicconverttoencfile(payload);
-                    FileManager.SaveTextToFile(Settings.GetBaseBridatiaPath() + Constants.servicesbindataHostsCollection, enc, null);
+                    FileManager.SaveTextToFile(Settings.GetBaseMampPath() + Constants.servicesbindataHostsCollection, enc, null);
 
                     payload = JsonConvert.SerializeObject(dataContext.DNSProviders, Formatting.Indented);
                     enc = Conversions.basicconverttoencfile(payload);
-                    FileManager.SaveTextToFile(Settings.GetBaseBridatiaPath() + Constants.servicesbindataDNSProviders, enc, null);
+                    FileManager.SaveTextToFile(Settings.GetBaseMampPath() + Constants.servicesbindataDNSProviders, enc, null);
                 }
             }
         }
@@ -643,8 +643,8 @@ namespace ZENVOFEN
                             actualBeginDemo = actualBeginDemo.ToLocalTime();
 
                             WindowBase.MessageForSerialBox = actualBeginDemo.ToShortDateString();
-                            var msg1 = ELTEZO.Properties.Resources.Splash_DemoActivUntilMessage;
-                            var msg2 = ELTEZO.Properties.Resources.Splash_DemoVersion;
+                            var msg1 = ZENVOFEN.Properties.Resources.Splash_DemoActivUntilMessage;
+                            var msg2 = ZENVOFEN.Properties.Resources.Splash_DemoVersion;
                             log.Add2Log("I", "Demo Version is now active for BRIDATIA PRO.");
                             log.Add2Log("I", msg1);
                             log.Add2Log("I", msg2);
@@ -757,7 +757,7 @@ namespace ZENVOFEN
         private void StartApp()
         {
             InitStartData();
-            InitilizeELTEZOOnStart();
+            InitilizeMAMPPROOnStart();
         }
 
         private void ShowInfoMessage(string message, string title)
@@ -775,17 +775,17 @@ namespace ZENVOFEN
         /// either calls the next one directly or hands it to the init dialog to run after that
         /// dialog finishes.
         /// </summary>
-        protected void InitilizeELTEZOOnStart()
+        protected void InitilizeMAMPPROOnStart()
         {
             ProVersionFileStructureManager manager = new ProVersionFileStructureManager();
-            if (!manager.AreAllELTEZOFoldersPresent())
+            if (!manager.AreAllMAMPPROFoldersPresent())
             {
                 //create missing
                 log.Add2Log("I", "initilize folder structure.");
-                ELTEZOInitilizeManager initManager = new ELTEZOInitilizeManager()
+                MAMPPROInitilizeManager initManager = new MAMPPROInitilizeManager()
                 {
-                    ActionDesc = ELTEZO.Properties.Resources.Splash_InitFileStructure,
-                    actionType = ELTEZOInitilizeManager.InitilizeType.ELTEZOFolders,
+                    ActionDesc = ZENVOFEN.Properties.Resources.Splash_InitFileStructure,
+                    actionType = MAMPPROInitilizeManager.InitilizeType.MAMPPROFolders,
                     handleRequestAfterCreating = CheckWebAppFolders
                 };
                 initManager.ShowDialog();
@@ -807,15 +807,15 @@ namespace ZENVOFEN
         {
             log.Add2Log("I", "Check And Install Services.");
             ProVersionFileStructureManager manager = new ProVersionFileStructureManager();
-            if (!manager.AreAllELTEZOServicesInstalledExt())
+            if (!manager.AreAllMAMPPROServicesInstalledExt())
             {
                 //install services
                 log.Add2Log("I", "Initilize installing services.");
-                ELTEZOInitilizeManager initManager = new ELTEZOInitilizeManager()
+                MAMPPROInitilizeManager initManager = new MAMPPROInitilizeManager()
                 {
-                    ActionDesc = ELTEZO.Properties.Resources.Splash_InitServices,
-                    actionType = ELTEZOInitilizeManager.InitilizeType.Services,
-                    handleRequestAfterCreating = ShowBRIDATIAControlPanelWindow
+                    ActionDesc = ZENVOFEN.Properties.Resources.Splash_InitServices,
+                    actionType = MAMPPROInitilizeManager.InitilizeType.Services,
+                    handleRequestAfterCreating = ShowMAMPControlPanelWindow
                 };
                 initManager.ShowDialog();
             }
@@ -823,11 +823,11 @@ namespace ZENVOFEN
             {
                 log.Add2Log("I", "Folders are present and services are installed, show main panel.");
                 //start manager frontend
-                ShowBRIDATIAControlPanelWindow();
+                ShowMAMPControlPanelWindow();
             }
         }
 
-        private void ShowBRIDATIAControlPanelWindow()
+        private void ShowMAMPControlPanelWindow()
         {
             log.Add2Log("I", "Showing Main control panel with bootstrapper.");
             //bootstrapper can manage mainwindow so clear this from app
@@ -856,12 +856,12 @@ namespace ZENVOFEN
             SimpleLogger.Add2LogDirectly("BRIDATIA PRO starting.");
             //show version info from BRIDATIA and build version from apache
             //Get BRIDATIA assemblie version
-            string bridatiaFileVersion = FileManager.GetBRIDATIAFileVersion(Assembly.GetExecutingAssembly());
-            log.Add2Log("I", "BRIDATIA version info is:" + bridatiaFileVersion);
-            string bridatiaBuildVersion = FileManager.GetBRIDATIABuildVersion(Assembly.GetExecutingAssembly());
-            log.Add2Log("I", "BRIDATIA build number is:" + bridatiaBuildVersion);
+            string mampFileVersion = FileManager.GetMAMPFileVersion(Assembly.GetExecutingAssembly());
+            log.Add2Log("I", "BRIDATIA version info is:" + mampFileVersion);
+            string mampBuildVersion = FileManager.GetMAMPBuildVersion(Assembly.GetExecutingAssembly());
+            log.Add2Log("I", "BRIDATIA build number is:" + mampBuildVersion);
 
-            if (SytemInformation.CheckIfExeIs64bit(Settings.GetBaseBridatiaPath() + Constants.ApacheExePath))
+            if (SytemInformation.CheckIfExeIs64bit(Settings.GetBaseMampPath() + Constants.ApacheExePath))
             {
                 log.Add2Log("I", "Apache is 64 bit binary.");
             }
@@ -890,46 +890,46 @@ namespace ZENVOFEN
                 {
                     if (!FileManager.IsPathAbsolute(settings.logfilesdir))
                     {
-                        settings.logfilesdir = FileManager.ClearExcessBackSlashes(Settings.GetBaseBridatiaPath() + settings.logfilesdir);
+                        settings.logfilesdir = FileManager.ClearExcessBackSlashes(Settings.GetBaseMampPath() + settings.logfilesdir);
                     }
 
                     if (!FileManager.IsPathAbsolute(settings.mysqlerrorloglocation))
                     {
-                        settings.mysqlerrorloglocation = FileManager.ClearExcessBackSlashes(Settings.GetBaseBridatiaPath() + settings.mysqlerrorloglocation);
+                        settings.mysqlerrorloglocation = FileManager.ClearExcessBackSlashes(Settings.GetBaseMampPath() + settings.mysqlerrorloglocation);
                     }
                     if (!FileManager.IsPathAbsolute(settings.logfilesPHP))
                     {
-                        settings.logfilesPHP = FileManager.ClearExcessBackSlashes(Settings.GetBaseBridatiaPath() + settings.logfilesPHP);
+                        settings.logfilesPHP = FileManager.ClearExcessBackSlashes(Settings.GetBaseMampPath() + settings.logfilesPHP);
                     }
 
                     if (!FileManager.IsPathAbsolute(settings.dnsservicelogfile))
                     {
-                        settings.dnsservicelogfile = FileManager.ClearExcessBackSlashes(Settings.GetBaseBridatiaPath() + settings.dnsservicelogfile);
+                        settings.dnsservicelogfile = FileManager.ClearExcessBackSlashes(Settings.GetBaseMampPath() + settings.dnsservicelogfile);
                     }
 
                     if (!FileManager.IsPathAbsolute(settings.smtplogfile))
                     {
-                        settings.smtplogfile = FileManager.ClearExcessBackSlashes(Settings.GetBaseBridatiaPath() + settings.smtplogfile);
+                        settings.smtplogfile = FileManager.ClearExcessBackSlashes(Settings.GetBaseMampPath() + settings.smtplogfile);
                     }
 
                     if (!FileManager.IsPathAbsolute(settings.NginxLogFile))
                     {
-                        settings.NginxLogFile = FileManager.ClearExcessBackSlashes(Settings.GetBaseBridatiaPath() + settings.NginxLogFile);
+                        settings.NginxLogFile = FileManager.ClearExcessBackSlashes(Settings.GetBaseMampPath() + settings.NginxLogFile);
                     }
 
                     if (!FileManager.IsPathAbsolute(settings.logmemcache))
                     {
-                        settings.logmemcache = FileManager.ClearExcessBackSlashes(Settings.GetBaseBridatiaPath() + settings.logmemcache);
+                        settings.logmemcache = FileManager.ClearExcessBackSlashes(Settings.GetBaseMampPath() + settings.logmemcache);
                     }
 
                     if (!FileManager.IsPathAbsolute(settings.CloudLogFile))
                     {
-                        settings.CloudLogFile = FileManager.ClearExcessBackSlashes(Settings.GetBaseBridatiaPath() + settings.CloudLogFile);
+                        settings.CloudLogFile = FileManager.ClearExcessBackSlashes(Settings.GetBaseMampPath() + settings.CloudLogFile);
                     }
 
                     if (!FileManager.IsPathAbsolute(settings.RedisLogFile))
                     {
-                        settings.RedisLogFile = FileManager.ClearExcessBackSlashes(Settings.GetBaseBridatiaPath() + settings.RedisLogFile);
+                        settings.RedisLogFile = FileManager.ClearExcessBackSlashes(Settings.GetBaseMampPath() + settings.RedisLogFile);
                     }
                 }
 
@@ -938,7 +938,7 @@ namespace ZENVOFEN
                 {
                     if (!FileManager.IsPathAbsolute(vh.documentroot))
                     {
-                        vh.documentroot = FileManager.ClearExcessBackSlashes(Settings.GetBaseBridatiaPath() + vh.documentroot);
+                        vh.documentroot = FileManager.ClearExcessBackSlashes(Settings.GetBaseMampPath() + vh.documentroot);
                     }
                 }
                 dataContext.SaveChanges();
@@ -954,10 +954,10 @@ namespace ZENVOFEN
 
         private void CreateUserDbFolderFile()
         {
-            string userBridatiaFolder = Settings.GetCurrentUserBRIDATIAFolder();
-            if (!FileManager.DoesDirectoryExists(userBridatiaFolder))
+            string userMampFolder = Settings.GetCurrentUserMAMPFolder();
+            if (!FileManager.DoesDirectoryExists(userMampFolder))
             {
-                FileManager.CheckAndCreateDirectory(userBridatiaFolder, false, null);
+                FileManager.CheckAndCreateDirectory(userMampFolder, false, null);
             }
 
             Settings.CurrentUserSqlLiteSettingsDBCheckAndCreate();
@@ -978,7 +978,7 @@ namespace ZENVOFEN
 
         private void SaveExceptionStackToLogger(Exception exc)
         {
-            string logFile = Settings.GetBaseBridatiaPath() + @"logs\\" + "ElteZoAppErr.log";
+            string logFile = Settings.GetBaseMampPath() + @"logs\\" + "ElteZoAppErr.log";
             string val = string.Empty;
             if (exc != null)
             {
@@ -989,7 +989,7 @@ namespace ZENVOFEN
             // The combined messages go to ElteZoAppErr.log under the logs folder, then a generic
             // error box is shown.
             SimpleLogger.Add2LogDirectly(logFile, val, true);
-            MessageBox.Show(ELTEZO.Properties.Resources.App_ExceptionMsg, ELTEZO.Properties.Resources.App_ExceptionMsgCaption, MessageBoxButton.OK, MessageBoxImage.Error);
+            MessageBox.Show(ZENVOFEN.Properties.Resources.App_ExceptionMsg, ZENVOFEN.Properties.Resources.App_ExceptionMsgCaption, MessageBoxButton.OK, MessageBoxImage.Error);
         }
 
         protected bool OpenDocumentOnSystem(string page)

@@ -1,5 +1,5 @@
 using ZENVOFEN.Model;
-using MAMPPRO.Properties;
+using ZENVOFEN.Properties;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
@@ -943,17 +943,17 @@ namespace ZENVOFEN {
                 // alone passes. Read access is tested the same way.
                 if (!rights.HasFlag(FileSystemRights.Write) && !rights.HasFlag(FileSystemRights.CreateFiles))
                 {
-                    throw new Exception(String.Format(MAMPPRO.Properties.Resources.MAMPPRO_ErrorWritableAccessFolder, dir, account));
+                    throw new Exception(String.Format(ZENVOFEN.Properties.Resources.MAMPPRO_ErrorWritableAccessFolder, dir, account));
                 }
                 if (!rights.HasFlag(FileSystemRights.Read) && !rights.HasFlag(FileSystemRights.ListDirectory))
                 {
-                    throw new Exception(String.Format(MAMPPRO.Properties.Resources.MAMPPRO_ErrorWritableAccessFolder, dir, account));
+                    throw new Exception(String.Format(ZENVOFEN.Properties.Resources.MAMPPRO_ErrorWritableAccessFolder, dir, account));
                 }
                 return true;
             }
             catch (ArgumentException)
             {
-                MessageBox.Show(MAMPPRO.Properties.Resources.MAMPPRO_ErrorInPathDirective, MAMPPRO.Properties.Resources.MAMPPRO_ErrorConfigurationCaption, MessageBoxButton.OK, MessageBoxImage.Warning);
+                MessageBox.Show(ZENVOFEN.Properties.Resources.MAMPPRO_ErrorInPathDirective, ZENVOFEN.Properties.Resources.MAMPPRO_ErrorConfigurationCaption, MessageBoxButton.OK, MessageBoxImage.Warning);
             }
 
             catch (System.IO.IOException exc)
@@ -961,11 +961,11 @@ namespace ZENVOFEN {
 
                 if (String.IsNullOrEmpty(exc.Message))
                 {
-                    MessageBox.Show(String.Format(MAMPPRO.Properties.Resources.MAMPPRO_ErrorFolderNotAccessable, dir, account), MAMPPRO.Properties.Resources.MAMPPRO_ErrorConfigurationCaption, MessageBoxButton.OK, MessageBoxImage.Warning);
+                    MessageBox.Show(String.Format(ZENVOFEN.Properties.Resources.MAMPPRO_ErrorFolderNotAccessable, dir, account), ZENVOFEN.Properties.Resources.MAMPPRO_ErrorConfigurationCaption, MessageBoxButton.OK, MessageBoxImage.Warning);
                 }
                 else
                 {
-                    MessageBox.Show(exc.Message.ToString(), MAMPPRO.Properties.Resources.MAMPPRO_ErrorConfigurationCaption, MessageBoxButton.OK, MessageBoxImage.Warning);
+                    MessageBox.Show(exc.Message.ToString(), ZENVOFEN.Properties.Resources.MAMPPRO_ErrorConfigurationCaption, MessageBoxButton.OK, MessageBoxImage.Warning);
                 }
 
 
@@ -974,11 +974,11 @@ namespace ZENVOFEN {
             {
                 if (String.IsNullOrEmpty(exc.Message))
                 {
-                    MessageBox.Show(String.Format(MAMPPRO.Properties.Resources.MAMPPRO_ErrorFolderNotAccessable, dir, account), MAMPPRO.Properties.Resources.MAMPPRO_ErrorConfigurationCaption, MessageBoxButton.OK, MessageBoxImage.Warning);
+                    MessageBox.Show(String.Format(ZENVOFEN.Properties.Resources.MAMPPRO_ErrorFolderNotAccessable, dir, account), ZENVOFEN.Properties.Resources.MAMPPRO_ErrorConfigurationCaption, MessageBoxButton.OK, MessageBoxImage.Warning);
                 }
                 else
                 {
-                    MessageBox.Show(exc.Message.ToString(), MAMPPRO.Properties.Resources.MAMPPRO_ErrorConfigurationCaption, MessageBoxButton.OK, MessageBoxImage.Warning);
+                    MessageBox.Show(exc.Message.ToString(), ZENVOFEN.Properties.Resources.MAMPPRO_ErrorConfigurationCaption, MessageBoxButton.OK, MessageBoxImage.Warning);
                 }
 
 
@@ -1005,7 +1005,7 @@ namespace ZENVOFEN {
                            }
                            catch (Exception)
                            {
-                               MessageBox.Show(MAMPPRO.Properties.Resources.WindowBase_Couldnotopen + " " + page, MAMPPRO.Properties.Resources.WindowBase_CouldnotopenTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
+                               MessageBox.Show(ZENVOFEN.Properties.Resources.WindowBase_Couldnotopen + " " + page, ZENVOFEN.Properties.Resources.WindowBase_CouldnotopenTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
                            }
                        }));
             return true;

@@ -2,8 +2,8 @@ using System;
 using System.Globalization;
 using System.Windows.Data;
 using System.Windows.Media.Imaging;
-using BRIDATIACore.Model;
-using BRIDATIACore.Helpers;
+using MAMPCore.Model;
+using MAMPCore.Helpers;
 using System.Diagnostics;
 
 namespace ZENVOFEN.Converters

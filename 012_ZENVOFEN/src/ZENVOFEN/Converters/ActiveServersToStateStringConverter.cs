@@ -1,10 +1,10 @@
 using System;
 using System.Globalization;
 using System.Windows.Data;
-using BRIDATIACore.Model;
-using BRIDATIACore.Helpers;
-using ELTEZO;
-using BRIDATIACore;
+using MAMPCore.Model;
+using MAMPCore.Helpers;
+using ZENVOFEN;
+using MAMPCore;
 
 /**
 * Server state to string.
@@ -35,11 +35,11 @@ namespace ZENVOFEN.Converters
                    activeservers[1].serverstate == 2 ||
                    activeservers[2].serverstate == 2)
                 {
-                    return ELTEZO.Properties.Resources.ControlPanel_StopAll;
+                    return ZENVOFEN.Properties.Resources.ControlPanel_StopAll;
                 }
             }
 
-            return ELTEZO.Properties.Resources.ControlPanel_StartAll;
+            return ZENVOFEN.Properties.Resources.ControlPanel_StartAll;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

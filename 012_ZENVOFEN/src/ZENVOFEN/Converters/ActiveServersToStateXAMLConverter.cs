@@ -1,5 +1,5 @@
-using BRIDATIACore.Helpers;
-using BRIDATIACore.Model;
+using MAMPCore.Helpers;
+using MAMPCore.Model;
 using System;
 using System.Globalization;
 using System.Windows;

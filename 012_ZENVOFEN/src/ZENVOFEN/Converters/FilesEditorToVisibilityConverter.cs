@@ -1,6 +1,6 @@
-using BRIDATIACore.Helpers;
-using BRIDATIACore.Model;
-using BRIDATIACore.Utility;
+using MAMPCore.Helpers;
+using MAMPCore.Model;
+using MAMPCore.Utility;
 using ZENVOFEN.ViewModels;
 using ZENVOFEN.ViewModels.Base;
 using System;

@@ -1,4 +1,4 @@
-using BRIDATIACore.Helpers;
+using MAMPCore.Helpers;
 using System;
 using System.Drawing;
 using System.Globalization;

@@ -1,4 +1,4 @@
-using BRIDATIACore.Settings;
+using MAMPCore.Settings;
 using System;
 using System.Globalization;
 using System.IO;
@@ -28,11 +28,11 @@ namespace ZENVOFEN.Helper
 
                 // Cache files are named by the encoded value, so this step must match the one used
                 // when the cache was written.
-                wpfilename = BRIDATIACore.Utility.Conversions.EncodeBase64(wpfilename);
+                wpfilename = MAMPCore.Utility.Conversions.EncodeBase64(wpfilename);
 
                 amplog.AddToLog("I", string.Format("Encoded filename is: " + wpfilename));
 
-                var path = Settings.GetBaseBridatiaPath() + @"\" + BRIDATIACore.Constants.mampinstaller_app + @"\" + BRIDATIACore.Constants.cachefolder + @"\images\" + wpfilename;
+                var path = Settings.GetBaseMampPath() + @"\" + MAMPCore.Constants.mampinstaller_app + @"\" + MAMPCore.Constants.cachefolder + @"\images\" + wpfilename;
 
                 amplog.AddToLog("I", string.Format("Path to filename is: " + path));
 

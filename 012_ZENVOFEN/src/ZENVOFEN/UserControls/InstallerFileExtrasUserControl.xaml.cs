@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using MAMPCore.Utility;
-using MAMPPRO.Properties;
+using ZENVOFEN.Properties;
 
 namespace ZENVOFEN.UserControls
 {

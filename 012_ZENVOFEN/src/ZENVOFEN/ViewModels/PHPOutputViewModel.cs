@@ -2,7 +2,7 @@ using System;
 using System.Threading.Tasks;
 using System.Windows.Media;
 
-using BRIDATIACore.Utility;
+using MAMPCore.Utility;
 using Infrastructure.Services;
 using System.IO;
 using System.Text;

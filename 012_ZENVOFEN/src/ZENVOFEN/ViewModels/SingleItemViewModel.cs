@@ -1,6 +1,6 @@
-using BRIDATIACore.Model;
-using BRIDATIACore.Utility;
-using ELTEZO.Properties;
+using MAMPCore.Model;
+using MAMPCore.Utility;
+using ZENVOFEN.Properties;
 using ZENVOFEN.Commands;
 using ZENVOFEN.Events;
 using ZENVOFEN.Model;
@@ -14,7 +14,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Input;
-using static BRIDATIACore.Utility.ServiceHelper;
+using static MAMPCore.Utility.ServiceHelper;
 
 namespace ZENVOFEN.ViewModels
 {
@@ -534,7 +534,7 @@ namespace ZENVOFEN.ViewModels
             }
             catch (Exception er)
             {
-                System.Windows.MessageBox.Show(ELTEZO.Properties.Resources.WindowBase_Couldnotopen + " " + page, ELTEZO.Properties.Resources.WindowBase_CouldnotopenTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
+                System.Windows.MessageBox.Show(ZENVOFEN.Properties.Resources.WindowBase_Couldnotopen + " " + page, ZENVOFEN.Properties.Resources.WindowBase_CouldnotopenTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
 
             }
             return false;
@@ -675,11 +675,11 @@ namespace ZENVOFEN.ViewModels
         /// </summary>
         public void DragOver(GongSolutions.Wpf.DragDrop.IDropInfo dropInfo)
         {
-            if(dropInfo.Data is ICollection<BRIDATIACore.Model.Assets> )
+            if(dropInfo.Data is ICollection<MAMPCore.Model.Assets> )
             {
                 dropInfo.Effects = DragDropEffects.Copy;
             }
-            else if(dropInfo.Data is BRIDATIACore.Model.Assets)
+            else if(dropInfo.Data is MAMPCore.Model.Assets)
             {
                 dropInfo.Effects = DragDropEffects.Copy;
             }
@@ -700,9 +700,9 @@ namespace ZENVOFEN.ViewModels
         /// </summary>
         public void Drop(GongSolutions.Wpf.DragDrop.IDropInfo dropInfo)
         {
-            if (dropInfo.Data is IEnumerable<BRIDATIACore.Model.Assets>)
+            if (dropInfo.Data is IEnumerable<MAMPCore.Model.Assets>)
             {
-                var list = ((IEnumerable<BRIDATIACore.Model.Assets>)dropInfo.Data).Cast<BRIDATIACore.Model.Assets>().ToList<BRIDATIACore.Model.Assets>();
+                var list = ((IEnumerable<MAMPCore.Model.Assets>)dropInfo.Data).Cast<MAMPCore.Model.Assets>().ToList<MAMPCore.Model.Assets>();
                 // An empty list skips the confirmation and copies nothing.
                 if(list.Count() > 0 )
                 {

@@ -3,11 +3,11 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 
 using ZENVOFEN.ViewModels.Base;
-using BRIDATIACore.Model;
-using BRIDATIACore.Utility;
+using MAMPCore.Model;
+using MAMPCore.Utility;
 using GongSolutions.Wpf.DragDrop;
 using System.Windows;
-using ELTEZO.Properties;
+using ZENVOFEN.Properties;
 using Prism.Commands;
 
 namespace ZENVOFEN.ViewModels

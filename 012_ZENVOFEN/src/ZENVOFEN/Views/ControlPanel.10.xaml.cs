@@ -88,7 +88,7 @@ namespace ZENVOFEN.Views
             if (!active)
             {
                 var mainWindow = Application.Current.MainWindow;
-                MessageBox.Show(mainWindow, MAMPPRO.Properties.Resources.ControlPanel_MessageMAMPServersNotStarted, MAMPPRO.Properties.Resources.ControlPanel_MessageMAMPServersNotStartedCaption, MessageBoxButton.OK, MessageBoxImage.Warning);
+                MessageBox.Show(mainWindow, ZENVOFEN.Properties.Resources.ControlPanel_MessageMAMPServersNotStarted, ZENVOFEN.Properties.Resources.ControlPanel_MessageMAMPServersNotStartedCaption, MessageBoxButton.OK, MessageBoxImage.Warning);
                 return false;
             }
             return true;
@@ -107,7 +107,7 @@ namespace ZENVOFEN.Views
             else
             {
                 var main = Application.Current.MainWindow;
-                MessageBox.Show(main, MAMPPRO.Properties.Resources.ToolsHostsFile_HostsFileCouldNotLocate, MAMPPRO.Properties.Resources.ToolsHostsFile_HostsFileCaption, MessageBoxButton.OK, MessageBoxImage.Warning);
+                MessageBox.Show(main, ZENVOFEN.Properties.Resources.ToolsHostsFile_HostsFileCouldNotLocate, ZENVOFEN.Properties.Resources.ToolsHostsFile_HostsFileCaption, MessageBoxButton.OK, MessageBoxImage.Warning);
             }
         }
        
@@ -197,7 +197,7 @@ namespace ZENVOFEN.Views
         }
         void MenuItem_Summary(object sender, RoutedEventArgs e)
         {
-            var summary = new TextViewer(true, MAMPPRO.Properties.Resources.ControlPanel_Summary, data, appDataSettings);
+            var summary = new TextViewer(true, ZENVOFEN.Properties.Resources.ControlPanel_Summary, data, appDataSettings);
             summary.ShowDialog();
         }
         private void MenuItem_Click(object sender, RoutedEventArgs e)

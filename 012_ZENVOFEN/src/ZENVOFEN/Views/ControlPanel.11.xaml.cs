@@ -9,7 +9,7 @@ namespace ZENVOFEN.Views
     using MAMPCore.Settings;
     using MAMPCore.Utility;
     using MAMPPRO.Extensions;
-    using MAMPPRO.Properties;
+    using ZENVOFEN.Properties;
     using MAMPPRO.Setup;
     using MAMPPRO.Utility;
     using ZENVOFEN.Extensions;
@@ -546,11 +546,11 @@ namespace ZENVOFEN.Views
             {
                 // The viewer is created before the existence check, so it is built even when the
                 // file is missing, but it is shown only for an existing file.
-                var textViewer = new ZENVOFEN.Windows.TextViewer(MAMPPRO.Properties.Resources.ControlPanel_logfileTitle, path, false);
+                var textViewer = new ZENVOFEN.Windows.TextViewer(ZENVOFEN.Properties.Resources.ControlPanel_logfileTitle, path, false);
                 if (FileManager.FileExists(path) == false)
                 {
                     log.Add2Log("<E>", "UI Opening log file:" + path + " - file does not exist");
-                    MessageBox.Show(Application.Current.MainWindow, String.Format(MAMPPRO.Properties.Resources.ControlPanel_Logfilenotavail, MAMPCore.Constants.APP_APACHE), MAMPPRO.Properties.Resources.ControlPanel_logfileTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
+                    MessageBox.Show(Application.Current.MainWindow, String.Format(ZENVOFEN.Properties.Resources.ControlPanel_Logfilenotavail, MAMPCore.Constants.APP_APACHE), ZENVOFEN.Properties.Resources.ControlPanel_logfileTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
                 }
                 else
                 {
@@ -584,11 +584,11 @@ namespace ZENVOFEN.Views
 
             try
             {
-                var textViewer = new ZENVOFEN.Windows.TextViewer(MAMPPRO.Properties.Resources.ControlPanel_logfileTitle, fpath, false);
+                var textViewer = new ZENVOFEN.Windows.TextViewer(ZENVOFEN.Properties.Resources.ControlPanel_logfileTitle, fpath, false);
                 if (FileManager.FileExists(fpath) == false)
                 {
                     log.Add2Log("<E>", "UI Opening log file:" + fpath + " - file does not exist");
-                    MessageBox.Show(Application.Current.MainWindow, String.Format(MAMPPRO.Properties.Resources.ControlPanel_Logfilenotavail, app), MAMPPRO.Properties.Resources.ControlPanel_logfileTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
+                    MessageBox.Show(Application.Current.MainWindow, String.Format(ZENVOFEN.Properties.Resources.ControlPanel_Logfilenotavail, app), ZENVOFEN.Properties.Resources.ControlPanel_logfileTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
                 }
                 else
                 {

@@ -13,7 +13,7 @@ using Prism.Events;
 using Telerik.Windows.Controls;
 using Microsoft.Win32;
 
-using MAMPPRO.Properties;
+using ZENVOFEN.Properties;
 
 using MAMPCore;
 using MAMPCore.Helpers;

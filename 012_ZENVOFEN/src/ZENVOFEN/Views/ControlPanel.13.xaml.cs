@@ -507,7 +507,7 @@ namespace ZENVOFEN.Views
                     else
                     {
                         log.AddToLog("E", "After deserilize result code is null. Aborting save.");
-                        System.Windows.MessageBox.Show(System.Windows.Application.Current.MainWindow, MAMPPRO.Properties.Resources.ExtrasIntall_errorinstalling, MAMPPRO.Properties.Resources.ExtrasIntall_Installererror, MessageBoxButton.OK, MessageBoxImage.Error);
+                        System.Windows.MessageBox.Show(System.Windows.Application.Current.MainWindow, ZENVOFEN.Properties.Resources.ExtrasIntall_errorinstalling, ZENVOFEN.Properties.Resources.ExtrasIntall_Installererror, MessageBoxButton.OK, MessageBoxImage.Error);
                         // Monitoring is turned back on in each exit path; the throwing branch
                         // above leaves before reaching it.
                         mysqlDataWatcher.EnableMonitoring();
@@ -517,7 +517,7 @@ namespace ZENVOFEN.Views
                 else
                 {
                     log.AddToLog("E", "Result is null or empty, error in installing extra.");
-                    System.Windows.MessageBox.Show(System.Windows.Application.Current.MainWindow, MAMPPRO.Properties.Resources.ExtrasIntall_errorinstalling, MAMPPRO.Properties.Resources.ExtrasIntall_Installererror, MessageBoxButton.OK, MessageBoxImage.Error);
+                    System.Windows.MessageBox.Show(System.Windows.Application.Current.MainWindow, ZENVOFEN.Properties.Resources.ExtrasIntall_errorinstalling, ZENVOFEN.Properties.Resources.ExtrasIntall_Installererror, MessageBoxButton.OK, MessageBoxImage.Error);
                     mysqlDataWatcher.EnableMonitoring();
                     return;
                 }
@@ -553,7 +553,7 @@ namespace ZENVOFEN.Views
             }
 
             Microsoft.Win32.OpenFileDialog dlg = new Microsoft.Win32.OpenFileDialog();
-            dlg.Filter = MAMPPRO.Properties.Resources.ControlPanel_SnapshotFileFilterMask;
+            dlg.Filter = ZENVOFEN.Properties.Resources.ControlPanel_SnapshotFileFilterMask;
             dlg.FilterIndex = 1;
             dlg.InitialDirectory = snapshotFolder;
             dlg.Multiselect = false;

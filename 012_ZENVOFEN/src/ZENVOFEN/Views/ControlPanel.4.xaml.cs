@@ -1,14 +1,14 @@
-using BRIDATIACore;
-using BRIDATIACore.Enums;
-using BRIDATIACore.Helpers;
-using BRIDATIACore.Interfaces;
-using BRIDATIACore.Model;
-using BRIDATIACore.Settings;
-using BRIDATIACore.Utility;
-using ELTEZO.Helper;
-using ELTEZO.Interfaces;
-using ELTEZO.Static;
-using ELTEZO.Utility;
+using MAMPCore;
+using MAMPCore.Enums;
+using MAMPCore.Helpers;
+using MAMPCore.Interfaces;
+using MAMPCore.Model;
+using MAMPCore.Settings;
+using MAMPCore.Utility;
+using MAMPPRO.Helper;
+using ZENVOFEN.Interfaces;
+using ZENVOFEN.Static;
+using ZENVOFEN.Utility;
 using ZENVOFEN.Services;
 using ZENVOFEN.Utility;
 using ZENVOFEN.ViewModels;
@@ -30,17 +30,17 @@ using System.Windows.Threading;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GridView;
 using Infrastructure.Services;
-using static BRIDATIACore.Utility.NetworkHelper;
+using static MAMPCore.Utility.NetworkHelper;
 using AutoMapper;
 using System.Windows.Controls;
 using Process = System.Diagnostics.Process;
 using Prism.Events;
-using ELTEZO.Model;
+using ZENVOFEN.Model;
 using KellermanSoftware.CompareNetObjects;
-using BRIDATIACore.Classes;
-using BRIDATIACore.Static;
+using MAMPCore.Classes;
+using MAMPCore.Static;
 using Telerik.Windows.Zip;
-using static BRIDATIACore.Settings.Settings;
+using static MAMPCore.Settings.Settings;
 using System.Reflection;
 using System.Net.Cache;
 using CefSharp;
@@ -62,7 +62,7 @@ namespace ZENVOFEN.Views
             // answer lets the close go ahead without saving.
             if(data.SavingIsEnabled)
             {
-                MessageBoxIconOkCancel wnd = new MessageBoxIconOkCancel(true, ELTEZO.Properties.Resources.ControlPanel_haveenteredchanges, string.Empty, ELTEZO.Properties.Resources.ControlPanel_SavechangesTitle);
+                MessageBoxIconOkCancel wnd = new MessageBoxIconOkCancel(true, ZENVOFEN.Properties.Resources.ControlPanel_haveenteredchanges, string.Empty, ZENVOFEN.Properties.Resources.ControlPanel_SavechangesTitle);
                 wnd.ShowDialog();
                 if (wnd.clickedNo)
                 {
@@ -121,7 +121,7 @@ namespace ZENVOFEN.Views
             // The relaunch goes through the launcher executable, and the current log and layout
             // flags are carried over as command-line switches. For example, with logging on and
             // layouts marked for deletion, the args become " <std> /logenable /deletelayouts".
-            if (RestartELTEZO == true)
+            if (RestartMAMPPRO == true)
             {
                 log.Add2Log("I", "Restarting BRIDATIA PRO.");
                 log.AddToLog("I", "Restart.");
@@ -138,19 +138,19 @@ namespace ZENVOFEN.Views
                 }
 
                 log.AddToLog("I", "Restart args: " + args);
-                OpenDocumentOnSystemOpenExe(Settings.GetBaseELTEZOFolder() + "LauncherELTEZO.exe", args);
+                OpenDocumentOnSystemOpenExe(Settings.GetBaseMampPath() + "LauncherMAMPPRO.exe", args);
             }
 
             // The flag is cleared so a later close does not relaunch again.
-            RestartELTEZO = false;
+            RestartMAMPPRO = false;
             log.Add2Log("F", "Closing BRIDATIA PRO application.");
             SaveMainWindowPosition();
             // Servers are stopped on exit only when the user has chosen that. Otherwise the
             // exit-finish path runs directly.
-            if (data.StopWhenBRIDATIAStop == true)
+            if (data.StopWhenMAMPStop == true)
             {
                 ShowLoadingIndicatorUI();
-                TerminateActiveServers(null, BRIDATIAMySQLPort, BRIDATIAMySQLDataDir, webserver, ChangeAccessRightsForFilesAndFoldersForServiceUser, false, BRIDATIACore.Utility.Conversions.basicconverttodec(data.mysqlpassword), data.mysqlport, data.IsSMTPEnabled);
+                TerminateActiveServers(null, MAMPMySQLPort, MAMPMySQLDataDir, webserver, ChangeAccessRightsForFilesAndFoldersForServiceUser, false, MAMPCore.Utility.Conversions.basicconverttodec(data.mysqlpassword), data.mysqlport, data.IsSMTPEnabled);
             }
             else
             {
@@ -200,7 +200,7 @@ namespace ZENVOFEN.Views
         /// </summary>
         private void SaveMainWindowPosition()
         {
-            string regpath = BRIDATIACore.ConfiguratorFour.GetRegistryPathForELTEZO();
+            string regpath = MAMPCore.ConfiguratorFour.GetRegistryPathForMamp();
             
             try
             {
@@ -252,18 +252,18 @@ namespace ZENVOFEN.Views
 
         private void InitilizeRegistry()
         {
-            string regKeyBRIDATIAPathRoot = Constants.registrySoftwareBranch + "\\" + Constants.companyName + "\\" + Constants.appName + "\\";
+            string regKeyMAMPPathRoot = Constants.registrySoftwareBranch + "\\" + Constants.companyName + "\\" + Constants.appName + "\\";
             // This marks the install in the registry and records the base path under the software
             // branch, company and app name key.
-            Settings.SetRegistryKey(regKeyBRIDATIAPathRoot, Constants.registryIsPro, "1");
-            Settings.SetRegistryKey(regKeyBRIDATIAPathRoot, Constants.registryBRIDATIAPathKey, Settings.GetBaseBridatiaPath());
+            Settings.SetRegistryKey(regKeyMAMPPathRoot, Constants.registryIsPro, "1");
+            Settings.SetRegistryKey(regKeyMAMPPathRoot, Constants.registryMAMPPathKey, Settings.GetBaseMampPath());
         }
 
         private void CheckAllDirectoriesAndFolders()
         {
             ProVersionFileStructureManager directoryHandler = new ProVersionFileStructureManager();
-            directoryHandler.AreAllELTEZOFoldersPresent();
-            directoryHandler.AreAllELTEZOServicesInstalledExt();
+            directoryHandler.AreAllMAMPPROFoldersPresent();
+            directoryHandler.AreAllMAMPPROServicesInstalledExt();
 
             if (!CheckIfHostsFileIsWriteable())
             {
@@ -275,15 +275,15 @@ namespace ZENVOFEN.Views
 
         private void CheckFileAccessRights()
         {
-            log.Add2Log("I", "Public ELTEZO folder: " + BRIDATIACore.Settings.Settings.GetAllUsersBRIDATIAFolder());
-            log.Add2Log("I", "Get current user ELTEZO folder: " + BRIDATIACore.Settings.Settings.GetCurrentUserBRIDATIAFolder());
+            log.Add2Log("I", "Public ELTEZO folder: " + MAMPCore.Settings.Settings.GetAllUsersMAMPFolder());
+            log.Add2Log("I", "Get current user ELTEZO folder: " + MAMPCore.Settings.Settings.GetCurrentUserMAMPFolder());
             workerCheckInstallServices.RunWorkerAsync();
         }
 
         private void ShowErrorHostsFileBlocked()
         {
             log.Add2Log("E", "Hosts file write is blocked! Probably Antivirus blocks writing to hosts file or problem with permissions.");
-            MessageBox.Show(System.Windows.Application.Current.MainWindow, ELTEZO.Properties.Resources.ControlPanel_HostsFileBlocked, ELTEZO.Properties.Resources.ControlPanel_HostsFileBlockedCaption, MessageBoxButton.OK, MessageBoxImage.Error);
+            MessageBox.Show(System.Windows.Application.Current.MainWindow, ZENVOFEN.Properties.Resources.ControlPanel_HostsFileBlocked, ZENVOFEN.Properties.Resources.ControlPanel_HostsFileBlockedCaption, MessageBoxButton.OK, MessageBoxImage.Error);
         }
 
         /// <summary>
@@ -346,7 +346,7 @@ namespace ZENVOFEN.Views
                 Thread.Sleep(1);
             }).ContinueWith(continuation =>
             {
-                if (System.Windows.MessageBox.Show(System.Windows.Application.Current.MainWindow, ELTEZO.Properties.Resources.ControlPanel_discardchanges, ELTEZO.Properties.Resources.ControlPanel_Discardsavechanges, MessageBoxButton.OKCancel, MessageBoxImage.Question) == System.Windows.MessageBoxResult.OK)
+                if (System.Windows.MessageBox.Show(System.Windows.Application.Current.MainWindow, ZENVOFEN.Properties.Resources.ControlPanel_discardchanges, ZENVOFEN.Properties.Resources.ControlPanel_Discardsavechanges, MessageBoxButton.OKCancel, MessageBoxImage.Question) == System.Windows.MessageBoxResult.OK)
                 {
                     global::Infrastructure.Services.ModelRepository.InitilizeData(data as Infrastructure.Services.Model);
                     data.DataContextChangedState = false;
@@ -380,7 +380,7 @@ namespace ZENVOFEN.Views
 				ColorScheme = this.MetroDialogOptions.ColorScheme
 			};
 
-			MessageDialogResult result = await DialogManager.ShowMessageAsync(this, ELTEZO.Properties.Resources.ControlPanel_restartserverstitle, ELTEZO.Properties.Resources.ControlPanel_restartservers, MessageDialogStyle.AffirmativeAndNegativeAndSingleAuxiliary, mds);
+			MessageDialogResult result = await DialogManager.ShowMessageAsync(this, ZENVOFEN.Properties.Resources.ControlPanel_restartserverstitle, ZENVOFEN.Properties.Resources.ControlPanel_restartservers, MessageDialogStyle.AffirmativeAndNegativeAndSingleAuxiliary, mds);
 
 			if (result == MessageDialogResult.Affirmative)
 			{
@@ -416,7 +416,7 @@ namespace ZENVOFEN.Views
 					log.Add2Log("E", "Error - Web Server is null in ControlPanel.");
 				}
 
-				TerminateActiveServers(null, BRIDATIAMySQLPort, BRIDATIAMySQLDataDir, webserver, ChangeAccessRightsForFilesAndFoldersForServiceUser, false, BRIDATIACore.Utility.Conversions.basicconverttodec(data.mysqlpassword), data.mysqlport, data.IsSMTPEnabled);
+				TerminateActiveServers(null, MAMPMySQLPort, MAMPMySQLDataDir, webserver, ChangeAccessRightsForFilesAndFoldersForServiceUser, false, MAMPCore.Utility.Conversions.basicconverttodec(data.mysqlpassword), data.mysqlport, data.IsSMTPEnabled);
 			}
 			else
 			{
@@ -578,8 +578,8 @@ namespace ZENVOFEN.Views
         /// Callback run after the processes have stopped. Services are stopped as well only in
         /// service-oriented mode. Otherwise nothing further happens here.
         /// </summary>
-        private void stoppedElteZocesses(BRIDATIACore.Utility.ServiceHelper.HandleRequestWithBool request,
-                                          BRIDATIACore.Utility.ServiceHelper.HandleRequestWithBoolAndDelegateAsArgumentAndBool changeFoldersHandler,
+        private void stoppedElteZocesses(MAMPCore.Utility.ServiceHelper.HandleRequestWithBool request,
+                                          MAMPCore.Utility.ServiceHelper.HandleRequestWithBoolAndDelegateAsArgumentAndBool changeFoldersHandler,
                                           bool changeFolderFileRights,
                                           bool IsSMTPEnabled)
         {
@@ -615,7 +615,7 @@ namespace ZENVOFEN.Views
                 showLoadingIndicator();
             }
 
-            string path = GetBaseBridatiaPath();
+            string path = GetBaseMampPath();
             // The base path is made to end with a backslash, so "C:\\x" becomes "C:\\x\\".
             if(path.EndsWith("\\") == false)
             {
@@ -626,7 +626,7 @@ namespace ZENVOFEN.Views
 
 			Task.Factory.StartNew(() =>
 			{			
-				ConfiguratorFour confOld = new ConfiguratorFour(Settings.GetAllUsersBRIDATIAFolder(), true);
+				ConfiguratorFour confOld = new ConfiguratorFour(Settings.GetAllUsersMAMPFolder(), true);
 				confOld.LoadAppPredefineds();
 				
 			}).ContinueWith(obj =>
@@ -714,7 +714,7 @@ namespace ZENVOFEN.Views
 			}
 			catch (Exception)
 			{
-				System.Windows.MessageBox.Show(Application.Current.MainWindow, ELTEZO.Properties.Resources.WindowBase_Couldnotopen + " " + page, ELTEZO.Properties.Resources.WindowBase_CouldnotopenTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
+				System.Windows.MessageBox.Show(Application.Current.MainWindow, ZENVOFEN.Properties.Resources.WindowBase_Couldnotopen + " " + page, ZENVOFEN.Properties.Resources.WindowBase_CouldnotopenTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
 				log.Add2Log("E", "Could not start sys tray: " + path);
 			}
 
@@ -759,7 +759,7 @@ namespace ZENVOFEN.Views
 		    }
 		    catch(Exception err)
 		    {
-				System.Windows.MessageBox.Show(Application.Current.MainWindow, ELTEZO.Properties.Resources.WindowBase_Couldnotopen + " " + page, ELTEZO.Properties.Resources.WindowBase_CouldnotopenTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
+				System.Windows.MessageBox.Show(Application.Current.MainWindow, ZENVOFEN.Properties.Resources.WindowBase_Couldnotopen + " " + page, ZENVOFEN.Properties.Resources.WindowBase_CouldnotopenTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
 		        log.Add2Log("E", "Exception in the opening php info.");
 		        log.Add2Log("E", FileManager.GetAllMessagesFromExceptionAndInnerException(err));
 		    }
@@ -786,7 +786,7 @@ namespace ZENVOFEN.Views
         /// </summary>
         /// <param name="removeservers"></param>
         /// <returns></returns>
-        protected bool ApplyChanges(bool removeservers, int mysqlport, string BRIDATIAMySQLDataDir,  IWebServer webserver, ServiceHelper.HandleRequestWithBoolAndDelegateAsArgumentAndBool requestChangeFoldersFilesAccessRights, ServiceHelper.HandleRequest CheckPHPVersionsPresenceFCGIMode, bool restart = true, bool changeFolderFileRights = false,
+        protected bool ApplyChanges(bool removeservers, int mysqlport, string MAMPMySQLDataDir,  IWebServer webserver, ServiceHelper.HandleRequestWithBoolAndDelegateAsArgumentAndBool requestChangeFoldersFilesAccessRights, ServiceHelper.HandleRequest CheckPHPVersionsPresenceFCGIMode, bool restart = true, bool changeFolderFileRights = false,
                                   string ElteZoMysqlpassword = "root", int ElteZoMysqlport = 8889, bool IsSMTPEnabled = true)
         {
             // The FCGI PHP check runs first, if given. The rename list must be built before
@@ -810,7 +810,7 @@ namespace ZENVOFEN.Views
                 if (restart == true)
                 {
                     log.Add2Log("I", "Stopping services");
-                    TerminateActiveServers(request, mysqlport, BRIDATIAMySQLDataDir, webserver, requestChangeFoldersFilesAccessRights, changeFolderFileRights, ElteZoMysqlpassword, ElteZoMysqlport, IsSMTPEnabled);
+                    TerminateActiveServers(request, mysqlport, MAMPMySQLDataDir, webserver, requestChangeFoldersFilesAccessRights, changeFolderFileRights, ElteZoMysqlpassword, ElteZoMysqlport, IsSMTPEnabled);
                 }
                 else
                 {
@@ -830,7 +830,7 @@ namespace ZENVOFEN.Views
         private void UpdateWebApps()
         {
             ExecutorOverScript scriptExec = new ExecutorOverScript();
-            scriptExec.DoExecuteBRIDATIAWebStartFeedUpdate();
+            scriptExec.DoExecuteMAMPWebStartFeedUpdate();
         }
 
         /// <summary>

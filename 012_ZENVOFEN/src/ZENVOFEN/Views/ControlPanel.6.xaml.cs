@@ -15,7 +15,7 @@ using MAMPCore;
 using KellermanSoftware.CompareNetObjects;
 using System.Threading.Tasks.Schedulers;
 using System.Windows.Threading;
-using MAMPPRO.Properties;
+using ZENVOFEN.Properties;
 
 using Model = Infrastructure.Services.Model;
 using System.Collections.Concurrent;
@@ -325,11 +325,11 @@ namespace ZENVOFEN.Views
                     // localized names are stored, in this order: SSL first, then plain text.
                     var ssl = new SMTPAuthType();
                     ssl.id = 1;
-                    ssl.name = MAMPPRO.Properties.Resources.ControlPanel_TabHostsSSL;
+                    ssl.name = ZENVOFEN.Properties.Resources.ControlPanel_TabHostsSSL;
                     clone.SmtpSSLTypes.Add(ssl.name);
                     var plain = new SMTPAuthType();
                     plain.id = 2;
-                    plain.name = MAMPPRO.Properties.Resources.ControlPanel_SSLAuthenticationTypePlainText;
+                    plain.name = ZENVOFEN.Properties.Resources.ControlPanel_SSLAuthenticationTypePlainText;
                     clone.SmtpSSLTypes.Add(plain.name);
 
                     foreach (var item in dbm.memcacheMemoryTypes.Select(mc => mc))

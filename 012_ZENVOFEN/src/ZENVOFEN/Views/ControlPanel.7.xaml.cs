@@ -1,4 +1,4 @@
-using BRIDATIACore;
+using MAMPCore;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -13,10 +13,10 @@ using System.Windows.Documents;
 using System.Windows.Forms;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
-using BRIDATIACore.Helpers;
-using BRIDATIACore.Model;
-using BRIDATIACore.Settings;
-using BRIDATIACore.Queries;
+using MAMPCore.Helpers;
+using MAMPCore.Model;
+using MAMPCore.Settings;
+using MAMPCore.Queries;
 using ZENVOFEN.Model;
 using ZENVOFEN.Utility;
 using ZENVOFEN.ViewModel;
@@ -29,7 +29,7 @@ using System.Net.Http;
 using System.Windows.Shapes;
 using System.Net.NetworkInformation;
 using Microsoft.Win32;
-using BRIDATIACore.Utility;
+using MAMPCore.Utility;
 using System.Windows.Media.Animation;
 using MahApps.Metro.Controls.Dialogs;
 using MahApps.Metro.Controls;
@@ -56,8 +56,8 @@ namespace ZENVOFEN.Views
         {
             log.Add2Log("I", "Initilizing BRIDATIA PRO app data in workerInitilizeUIData_DoWork.");
             InitilizeDataOnStart();
-            log.Add2Log("I", "Executing ParseBRIDATIAConfiguration.");
-            ParseBRIDATIAConfiguration();
+            log.Add2Log("I", "Executing ParseMAMPConfiguration.");
+            ParseMAMPConfiguration();
             // assign delegate 
             portCheckOKHandler = PortChecksOK;
             portCheckFailedHandler = PortChecksFailed;
@@ -250,8 +250,8 @@ namespace ZENVOFEN.Views
             // they stay unset.
             if (data.ServiceProcessType == 1)
             {
-                webprocserverApache = BRIDATIACore.Utility.ParserBRIDATIAConfFiles.ChooseWebServerCustom("apache", data.apacheport, null);
-                webprocserverNginx = BRIDATIACore.Utility.ParserBRIDATIAConfFiles.ChooseWebServerCustom("nginx", data.NginxPort, data.PhpVersionSelectedText);
+                webprocserverApache = MAMPCore.Utility.ParserMAMPConfFiles.ChooseWebServerCustom("apache", data.apacheport, null);
+                webprocserverNginx = MAMPCore.Utility.ParserMAMPConfFiles.ChooseWebServerCustom("nginx", data.NginxPort, data.PhpVersionSelectedText);
             }
         }
 
@@ -322,7 +322,7 @@ namespace ZENVOFEN.Views
             Task.Factory.StartNew(() =>
             {
                 // php
-                var lines = File.ReadAllLines(Settings.GetBaseBridatiaPath() + Constants.PHPSourceBasePath);
+                var lines = File.ReadAllLines(Settings.GetBaseMampPath() + Constants.PHPSourceBasePath);
                 // Each line must hold a key and a value split by "|||"; a line without it throws
                 // at index 1, and a duplicate key throws in Add, which stops loading the remaining
                 // files.
@@ -334,35 +334,35 @@ namespace ZENVOFEN.Views
                 }
 
                 // html
-                lines = File.ReadAllLines(Settings.GetBaseBridatiaPath() + Constants.HTMLSourceBasePath);
+                lines = File.ReadAllLines(Settings.GetBaseMampPath() + Constants.HTMLSourceBasePath);
                 foreach (var line in lines)
                 {
                     string[] splitted = line.Split(delimiterChars, StringSplitOptions.None);
                     SourceMetaData.HTMLSourceBase.Add(splitted[0], splitted[1]);
                 }
                 // Javascript
-                lines = File.ReadAllLines(Settings.GetBaseBridatiaPath() + Constants.JavascriptSourceBasePath);
+                lines = File.ReadAllLines(Settings.GetBaseMampPath() + Constants.JavascriptSourceBasePath);
                 foreach (var line in lines)
                 {
                     string[] splitted = line.Split(delimiterChars, StringSplitOptions.None);
                     SourceMetaData.JavaScriptSourceBase.Add(splitted[0], splitted[1]);
                 }
                 // Perl
-                lines = File.ReadAllLines(Settings.GetBaseBridatiaPath() + Constants.PerlSourceBasePath);
+                lines = File.ReadAllLines(Settings.GetBaseMampPath() + Constants.PerlSourceBasePath);
                 foreach (var line in lines)
                 {
                     string[] splitted = line.Split(delimiterChars, StringSplitOptions.None);
                     SourceMetaData.PerlSourceBase.Add(splitted[0], splitted[1]);
                 }
                 // Python
-                lines = File.ReadAllLines(Settings.GetBaseBridatiaPath() + Constants.PythonSourceBasePath);
+                lines = File.ReadAllLines(Settings.GetBaseMampPath() + Constants.PythonSourceBasePath);
                 foreach (var line in lines)
                 {
                     string[] splitted = line.Split(delimiterChars, StringSplitOptions.None);
                     SourceMetaData.PythonSourceBase.Add(splitted[0], splitted[1]);
                 }
                 // Ruby
-                lines = File.ReadAllLines(Settings.GetBaseBridatiaPath() + Constants.RubySourceBasePath);
+                lines = File.ReadAllLines(Settings.GetBaseMampPath() + Constants.RubySourceBasePath);
                 foreach (var line in lines)
                 {
                     string[] splitted = line.Split(delimiterChars, StringSplitOptions.None);
@@ -389,16 +389,16 @@ namespace ZENVOFEN.Views
                 log.Add2Log("I", "Checking Bonjour service is installed.");
 
                 AppData.lstTextHandlers =
-                    BRIDATIACore.Utility.FileManager.RegistryGetRegisteredApplicationExtended(".txt").ToList();
+                    MAMPCore.Utility.FileManager.RegistryGetRegisteredApplicationExtended(".txt").ToList();
 
                 AppData.lstImageHandlers =
-                    BRIDATIACore.Utility.FileManager.RegistryGetRegisteredApplicationExtended(".png").ToList();
+                    MAMPCore.Utility.FileManager.RegistryGetRegisteredApplicationExtended(".png").ToList();
 
                 AppData.lstPDFHandlers =
-                    BRIDATIACore.Utility.FileManager.RegistryGetRegisteredApplicationExtended(".pdf").ToList();
+                    MAMPCore.Utility.FileManager.RegistryGetRegisteredApplicationExtended(".pdf").ToList();
 
                 AppData.lstMovieHandlers =
-                    BRIDATIACore.Utility.FileManager.RegistryGetRegisteredApplicationExtended(".avi").ToList();
+                    MAMPCore.Utility.FileManager.RegistryGetRegisteredApplicationExtended(".avi").ToList();
             }).ContinueWith(continuation =>
             {
                 // Every handler also goes into OpenWithMenuItemsAll, so an application that
@@ -552,7 +552,7 @@ namespace ZENVOFEN.Views
         {
             // Checks the bitness of the Apache executable; with a 64 bit Apache, PHP 5.4.x
             // versions get no menu entry.
-            var issse4 = SytemInformation.CheckIfExeIs64bit(Settings.GetBaseBridatiaPath() + Constants.ApacheExePath);
+            var issse4 = SytemInformation.CheckIfExeIs64bit(Settings.GetBaseMampPath() + Constants.ApacheExePath);
             var menuitem = MenuPHPVersions;
             // Clears old entries so that a rebuild does not list versions twice.
             menuitem.Items.Clear();
@@ -581,7 +581,7 @@ namespace ZENVOFEN.Views
             // replaced with the default caption and the chosen version, and the call throws if the
             // list is empty.
             var singleitem = data.PHPVersionListHosts.ElementAt(0);
-            singleitem.phpversion = ELTEZO.Properties.Resources.ControlPanel_HostsDefaultCaption + " (" + data.PhpVersionSelectedText + ")";
+            singleitem.phpversion = ZENVOFEN.Properties.Resources.ControlPanel_HostsDefaultCaption + " (" + data.PhpVersionSelectedText + ")";
         }
 
         #endregion Private Methods
@@ -650,7 +650,7 @@ namespace ZENVOFEN.Views
             log.Add2Log("I", "Init smtp host data.");
             log.Add2Log("I", "init host collection data.");
             InitHostCollectionData();
-            data.BRIDATIA_EXTRA_SITE_NAME = "";
+            data.MAMP_EXTRA_SITE_NAME = "";
         }
     }
 }

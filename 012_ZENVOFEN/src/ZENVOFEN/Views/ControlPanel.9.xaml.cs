@@ -8,7 +8,7 @@ using MAMPCore.Service;
 using MAMPCore.Settings.Manager;
 using MAMPCore.Utility;
 using MAMPCore.Utility.Network;
-using MAMPPRO.Properties;
+using ZENVOFEN.Properties;
 using ZENVOFEN.ExtraInformation;
 using ZENVOFEN.Helpers;
 using ZENVOFEN.MySQLFiles;
@@ -335,7 +335,7 @@ namespace ZENVOFEN.Views
                 // dialog aborts the edit without touching any file.
                 if (data.WarningTemplateEdit)
                 {
-                    MessageBoxWithCheckBox userWarning = new MessageBoxWithCheckBox(data, MAMPPRO.Properties.Resources.ControlPanel_TemplateMessageWarning, MAMPPRO.Properties.Resources.ControlPanel_TemplateChange, MAMPPRO.Properties.Resources.MAMPPRO_Warning, MAMPPRO.Properties.Resources.Template_WarningConfirmClose, false, !data.WarningTemplateEdit);
+                    MessageBoxWithCheckBox userWarning = new MessageBoxWithCheckBox(data, ZENVOFEN.Properties.Resources.ControlPanel_TemplateMessageWarning, ZENVOFEN.Properties.Resources.ControlPanel_TemplateChange, ZENVOFEN.Properties.Resources.MAMPPRO_Warning, ZENVOFEN.Properties.Resources.Template_WarningConfirmClose, false, !data.WarningTemplateEdit);
                     userWarning.ShowDialog();
                     if (userWarning.DialogResult != true)
                     {
@@ -424,7 +424,7 @@ namespace ZENVOFEN.Views
 
         private bool ShowAlertTemplateRestartDialog()
         {
-            if (MessageBox.Show(Application.Current.MainWindow,MAMPPRO.Properties.Resources.ControlPanel_restartservers , MAMPPRO.Properties.Resources.ControlPanel_AlertTitle, MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.Yes)
+            if (MessageBox.Show(Application.Current.MainWindow,ZENVOFEN.Properties.Resources.ControlPanel_restartservers , ZENVOFEN.Properties.Resources.ControlPanel_AlertTitle, MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.Yes)
             {
                 return true;
             }
@@ -446,7 +446,7 @@ namespace ZENVOFEN.Views
 
                 if (data.WarningTemplateEdit)
                 {
-                    MessageBoxWithCheckBox userWarning = new MessageBoxWithCheckBox(data, MAMPPRO.Properties.Resources.ControlPanel_TemplateMessageWarning, MAMPPRO.Properties.Resources.ControlPanel_TemplateChange, MAMPPRO.Properties.Resources.MAMPPRO_Warning, MAMPPRO.Properties.Resources.Template_WarningConfirmClose, false, !data.WarningTemplateEdit);
+                    MessageBoxWithCheckBox userWarning = new MessageBoxWithCheckBox(data, ZENVOFEN.Properties.Resources.ControlPanel_TemplateMessageWarning, ZENVOFEN.Properties.Resources.ControlPanel_TemplateChange, ZENVOFEN.Properties.Resources.MAMPPRO_Warning, ZENVOFEN.Properties.Resources.Template_WarningConfirmClose, false, !data.WarningTemplateEdit);
                     userWarning.ShowDialog();
                     if (userWarning.DialogResult != true)
                     {
@@ -512,7 +512,7 @@ namespace ZENVOFEN.Views
         /// </summary>
         private void MenuItem_Develeopment_Settings(object sender, RoutedEventArgs e)
         {
-            Window win = new MessageBoxWithCheckBox(data, MAMPPRO.Properties.Resources.ControlPanel_Factorysettings, null, MAMPPRO.Properties.Resources.ControlPanel_SettingsChanged, null, true, true, false, true);
+            Window win = new MessageBoxWithCheckBox(data, ZENVOFEN.Properties.Resources.ControlPanel_Factorysettings, null, ZENVOFEN.Properties.Resources.ControlPanel_SettingsChanged, null, true, true, false, true);
             win.ShowDialog();
             if (win.DialogResult == true)
             {
@@ -615,7 +615,7 @@ namespace ZENVOFEN.Views
             string fileName = "templatesexport.bak";
             Microsoft.Win32.SaveFileDialog saveFileDialog = new Microsoft.Win32.SaveFileDialog();
             saveFileDialog.FileName = fileName;
-            saveFileDialog.Filter = MAMPPRO.Properties.Resources.ControlPanel_BackupFilterMask;
+            saveFileDialog.Filter = ZENVOFEN.Properties.Resources.ControlPanel_BackupFilterMask;
             saveFileDialog.FilterIndex = 0;
             saveFileDialog.RestoreDirectory = true;
 
@@ -646,12 +646,12 @@ namespace ZENVOFEN.Views
                 if (FileManager.FileExists(fileName))
                 {
                     log.Add2Log("I", "ExportTemplates has finished successfully.");
-                    MessageBox.Show(Application.Current.MainWindow, MAMPPRO.Properties.Resources.ControlPanel_ExportFinishedOk, MAMPPRO.Properties.Resources.ControlPanel_Export, MessageBoxButton.OK, MessageBoxImage.Information);
+                    MessageBox.Show(Application.Current.MainWindow, ZENVOFEN.Properties.Resources.ControlPanel_ExportFinishedOk, ZENVOFEN.Properties.Resources.ControlPanel_Export, MessageBoxButton.OK, MessageBoxImage.Information);
                 }
                 else
                 {
                     log.Add2Log("E", "ExportTemplates did not finished with successs. There was problem with zip archiver. Please check user access rights for destianation folder and file and target disk file size.");
-                    MessageBox.Show(Application.Current.MainWindow, MAMPPRO.Properties.Resources.ControlPanel_ExportFailed, MAMPPRO.Properties.Resources.ControlPanel_Export, MessageBoxButton.OK, MessageBoxImage.Error);
+                    MessageBox.Show(Application.Current.MainWindow, ZENVOFEN.Properties.Resources.ControlPanel_ExportFailed, ZENVOFEN.Properties.Resources.ControlPanel_Export, MessageBoxButton.OK, MessageBoxImage.Error);
                 }
                
 
@@ -662,7 +662,7 @@ namespace ZENVOFEN.Views
         private void ImportTemplates()
         {
             Microsoft.Win32.OpenFileDialog openFileDialog = new Microsoft.Win32.OpenFileDialog();
-            openFileDialog.Filter = MAMPPRO.Properties.Resources.ControlPanel_BackupFilterMask;
+            openFileDialog.Filter = ZENVOFEN.Properties.Resources.ControlPanel_BackupFilterMask;
             openFileDialog.FilterIndex = 0;
             openFileDialog.RestoreDirectory = true;
             openFileDialog.Multiselect = false;
@@ -780,7 +780,7 @@ namespace ZENVOFEN.Views
 
             // Importing overwrites user templates, so the user must confirm before the file dialog
             // opens.
-            if (MessageBox.Show(Application.Current.MainWindow, MAMPPRO.Properties.Resources.ControlPanel_importsettings, MAMPPRO.Properties.Resources.ControlPanel_importsettingsTitle, MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.Yes)
+            if (MessageBox.Show(Application.Current.MainWindow, ZENVOFEN.Properties.Resources.ControlPanel_importsettings, ZENVOFEN.Properties.Resources.ControlPanel_importsettingsTitle, MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.Yes)
             {
                 ImportTemplates();
             }

@@ -103,7 +103,7 @@ namespace ZENVOFEN.Views {
                                 log.Add2Log("E", "No data available on the Cloud.");
 
                                 Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() => {
-                                    Window msgBoxConfirmation = new MessageBoxIconCloud(true, MAMPPRO.Properties.Resources.ControlPanel_CloudNoData, string.Empty, MAMPPRO.Properties.Resources.ControlPanel_CloudNoDataTitle, this.eventAggregator);
+                                    Window msgBoxConfirmation = new MessageBoxIconCloud(true, ZENVOFEN.Properties.Resources.ControlPanel_CloudNoData, string.Empty, ZENVOFEN.Properties.Resources.ControlPanel_CloudNoDataTitle, this.eventAggregator);
                                     msgBoxConfirmation.Owner = this;
                                     msgBoxConfirmation.ShowDialog();
 
@@ -114,7 +114,7 @@ namespace ZENVOFEN.Views {
                                 log.Add2Log("E", "Data is encrypted in cloud, encryption is not enabled in MAMP.");
 
                                 Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() => {
-                                    Window msgBoxConfirmation = new MessageBoxIconCloud(true, MAMPPRO.Properties.Resources.ControlPanel_EmptyEncryptionKey, string.Empty, MAMPPRO.Properties.Resources.ControlPanel_EmptyEncryptionKeyTitle, this.eventAggregator);
+                                    Window msgBoxConfirmation = new MessageBoxIconCloud(true, ZENVOFEN.Properties.Resources.ControlPanel_EmptyEncryptionKey, string.Empty, ZENVOFEN.Properties.Resources.ControlPanel_EmptyEncryptionKeyTitle, this.eventAggregator);
                                     msgBoxConfirmation.Owner = this;
                                     msgBoxConfirmation.ShowDialog();
 
@@ -125,7 +125,7 @@ namespace ZENVOFEN.Views {
                                 log.Add2Log("E", "Data is encrypted in cloud, encryption is enabled in MAMP but no encryption key provided.");
 
                                 Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() => {
-                                    Window msgBoxConfirmation = new MessageBoxIconCloud(true, MAMPPRO.Properties.Resources.ControlPanel_EmptyEncryptionKey, string.Empty, MAMPPRO.Properties.Resources.ControlPanel_EmptyEncryptionKeyTitle, this.eventAggregator);
+                                    Window msgBoxConfirmation = new MessageBoxIconCloud(true, ZENVOFEN.Properties.Resources.ControlPanel_EmptyEncryptionKey, string.Empty, ZENVOFEN.Properties.Resources.ControlPanel_EmptyEncryptionKeyTitle, this.eventAggregator);
                                     msgBoxConfirmation.Owner = this;
                                     msgBoxConfirmation.ShowDialog();
 
@@ -137,7 +137,7 @@ namespace ZENVOFEN.Views {
                                 log.Add2Log("E", "There was an error in downloading data from cloud.");
                                 // This branch is the fallback, for example a plain copy when
                                 // encryption is on but no encrypted copy exists.
-                                ShowMainWindowMessageBoxNonBlocking("There was an error in downloading data from cloud. Check your local preferences, dropbox account and try again.", MAMPPRO.Properties.Resources.ControlPanel_CloudFileEncryptedErrorTitle, MessageBoxImage.Warning);
+                                ShowMainWindowMessageBoxNonBlocking("There was an error in downloading data from cloud. Check your local preferences, dropbox account and try again.", ZENVOFEN.Properties.Resources.ControlPanel_CloudFileEncryptedErrorTitle, MessageBoxImage.Warning);
                                 CloudLayerChangeState(false);
                             }
                         }
@@ -201,7 +201,7 @@ namespace ZENVOFEN.Views {
                         foreach (var ex in contExtract.Exception.Flatten().InnerExceptions) {
                             if (ex.Message != null && ex.Message.StartsWith("PKZIPError-")) {
                                 Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() => {
-                                    Window msgBoxConfirmation = new MessageBoxIconCloud(false, MAMPPRO.Properties.Resources.ControlPanel_OpenLog, string.Empty, MAMPPRO.Properties.Resources.MAMP_OK, this.eventAggregator);
+                                    Window msgBoxConfirmation = new MessageBoxIconCloud(false, ZENVOFEN.Properties.Resources.ControlPanel_OpenLog, string.Empty, ZENVOFEN.Properties.Resources.MAMP_OK, this.eventAggregator);
                                     msgBoxConfirmation.Owner = this;
                                     msgBoxConfirmation.ShowDialog();
 

@@ -29,13 +29,13 @@ using Infrastructure.Services;
 using Infrastructure.Utility;
 using MahApps.Metro.Controls;
 using MahApps.Metro.Controls.Dialogs;
-using BRIDATIACore;
-using BRIDATIACore.Helpers;
-using BRIDATIACore.Interfaces;
-using BRIDATIACore.Model;
-using BRIDATIACore.Settings;
-using BRIDATIACore.Utility;
-using ELTEZO.Helper;
+using MAMPCore;
+using MAMPCore.Helpers;
+using MAMPCore.Interfaces;
+using MAMPCore.Model;
+using MAMPCore.Settings;
+using MAMPCore.Utility;
+using MAMPPRO.Helper;
 using ZENVOFEN.Services;
 using ZENVOFEN.Utility;
 using ZENVOFEN.Views;
@@ -67,7 +67,7 @@ using PasswordBox = System.Windows.Controls.PasswordBox;
 using PropertyChangedEventArgs = System.ComponentModel.PropertyChangedEventArgs;
 using RegexOptions = System.Text.RegularExpressions.RegexOptions;
 using RoutedEventArgs = System.Windows.RoutedEventArgs;
-using Settings = BRIDATIACore.Settings.Settings;
+using Settings = MAMPCore.Settings.Settings;
 using TreeView = System.Windows.Controls.TreeView;
 using Window = System.Windows.Window;
 
@@ -88,13 +88,13 @@ namespace ZENVOFEN.Views
 
         private ICSharpCode.AvalonEdit.CodeCompletion.CompletionWindow completionWindow { get; set; }
 
-        private BRIDATIACore.Interfaces.IWebServer webserver;
+        private MAMPCore.Interfaces.IWebServer webserver;
 
-        private string BRIDATIAMySQLDataDir;
+        private string MAMPMySQLDataDir;
 
-        private int BRIDATIAMySQLPort;
+        private int MAMPMySQLPort;
 
-        private BRIDATIACore.Utility.PHPSettings phpsettings;
+        private MAMPCore.Utility.PHPSettings phpsettings;
 
         private BrowserPreview webbrowsers;
 
@@ -128,7 +128,7 @@ namespace ZENVOFEN.Views
 
         public VirtualHostController hostController { get; set; }
 
-        private bool RestartELTEZO = false;
+        private bool RestartMAMPPRO = false;
 
         private CloudOperations cloudLiveTracking { get; set; }
 
@@ -148,11 +148,11 @@ namespace ZENVOFEN.Views
 
         private MonitorServerActivity monitorServers = null;
 
-        private BRIDATIACore.Utility.NetworkHelper.HandleSaveBeforeAddingExtra handlerSaveBeforeExtraAdding = null;
+        private MAMPCore.Utility.NetworkHelper.HandleSaveBeforeAddingExtra handlerSaveBeforeExtraAdding = null;
 
         private VirtualHosts hostBeforeExtraAdding = null;
 
-        private BRIDATIACore.Utility.NetworkHelper.HandleRequest configurationDoneHandlerFunc = null;
+        private MAMPCore.Utility.NetworkHelper.HandleRequest configurationDoneHandlerFunc = null;
 
         private CancellationTokenSource cancelTokenSrcRemoteOperation { get; set; }
 
@@ -239,7 +239,7 @@ namespace ZENVOFEN.Views
         /// </summary>
         private void InitWindowPosition()
         {
-            string path = ConfiguratorFour.GetRegistryPathForELTEZO();
+            string path = ConfiguratorFour.GetRegistryPathForMamp();
             try
             {
                 // A stored true means the window was left in the normal state, and false means

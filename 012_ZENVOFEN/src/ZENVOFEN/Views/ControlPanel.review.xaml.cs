@@ -121,7 +121,7 @@ namespace ZENVOFEN.Views
                     }
                     string message = string.Empty;
                    
-                    message = string.Format(MAMPPRO.Properties.Resources.ControlPanel_MAMPPROcouldnotstartserviceVer2, app, port.ToString(), processNameUsingPort);
+                    message = string.Format(ZENVOFEN.Properties.Resources.ControlPanel_MAMPPROcouldnotstartserviceVer2, app, port.ToString(), processNameUsingPort);
                     PortsUsedWarning portsUsedWarning = new ZENVOFEN.Windows.PortsUsedWarning(data, message);
                     portsUsedWarning.ShowDialog();
                     // This is only called after the modal warning has closed, so whatever follows
@@ -414,8 +414,8 @@ namespace ZENVOFEN.Views
         private async void ShowServersStartFailedDialog()
         {
             await DialogManager.ShowMessageAsync(this,
-                MAMPPRO.Properties.Resources.ControlPanel_ErrorstartingservicesCaption,
-                MAMPPRO.Properties.Resources.ControlPanel_ServerStartFailed,
+                ZENVOFEN.Properties.Resources.ControlPanel_ErrorstartingservicesCaption,
+                ZENVOFEN.Properties.Resources.ControlPanel_ServerStartFailed,
                 MessageDialogStyle.Affirmative);
         }
 
@@ -594,7 +594,7 @@ namespace ZENVOFEN.Views
         {
             Thread th = new Thread((ThreadStart)(() =>
             {
-                MessageBox.Show(Application.Current.MainWindow, MAMPPRO.Properties.Resources.ControlPanel_errorininstallingservices, MAMPPRO.Properties.Resources.ControlPanel_Installingserviceserrorcaption, MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show(Application.Current.MainWindow, ZENVOFEN.Properties.Resources.ControlPanel_errorininstallingservices, ZENVOFEN.Properties.Resources.ControlPanel_Installingserviceserrorcaption, MessageBoxButton.OK, MessageBoxImage.Error);
             }));
 
         }

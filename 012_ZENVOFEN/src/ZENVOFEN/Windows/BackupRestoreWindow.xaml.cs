@@ -11,7 +11,7 @@ using MAMPCore.Utility;
 using System.ComponentModel;
 using System.Collections.Generic;
 using System.IO.Compression;
-using Properties = MAMPPRO.Properties;
+using Properties = ZENVOFEN.Properties;
 
 namespace ZENVOFEN.Windows
 {

@@ -8,7 +8,7 @@ using MAMPCore.Model;
 using MAMPCore.Utility;
 using MAMPCore.Settings;
 using System.IO;
-using Properties = MAMPPRO.Properties;
+using Properties = ZENVOFEN.Properties;
 
 namespace ZENVOFEN.Windows
 {

@@ -3,7 +3,7 @@ using System.Windows.Threading;
 using MAMPCore;
 using MAMPCore.Model;
 using MAMPCore.Utility;
-using Properties = MAMPPRO.Properties;
+using Properties = ZENVOFEN.Properties;
 
 namespace ZENVOFEN.Windows
 {

@@ -28,7 +28,7 @@ using MessageBox = System.Windows.MessageBox;
 using Binding = System.Windows.Data.Binding;
 using Label = System.Windows.Controls.Label;
 using Visual = System.Windows.Media.Visual;
-using Properties = MAMPPRO.Properties;
+using Properties = ZENVOFEN.Properties;
 using AutoMapper;
 using Prism.Events;
 using MAMPCore.Model.mappingProfiles;

@@ -147,7 +147,7 @@ namespace ZENVOFEN.Windows {
             if (e.Error != null) {
                 log.Add2Log("I", "Error while creating folders/services.");
                 log.Add2Log("I", "Error exception: " + FileManager.GetAllMessagesFromExceptionAndInnerException(e.Error));
-                MessageBox.Show(MAMPPRO.Properties.Resources.MAMPPROInitilizeManager_errorwhilecreating, MAMPPRO.Properties.Resources.MAMPPROInitilizeManager_errorwhilecreatingcaption, MessageBoxButton.OK, MessageBoxImage.Warning);
+                MessageBox.Show(ZENVOFEN.Properties.Resources.MAMPPROInitilizeManager_errorwhilecreating, ZENVOFEN.Properties.Resources.MAMPPROInitilizeManager_errorwhilecreatingcaption, MessageBoxButton.OK, MessageBoxImage.Warning);
             } else {
                 SimpleLogger.Add2LogDirectly("MAMP PRO finished checking and installing services ok, starting hanlder to open main window.");
                 if (handleRequestAfterCreating != null) {

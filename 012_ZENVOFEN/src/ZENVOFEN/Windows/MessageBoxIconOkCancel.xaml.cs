@@ -46,7 +46,7 @@ namespace ZENVOFEN.Windows
             {
                 // Message and Caption are ignored here; the text comes from a resource formatted
                 // with the app version.
-                txtMessage.Text = string.Format(MAMPPRO.Properties.Resources.General_MAMPNotFoundTextMain, Settings.GetAppVersionFormated());
+                txtMessage.Text = string.Format(ZENVOFEN.Properties.Resources.General_MAMPNotFoundTextMain, Settings.GetAppVersionFormated());
             }
         }
 

@@ -79,13 +79,13 @@ namespace ZENVOFEN.Windows
                 // the yes caption with OK.
                 if (isOkCancel)
                 {
-                    yesbtn.Content = MAMPPRO.Properties.Resources.MAMP_OK;
-                    nobtn.Content = MAMPPRO.Properties.Resources.MAMP_Cancel;
+                    yesbtn.Content = ZENVOFEN.Properties.Resources.MAMP_OK;
+                    nobtn.Content = ZENVOFEN.Properties.Resources.MAMP_Cancel;
                 }
                 else
                 {
-                    yesbtn.Content = MAMPPRO.Properties.Resources.MAMP_Yes;
-                    nobtn.Content = MAMPPRO.Properties.Resources.MAMP_No;
+                    yesbtn.Content = ZENVOFEN.Properties.Resources.MAMP_Yes;
+                    nobtn.Content = ZENVOFEN.Properties.Resources.MAMP_No;
                 }
             }
             catch (Exception ex)
@@ -104,7 +104,7 @@ namespace ZENVOFEN.Windows
                 {
                     // A non-question dialog shows only the OK button, whatever isOkCancel asked
                     // for.
-                    this.yesbtn.Content = MAMPPRO.Properties.Resources.MAMP_OK;
+                    this.yesbtn.Content = ZENVOFEN.Properties.Resources.MAMP_OK;
                     this.yesbtn.Visibility = Visibility.Visible;
                     this.nobtn.Visibility = Visibility.Collapsed;
                 }

@@ -42,22 +42,22 @@ namespace ZENVOFEN.Windows
             // Any command other than Repair or Update falls through to the check texts.
             if (commandType == MySQLToolsCommandEnum.Repair)
             {
-                this.Title = MAMPPRO.Properties.Resources.MySQLTools_RepairCaption;
-                this.lblCommandActionHeader.Content = MAMPPRO.Properties.Resources.MySQLTools_RepairText;
-                this.DoCommand.Content = MAMPPRO.Properties.Resources.MySQLTools_RepairCommand;
+                this.Title = ZENVOFEN.Properties.Resources.MySQLTools_RepairCaption;
+                this.lblCommandActionHeader.Content = ZENVOFEN.Properties.Resources.MySQLTools_RepairText;
+                this.DoCommand.Content = ZENVOFEN.Properties.Resources.MySQLTools_RepairCommand;
             }
             else if (commandType == MySQLToolsCommandEnum.Update)
             {
-                this.Title = MAMPPRO.Properties.Resources.MySQLTools_UpgradeCaption;
-                this.lblCommandActionHeader.Content = MAMPPRO.Properties.Resources.MySQLTools_UpgradeText;
-                this.DoCommand.Content = MAMPPRO.Properties.Resources.MySQLTools_UpgradeCommand;
+                this.Title = ZENVOFEN.Properties.Resources.MySQLTools_UpgradeCaption;
+                this.lblCommandActionHeader.Content = ZENVOFEN.Properties.Resources.MySQLTools_UpgradeText;
+                this.DoCommand.Content = ZENVOFEN.Properties.Resources.MySQLTools_UpgradeCommand;
             }
             else
             {
                 
-                this.Title = MAMPPRO.Properties.Resources.MySQLTools_CheckCaption;
-                this.lblCommandActionHeader.Content = MAMPPRO.Properties.Resources.MySQLTools_CheckText;
-                this.DoCommand.Content = MAMPPRO.Properties.Resources.MySQLTools_CheckCommand;
+                this.Title = ZENVOFEN.Properties.Resources.MySQLTools_CheckCaption;
+                this.lblCommandActionHeader.Content = ZENVOFEN.Properties.Resources.MySQLTools_CheckText;
+                this.DoCommand.Content = ZENVOFEN.Properties.Resources.MySQLTools_CheckCommand;
             }                       
         }
 
@@ -69,7 +69,7 @@ namespace ZENVOFEN.Windows
         private void DoCommand_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             lstCommandLines.Items.Clear();
-            lstCommandLines.Items.Add(MAMPPRO.Properties.Resources.MySQLTools_CommandStarted);
+            lstCommandLines.Items.Add(ZENVOFEN.Properties.Resources.MySQLTools_CommandStarted);
             lstCommandLines.Items.Add(string.Empty);
             ScrollToLatestItem();
             ActionInProgress.Visibility = System.Windows.Visibility.Visible;
@@ -135,7 +135,7 @@ namespace ZENVOFEN.Windows
             Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() => {
                 ActionInProgress.Visibility = System.Windows.Visibility.Collapsed;
                 lstCommandLines.Items.Add(string.Empty);
-                lstCommandLines.Items.Add(MAMPPRO.Properties.Resources.MySQLTools_CommandFinished);
+                lstCommandLines.Items.Add(ZENVOFEN.Properties.Resources.MySQLTools_CommandFinished);
                 ScrollToLatestItem();
 
             })
@@ -151,7 +151,7 @@ namespace ZENVOFEN.Windows
             Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() => {
                 ActionInProgress.Visibility = System.Windows.Visibility.Collapsed;
                 lstCommandLines.Items.Add(string.Empty);
-                lstCommandLines.Items.Add(MAMPPRO.Properties.Resources.MySQLTools_CommandError);
+                lstCommandLines.Items.Add(ZENVOFEN.Properties.Resources.MySQLTools_CommandError);
                 ScrollToLatestItem();
 
             })

@@ -6,17 +6,17 @@ using System.Windows.Documents;
 using System.Windows.Controls;
 using System.Net.NetworkInformation;
 using System.Resources;
-using BRIDATIACore.Settings;
-using BRIDATIACore.Model;
-using BRIDATIACore.Utility;
-using ELTEZO.Windows;
+using MAMPCore.Settings;
+using MAMPCore.Model;
+using MAMPCore.Utility;
+using ZENVOFEN.Windows;
 using System.Text;
-using BRIDATIACore.Helpers;
+using MAMPCore.Helpers;
 using Infrastructure.Services;
 using System.ComponentModel;
 using System.Threading.Tasks;
 using System.Globalization;
-using BRIDATIACore.Controls.Extensions;
+using MAMPCore.Controls.Extensions;
 
 namespace ZENVOFEN.Windows
 {
@@ -28,7 +28,7 @@ namespace ZENVOFEN.Windows
         bool? DialogResultForOperation;
 
         IModel dataCtx { get; set; }
-        BRIDATIACore.Model.AppSettings appSettings { get; set; }
+        MAMPCore.Model.AppSettings appSettings { get; set; }
         string filename { get; set; }
         bool isstring { get; set; }
         FileStream fStream { get; set; }
@@ -145,9 +145,9 @@ namespace ZENVOFEN.Windows
 
             if (flag)
             {
-                return ELTEZO.Properties.Resources.BRIDATIA_Yes;
+                return ZENVOFEN.Properties.Resources.MAMP_Yes;
             }
-            return ELTEZO.Properties.Resources.BRIDATIA_No;
+            return ZENVOFEN.Properties.Resources.MAMP_No;
         }
 
         private void CreateSummaryText(IModel data, AppSettings appDataSettings)
@@ -178,109 +178,109 @@ namespace ZENVOFEN.Windows
             p.Inlines.Add(new Bold(new Run("BRIDATIA PRO")) { FontSize = largerSize, FontWeight = System.Windows.FontWeights.Bold });
             p.Inlines.Add(new LineBreak());
             p.Inlines.Add(new LineBreak());
-            p.Inlines.Add(tab + "Version: " + System.Reflection.Assembly.GetExecutingAssembly().GetBRIDATIABuildSummary());
+            p.Inlines.Add(tab + "Version: " + System.Reflection.Assembly.GetExecutingAssembly().GetMAMPBuildSummary());
             p.Inlines.Add(new LineBreak());
             // IsDemoMode must run before MessageForSerialBox is read in either branch, because it
             // rewrites that field to a display date in the demo case.
             if (IsDemoMode())
             {
-                p.Inlines.Add(tab + ELTEZO.Properties.Resources.About_Serialnumber + " Not present, still in demo period (until " + MessageForSerialBox + " )");
+                p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.About_Serialnumber + " Not present, still in demo period (until " + MessageForSerialBox + " )");
             }
             else
             {
-                p.Inlines.Add(tab + ELTEZO.Properties.Resources.About_Serialnumber + " " + MessageForSerialBox);
+                p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.About_Serialnumber + " " + MessageForSerialBox);
             }
             p.Inlines.Add(new LineBreak());
             p.Inlines.Add(new LineBreak());
 
-            p.Inlines.Add(new Bold(new Run(ELTEZO.Properties.Resources.ControlPanel_TabGeneral)) { FontSize = largerSize, FontWeight = System.Windows.FontWeights.Bold });
+            p.Inlines.Add(new Bold(new Run(ZENVOFEN.Properties.Resources.ControlPanel_TabGeneral)) { FontSize = largerSize, FontWeight = System.Windows.FontWeights.Bold });
             p.Inlines.Add(new LineBreak());
-            p.Inlines.Add(tab + ELTEZO.Properties.Resources.Preferences_OpenWebStart + ": " + ConvertBoolToString(data.OpenStartPageOnBRIDATIAStart));
+            p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.Preferences_OpenWebStart + ": " + ConvertBoolToString(data.OpenStartPageOnMAMPStart));
             p.Inlines.Add(new LineBreak());
-            p.Inlines.Add(tab + ELTEZO.Properties.Resources.Preferences_PathtoWebStart + " " + data.StartPageForBRIDATIA);
-            p.Inlines.Add(new LineBreak());
-
-            p.Inlines.Add(tab + ELTEZO.Properties.Resources.Preferences_AllowSaving + " " + ELTEZO.Properties.Resources.Preferences_Rootinvalid + " " + ConvertBoolToString(data.InvalidDocumentRoot));
-
+            p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.Preferences_PathtoWebStart + " " + data.StartPageForMAMP);
             p.Inlines.Add(new LineBreak());
 
-            p.Inlines.Add(tab + ELTEZO.Properties.Resources.Preferences_AllowSaving + " " + ELTEZO.Properties.Resources.Preferences_IPinvalid + " " + ConvertBoolToString(data.InvalidIPAddress));
+            p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.Preferences_AllowSaving + " " + ZENVOFEN.Properties.Resources.Preferences_Rootinvalid + " " + ConvertBoolToString(data.InvalidDocumentRoot));
 
             p.Inlines.Add(new LineBreak());
 
-            p.Inlines.Add(tab + ELTEZO.Properties.Resources.Preferences_systrayicon + ": " + ConvertBoolToString(data.TrayStartOnSystemStart));
-            p.Inlines.Add(new LineBreak());
-
-            p.Inlines.Add(tab + ELTEZO.Properties.Resources.Preferences_IgnoreMAMPservers + ": " + ConvertBoolToString(data.WarningTemplateEdit));
+            p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.Preferences_AllowSaving + " " + ZENVOFEN.Properties.Resources.Preferences_IPinvalid + " " + ConvertBoolToString(data.InvalidIPAddress));
 
             p.Inlines.Add(new LineBreak());
 
-            p.Inlines.Add(tab + ELTEZO.Properties.Resources.Preferences_Automaticallycheck + ": " + ConvertBoolToString(data.AskToUpdate));
+            p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.Preferences_systrayicon + ": " + ConvertBoolToString(data.TrayStartOnSystemStart));
+            p.Inlines.Add(new LineBreak());
+
+            p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.Preferences_IgnoreMAMPservers + ": " + ConvertBoolToString(data.WarningTemplateEdit));
+
+            p.Inlines.Add(new LineBreak());
+
+            p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.Preferences_Automaticallycheck + ": " + ConvertBoolToString(data.AskToUpdate));
 
             p.Inlines.Add(new LineBreak());
 
 
-            p.Inlines.Add(tab + ELTEZO.Properties.Resources.ControlPanel_ApacheMySQLWorkMode + " " + (data.ServiceProcessType == 1 ? ELTEZO.Properties.Resources.ControlPanel_AsProcesses : ELTEZO.Properties.Resources.ControlPanel_AsServices));
+            p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.ControlPanel_ApacheMySQLWorkMode + " " + (data.ServiceProcessType == 1 ? ZENVOFEN.Properties.Resources.ControlPanel_AsProcesses : ZENVOFEN.Properties.Resources.ControlPanel_AsServices));
             p.Inlines.Add(new LineBreak());
             p.Inlines.Add(new LineBreak());
 
             p.Inlines.Add(new Bold(new Run("Apache")) { FontSize = largerSize, FontWeight = System.Windows.FontWeights.Bold });
             p.Inlines.Add(new LineBreak());
-            p.Inlines.Add(tab + ELTEZO.Properties.Resources.ControlPanel_TabGeneralApacheStandard + " " + data.apacheport);
+            p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.ControlPanel_TabGeneralApacheStandard + " " + data.apacheport);
 
             p.Inlines.Add(new LineBreak());
 
-            p.Inlines.Add(tab + ELTEZO.Properties.Resources.ControlPanel_TabGeneralApacheSSL + " " + data.sslport);
+            p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.ControlPanel_TabGeneralApacheSSL + " " + data.sslport);
 
             p.Inlines.Add(new LineBreak());
 
-            p.Inlines.Add(tab + ELTEZO.Properties.Resources.ControlPanel_TabGeneralMySQLPort + " " + data.mysqlport);
+            p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.ControlPanel_TabGeneralMySQLPort + " " + data.mysqlport);
 
             p.Inlines.Add(new LineBreak());
 
-            p.Inlines.Add(tab + ELTEZO.Properties.Resources.ControlPanel_TabGeneralOnSysStart + ": " + ConvertBoolToString(data.SystemStartApacheMySQL));
+            p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.ControlPanel_TabGeneralOnSysStart + ": " + ConvertBoolToString(data.SystemStartApacheMySQL));
 
             p.Inlines.Add(new LineBreak());
 
-            p.Inlines.Add(tab + ELTEZO.Properties.Resources.ControlPanel_TabGeneralBRIDATIAStart + ": " + ConvertBoolToString(data.StartWhenBRIDATIAStart));
+            p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.ControlPanel_TabGeneralMAMPStart + ": " + ConvertBoolToString(data.StartWhenMAMPStart));
 
             p.Inlines.Add(new LineBreak());
 
-            p.Inlines.Add(tab + ELTEZO.Properties.Resources.ControlPanel_TabGeneralBRIDATIAStop + ": " + ConvertBoolToString(data.StopWhenBRIDATIAStop));
+            p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.ControlPanel_TabGeneralMAMPStop + ": " + ConvertBoolToString(data.StopWhenMAMPStop));
 
             p.Inlines.Add(new LineBreak());
 
-            p.Inlines.Add(tab + ELTEZO.Properties.Resources.ControlPanel_TabGeneralClearLogs + ": " + ConvertBoolToString(data.ClearLogsOnStartup));
+            p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.ControlPanel_TabGeneralClearLogs + ": " + ConvertBoolToString(data.ClearLogsOnStartup));
 
             p.Inlines.Add(new LineBreak());
 
-            p.Inlines.Add(tab + ELTEZO.Properties.Resources.ControlPanel_IsAlreadyRunning + " " + ConvertBoolToString(ServiceHelper.IsServiceActive(BRIDATIACore.Constants.apacheservicename)));
+            p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.ControlPanel_IsAlreadyRunning + " " + ConvertBoolToString(ServiceHelper.IsServiceActive(MAMPCore.Constants.apacheservicename)));
             p.Inlines.Add(new LineBreak());
 
-            p.Inlines.Add(tab + ELTEZO.Properties.Resources.ControlPanel_TabGeneralApacheLogPath + " " + data.logfilesdir);
+            p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.ControlPanel_TabGeneralApacheLogPath + " " + data.logfilesdir);
 
             p.Inlines.Add(new LineBreak());
-            p.Inlines.Add(tab + ELTEZO.Properties.Resources.Template_UsesTemplate + " " + ConvertBoolToString(FileManager.FileExists(Settings.GetTemplateApacheConfPath())));
+            p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.Template_UsesTemplate + " " + ConvertBoolToString(FileManager.FileExists(Settings.GetTemplateApacheConfPath())));
             p.Inlines.Add(new LineBreak());
 
             p.Inlines.Add(new LineBreak());
             p.Inlines.Add(new Bold(new Run("MySQL")) { FontSize = largerSize, FontWeight = System.Windows.FontWeights.Bold });
             p.Inlines.Add(new LineBreak());
-            p.Inlines.Add(tab + ELTEZO.Properties.Resources.ControlPanel_IsAlreadyRunning + " " + ConvertBoolToString(ServiceHelper.IsServiceActive(BRIDATIACore.Constants.mysqlservicename)));
+            p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.ControlPanel_IsAlreadyRunning + " " + ConvertBoolToString(ServiceHelper.IsServiceActive(MAMPCore.Constants.mysqlservicename)));
             p.Inlines.Add(new LineBreak());
             // Reports whether the stored password, after basicconverttodec, differs from the
             // literal "root", so "Yes" means a non-default password has been set.
-            p.Inlines.Add(tab + ELTEZO.Properties.Resources.ControlPanel_TabMySQLPasswordoftherootuser + " " + ConvertBoolToString(("root" != appDataSettings.mysqlpassword.basicconverttodec())));
+            p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.ControlPanel_TabMySQLPasswordoftherootuser + " " + ConvertBoolToString(("root" != appDataSettings.mysqlpassword.basicconverttodec())));
             p.Inlines.Add(new LineBreak());
 
-            p.Inlines.Add(tab + ELTEZO.Properties.Resources.ControlPanel_TabMySQLLocalaccess + ": " + ConvertBoolToString(data.localmysqlonly));
+            p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.ControlPanel_TabMySQLLocalaccess + ": " + ConvertBoolToString(data.localmysqlonly));
 
             p.Inlines.Add(new LineBreak());
 
-            p.Inlines.Add(tab + ELTEZO.Properties.Resources.ControlPanel_TabMySQLLogFile + " " + data.mysqlerrorloglocation);
+            p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.ControlPanel_TabMySQLLogFile + " " + data.mysqlerrorloglocation);
 
             p.Inlines.Add(new LineBreak());
-            p.Inlines.Add(tab + ELTEZO.Properties.Resources.Template_UsesTemplate + " " + ConvertBoolToString(FileManager.FileExists(Settings.GetTemplateMySQLConfPath())));
+            p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.Template_UsesTemplate + " " + ConvertBoolToString(FileManager.FileExists(Settings.GetTemplateMySQLConfPath())));
             p.Inlines.Add(new LineBreak());
 
             p.Inlines.Add(new LineBreak());
@@ -288,20 +288,20 @@ namespace ZENVOFEN.Windows
             p.Inlines.Add(new LineBreak());
 
 
-            p.Inlines.Add(tab + ELTEZO.Properties.Resources.ControlPanel_TabHostsPHPVersion + " " + appDataSettings.phpversion);
+            p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.ControlPanel_TabHostsPHPVersion + " " + appDataSettings.phpversion);
 
             p.Inlines.Add(new LineBreak());
             p.Inlines.Add("        Added to system path: " + ConvertBoolToString(appDataSettings.IsSysPathEnabled));
             p.Inlines.Add(new LineBreak());
-            p.Inlines.Add(tab + ELTEZO.Properties.Resources.ControlPanel_TabPHPOperatingmode + " " + (appDataSettings.IsFCGIModeEnabled ? ELTEZO.Properties.Resources.ControlPanel_TabPHPEnablePHPCGI : ELTEZO.Properties.Resources.ControlPanel_TabPHPEnablePHPModule));
+            p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.ControlPanel_TabPHPOperatingmode + " " + (appDataSettings.IsFCGIModeEnabled ? ZENVOFEN.Properties.Resources.ControlPanel_TabPHPEnablePHPCGI : ZENVOFEN.Properties.Resources.ControlPanel_TabPHPEnablePHPModule));
 
             p.Inlines.Add(new LineBreak());
 
-            p.Inlines.Add(tab + ELTEZO.Properties.Resources.ControlPanel_TabPHPCacheModule + " " + (appDataSettings.phpcache != null ? appDataSettings.phpcache.ToString() : "-"));
+            p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.ControlPanel_TabPHPCacheModule + " " + (appDataSettings.phpcache != null ? appDataSettings.phpcache.ToString() : "-"));
 
             p.Inlines.Add(new LineBreak());
 
-            p.Inlines.Add(tab + ELTEZO.Properties.Resources.ControlPanel_TabPHPDebugger + " " + ConvertBoolToString(data.IsXDebugEnabled));
+            p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.ControlPanel_TabPHPDebugger + " " + ConvertBoolToString(data.IsXDebugEnabled));
             p.Inlines.Add(new LineBreak());
 
             p.Inlines.Add(tab + "Imagick enabled: " + ConvertBoolToString(data.IsXDebugEnabled));
@@ -310,26 +310,26 @@ namespace ZENVOFEN.Windows
             p.Inlines.Add(tab + "OAuth enabled: " + ConvertBoolToString(data.OAuthEnabled));
             p.Inlines.Add(new LineBreak());
 
-            p.Inlines.Add(tab + ELTEZO.Properties.Resources.Template_UsesTemplate + " " + ConvertBoolToString(FileManager.FileExists(Settings.GetTemplatePHPConfPath(appDataSettings.phpversion))));
+            p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.Template_UsesTemplate + " " + ConvertBoolToString(FileManager.FileExists(Settings.GetTemplatePHPConfPath(appDataSettings.phpversion))));
             p.Inlines.Add(new LineBreak());
 
 
-            p.Inlines.Add(tab + ELTEZO.Properties.Resources.ControlPanel_TabPHPDisplayStartupErrors + ": " + ConvertBoolToString(appDataSettings.PhpErrorLog_startuperrors));
+            p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.ControlPanel_TabPHPDisplayStartupErrors + ": " + ConvertBoolToString(appDataSettings.PhpErrorLog_startuperrors));
             p.Inlines.Add(new LineBreak());
 
-            p.Inlines.Add(tab + ELTEZO.Properties.Resources.ControlPanel_TabPHPAllerrorsandwarnings + ": " + ConvertBoolToString(appDataSettings.PHPAllErrorsAndWarnings));
+            p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.ControlPanel_TabPHPAllerrorsandwarnings + ": " + ConvertBoolToString(appDataSettings.PHPAllErrorsAndWarnings));
             p.Inlines.Add(new LineBreak());
 
-            p.Inlines.Add(tab + ELTEZO.Properties.Resources.ControlPanel_TabPHPErrors + ": " + ConvertBoolToString(appDataSettings.PHPDispalyErrors));
+            p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.ControlPanel_TabPHPErrors + ": " + ConvertBoolToString(appDataSettings.PHPDispalyErrors));
             p.Inlines.Add(new LineBreak());
 
-            p.Inlines.Add(tab + ELTEZO.Properties.Resources.ControlPanel_TabPHPWarnings + ": " + ConvertBoolToString(appDataSettings.PHPDispalyWarnings));
+            p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.ControlPanel_TabPHPWarnings + ": " + ConvertBoolToString(appDataSettings.PHPDispalyWarnings));
             p.Inlines.Add(new LineBreak());
 
-            p.Inlines.Add(tab + ELTEZO.Properties.Resources.ControlPanel_TabPHPNotices + ": " + ConvertBoolToString(appDataSettings.PHPDispalyNoticies));
+            p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.ControlPanel_TabPHPNotices + ": " + ConvertBoolToString(appDataSettings.PHPDispalyNoticies));
             p.Inlines.Add(new LineBreak());
 
-            p.Inlines.Add(tab + ELTEZO.Properties.Resources.ControlPanel_TabPHPOther + ": " + ConvertBoolToString(appDataSettings.PHPDispalyOther));
+            p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.ControlPanel_TabPHPOther + ": " + ConvertBoolToString(appDataSettings.PHPDispalyOther));
             p.Inlines.Add(new LineBreak());
 
             if (appDataSettings.PHPDispalyOther)
@@ -340,15 +340,15 @@ namespace ZENVOFEN.Windows
 
             }
 
-            p.Inlines.Add(tab + ELTEZO.Properties.Resources.ControlPanel_TabPHPDisplay + ": " + ConvertBoolToString(appDataSettings.PHPDisplayTo));
+            p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.ControlPanel_TabPHPDisplay + ": " + ConvertBoolToString(appDataSettings.PHPDisplayTo));
 
             p.Inlines.Add(new LineBreak());
 
-            p.Inlines.Add(tab + ELTEZO.Properties.Resources.ControlPanel_TabPHPLogerrorsto + " " + ELTEZO.Properties.Resources.ControlPanel_TabPHPDisplay + " : " + ConvertBoolToString(appDataSettings.PHPDisplayTo));
+            p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.ControlPanel_TabPHPLogerrorsto + " " + ZENVOFEN.Properties.Resources.ControlPanel_TabPHPDisplay + " : " + ConvertBoolToString(appDataSettings.PHPDisplayTo));
 
             p.Inlines.Add(new LineBreak());
 
-            p.Inlines.Add(tab + ELTEZO.Properties.Resources.ControlPanel_TabPHPLogerrorsto + " " + ELTEZO.Properties.Resources.ControlPanel_TabPHPLogfile + " " + ConvertBoolToString(appDataSettings.PHPLogTo));
+            p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.ControlPanel_TabPHPLogerrorsto + " " + ZENVOFEN.Properties.Resources.ControlPanel_TabPHPLogfile + " " + ConvertBoolToString(appDataSettings.PHPLogTo));
 
             p.Inlines.Add(new LineBreak());
 
@@ -367,28 +367,28 @@ namespace ZENVOFEN.Windows
             p.Inlines.Add(new Bold(new Run("Dynamic DNS")) { FontSize = largerSize, FontWeight = System.Windows.FontWeights.Bold });
             p.Inlines.Add(new LineBreak());
 
-            p.Inlines.Add(tab + ELTEZO.Properties.Resources.ControlPanel_IsAlreadyRunning + " " + ConvertBoolToString(ServiceHelper.IsServiceActive(BRIDATIACore.Constants.serviceNameBridatiaDNS)));
+            p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.ControlPanel_IsAlreadyRunning + " " + ConvertBoolToString(ServiceHelper.IsServiceActive(MAMPCore.Constants.serviceNameMampDNS)));
             p.Inlines.Add(new LineBreak());
-            p.Inlines.Add("        DNS-O-Matic " + ELTEZO.Properties.Resources.ControlPanel_DynUsername + " " + (appDataSettings.DnsOMaticUsername == null ? "-" : appDataSettings.DnsOMaticUsername.ToString().basicconverttodec()));
+            p.Inlines.Add("        DNS-O-Matic " + ZENVOFEN.Properties.Resources.ControlPanel_DynUsername + " " + (appDataSettings.DnsOMaticUsername == null ? "-" : appDataSettings.DnsOMaticUsername.ToString().basicconverttodec()));
             p.Inlines.Add(new LineBreak());
-            p.Inlines.Add("        DNS-O-Matic " + ELTEZO.Properties.Resources.ControlPanel_Password + " " + (appDataSettings.DnsOMaticPassword == null ? "-" : appDataSettings.DnsOMaticPassword.ToString().basicconverttodec()));
+            p.Inlines.Add("        DNS-O-Matic " + ZENVOFEN.Properties.Resources.ControlPanel_Password + " " + (appDataSettings.DnsOMaticPassword == null ? "-" : appDataSettings.DnsOMaticPassword.ToString().basicconverttodec()));
             p.Inlines.Add(new LineBreak());
-            p.Inlines.Add("        DynDNS " + ELTEZO.Properties.Resources.ControlPanel_DynUsername + " " + (appDataSettings.DynDNSUserName == null ? "-" : appDataSettings.DynDNSUserName.ToString().basicconverttodec()));
+            p.Inlines.Add("        DynDNS " + ZENVOFEN.Properties.Resources.ControlPanel_DynUsername + " " + (appDataSettings.DynDNSUserName == null ? "-" : appDataSettings.DynDNSUserName.ToString().basicconverttodec()));
             p.Inlines.Add(new LineBreak());
-            p.Inlines.Add("        DynDNS " + ELTEZO.Properties.Resources.ControlPanel_Password + " " + (appDataSettings.DynDnsPassword == null ? "-" : appDataSettings.DynDnsPassword.ToString().basicconverttodec()));
+            p.Inlines.Add("        DynDNS " + ZENVOFEN.Properties.Resources.ControlPanel_Password + " " + (appDataSettings.DynDnsPassword == null ? "-" : appDataSettings.DynDnsPassword.ToString().basicconverttodec()));
             p.Inlines.Add(new LineBreak());
-            p.Inlines.Add("        easyDNS " + ELTEZO.Properties.Resources.ControlPanel_DynUsername + " " + (appDataSettings.EasyDynDnsUsername == null ? "-" : appDataSettings.EasyDynDnsUsername.ToString().basicconverttodec()));
+            p.Inlines.Add("        easyDNS " + ZENVOFEN.Properties.Resources.ControlPanel_DynUsername + " " + (appDataSettings.EasyDynDnsUsername == null ? "-" : appDataSettings.EasyDynDnsUsername.ToString().basicconverttodec()));
             p.Inlines.Add(new LineBreak());
-            p.Inlines.Add("        easyDNS " + ELTEZO.Properties.Resources.ControlPanel_Password + " " + (appDataSettings.EasyDynDnsPassword == null ? "-" : appDataSettings.EasyDynDnsPassword.ToString().basicconverttodec()));
+            p.Inlines.Add("        easyDNS " + ZENVOFEN.Properties.Resources.ControlPanel_Password + " " + (appDataSettings.EasyDynDnsPassword == null ? "-" : appDataSettings.EasyDynDnsPassword.ToString().basicconverttodec()));
             p.Inlines.Add(new LineBreak());
-            p.Inlines.Add("        No-IP " + ELTEZO.Properties.Resources.ControlPanel_DynUsername + " " + (appDataSettings.NoIpUsername == null ? "-" : appDataSettings.NoIpUsername.ToString().basicconverttodec()));
+            p.Inlines.Add("        No-IP " + ZENVOFEN.Properties.Resources.ControlPanel_DynUsername + " " + (appDataSettings.NoIpUsername == null ? "-" : appDataSettings.NoIpUsername.ToString().basicconverttodec()));
             p.Inlines.Add(new LineBreak());
-            p.Inlines.Add("        No-IP " + ELTEZO.Properties.Resources.ControlPanel_Password + " " + (appDataSettings.NoIpPassword == null ? "-" : appDataSettings.NoIpPassword.ToString().basicconverttodec()));
+            p.Inlines.Add("        No-IP " + ZENVOFEN.Properties.Resources.ControlPanel_Password + " " + (appDataSettings.NoIpPassword == null ? "-" : appDataSettings.NoIpPassword.ToString().basicconverttodec()));
             p.Inlines.Add(new LineBreak());
-            p.Inlines.Add(tab + ELTEZO.Properties.Resources.ControlPanel_TabDynDNSlogfile + " " + data.dnsservicelogfile);
+            p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.ControlPanel_TabDynDNSlogfile + " " + data.dnsservicelogfile);
 
             p.Inlines.Add(new LineBreak());
-            p.Inlines.Add(tab + ELTEZO.Properties.Resources.ControlPanel_TabDynDNSActivationofdynamic + " " + data.DnsStartType);
+            p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.ControlPanel_TabDynDNSActivationofdynamic + " " + data.DnsStartType);
 
             p.Inlines.Add(new LineBreak());
 
@@ -401,7 +401,7 @@ namespace ZENVOFEN.Windows
             p.Inlines.Add(new Bold(new Run("Memcached")) { FontSize = largerSize, FontWeight = System.Windows.FontWeights.Bold });
             p.Inlines.Add(new LineBreak());
 
-            p.Inlines.Add(tab + ELTEZO.Properties.Resources.ControlPanel_IsAlreadyRunning + " " + ConvertBoolToString(ServiceHelper.IsServiceActive(BRIDATIACore.Constants.serviceNameMemcached)));
+            p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.ControlPanel_IsAlreadyRunning + " " + ConvertBoolToString(ServiceHelper.IsServiceActive(MAMPCore.Constants.serviceNameMemcached)));
             p.Inlines.Add(new LineBreak());
 
 
@@ -414,7 +414,7 @@ namespace ZENVOFEN.Windows
             p.Inlines.Add(new Bold(new Run("Redis")) { FontSize = largerSize, FontWeight = System.Windows.FontWeights.Bold });
             p.Inlines.Add(new LineBreak());
 
-            p.Inlines.Add(tab + ELTEZO.Properties.Resources.ControlPanel_IsAlreadyRunning + " " + ConvertBoolToString(ServiceHelper.IsServiceActive(BRIDATIACore.Constants.serviceNameRedis)));
+            p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.ControlPanel_IsAlreadyRunning + " " + ConvertBoolToString(ServiceHelper.IsServiceActive(MAMPCore.Constants.serviceNameRedis)));
             p.Inlines.Add(new LineBreak());
 
             p.Inlines.Add(tab + "Redis port:" + appDataSettings.RedisPort.ToString());
@@ -437,37 +437,37 @@ namespace ZENVOFEN.Windows
             p.Inlines.Add(new Bold(new Run("SMTP")) { FontSize = largerSize, FontWeight = System.Windows.FontWeights.Bold });
             p.Inlines.Add(new LineBreak());
 
-            p.Inlines.Add("        " + ELTEZO.Properties.Resources.ControlPanel_SMTPRelayUse + ": " + ConvertBoolToString(appDataSettings.IsSMTPEnabled));
+            p.Inlines.Add("        " + ZENVOFEN.Properties.Resources.ControlPanel_SMTPRelayUse + ": " + ConvertBoolToString(appDataSettings.IsSMTPEnabled));
             p.Inlines.Add(new LineBreak());
 
-            p.Inlines.Add(tab + ELTEZO.Properties.Resources.ControlPanel_IsAlreadyRunning + " " + ConvertBoolToString(ServiceHelper.IsServiceActive(BRIDATIACore.Constants.servicenameemailrelay)));
+            p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.ControlPanel_IsAlreadyRunning + " " + ConvertBoolToString(ServiceHelper.IsServiceActive(MAMPCore.Constants.servicenameemailrelay)));
             p.Inlines.Add(new LineBreak());
 
-            p.Inlines.Add(tab + ELTEZO.Properties.Resources.ControlPanel_TabSMTPLocalSMTPport + " " + appDataSettings.smtpRelayPort);
+            p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.ControlPanel_TabSMTPLocalSMTPport + " " + appDataSettings.smtpRelayPort);
             p.Inlines.Add(new LineBreak());
 
-            p.Inlines.Add(tab + ELTEZO.Properties.Resources.ControlPanel_TabSMTPDomainOut + " " + appDataSettings.smtpdomain);
+            p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.ControlPanel_TabSMTPDomainOut + " " + appDataSettings.smtpdomain);
             p.Inlines.Add(new LineBreak());
 
-            p.Inlines.Add(tab + ELTEZO.Properties.Resources.ControlPanel_TabSMTPport + " " + appDataSettings.smtpport);
+            p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.ControlPanel_TabSMTPport + " " + appDataSettings.smtpport);
             p.Inlines.Add(new LineBreak());
 
             var authsmtp = data.authenticationsmtp;
-            p.Inlines.Add(tab + ELTEZO.Properties.Resources.ControlPanel_TabSMTPUseauthentication + ": " + ConvertBoolToString(authsmtp));
+            p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.ControlPanel_TabSMTPUseauthentication + ": " + ConvertBoolToString(authsmtp));
 
             p.Inlines.Add(new LineBreak());
 
             if (authsmtp)
             {
-                p.Inlines.Add(tab + ELTEZO.Properties.Resources.ControlPanel_Username + " " + appDataSettings.smtpusername);
+                p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.ControlPanel_Username + " " + appDataSettings.smtpusername);
                 p.Inlines.Add(new LineBreak());
-                p.Inlines.Add(tab + ELTEZO.Properties.Resources.ControlPanel_Password + " " + appDataSettings.smtppassword.basicconverttodec());
+                p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.ControlPanel_Password + " " + appDataSettings.smtppassword.basicconverttodec());
                 p.Inlines.Add(new LineBreak());
-                p.Inlines.Add(tab + ELTEZO.Properties.Resources.ControlPanel_TabSMTPAuthentication + ": " + (appDataSettings.smtpauthentication ? ELTEZO.Properties.Resources.ControlPanel_SSLAuthenticationTypePlainText : ELTEZO.Properties.Resources.ControlPanel_TabHostsSSL));
+                p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.ControlPanel_TabSMTPAuthentication + ": " + (appDataSettings.smtpauthentication ? ZENVOFEN.Properties.Resources.ControlPanel_SSLAuthenticationTypePlainText : ZENVOFEN.Properties.Resources.ControlPanel_TabHostsSSL));
                 p.Inlines.Add(new LineBreak());
             }
 
-            p.Inlines.Add(tab + ELTEZO.Properties.Resources.ControlPanel_TabSMTPPathtotheSMTPlogfile + " " + data.smtplogfile);
+            p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.ControlPanel_TabSMTPPathtotheSMTPlogfile + " " + data.smtplogfile);
             p.Inlines.Add(new LineBreak());
 
             #endregion
@@ -488,7 +488,7 @@ namespace ZENVOFEN.Windows
             {
                 p.Inlines.Add(new LineBreak());
                 p.Inlines.Add(new LineBreak());
-                p.Inlines.Add(new Bold(new Run(ELTEZO.Properties.Resources.BackupWindow_VirtualHosts)) { FontSize = smallerSize, FontWeight = System.Windows.FontWeights.Bold });
+                p.Inlines.Add(new Bold(new Run(ZENVOFEN.Properties.Resources.BackupWindow_VirtualHosts)) { FontSize = smallerSize, FontWeight = System.Windows.FontWeights.Bold });
             }
 
             foreach (var vHosts in staticvirtualhosts)
@@ -497,9 +497,9 @@ namespace ZENVOFEN.Windows
                 p.Inlines.Add(new LineBreak());
                 p.Inlines.Add(new Bold(new Run(vHosts.servername)) { FontSize = largerSize, FontWeight = System.Windows.FontWeights.Bold });
                 p.Inlines.Add(new LineBreak());
-                p.Inlines.Add(tab + ELTEZO.Properties.Resources.ControlPanel_TabHostsNameResolutionCaption + " " + ConvertBoolToString(vHosts.localnameresolution));
+                p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.ControlPanel_TabHostsNameResolutionCaption + " " + ConvertBoolToString(vHosts.localnameresolution));
                 p.Inlines.Add(new LineBreak());
-                p.Inlines.Add(tab + ELTEZO.Properties.Resources.ControlPanel_TabHostsXipIO + ": " + ConvertBoolToString(vHosts.xipio));
+                p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.ControlPanel_TabHostsXipIO + ": " + ConvertBoolToString(vHosts.xipio));
                 p.Inlines.Add(new LineBreak());
 
                 if (vHosts.xipio)
@@ -509,14 +509,14 @@ namespace ZENVOFEN.Windows
 
                 }
 
-                p.Inlines.Add(tab + ELTEZO.Properties.Resources.ControlPanel_TabHostsUseSSL + ": " + ConvertBoolToString(vHosts.sslenabled));
+                p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.ControlPanel_TabHostsUseSSL + ": " + ConvertBoolToString(vHosts.sslenabled));
 
                 if (vHosts.sslenabled)
                 {
                     p.Inlines.Add(new LineBreak());
-                    p.Inlines.Add(tab + ELTEZO.Properties.Resources.ControlPanel_TabHostsCertificatefile + " " + (vHosts.certificatefilename));
+                    p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.ControlPanel_TabHostsCertificatefile + " " + (vHosts.certificatefilename));
                     p.Inlines.Add(new LineBreak());
-                    p.Inlines.Add(tab + ELTEZO.Properties.Resources.ControlPanel_TabHostsPrivatekeyfile + " " + (vHosts.certificatekeyfilename));
+                    p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.ControlPanel_TabHostsPrivatekeyfile + " " + (vHosts.certificatekeyfilename));
                     p.Inlines.Add(new LineBreak());
                 }
 
@@ -524,38 +524,38 @@ namespace ZENVOFEN.Windows
                 p.Inlines.Add(new LineBreak());
                 // Empty values are shown as "*", the wildcard form used in Apache VirtualHost
                 // addresses.
-                p.Inlines.Add(tab + ELTEZO.Properties.Resources.ControlPanel_IPAddress + " " + (string.IsNullOrEmpty(vHosts.hostname) ? "*" : vHosts.hostname));
+                p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.ControlPanel_IPAddress + " " + (string.IsNullOrEmpty(vHosts.hostname) ? "*" : vHosts.hostname));
                 p.Inlines.Add(new LineBreak());
-                p.Inlines.Add(tab + ELTEZO.Properties.Resources.ControlPanel_TabHostsPortNumber + " " + (string.IsNullOrEmpty(vHosts.hostip) ? "*" : vHosts.hostip));
+                p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.ControlPanel_TabHostsPortNumber + " " + (string.IsNullOrEmpty(vHosts.hostip) ? "*" : vHosts.hostip));
                 p.Inlines.Add(new LineBreak());
                 // A zero provider value is shown as "-"; other values are printed as their
                 // underlying integer, not as a name.
-                p.Inlines.Add(tab + ELTEZO.Properties.Resources.ControlPanel_CaptionDynamicDNS + " " + (vHosts.dnsprovider != 0 ? ((int)vHosts.dnsprovider).ToString() : "-"));
+                p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.ControlPanel_CaptionDynamicDNS + " " + (vHosts.dnsprovider != 0 ? ((int)vHosts.dnsprovider).ToString() : "-"));
 
                 p.Inlines.Add(new LineBreak());
                 // A per-host PHP version is used only when FastCGI mode is on and the host sets
                 // one; otherwise the global version is shown, as module mode loads a single PHP.
-                p.Inlines.Add(tab + ELTEZO.Properties.Resources.ControlPanel_TabHostsPHPVersion + " " + (data.IsFCGIModeEnabled == true ? (string.IsNullOrEmpty(vHosts.phpversion) ? appDataSettings.phpversion : vHosts.phpversion) : appDataSettings.phpversion));
+                p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.ControlPanel_TabHostsPHPVersion + " " + (data.IsFCGIModeEnabled == true ? (string.IsNullOrEmpty(vHosts.phpversion) ? appDataSettings.phpversion : vHosts.phpversion) : appDataSettings.phpversion));
                 p.Inlines.Add(new LineBreak());
-                p.Inlines.Add(tab + ELTEZO.Properties.Resources.ControlPanel_TabHostsHostDir + " " + vHosts.documentroot);
-                p.Inlines.Add(new LineBreak());
-
-                p.Inlines.Add(tab + ELTEZO.Properties.Resources.ControlPanel_IsNetworkPath + ": " + ConvertBoolToString(vHosts.documentroot.IsNetworkPath() == true));
-
-                p.Inlines.Add(new LineBreak());
-                p.Inlines.Add(tab + ELTEZO.Properties.Resources.ControlPanel_TabHostsServerAdmin + " " + (!string.IsNullOrEmpty(vHosts.ServerAdmin) ? vHosts.ServerAdmin : "-"));
+                p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.ControlPanel_TabHostsHostDir + " " + vHosts.documentroot);
                 p.Inlines.Add(new LineBreak());
 
-                p.Inlines.Add(tab + ELTEZO.Properties.Resources.ControlPanel_TabHostsDirIndex + " " + (!string.IsNullOrEmpty(vHosts.DirectoryIndex) ? vHosts.DirectoryIndex : "-"));
+                p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.ControlPanel_IsNetworkPath + ": " + ConvertBoolToString(vHosts.documentroot.IsNetworkPath() == true));
+
+                p.Inlines.Add(new LineBreak());
+                p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.ControlPanel_TabHostsServerAdmin + " " + (!string.IsNullOrEmpty(vHosts.ServerAdmin) ? vHosts.ServerAdmin : "-"));
                 p.Inlines.Add(new LineBreak());
 
-                p.Inlines.Add(tab + ELTEZO.Properties.Resources.ControlPanel_TabHostsOptionsDirectory + " " + (vHosts.Indexes ? " Indexes " : string.Empty) + (vHosts.Includes ? " Includes " : string.Empty) + (vHosts.FollowSymLinks ? " FollowSymLinks " : string.Empty) + (vHosts.SymLinksIfOwnerMatch ? " SymLinksIfOwnerMatch " : string.Empty) + (vHosts.ExecCGI ? " ExecCGI " : string.Empty) + (vHosts.MultiViews ? " MultiViews " : string.Empty));
+                p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.ControlPanel_TabHostsDirIndex + " " + (!string.IsNullOrEmpty(vHosts.DirectoryIndex) ? vHosts.DirectoryIndex : "-"));
+                p.Inlines.Add(new LineBreak());
+
+                p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.ControlPanel_TabHostsOptionsDirectory + " " + (vHosts.Indexes ? " Indexes " : string.Empty) + (vHosts.Includes ? " Includes " : string.Empty) + (vHosts.FollowSymLinks ? " FollowSymLinks " : string.Empty) + (vHosts.SymLinksIfOwnerMatch ? " SymLinksIfOwnerMatch " : string.Empty) + (vHosts.ExecCGI ? " ExecCGI " : string.Empty) + (vHosts.MultiViews ? " MultiViews " : string.Empty));
                 p.Inlines.Add(new LineBreak());
 
 
                 if (vHosts.installedPackages.Count > 0)
                 {
-                    p.Inlines.Add(tab + ELTEZO.Properties.Resources.ControlPanel_TabHostsExtras + ":");
+                    p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.ControlPanel_TabHostsExtras + ":");
                     p.Inlines.Add(new LineBreak());
 
                     foreach (var package in vHosts.installedPackages)
@@ -568,13 +568,13 @@ namespace ZENVOFEN.Windows
                 {
                     foreach (var alias in vHosts.VirtualHostServerAliases)
                     {
-                        p.Inlines.Add(tab + ELTEZO.Properties.Resources.ControlPanel_TabHostsAlias + ": " + alias.serveralias);
+                        p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.ControlPanel_TabHostsAlias + ": " + alias.serveralias);
                         p.Inlines.Add(new LineBreak());
 
-                        p.Inlines.Add(tab + ELTEZO.Properties.Resources.ControlPanel_TabHostsNameResolutionCaption + ": " + ConvertBoolToString(alias.localnameresolution));
+                        p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.ControlPanel_TabHostsNameResolutionCaption + ": " + ConvertBoolToString(alias.localnameresolution));
                         p.Inlines.Add(new LineBreak());
 
-                        p.Inlines.Add(tab + ELTEZO.Properties.Resources.ControlPanel_CaptionDynamicDNS + ": " + (alias.dnsprovider != 0 ? ((int)alias.dnsprovider).ToString() : "-"));
+                        p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.ControlPanel_CaptionDynamicDNS + ": " + (alias.dnsprovider != 0 ? ((int)alias.dnsprovider).ToString() : "-"));
                         p.Inlines.Add(new LineBreak());
                     }
                 }
@@ -585,7 +585,7 @@ namespace ZENVOFEN.Windows
 
             p.Inlines.Add(new LineBreak());
             p.Inlines.Add(new LineBreak());
-            p.Inlines.Add(new Bold(new Run(ELTEZO.Properties.Resources.ControlPanel_SystemInfo)) { FontSize = largerSize, FontWeight = System.Windows.FontWeights.Bold });
+            p.Inlines.Add(new Bold(new Run(ZENVOFEN.Properties.Resources.ControlPanel_SystemInfo)) { FontSize = largerSize, FontWeight = System.Windows.FontWeights.Bold });
             p.Inlines.Add(new LineBreak());
             // Splitting on '\n' alone leaves any '\r' at the end of each line; every line,
             // including a trailing empty one, gets its own indented row.
@@ -732,7 +732,7 @@ namespace ZENVOFEN.Windows
                 // The -b switch asks netstat for the owning executable of each connection, which
                 // Windows grants only to an elevated process; without elevation the output can be
                 // an error text instead of the list.
-                return BRIDATIACore.Utility.ProcessStartHelper.DoShellExecuteSystemCommandWaitForOutputUIBlocking("netstat", " -a -b -n -o ");
+                return MAMPCore.Utility.ProcessStartHelper.DoShellExecuteSystemCommandWaitForOutputUIBlocking("netstat", " -a -b -n -o ");
             }).ContinueWith(continuation =>
             {
                 // If netstat fails, neither the adapter list nor the connections are added, even

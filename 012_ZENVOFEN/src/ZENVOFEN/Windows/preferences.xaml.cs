@@ -1,7 +1,7 @@
 using Infrastructure.Events;
-using BRIDATIACore;
-using BRIDATIACore.Settings;
-using BRIDATIACore.Utility;
+using MAMPCore;
+using MAMPCore.Settings;
+using MAMPCore.Utility;
 using ZENVOFEN.Model;
 using ZENVOFEN.Utility;
 using Prism.Events;

@@ -5,13 +5,13 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Windows;
-using ELTEZO.Properties;
-using BRIDATIACore.Settings;
-using BRIDATIACore.Utility;
+using ZENVOFEN.Properties;
+using MAMPCore.Settings;
+using MAMPCore.Utility;
 using ZENVOFEN.Model;
 using ZENVOFEN.Utility;
 using Infrastructure.Services;
-using CommonResources = ELTEZO.Properties.Resources;
+using CommonResources = ZENVOFEN.Properties.Resources;
 
 namespace ZENVOFEN.Windows
 {
@@ -64,7 +64,7 @@ namespace ZENVOFEN.Windows
         /// </summary>
         private bool CheckPathForRestore(string pathtext)
         {
-            string resultPath = BRIDATIACore.Utility.FileManager.CreateFullPath(pathtext, string.Empty, BRIDATIACore.Settings.Settings.GetBaseBridatiaPath(), false);
+            string resultPath = MAMPCore.Utility.FileManager.CreateFullPath(pathtext, string.Empty, MAMPCore.Settings.Settings.GetBaseMampPath(), false);
             if (CheckIfFolderIsValidBackup(resultPath))
             {
                 tbRestoreLocation.Text = resultPath;
@@ -82,11 +82,11 @@ namespace ZENVOFEN.Windows
         /// </summary>
         private bool CheckIfFolderIsValidBackup(string pathin)
         {
-            string myPath = FileManager.CreateFullPath(pathin, string.Empty, BRIDATIACore.Settings.Settings.GetBaseBridatiaPath(), false);
+            string myPath = FileManager.CreateFullPath(pathin, string.Empty, MAMPCore.Settings.Settings.GetBaseMampPath(), false);
             // Joining the parts can leave doubled backslashes, so they are reduced before the
             // existence check.
-            string fullpathmysql = FileManager.ClearExcessBackSlashes(myPath + "\\" + BRIDATIACore.Constants.resourcescontents + BRIDATIACore.Constants.resourcesmysqlpath);
-            string fullpathhosts = FileManager.ClearExcessBackSlashes(myPath + "\\" + BRIDATIACore.Constants.resourcescontents + BRIDATIACore.Constants.resourcesvhpath);
+            string fullpathmysql = FileManager.ClearExcessBackSlashes(myPath + "\\" + MAMPCore.Constants.resourcescontents + MAMPCore.Constants.resourcesmysqlpath);
+            string fullpathhosts = FileManager.ClearExcessBackSlashes(myPath + "\\" + MAMPCore.Constants.resourcescontents + MAMPCore.Constants.resourcesvhpath);
             if (!Directory.Exists(fullpathmysql) && !Directory.Exists(fullpathhosts))
                 return false;
             return true;
@@ -96,7 +96,7 @@ namespace ZENVOFEN.Windows
         private void OpenFileDialogForRestore()
         {
 			Microsoft.Win32.OpenFileDialog ofd = new Microsoft.Win32.OpenFileDialog();
-            ofd.Filter = ELTEZO.Properties.Resources.ControlPanel_BackupFilterMask;
+            ofd.Filter = ZENVOFEN.Properties.Resources.ControlPanel_BackupFilterMask;
             ofd.FilterIndex = 0;
             ofd.RestoreDirectory = true;
             ofd.Multiselect = false;

@@ -1,5 +1,5 @@
-using BRIDATIACore.Settings;
-using BRIDATIACore.Utility;
+using MAMPCore.Settings;
+using MAMPCore.Utility;
 using ZENVOFEN.Model;
 using System;
 using System.Windows;
@@ -27,7 +27,7 @@ namespace ZENVOFEN.Windows
         {
             base.OnContentRendered(e);
             MyTextEditorNew.WordWrap = true;
-            string path = Settings.GetCurrentUserScrapPadWindowFolder() + BRIDATIACore.Constants.ScrapPadDataFileName;
+            string path = Settings.GetCurrentUserScrapPadWindowFolder() + MAMPCore.Constants.ScrapPadDataFileName;
             // The editor is given the file path, and the text from that file is used when it
             // exists.
             MyTextEditorNew.ScrapPadFileName = path;

@@ -2,15 +2,15 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using ELTEZO.Properties;
-using BRIDATIACore.Utility;
+using ZENVOFEN.Properties;
+using MAMPCore.Utility;
 using System.Windows.Forms;
-using BRIDATIACore.Model;
+using MAMPCore.Model;
 using Application = System.Windows.Application;
 using MessageBox = System.Windows.MessageBox;
 using MessageBoxResult = System.Windows.MessageBoxResult;
 using Button = System.Windows.Controls.Button;
-using CommonResources = ELTEZO.Properties.Resources;
+using CommonResources = ZENVOFEN.Properties.Resources;
 
 namespace ZENVOFEN.Windows
 {

@@ -4,10 +4,10 @@ using System.Windows;
 using System.Windows.Controls;
 
 
-using BRIDATIACore;
-using BRIDATIACore.Model;
-using BRIDATIACore.Settings;
-using BRIDATIACore.Utility;
+using MAMPCore;
+using MAMPCore.Model;
+using MAMPCore.Settings;
+using MAMPCore.Utility;
 using ZENVOFEN.Utility;
 
 
