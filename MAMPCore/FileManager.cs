@@ -72,6 +72,12 @@ namespace MAMPCore.Utility
             return path.Replace('\\', '/');
         }
 
+        /// <summary>The current local time as a file or folder name: 20240131_235959.</summary>
+        public static string GetCurrentDateTimeStringFileName()
+        {
+            return DateTime.Now.ToString("yyyyMMdd_HHmmss", CultureInfo.InvariantCulture);
+        }
+
         /// <summary>
         /// Collapses runs of backslashes into one.
         /// </summary>

@@ -147,7 +147,7 @@ namespace MAMPCore.Utility
         /// (0 when it did not start).
         /// </summary>
         public static int DoShellExecuteCommandErrorResultEventOutputBlockUI(string path, string filename, string arguments,
-            ServiceHelper.HandleRequestWithResult result, ServiceHelper.HandleErrorRequest error, ServiceHelper.HandleRequestWithResult output)
+            ServiceHelper.HandleRequestWithResult result = null, ServiceHelper.HandleErrorRequest error = null, ServiceHelper.HandleRequestWithResult output = null)
         {
             try
             {
@@ -180,6 +180,25 @@ namespace MAMPCore.Utility
                 error?.Invoke(e);
                 return 0;
             }
+        }
+
+        /// <summary>
+        /// DoShellExecuteCommandErrorResultEventOutputBlockUI on a background thread, each printed
+        /// line raised through output.
+        /// </summary>
+        public static void DoShellExecuteCommandErrorResultEventOutput(string path, string filename, string arguments,
+            ServiceHelper.HandleRequestWithResult result, ServiceHelper.HandleErrorRequest error, EventHandler<ProcessEventArgs> output)
+        {
+            new Thread(() => DoShellExecuteCommandErrorResultEventOutputBlockUI(path, filename, arguments, result, error,
+                line => output?.Invoke(null, new ProcessEventArgs(line)))) { IsBackground = true }.Start();
+        }
+
+        /// <summary>
+        /// Starts the program and returns its process id without waiting; the caller waits on the id.
+        /// </summary>
+        public static int DoShellExecuteCommandErrorResultEventOutputBlockUIForSimpleNoWait(string path, string filename, string arguments)
+        {
+            return Start(path, filename, arguments).Id;
         }
 
         /// <summary>

@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Threading;
 using MAMPCore;
 using MAMPCore.Utility;
 using Xunit;
@@ -21,6 +23,15 @@ namespace Suite.Tests
         public MySQLTests() => Directory.CreateDirectory(Base + "/logs");
 
         static MySQLDBConnection Root(string database = "mysql") => new MySQLDBConnection("127.0.0.1", database, "root", "root", Port);
+
+        /// <summary>The stack's program in bin\mysql\bin\, as a script that runs Debian's one over TCP, as on Windows.</summary>
+        static void Tool(string name, string debianProgram)
+        {
+            var path = Base + "/bin/mysql/bin/" + name + ".exe";
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllText(path, "#!/bin/sh\nexec " + debianProgram + " --protocol=tcp \"$@\"\n");
+            Process.Start("chmod", "+x " + path).WaitForExit();
+        }
 
         [Fact]
         public void A_database_is_created_listed_and_dropped()
@@ -44,13 +55,8 @@ namespace Suite.Tests
         [Fact]
         public void A_dump_by_the_stacks_mysqldump_restores_through_its_mysql_client()
         {
-            foreach (var tool in new[] { "mysqldump", "mysql" })
-            {
-                var path = Base + "/bin/mysql/bin/" + tool + ".exe";
-                Directory.CreateDirectory(Path.GetDirectoryName(path));
-                File.WriteAllText(path, "#!/bin/sh\nexec " + (tool == "mysql" ? "mariadb" : "mariadb-dump") + " \"$@\"\n");
-                Process.Start("chmod", "+x " + path).WaitForExit();
-            }
+            Tool("mysqldump", "mariadb-dump");
+            Tool("mysql", "mariadb");
             var con = Root();
             con.ExecuteSQLOnPHPInline("CREATE DATABASE `" + name + "`; CREATE TABLE `" + name + "`.posts (id INT, title VARCHAR(20)); " +
                 "INSERT INTO `" + name + "`.posts VALUES (1, 'Grüße'); CREATE TABLE `" + name + "`.other (id INT)");
@@ -69,6 +75,20 @@ namespace Suite.Tests
             con.ExecuteSQLOnPHPInline("DROP DATABASE `" + name + "`");
             con.CloseConnection();
             File.Delete(file);
+        }
+
+        [Fact]
+        public void The_check_tool_runs_the_stacks_mysqlcheck_and_reports_each_table()
+        {
+            Tool("mysqlcheck", "mariadb-check");
+            var lines = new List<string>();
+            var done = new ManualResetEventSlim();
+            ProcessStartHelper.DoShellExecuteCommandErrorResultEventOutput(Base, @"\bin\mysql\bin\mysqlcheck.exe",
+                " " + string.Format(Constants.mysqlCmdCheckMysqlCommand, "root", Port), s => done.Set(), e => done.Set(),
+                (sender, e) => { lock (lines) lines.Add(e.message); });
+
+            Assert.True(done.Wait(60000));
+            Assert.Contains(lines, line => line.StartsWith("mysql.db ") && line.EndsWith("OK"));
         }
 
         [Fact]
