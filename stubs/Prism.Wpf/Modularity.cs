@@ -10,4 +10,9 @@ namespace Prism.Modularity
 
         void OnInitialized(IContainerProvider containerProvider);
     }
+
+    /// <summary>Loads the modules; 012's editor view models take it and call nothing on it.</summary>
+    public interface IModuleManager
+    {
+    }
 }

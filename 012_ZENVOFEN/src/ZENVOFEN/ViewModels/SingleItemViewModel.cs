@@ -2,7 +2,6 @@ using MAMPCore.Model;
 using MAMPCore.Utility;
 using ZENVOFEN.Properties;
 using ZENVOFEN.Commands;
-using ZENVOFEN.Events;
 using ZENVOFEN.Model;
 using Prism.Commands;
 using Prism.Events;

@@ -1,0 +1,258 @@
+//------------------------------------------------------------------------------
+// Strongly typed access to Resources.resx (one property per key).
+//------------------------------------------------------------------------------
+namespace ZENVOFEN.Properties
+{
+    using System.Globalization;
+    using System.Resources;
+
+    /// <summary>The app's strings, looked up by key in Resources.resx.</summary>
+    public class Resources
+    {
+        private static ResourceManager resourceMan;
+
+        public static ResourceManager ResourceManager
+        {
+            get
+            {
+                if (resourceMan == null)
+                {
+                    resourceMan = new ResourceManager("ZENVOFEN.Properties.Resources", typeof(Resources).Assembly);
+                }
+                return resourceMan;
+            }
+        }
+
+        public static CultureInfo Culture { get; set; }
+
+        public static string About_Serialnumber => ResourceManager.GetString("About_Serialnumber", Culture);
+        public static string App_ExceptionMsg => ResourceManager.GetString("App_ExceptionMsg", Culture);
+        public static string App_ExceptionMsgCaption => ResourceManager.GetString("App_ExceptionMsgCaption", Culture);
+        public static string BackupRestore_Backingupdatabase => ResourceManager.GetString("BackupRestore_Backingupdatabase", Culture);
+        public static string BackupRestore_Backingupfiles => ResourceManager.GetString("BackupRestore_Backingupfiles", Culture);
+        public static string BackupRestore_Backup => ResourceManager.GetString("BackupRestore_Backup", Culture);
+        public static string BackupRestore_Backupdone => ResourceManager.GetString("BackupRestore_Backupdone", Culture);
+        public static string BackupRestore_Backupsuccess => ResourceManager.GetString("BackupRestore_Backupsuccess", Culture);
+        public static string BackupRestore_Errorcreatingbackup => ResourceManager.GetString("BackupRestore_Errorcreatingbackup", Culture);
+        public static string BackupRestore_Restore => ResourceManager.GetString("BackupRestore_Restore", Culture);
+        public static string BackupRestore_Restoredone => ResourceManager.GetString("BackupRestore_Restoredone", Culture);
+        public static string BackupRestore_Restoresuccess => ResourceManager.GetString("BackupRestore_Restoresuccess", Culture);
+        public static string BackupRestore_Restoringdatabase => ResourceManager.GetString("BackupRestore_Restoringdatabase", Culture);
+        public static string BackupRestore_Restoringfiles => ResourceManager.GetString("BackupRestore_Restoringfiles", Culture);
+        public static string BackupRestore_Servicesstopping => ResourceManager.GetString("BackupRestore_Servicesstopping", Culture);
+        public static string BackupWindow_ConfirmOverwrite => ResourceManager.GetString("BackupWindow_ConfirmOverwrite", Culture);
+        public static string BackupWindow_ConfirmOverwriteCaption => ResourceManager.GetString("BackupWindow_ConfirmOverwriteCaption", Culture);
+        public static string BackupWindow_VirtualHosts => ResourceManager.GetString("BackupWindow_VirtualHosts", Culture);
+        public static string Backup_FileFilter => ResourceManager.GetString("Backup_FileFilter", Culture);
+        public static string Backup_SelectOneMessage => ResourceManager.GetString("Backup_SelectOneMessage", Culture);
+        public static string ChangeMySQL_ErrorCaption => ResourceManager.GetString("ChangeMySQL_ErrorCaption", Culture);
+        public static string ChangeMySQL_NewNotMatch => ResourceManager.GetString("ChangeMySQL_NewNotMatch", Culture);
+        public static string ChangeMySQL_PassLen => ResourceManager.GetString("ChangeMySQL_PassLen", Culture);
+        public static string ControlPanel_AlertTitle => ResourceManager.GetString("ControlPanel_AlertTitle", Culture);
+        public static string ControlPanel_ApacheMySQLWorkMode => ResourceManager.GetString("ControlPanel_ApacheMySQLWorkMode", Culture);
+        public static string ControlPanel_AsProcesses => ResourceManager.GetString("ControlPanel_AsProcesses", Culture);
+        public static string ControlPanel_AsServices => ResourceManager.GetString("ControlPanel_AsServices", Culture);
+        public static string ControlPanel_BackupFilterMask => ResourceManager.GetString("ControlPanel_BackupFilterMask", Culture);
+        public static string ControlPanel_CaptionDynamicDNS => ResourceManager.GetString("ControlPanel_CaptionDynamicDNS", Culture);
+        public static string ControlPanel_CloudFileEncryptedErrorTitle => ResourceManager.GetString("ControlPanel_CloudFileEncryptedErrorTitle", Culture);
+        public static string ControlPanel_CloudNoData => ResourceManager.GetString("ControlPanel_CloudNoData", Culture);
+        public static string ControlPanel_CloudNoDataTitle => ResourceManager.GetString("ControlPanel_CloudNoDataTitle", Culture);
+        public static string ControlPanel_Discardsavechanges => ResourceManager.GetString("ControlPanel_Discardsavechanges", Culture);
+        public static string ControlPanel_DynUsername => ResourceManager.GetString("ControlPanel_DynUsername", Culture);
+        public static string ControlPanel_EmptyEncryptionKey => ResourceManager.GetString("ControlPanel_EmptyEncryptionKey", Culture);
+        public static string ControlPanel_EmptyEncryptionKeyTitle => ResourceManager.GetString("ControlPanel_EmptyEncryptionKeyTitle", Culture);
+        public static string ControlPanel_ErrorstartingservicesCaption => ResourceManager.GetString("ControlPanel_ErrorstartingservicesCaption", Culture);
+        public static string ControlPanel_Export => ResourceManager.GetString("ControlPanel_Export", Culture);
+        public static string ControlPanel_ExportFailed => ResourceManager.GetString("ControlPanel_ExportFailed", Culture);
+        public static string ControlPanel_ExportFinishedOk => ResourceManager.GetString("ControlPanel_ExportFinishedOk", Culture);
+        public static string ControlPanel_Factorysettings => ResourceManager.GetString("ControlPanel_Factorysettings", Culture);
+        public static string ControlPanel_HostsDefaultCaption => ResourceManager.GetString("ControlPanel_HostsDefaultCaption", Culture);
+        public static string ControlPanel_HostsFileBlocked => ResourceManager.GetString("ControlPanel_HostsFileBlocked", Culture);
+        public static string ControlPanel_HostsFileBlockedCaption => ResourceManager.GetString("ControlPanel_HostsFileBlockedCaption", Culture);
+        public static string ControlPanel_IPAddress => ResourceManager.GetString("ControlPanel_IPAddress", Culture);
+        public static string ControlPanel_Installingserviceserrorcaption => ResourceManager.GetString("ControlPanel_Installingserviceserrorcaption", Culture);
+        public static string ControlPanel_IsAlreadyRunning => ResourceManager.GetString("ControlPanel_IsAlreadyRunning", Culture);
+        public static string ControlPanel_IsNetworkPath => ResourceManager.GetString("ControlPanel_IsNetworkPath", Culture);
+        public static string ControlPanel_Logfilenotavail => ResourceManager.GetString("ControlPanel_Logfilenotavail", Culture);
+        public static string ControlPanel_MAMPPROcouldnotstartserviceVer2 => ResourceManager.GetString("ControlPanel_MAMPPROcouldnotstartserviceVer2", Culture);
+        public static string ControlPanel_MessageMAMPServersNotStarted => ResourceManager.GetString("ControlPanel_MessageMAMPServersNotStarted", Culture);
+        public static string ControlPanel_MessageMAMPServersNotStartedCaption => ResourceManager.GetString("ControlPanel_MessageMAMPServersNotStartedCaption", Culture);
+        public static string ControlPanel_OldTemplatesbackup => ResourceManager.GetString("ControlPanel_OldTemplatesbackup", Culture);
+        public static string ControlPanel_OldTemplatesbackupCaption => ResourceManager.GetString("ControlPanel_OldTemplatesbackupCaption", Culture);
+        public static string ControlPanel_OldTemplatesbackupFinished => ResourceManager.GetString("ControlPanel_OldTemplatesbackupFinished", Culture);
+        public static string ControlPanel_OpenLog => ResourceManager.GetString("ControlPanel_OpenLog", Culture);
+        public static string ControlPanel_Password => ResourceManager.GetString("ControlPanel_Password", Culture);
+        public static string ControlPanel_SMTPRelayUse => ResourceManager.GetString("ControlPanel_SMTPRelayUse", Culture);
+        public static string ControlPanel_SSLAuthenticationTypePlainText => ResourceManager.GetString("ControlPanel_SSLAuthenticationTypePlainText", Culture);
+        public static string ControlPanel_SavechangesTitle => ResourceManager.GetString("ControlPanel_SavechangesTitle", Culture);
+        public static string ControlPanel_SelectExtrasTitle => ResourceManager.GetString("ControlPanel_SelectExtrasTitle", Culture);
+        public static string ControlPanel_ServerStartFailed => ResourceManager.GetString("ControlPanel_ServerStartFailed", Culture);
+        public static string ControlPanel_SettingsChanged => ResourceManager.GetString("ControlPanel_SettingsChanged", Culture);
+        public static string ControlPanel_SnapshotFileFilterMask => ResourceManager.GetString("ControlPanel_SnapshotFileFilterMask", Culture);
+        public static string ControlPanel_StartAll => ResourceManager.GetString("ControlPanel_StartAll", Culture);
+        public static string ControlPanel_StopAll => ResourceManager.GetString("ControlPanel_StopAll", Culture);
+        public static string ControlPanel_Summary => ResourceManager.GetString("ControlPanel_Summary", Culture);
+        public static string ControlPanel_SystemInfo => ResourceManager.GetString("ControlPanel_SystemInfo", Culture);
+        public static string ControlPanel_TabDynDNSActivationofdynamic => ResourceManager.GetString("ControlPanel_TabDynDNSActivationofdynamic", Culture);
+        public static string ControlPanel_TabDynDNSlogfile => ResourceManager.GetString("ControlPanel_TabDynDNSlogfile", Culture);
+        public static string ControlPanel_TabGeneral => ResourceManager.GetString("ControlPanel_TabGeneral", Culture);
+        public static string ControlPanel_TabGeneralApacheLogPath => ResourceManager.GetString("ControlPanel_TabGeneralApacheLogPath", Culture);
+        public static string ControlPanel_TabGeneralApacheSSL => ResourceManager.GetString("ControlPanel_TabGeneralApacheSSL", Culture);
+        public static string ControlPanel_TabGeneralApacheStandard => ResourceManager.GetString("ControlPanel_TabGeneralApacheStandard", Culture);
+        public static string ControlPanel_TabGeneralClearLogs => ResourceManager.GetString("ControlPanel_TabGeneralClearLogs", Culture);
+        public static string ControlPanel_TabGeneralMAMPStart => ResourceManager.GetString("ControlPanel_TabGeneralMAMPStart", Culture);
+        public static string ControlPanel_TabGeneralMAMPStop => ResourceManager.GetString("ControlPanel_TabGeneralMAMPStop", Culture);
+        public static string ControlPanel_TabGeneralMySQLPort => ResourceManager.GetString("ControlPanel_TabGeneralMySQLPort", Culture);
+        public static string ControlPanel_TabGeneralOnSysStart => ResourceManager.GetString("ControlPanel_TabGeneralOnSysStart", Culture);
+        public static string ControlPanel_TabHostsAlias => ResourceManager.GetString("ControlPanel_TabHostsAlias", Culture);
+        public static string ControlPanel_TabHostsCertificatefile => ResourceManager.GetString("ControlPanel_TabHostsCertificatefile", Culture);
+        public static string ControlPanel_TabHostsDirIndex => ResourceManager.GetString("ControlPanel_TabHostsDirIndex", Culture);
+        public static string ControlPanel_TabHostsExtras => ResourceManager.GetString("ControlPanel_TabHostsExtras", Culture);
+        public static string ControlPanel_TabHostsHostDir => ResourceManager.GetString("ControlPanel_TabHostsHostDir", Culture);
+        public static string ControlPanel_TabHostsNameResolutionCaption => ResourceManager.GetString("ControlPanel_TabHostsNameResolutionCaption", Culture);
+        public static string ControlPanel_TabHostsOptionsDirectory => ResourceManager.GetString("ControlPanel_TabHostsOptionsDirectory", Culture);
+        public static string ControlPanel_TabHostsPHPVersion => ResourceManager.GetString("ControlPanel_TabHostsPHPVersion", Culture);
+        public static string ControlPanel_TabHostsPortNumber => ResourceManager.GetString("ControlPanel_TabHostsPortNumber", Culture);
+        public static string ControlPanel_TabHostsPrivatekeyfile => ResourceManager.GetString("ControlPanel_TabHostsPrivatekeyfile", Culture);
+        public static string ControlPanel_TabHostsSSL => ResourceManager.GetString("ControlPanel_TabHostsSSL", Culture);
+        public static string ControlPanel_TabHostsServerAdmin => ResourceManager.GetString("ControlPanel_TabHostsServerAdmin", Culture);
+        public static string ControlPanel_TabHostsUseSSL => ResourceManager.GetString("ControlPanel_TabHostsUseSSL", Culture);
+        public static string ControlPanel_TabHostsXipIO => ResourceManager.GetString("ControlPanel_TabHostsXipIO", Culture);
+        public static string ControlPanel_TabMySQLLocalaccess => ResourceManager.GetString("ControlPanel_TabMySQLLocalaccess", Culture);
+        public static string ControlPanel_TabMySQLLogFile => ResourceManager.GetString("ControlPanel_TabMySQLLogFile", Culture);
+        public static string ControlPanel_TabMySQLPasswordoftherootuser => ResourceManager.GetString("ControlPanel_TabMySQLPasswordoftherootuser", Culture);
+        public static string ControlPanel_TabPHPAllerrorsandwarnings => ResourceManager.GetString("ControlPanel_TabPHPAllerrorsandwarnings", Culture);
+        public static string ControlPanel_TabPHPCacheModule => ResourceManager.GetString("ControlPanel_TabPHPCacheModule", Culture);
+        public static string ControlPanel_TabPHPDebugger => ResourceManager.GetString("ControlPanel_TabPHPDebugger", Culture);
+        public static string ControlPanel_TabPHPDisplay => ResourceManager.GetString("ControlPanel_TabPHPDisplay", Culture);
+        public static string ControlPanel_TabPHPDisplayStartupErrors => ResourceManager.GetString("ControlPanel_TabPHPDisplayStartupErrors", Culture);
+        public static string ControlPanel_TabPHPEnablePHPCGI => ResourceManager.GetString("ControlPanel_TabPHPEnablePHPCGI", Culture);
+        public static string ControlPanel_TabPHPEnablePHPModule => ResourceManager.GetString("ControlPanel_TabPHPEnablePHPModule", Culture);
+        public static string ControlPanel_TabPHPErrors => ResourceManager.GetString("ControlPanel_TabPHPErrors", Culture);
+        public static string ControlPanel_TabPHPLogerrorsto => ResourceManager.GetString("ControlPanel_TabPHPLogerrorsto", Culture);
+        public static string ControlPanel_TabPHPLogfile => ResourceManager.GetString("ControlPanel_TabPHPLogfile", Culture);
+        public static string ControlPanel_TabPHPNotices => ResourceManager.GetString("ControlPanel_TabPHPNotices", Culture);
+        public static string ControlPanel_TabPHPOperatingmode => ResourceManager.GetString("ControlPanel_TabPHPOperatingmode", Culture);
+        public static string ControlPanel_TabPHPOther => ResourceManager.GetString("ControlPanel_TabPHPOther", Culture);
+        public static string ControlPanel_TabPHPWarnings => ResourceManager.GetString("ControlPanel_TabPHPWarnings", Culture);
+        public static string ControlPanel_TabSMTPAuthentication => ResourceManager.GetString("ControlPanel_TabSMTPAuthentication", Culture);
+        public static string ControlPanel_TabSMTPDomainOut => ResourceManager.GetString("ControlPanel_TabSMTPDomainOut", Culture);
+        public static string ControlPanel_TabSMTPLocalSMTPport => ResourceManager.GetString("ControlPanel_TabSMTPLocalSMTPport", Culture);
+        public static string ControlPanel_TabSMTPPathtotheSMTPlogfile => ResourceManager.GetString("ControlPanel_TabSMTPPathtotheSMTPlogfile", Culture);
+        public static string ControlPanel_TabSMTPUseauthentication => ResourceManager.GetString("ControlPanel_TabSMTPUseauthentication", Culture);
+        public static string ControlPanel_TabSMTPport => ResourceManager.GetString("ControlPanel_TabSMTPport", Culture);
+        public static string ControlPanel_TemplateChange => ResourceManager.GetString("ControlPanel_TemplateChange", Culture);
+        public static string ControlPanel_TemplateMessageWarning => ResourceManager.GetString("ControlPanel_TemplateMessageWarning", Culture);
+        public static string ControlPanel_Username => ResourceManager.GetString("ControlPanel_Username", Culture);
+        public static string ControlPanel_XipIOEmailBody => ResourceManager.GetString("ControlPanel_XipIOEmailBody", Culture);
+        public static string ControlPanel_XipIOEmailSubject => ResourceManager.GetString("ControlPanel_XipIOEmailSubject", Culture);
+        public static string ControlPanel_discardchanges => ResourceManager.GetString("ControlPanel_discardchanges", Culture);
+        public static string ControlPanel_errorininstallingservices => ResourceManager.GetString("ControlPanel_errorininstallingservices", Culture);
+        public static string ControlPanel_haveenteredchanges => ResourceManager.GetString("ControlPanel_haveenteredchanges", Culture);
+        public static string ControlPanel_importsettings => ResourceManager.GetString("ControlPanel_importsettings", Culture);
+        public static string ControlPanel_importsettingsTitle => ResourceManager.GetString("ControlPanel_importsettingsTitle", Culture);
+        public static string ControlPanel_logfileTitle => ResourceManager.GetString("ControlPanel_logfileTitle", Culture);
+        public static string ControlPanel_restartservers => ResourceManager.GetString("ControlPanel_restartservers", Culture);
+        public static string ControlPanel_restartserverstitle => ResourceManager.GetString("ControlPanel_restartserverstitle", Culture);
+        public static string ExtrasInstall_ExtrasJsonNotValid => ResourceManager.GetString("ExtrasInstall_ExtrasJsonNotValid", Culture);
+        public static string ExtrasInstall_ExtrasJsonNotValid_Caption => ResourceManager.GetString("ExtrasInstall_ExtrasJsonNotValid_Caption", Culture);
+        public static string ExtrasInstall_LocationDescription => ResourceManager.GetString("ExtrasInstall_LocationDescription", Culture);
+        public static string ExtrasInstall_LocationError => ResourceManager.GetString("ExtrasInstall_LocationError", Culture);
+        public static string ExtrasInstall_LocationErrorCaption => ResourceManager.GetString("ExtrasInstall_LocationErrorCaption", Culture);
+        public static string ExtrasInstall_RemoveExtraCaption => ResourceManager.GetString("ExtrasInstall_RemoveExtraCaption", Culture);
+        public static string ExtrasInstall_RemoveExtraDeleteDatabaseDesc => ResourceManager.GetString("ExtrasInstall_RemoveExtraDeleteDatabaseDesc", Culture);
+        public static string ExtrasInstall_RemoveExtraRemoveFilesDesc => ResourceManager.GetString("ExtrasInstall_RemoveExtraRemoveFilesDesc", Culture);
+        public static string ExtrasInstall_RemoveHostCaption => ResourceManager.GetString("ExtrasInstall_RemoveHostCaption", Culture);
+        public static string ExtrasInstall_RemoveHostDeleteFilesCaption => ResourceManager.GetString("ExtrasInstall_RemoveHostDeleteFilesCaption", Culture);
+        public static string ExtrasIntall_Couldnotdecompress => ResourceManager.GetString("ExtrasIntall_Couldnotdecompress", Culture);
+        public static string ExtrasIntall_Databasename => ResourceManager.GetString("ExtrasIntall_Databasename", Culture);
+        public static string ExtrasIntall_DeleteHost => ResourceManager.GetString("ExtrasIntall_DeleteHost", Culture);
+        public static string ExtrasIntall_DeleteHostFilesDirectories => ResourceManager.GetString("ExtrasIntall_DeleteHostFilesDirectories", Culture);
+        public static string ExtrasIntall_Directory => ResourceManager.GetString("ExtrasIntall_Directory", Culture);
+        public static string ExtrasIntall_Extrainstalled => ResourceManager.GetString("ExtrasIntall_Extrainstalled", Culture);
+        public static string ExtrasIntall_ExtrainstalledTitle => ResourceManager.GetString("ExtrasIntall_ExtrainstalledTitle", Culture);
+        public static string ExtrasIntall_Installererror => ResourceManager.GetString("ExtrasIntall_Installererror", Culture);
+        public static string ExtrasIntall_MAMPInstaller => ResourceManager.GetString("ExtrasIntall_MAMPInstaller", Culture);
+        public static string ExtrasIntall_MAMPUnInstallerNotAvail => ResourceManager.GetString("ExtrasIntall_MAMPUnInstallerNotAvail", Culture);
+        public static string ExtrasIntall_MAMPUnInstallerNotAvailTitle => ResourceManager.GetString("ExtrasIntall_MAMPUnInstallerNotAvailTitle", Culture);
+        public static string ExtrasIntall_Pleasewait => ResourceManager.GetString("ExtrasIntall_Pleasewait", Culture);
+        public static string ExtrasIntall_Removinghosts => ResourceManager.GetString("ExtrasIntall_Removinghosts", Culture);
+        public static string ExtrasIntall_Selecteddirectory => ResourceManager.GetString("ExtrasIntall_Selecteddirectory", Culture);
+        public static string ExtrasIntall_addressnotvalid => ResourceManager.GetString("ExtrasIntall_addressnotvalid", Culture);
+        public static string ExtrasIntall_addressnotvalidTitle => ResourceManager.GetString("ExtrasIntall_addressnotvalidTitle", Culture);
+        public static string ExtrasIntall_alreadyexists => ResourceManager.GetString("ExtrasIntall_alreadyexists", Culture);
+        public static string ExtrasIntall_couldnotremove => ResourceManager.GetString("ExtrasIntall_couldnotremove", Culture);
+        public static string ExtrasIntall_errorinstalling => ResourceManager.GetString("ExtrasIntall_errorinstalling", Culture);
+        public static string ExtrasIntall_errorwhileinstalling => ResourceManager.GetString("ExtrasIntall_errorwhileinstalling", Culture);
+        public static string ExtrasIntall_notdownloadinstallerError => ResourceManager.GetString("ExtrasIntall_notdownloadinstallerError", Culture);
+        public static string ExtrasIntall_uninstallpackage => ResourceManager.GetString("ExtrasIntall_uninstallpackage", Culture);
+        public static string ExtrasIntall_uninstallpackageTitle => ResourceManager.GetString("ExtrasIntall_uninstallpackageTitle", Culture);
+        public static string Extras_InstallExpiredTrial => ResourceManager.GetString("Extras_InstallExpiredTrial", Culture);
+        public static string General_Close_Application => ResourceManager.GetString("General_Close_Application", Culture);
+        public static string General_Close_Window => ResourceManager.GetString("General_Close_Window", Culture);
+        public static string General_MAMPNotFoundTextMain => ResourceManager.GetString("General_MAMPNotFoundTextMain", Culture);
+        public static string General_Waiting => ResourceManager.GetString("General_Waiting", Culture);
+        public static string General_Welcome => ResourceManager.GetString("General_Welcome", Culture);
+        public static string MAMPPROInitilizeManager_errorwhilecreating => ResourceManager.GetString("MAMPPROInitilizeManager_errorwhilecreating", Culture);
+        public static string MAMPPROInitilizeManager_errorwhilecreatingcaption => ResourceManager.GetString("MAMPPROInitilizeManager_errorwhilecreatingcaption", Culture);
+        public static string MAMPPRO_DBVersion_Missing => ResourceManager.GetString("MAMPPRO_DBVersion_Missing", Culture);
+        public static string MAMPPRO_ErrorConfigurationCaption => ResourceManager.GetString("MAMPPRO_ErrorConfigurationCaption", Culture);
+        public static string MAMPPRO_ErrorFolderNotAccessable => ResourceManager.GetString("MAMPPRO_ErrorFolderNotAccessable", Culture);
+        public static string MAMPPRO_ErrorInPathDirective => ResourceManager.GetString("MAMPPRO_ErrorInPathDirective", Culture);
+        public static string MAMPPRO_ErrorWritableAccessFolder => ResourceManager.GetString("MAMPPRO_ErrorWritableAccessFolder", Culture);
+        public static string MAMPPRO_UserSettingsData_Caption => ResourceManager.GetString("MAMPPRO_UserSettingsData_Caption", Culture);
+        public static string MAMPPRO_Warning => ResourceManager.GetString("MAMPPRO_Warning", Culture);
+        public static string MAMP_Cancel => ResourceManager.GetString("MAMP_Cancel", Culture);
+        public static string MAMP_No => ResourceManager.GetString("MAMP_No", Culture);
+        public static string MAMP_OK => ResourceManager.GetString("MAMP_OK", Culture);
+        public static string MAMP_Yes => ResourceManager.GetString("MAMP_Yes", Culture);
+        public static string Message_Box_Title_Attention => ResourceManager.GetString("Message_Box_Title_Attention", Culture);
+        public static string Message_Box_Title_StillDropBoxRunning => ResourceManager.GetString("Message_Box_Title_StillDropBoxRunning", Culture);
+        public static string MySQLTools_CheckCaption => ResourceManager.GetString("MySQLTools_CheckCaption", Culture);
+        public static string MySQLTools_CheckCommand => ResourceManager.GetString("MySQLTools_CheckCommand", Culture);
+        public static string MySQLTools_CheckText => ResourceManager.GetString("MySQLTools_CheckText", Culture);
+        public static string MySQLTools_CommandError => ResourceManager.GetString("MySQLTools_CommandError", Culture);
+        public static string MySQLTools_CommandFinished => ResourceManager.GetString("MySQLTools_CommandFinished", Culture);
+        public static string MySQLTools_CommandStarted => ResourceManager.GetString("MySQLTools_CommandStarted", Culture);
+        public static string MySQLTools_RepairCaption => ResourceManager.GetString("MySQLTools_RepairCaption", Culture);
+        public static string MySQLTools_RepairCommand => ResourceManager.GetString("MySQLTools_RepairCommand", Culture);
+        public static string MySQLTools_RepairText => ResourceManager.GetString("MySQLTools_RepairText", Culture);
+        public static string MySQLTools_UpgradeCaption => ResourceManager.GetString("MySQLTools_UpgradeCaption", Culture);
+        public static string MySQLTools_UpgradeCommand => ResourceManager.GetString("MySQLTools_UpgradeCommand", Culture);
+        public static string MySQLTools_UpgradeText => ResourceManager.GetString("MySQLTools_UpgradeText", Culture);
+        public static string Preferences_AllowSaving => ResourceManager.GetString("Preferences_AllowSaving", Culture);
+        public static string Preferences_Automaticallycheck => ResourceManager.GetString("Preferences_Automaticallycheck", Culture);
+        public static string Preferences_IPinvalid => ResourceManager.GetString("Preferences_IPinvalid", Culture);
+        public static string Preferences_IgnoreMAMPservers => ResourceManager.GetString("Preferences_IgnoreMAMPservers", Culture);
+        public static string Preferences_OpenWebStart => ResourceManager.GetString("Preferences_OpenWebStart", Culture);
+        public static string Preferences_PathtoWebStart => ResourceManager.GetString("Preferences_PathtoWebStart", Culture);
+        public static string Preferences_Rootinvalid => ResourceManager.GetString("Preferences_Rootinvalid", Culture);
+        public static string Preferences_systrayicon => ResourceManager.GetString("Preferences_systrayicon", Culture);
+        public static string RestoreWindow_ConfirmOverwrite => ResourceManager.GetString("RestoreWindow_ConfirmOverwrite", Culture);
+        public static string RestoreWindow_ConfirmOverwriteCaption => ResourceManager.GetString("RestoreWindow_ConfirmOverwriteCaption", Culture);
+        public static string RestoreWindow_ConfirmOverwriteOnlyDatabases => ResourceManager.GetString("RestoreWindow_ConfirmOverwriteOnlyDatabases", Culture);
+        public static string RestoreWindow_ConfirmOverwriteOnlyHosts => ResourceManager.GetString("RestoreWindow_ConfirmOverwriteOnlyHosts", Culture);
+        public static string RestoreWindow_Restorenobackuperror => ResourceManager.GetString("RestoreWindow_Restorenobackuperror", Culture);
+        public static string RestoreWindow_RestorenobackuperrorCaption => ResourceManager.GetString("RestoreWindow_RestorenobackuperrorCaption", Culture);
+        public static string SSLCreate_CouldNotCreate => ResourceManager.GetString("SSLCreate_CouldNotCreate", Culture);
+        public static string SSLCreate_CouldNotCreateCaption => ResourceManager.GetString("SSLCreate_CouldNotCreateCaption", Culture);
+        public static string SSLCreate_CouldNotCreateFolder => ResourceManager.GetString("SSLCreate_CouldNotCreateFolder", Culture);
+        public static string SSLCreate_WindowTitle => ResourceManager.GetString("SSLCreate_WindowTitle", Culture);
+        public static string SSL_CreateFailed => ResourceManager.GetString("SSL_CreateFailed", Culture);
+        public static string Splash_DemoActivUntil => ResourceManager.GetString("Splash_DemoActivUntil", Culture);
+        public static string Splash_DemoActivUntilMessage => ResourceManager.GetString("Splash_DemoActivUntilMessage", Culture);
+        public static string Splash_DemoVersion => ResourceManager.GetString("Splash_DemoVersion", Culture);
+        public static string Splash_InitFileStructure => ResourceManager.GetString("Splash_InitFileStructure", Culture);
+        public static string Splash_InitServices => ResourceManager.GetString("Splash_InitServices", Culture);
+        public static string Template_UsesTemplate => ResourceManager.GetString("Template_UsesTemplate", Culture);
+        public static string Template_WarningConfirmClose => ResourceManager.GetString("Template_WarningConfirmClose", Culture);
+        public static string ToolsHostsFile_HostsFileCaption => ResourceManager.GetString("ToolsHostsFile_HostsFileCaption", Culture);
+        public static string ToolsHostsFile_HostsFileCouldNotLocate => ResourceManager.GetString("ToolsHostsFile_HostsFileCouldNotLocate", Culture);
+        public static string WindowBase_Checknewversion => ResourceManager.GetString("WindowBase_Checknewversion", Culture);
+        public static string WindowBase_ChecknewversionTitle => ResourceManager.GetString("WindowBase_ChecknewversionTitle", Culture);
+        public static string WindowBase_Couldnotopen => ResourceManager.GetString("WindowBase_Couldnotopen", Culture);
+        public static string WindowBase_CouldnotopenTitle => ResourceManager.GetString("WindowBase_CouldnotopenTitle", Culture);
+        public static string WindowBase_detectednewversion => ResourceManager.GetString("WindowBase_detectednewversion", Culture);
+        public static string WindowBase_latestversion => ResourceManager.GetString("WindowBase_latestversion", Culture);
+    }
+}
