@@ -39,25 +39,25 @@ namespace ZENVOFEN.Windows
                 );
 
             };
-            // Any command other than Repair or Update falls through to the check texts.
+            // Any command other than Repair or Upgrade falls through to the check texts.
             if (commandType == MySQLToolsCommandEnum.Repair)
             {
-                this.Title = MAMPPRO.Properties.Resources.MySQLTools_RepairCaption;
-                this.lblCommandActionHeader.Content = MAMPPRO.Properties.Resources.MySQLTools_RepairText;
-                this.DoCommand.Content = MAMPPRO.Properties.Resources.MySQLTools_RepairCommand;
+                this.Title = ZENVOFEN.Properties.Resources.MySQLTools_RepairCaption;
+                this.lblCommandActionHeader.Content = ZENVOFEN.Properties.Resources.MySQLTools_RepairText;
+                this.DoCommand.Content = ZENVOFEN.Properties.Resources.MySQLTools_RepairCommand;
             }
-            else if (commandType == MySQLToolsCommandEnum.Update)
+            else if (commandType == MySQLToolsCommandEnum.Upgrade)
             {
-                this.Title = MAMPPRO.Properties.Resources.MySQLTools_UpgradeCaption;
-                this.lblCommandActionHeader.Content = MAMPPRO.Properties.Resources.MySQLTools_UpgradeText;
-                this.DoCommand.Content = MAMPPRO.Properties.Resources.MySQLTools_UpgradeCommand;
+                this.Title = ZENVOFEN.Properties.Resources.MySQLTools_UpgradeCaption;
+                this.lblCommandActionHeader.Content = ZENVOFEN.Properties.Resources.MySQLTools_UpgradeText;
+                this.DoCommand.Content = ZENVOFEN.Properties.Resources.MySQLTools_UpgradeCommand;
             }
             else
             {
                 
-                this.Title = MAMPPRO.Properties.Resources.MySQLTools_CheckCaption;
-                this.lblCommandActionHeader.Content = MAMPPRO.Properties.Resources.MySQLTools_CheckText;
-                this.DoCommand.Content = MAMPPRO.Properties.Resources.MySQLTools_CheckCommand;
+                this.Title = ZENVOFEN.Properties.Resources.MySQLTools_CheckCaption;
+                this.lblCommandActionHeader.Content = ZENVOFEN.Properties.Resources.MySQLTools_CheckText;
+                this.DoCommand.Content = ZENVOFEN.Properties.Resources.MySQLTools_CheckCommand;
             }                       
         }
 
@@ -69,7 +69,7 @@ namespace ZENVOFEN.Windows
         private void DoCommand_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             lstCommandLines.Items.Clear();
-            lstCommandLines.Items.Add(MAMPPRO.Properties.Resources.MySQLTools_CommandStarted);
+            lstCommandLines.Items.Add(ZENVOFEN.Properties.Resources.MySQLTools_CommandStarted);
             lstCommandLines.Items.Add(string.Empty);
             ScrollToLatestItem();
             ActionInProgress.Visibility = System.Windows.Visibility.Visible;
@@ -87,7 +87,7 @@ namespace ZENVOFEN.Windows
                 commandArgs = " " + string.Format(Constants.mysqlCmdRepairMysqlCommand, mysqlPassDecoded, appDataSettings.mysqlport.ToString());
 
             }
-            else if (commandType == MySQLToolsCommandEnum.Update)
+            else if (commandType == MySQLToolsCommandEnum.Upgrade)
             {
                 log.Add2Log("I", "Selected upgrade command.");
                 commandArgs = " " + string.Format(Constants.mysqlCmdUpgradeMysqlCommand, mysqlPassDecoded, appDataSettings.mysqlport.ToString());
@@ -102,9 +102,9 @@ namespace ZENVOFEN.Windows
             string loggedArgs = string.IsNullOrEmpty(mysqlPassDecoded) ? commandArgs : commandArgs.Replace(mysqlPassDecoded, "****");
             log.Add2Log("I", "Starting mysql command:" + loggedArgs);
 
-            // Check and repair both run mysqlcheck with different arguments; only Update runs
+            // Check and repair both run mysqlcheck with different arguments; only Upgrade runs
             // mysql_upgrade.
-            if (commandType != MySQLToolsCommandEnum.Update)
+            if (commandType != MySQLToolsCommandEnum.Upgrade)
             {
                 //names other then mysqlupgrade have exe added to the arguments so we don't need to specify it in the shell window
                 ProcessStartHelper.DoShellExecuteCommandErrorResultEventOutput(Settings.GetBaseMampPath(), "bin\\mysql\\bin\\mysqlcheck.exe", commandArgs, ResultWithString, ExceptionResult, SendChunckOfData);
@@ -135,7 +135,7 @@ namespace ZENVOFEN.Windows
             Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() => {
                 ActionInProgress.Visibility = System.Windows.Visibility.Collapsed;
                 lstCommandLines.Items.Add(string.Empty);
-                lstCommandLines.Items.Add(MAMPPRO.Properties.Resources.MySQLTools_CommandFinished);
+                lstCommandLines.Items.Add(ZENVOFEN.Properties.Resources.MySQLTools_CommandFinished);
                 ScrollToLatestItem();
 
             })
@@ -151,7 +151,7 @@ namespace ZENVOFEN.Windows
             Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() => {
                 ActionInProgress.Visibility = System.Windows.Visibility.Collapsed;
                 lstCommandLines.Items.Add(string.Empty);
-                lstCommandLines.Items.Add(MAMPPRO.Properties.Resources.MySQLTools_CommandError);
+                lstCommandLines.Items.Add(ZENVOFEN.Properties.Resources.MySQLTools_CommandError);
                 ScrollToLatestItem();
 
             })
