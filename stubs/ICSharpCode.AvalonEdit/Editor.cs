@@ -283,3 +283,15 @@ namespace ICSharpCode.AvalonEdit.Highlighting
         public IHighlightingDefinition GetDefinition(string name) => definitions.FirstOrDefault(d => d.Name == name);
     }
 }
+
+namespace ICSharpCode.AvalonEdit.Utils
+{
+    /// <summary>Opens a text file's reader: a byte order mark decides the encoding, else the given default.</summary>
+    public static class FileReader
+    {
+        public static System.IO.StreamReader OpenStream(System.IO.Stream stream, System.Text.Encoding defaultEncoding)
+        {
+            return new System.IO.StreamReader(stream, defaultEncoding, true);
+        }
+    }
+}

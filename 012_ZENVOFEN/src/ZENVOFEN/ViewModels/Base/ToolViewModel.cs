@@ -30,6 +30,16 @@ namespace ZENVOFEN.ViewModels.Base
         }
 
         /// <summary>
+        /// The document root of the host whose files the tool shows.
+        /// </summary>
+        public string documentRoot { get; set; }
+
+        /// <summary>
+        /// The folder the editor opens its files from.
+        /// </summary>
+        public string EditorDocumentRoot { get; set; }
+
+        /// <summary>
         /// The host whose files the tool shows.
         /// </summary>
         public string HostName
