@@ -359,7 +359,7 @@ namespace ZENVOFEN
 
         private void CheckAndFixDbIncosistency()
         {
-            using (var dataContext = new Model())
+            using (var dataContext = new MAMPCore.Model.Model())
             {
                 bool doUpdate = false;
                 log.Add2Log("I", "VirtualHosts1");
@@ -536,7 +536,7 @@ namespace ZENVOFEN
         /// collection and DNS providers serialized to indented JSON, encoded and written to files
         /// under the base path. Every call in this class passes null for it.
         /// </summary>
-        protected void SaveContext(Model dbcontext, Model dataContext)
+        protected void SaveContext(MAMPCore.Model.Model dbcontext, Infrastructure.Services.Model dataContext)
         {
             if (dbcontext != null)
             {
@@ -547,13 +547,13 @@ namespace ZENVOFEN
                     AppSettings appSettings = new AppSettings();
                     var config = new MapperConfiguration(cfg =>
                     {
-                        cfg.CreateMap<Model, AppSettings>();
+                        cfg.CreateMap<Infrastructure.Services.Model, AppSettings>();
                     });
 
                     IMapper mapper = config.CreateMapper();
                     // AutoMapper copies the members whose names match. The two DNS values are then
                     // assigned explicitly.
-                    appSettings = mapper.Map<Model, AppSettings>(dataContext);
+                    appSettings = mapper.Map<Infrastructure.Services.Model, AppSettings>(dataContext);
 
                     appSettings.dnsservicelogfile = dataContext.dnsservicelogfile;
                     appSettings.DnsUpdateInterval = dataContext.DnsUpdateInterval;
@@ -591,7 +591,7 @@ namespace ZENVOFEN
             List<phpcachesdataelva> internData = null;
 
 
-            using (var dataContext = new Model())
+            using (var dataContext = new MAMPCore.Model.Model())
             {
                 basicdata = dataContext.phpcachesdatael.ToList();
                 internData = dataContext.phpcachesdataelva.ToList();
@@ -616,7 +616,7 @@ namespace ZENVOFEN
                 }
                 else
                 {
-                    using (var dataContext = new Model())
+                    using (var dataContext = new MAMPCore.Model.Model())
                     {
                         if (serialBox.EnteringSerial)
                         {
@@ -674,7 +674,7 @@ namespace ZENVOFEN
                         if (serialBox.EnteringSerial)
                         {
                             log.Add2Log("I", "Demo is active.");
-                            using (var dataContext = new Model())
+                            using (var dataContext = new MAMPCore.Model.Model())
                             {
                                 log.Add2Log("I", "Entered serial ok.");
                                 dataContext.phpcachesdataelva.SingleOrDefault(a => a.id == 1).text = serialBox.serialtext;
@@ -736,7 +736,7 @@ namespace ZENVOFEN
                         }
                         else
                         {
-                            using (var dataContext = new Model())
+                            using (var dataContext = new MAMPCore.Model.Model())
                             {
                                 if (serialBox.EnteringSerial)
                                 {
@@ -883,7 +883,7 @@ namespace ZENVOFEN
         /// </summary>
         private void InitRelativePaths()
         {
-            using (var dataContext = new Model())
+            using (var dataContext = new MAMPCore.Model.Model())
             {
                 AppSettings settings = dataContext.AppSettings.SingleOrDefault(a => a.id == 1);
                 if (settings != null)

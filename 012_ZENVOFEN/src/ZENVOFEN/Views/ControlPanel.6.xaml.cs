@@ -13,7 +13,6 @@ using Infrastructure.Services;
 using MAMPCore.Model;
 using MAMPCore;
 using KellermanSoftware.CompareNetObjects;
-using System.Threading.Tasks.Schedulers;
 using System.Windows.Threading;
 using ZENVOFEN.Properties;
 
@@ -32,7 +31,6 @@ using System.Collections.Immutable;
 using Telerik.Windows.Controls;
 using ICSharpCode.AvalonEdit;
 using ICSharpCode.AvalonEdit.CodeCompletion;
-using Xceed.Wpf.AvalonDock.Layout;
 using System.Windows.Markup;
 using System.Windows.Media;
 using Telerik.Windows.Controls.Charting;
@@ -58,7 +56,7 @@ namespace ZENVOFEN.Views
             {
                 // Start from a fresh model and clear the collections that are filled below, so the
                 // snapshot holds only rows read in this pass.
-                clone = new Model(true);
+                clone = new Infrastructure.Services.Model(true);
                 clone.HostsCollection.Clear();
                 clone.DummyHostsCollection.Clear();
                 clone.DatabasesCollection.Clear();
@@ -594,7 +592,7 @@ namespace ZENVOFEN.Views
         /// <summary>
         /// The snapshot built from the database, set from the background task above.
         /// </summary>
-        private Model clone;
+        private Infrastructure.Services.Model clone;
 
 
     }

@@ -86,7 +86,7 @@ namespace ZENVOFEN.Views
                 log.Add2Log("E", "Injected modeldata is a null!");
 
             //Model Repsoitory
-            ModelRepository.InitilizeData((data as Model), null);
+            ModelRepository.InitilizeData((data as Infrastructure.Services.Model), null);
             log.Add2Log("I", "ModelRepository EndInit.");
 
             log.Add2Log("I", "Cef Init.");
