@@ -13,3 +13,57 @@ namespace MAMPCore.Utility
         public bool IsCanceled { get; set; }
     }
 }
+
+namespace MAMPCore.Utility
+{
+    using System;
+
+    /// <summary>
+    /// What the remote scripts are prepared for: fetching the site (import), sending it
+    /// (publish) or only checking the server's requirements.
+    /// </summary>
+    public enum EnumRemoteType
+    {
+        Download,
+        Upload,
+        Check
+    }
+
+    /// <summary>
+    /// A host's protocolType, in the order the protocol list shows them: FTP, FTP with implicit
+    /// SSL, FTP with explicit TLS, SFTP with password.
+    /// </summary>
+    public enum EnumRemoteProtocolType
+    {
+        Ftp = 0,
+        Ftp_with_ssl = 1,
+        Ftp_with_tls = 2,
+        Secure_ftp = 3
+    }
+
+    /// <summary>
+    /// A failed remote step: a short info text, the detail message and the error code shown to the user.
+    /// </summary>
+    public class ExceptionRemote : Exception
+    {
+        public string info { get; }
+        public string message { get; }
+        public int errcode { get; }
+
+        public ExceptionRemote(string info, string message, int errcode) : base(message)
+        {
+            this.info = info;
+            this.message = message;
+            this.errcode = errcode;
+        }
+    }
+
+    /// <summary>
+    /// The public folder search's state: done (result) and the folder found, null on a timeout.
+    /// </summary>
+    public class ResultCheckPublicRemoteFolder
+    {
+        public bool result { get; set; }
+        public string folder { get; set; }
+    }
+}
