@@ -30,12 +30,11 @@ namespace MAMPCore.Utility
     }
 
     /// <summary>
-    /// A host's protocolType, in the order the protocol list shows them: FTP, FTP with implicit
-    /// SSL, FTP with explicit TLS, SFTP with password.
+    /// A host's protocolType, in the order the protocol list shows them: 0 plain FTP, then FTP with
+    /// implicit SSL, FTP with explicit TLS, SFTP with password.
     /// </summary>
     public enum EnumRemoteProtocolType
     {
-        Ftp = 0,
         Ftp_with_ssl = 1,
         Ftp_with_tls = 2,
         Secure_ftp = 3
