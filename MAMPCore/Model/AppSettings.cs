@@ -34,5 +34,40 @@ namespace MAMPCore.Model
         public string NoIpPassword { get; set; }
         public string DnsOMaticUsername { get; set; }
         public string DnsOMaticPassword { get; set; }
+
+        // The main app's other settings: ports, programs to run, PHP error options, SMTP relay.
+        public bool ActivateMemcached { get; set; }
+        public bool ActivateNginx { get; set; }
+        public bool ActivateRedis { get; set; }
+        public bool ClearLogsOnStartup { get; set; }
+        public string CloudLogFile { get; set; }
+        public bool IsFCGIModeEnabled { get; set; }
+        public bool IsSMTPEnabled { get; set; }
+        public bool IsSysPathEnabled { get; set; }
+        public int memcachePort { get; set; }
+        public int mysqlport { get; set; }
+        public int NginxPort { get; set; }
+        public int NginxSSLport { get; set; }
+        public bool PHPAllErrorsAndWarnings { get; set; }
+        public string phpcache { get; set; }
+        public bool PHPDispalyErrors { get; set; }
+        public bool PHPDispalyNoticies { get; set; }
+        public bool PHPDispalyOther { get; set; }
+        public bool PHPDispalyWarnings { get; set; }
+        public bool PHPDisplayTo { get; set; }
+        public string PHPEnterOther { get; set; }
+        public bool PhpErrorLog_startuperrors { get; set; }
+        public bool PHPLogTo { get; set; }
+        public bool RedisCompressChecksumTurnOff { get; set; }
+        public int RedisPort { get; set; }
+        public bool smtpauthentication { get; set; }
+        public string smtpdomain { get; set; }
+        public string smtppassword { get; set; }
+        public string smtpport { get; set; }
+        public int smtpRelayPort { get; set; }
+        public string smtpusername { get; set; }
+        public int sslport { get; set; }
+        public bool StartWhenMAMPStart { get; set; }
+        public bool SystemStartApacheMySQL { get; set; }
     }
 }

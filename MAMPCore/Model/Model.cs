@@ -35,6 +35,21 @@ namespace MAMPCore.Model
         /// </summary>
         public virtual DbSet<AppSettings> AppSettingsData { get; set; }
 
+        // The main app's data: hosts with their aliases, databases and installed extras, the
+        // PHP versions and cache modules, the DNS providers, assets and the cache data tables.
+        public virtual DbSet<VirtualHosts> VirtualHosts { get; set; }
+        public virtual DbSet<VirtualHostServerAlias> VirtualHostServerAlias { get; set; }
+        public virtual DbSet<PackageInstalled> PackageInstalled { get; set; }
+        public virtual DbSet<Databases> Databases { get; set; }
+        public virtual DbSet<DatabasesMapper> DatabasesMapper { get; set; }
+        public virtual DbSet<Tables> Tables { get; set; }
+        public virtual DbSet<PHPVersion> PHPVersion { get; set; }
+        public virtual DbSet<PHPCacheVersions> PHPCacheVersions { get; set; }
+        public virtual DbSet<DNSProviders> DNSProviders { get; set; }
+        public virtual DbSet<Assets> Assets { get; set; }
+        public virtual DbSet<phpcachesdatael> phpcachesdatael { get; set; }
+        public virtual DbSet<phpcachesdataelva> phpcachesdataelva { get; set; }
+
         /// <summary>
         /// |DataDirectory| expanded here, with the separators of this system, because the SQLite
         /// engine opens the file itself.
@@ -55,29 +70,41 @@ namespace MAMPCore.Model
             // Ids are the configurations' numbers (Settings.Configurations), not generated.
             modelBuilder.Entity<AppSettings>().ToTable("AppSettings").HasKey(a => a.id);
             modelBuilder.Entity<AppSettings>().Property(a => a.id).HasDatabaseGeneratedOption(DatabaseGeneratedOption.None);
+
+            // Each table is named as its class; a host's aliases, databases and extras point at it
+            // by its id.
+            modelBuilder.Conventions.Remove<System.Data.Entity.ModelConfiguration.Conventions.PluralizingTableNameConvention>();
+            modelBuilder.Entity<VirtualHosts>().HasMany(v => v.VirtualHostServerAliases).WithRequired().HasForeignKey(a => a.hostid);
+            modelBuilder.Entity<VirtualHosts>().HasMany(v => v.VirtualHostDatabases).WithRequired().HasForeignKey(d => d.virtualhostid);
+            modelBuilder.Entity<VirtualHosts>().HasMany(v => v.installedPackages).WithRequired().HasForeignKey(p => p.virtualhostid);
         }
 
         /// <summary>
         /// The SQLite provider cannot create databases. A user who has none yet (the main app makes
         /// it on its first start) gets an empty one, with a table for each set, so readers find no
-        /// rows instead of failing.
+        /// rows instead of failing. A database made before a set was added gets its table, and a
+        /// table made before a column was added gets the column.
         /// </summary>
         private class CreateWhenMissing : IDatabaseInitializer<Model>
         {
             public void InitializeDatabase(Model context)
             {
                 var file = GetDatabaseFile();
-                if (File.Exists(file))
-                {
-                    return;
-                }
                 Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(file)));
                 var workspace = ((IObjectContextAdapter)context).ObjectContext.MetadataWorkspace;
                 foreach (var set in workspace.GetItems<EntityContainer>(DataSpace.SSpace).SelectMany(c => c.EntitySets))
                 {
-                    var columns = set.ElementType.Properties.Select(p => "\"" + p.Name + "\" " + p.TypeName
-                        + (set.ElementType.KeyMembers.Contains(p) ? " PRIMARY KEY" : string.Empty));
-                    context.Database.ExecuteSqlCommand("CREATE TABLE \"" + set.Table + "\" (" + string.Join(", ", columns) + ")");
+                    var present = context.Database.SqlQuery<string>("SELECT name FROM pragma_table_info(@p0)", set.Table).ToList();
+                    var columns = set.ElementType.Properties.Where(p => !present.Contains(p.Name)).Select(p => "\"" + p.Name + "\" " + p.TypeName
+                        + (set.ElementType.KeyMembers.Contains(p) ? " PRIMARY KEY" : string.Empty)).ToList();
+                    if (present.Count == 0)
+                    {
+                        context.Database.ExecuteSqlCommand("CREATE TABLE \"" + set.Table + "\" (" + string.Join(", ", columns) + ")");
+                    }
+                    else
+                    {
+                        columns.ForEach(c => context.Database.ExecuteSqlCommand("ALTER TABLE \"" + set.Table + "\" ADD COLUMN " + c));
+                    }
                 }
             }
         }

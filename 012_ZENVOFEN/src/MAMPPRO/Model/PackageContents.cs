@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace MAMPPRO.Model
+namespace ZENVOFEN.Model
 {
     /// <summary>
     /// Lists of file and database entries that a package carries.

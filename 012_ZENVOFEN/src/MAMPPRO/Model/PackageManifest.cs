@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace MAMPPRO.Model
+namespace ZENVOFEN.Model
 {
     public class PackageInfo
     {

@@ -1,4 +1,4 @@
-namespace MAMPPRO.Model
+namespace ZENVOFEN.Model
 {
     /// <summary>
     /// A published version and its URL, with the minimum "minmamp" it needs.

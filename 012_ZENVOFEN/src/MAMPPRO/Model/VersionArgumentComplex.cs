@@ -1,4 +1,4 @@
-namespace MAMPPRO.Model
+namespace ZENVOFEN.Model
 {
     /// <summary>
     /// Bundles an int argument with the Model so both travel as one object.
@@ -6,6 +6,6 @@ namespace MAMPPRO.Model
     public class VersionArgumentComplex
     {
         public int argument { get; set; }
-        public Model dataContext { get; set; }
+        public Infrastructure.Services.IModel dataContext { get; set; }
     }
 }

@@ -1,4 +1,4 @@
-namespace MAMPPRO.Model
+namespace ZENVOFEN.Model
 {
     /// <summary>
     /// Carries the argument and Model back together with the LatestMampVersion result.
@@ -7,6 +7,6 @@ namespace MAMPPRO.Model
     {
         public int argument { get; set; }
         public LatestMampVersion version { get; set; }
-        public Model dataContext { get; set; }
+        public Infrastructure.Services.IModel dataContext { get; set; }
     }
 }

@@ -1,7 +1,8 @@
 using System.Collections.Generic;
 using System.Windows.Media.Imaging;
+using Infrastructure.Services;
 
-namespace MAMPPRO.Model
+namespace MAMPCore.Model
 {
     /// <summary>
     /// Top level of a repository listing: the packages it offers.
@@ -12,7 +13,7 @@ namespace MAMPPRO.Model
     }
 
     /// <summary>
-    /// One repository entry, with paths and hashes for its package and manifest files.
+    /// One repository entry (in the WPF assembly, since it carries an image), with paths and hashes for its package and manifest files.
     /// </summary>
     public class SinglePackage
     {
@@ -37,5 +38,10 @@ namespace MAMPPRO.Model
         public BitmapImage Image { get; set; }
         public string packageHash { get; set; }
         public string manifestHash { get; set; }
+
+        /// <summary>
+        /// The settings model of the window that lists the package.
+        /// </summary>
+        public IModel modeldata { get; set; }
     }
 }

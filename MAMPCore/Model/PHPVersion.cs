@@ -1,0 +1,45 @@
+namespace MAMPCore.Model
+{
+    /// <summary>
+    /// A PHP version the stack has under bin\php\php&lt;version&gt; (a row of Model.PHPVersion).
+    /// </summary>
+    public class PHPVersion
+    {
+        public int id { get; set; }
+        public string phpversion { get; set; }
+    }
+
+    /// <summary>
+    /// A PHP version as the version lists of the views and the repository window show it.
+    /// </summary>
+    public class PHPVersionBundle
+    {
+        public string phpversion { get; set; }
+    }
+
+    /// <summary>
+    /// A PHP cache module the settings can choose (a row of Model.PHPCacheVersions).
+    /// </summary>
+    public class PHPCacheVersions
+    {
+        public int id { get; set; }
+        public string name { get; set; }
+    }
+
+    /// <summary>
+    /// A PHP version the download repository offers, with its archive's MD5.
+    /// </summary>
+    public class PHPVersionRepository
+    {
+        public string md5 { get; set; }
+        public string phpversion { get; set; }
+    }
+
+    /// <summary>
+    /// An Apache module of the modules list.
+    /// </summary>
+    public class ApacheModule
+    {
+        public string name { get; set; }
+    }
+}
