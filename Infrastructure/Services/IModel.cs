@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Windows;
-using System.Windows.Controls;
 using MAMPCore.Model;
 using MAMPCore.Utility;
 using Prism.Events;
@@ -153,7 +151,6 @@ namespace Infrastructure.Services
         int memcacheMemoryType { get; set; }
         ObservableCollection<object> MemcacheMemoryTypesList { get; set; }
         int memcachePort { get; set; }
-        ObservableCollection<ValidationError> MyErrors { get; set; }
         int MySQLDBVersion { get; set; }
         string MySQLDBVersionString { get; set; }
         string mysqlerrorloglocation { get; set; }
@@ -238,7 +235,6 @@ namespace Infrastructure.Services
         string TransferMessages { get; set; }
         bool TrayStartOnSystemStart { get; set; }
         string usernamesmtp { get; set; }
-        Visibility VisibilityInfoMessageForMampExtras { get; set; }
         bool WarningTemplateEdit { get; set; }
         UIDelegateText XioPathHandler { get; set; }
     }

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Runtime.CompilerServices;
-using System.Windows;
-using System.Windows.Controls;
 using MAMPCore.Model;
 using MAMPCore.Utility;
 using Prism.Events;
@@ -357,8 +355,6 @@ namespace Infrastructure.Services
         public ObservableCollection<object> MemcacheMemoryTypesList { get { return Made(ref _MemcacheMemoryTypesList); } set { Set(ref _MemcacheMemoryTypesList, value, false); } }
         private int _memcachePort;
         public int memcachePort { get { return _memcachePort; } set { Set(ref _memcachePort, value, false); } }
-        private ObservableCollection<ValidationError> _MyErrors;
-        public ObservableCollection<ValidationError> MyErrors { get { return Made(ref _MyErrors); } set { Set(ref _MyErrors, value, false); } }
         private int _MySQLDBVersion;
         public int MySQLDBVersion { get { return _MySQLDBVersion; } set { Set(ref _MySQLDBVersion, value, false); } }
         private string _MySQLDBVersionString;
@@ -521,8 +517,6 @@ namespace Infrastructure.Services
         public bool TrayStartOnSystemStart { get { return _TrayStartOnSystemStart; } set { Set(ref _TrayStartOnSystemStart, value, true); } }
         private string _usernamesmtp;
         public string usernamesmtp { get { return _usernamesmtp; } set { Set(ref _usernamesmtp, value, true); } }
-        private Visibility _VisibilityInfoMessageForMampExtras;
-        public Visibility VisibilityInfoMessageForMampExtras { get { return _VisibilityInfoMessageForMampExtras; } set { Set(ref _VisibilityInfoMessageForMampExtras, value, false); } }
         private bool _WarningTemplateEdit;
         public bool WarningTemplateEdit { get { return _WarningTemplateEdit; } set { Set(ref _WarningTemplateEdit, value, true); } }
     }

@@ -95,8 +95,7 @@ namespace MAMPCore.Model
                 foreach (var set in workspace.GetItems<EntityContainer>(DataSpace.SSpace).SelectMany(c => c.EntitySets))
                 {
                     var present = context.Database.SqlQuery<string>("SELECT name FROM pragma_table_info(@p0)", set.Table).ToList();
-                    var columns = set.ElementType.Properties.Where(p => !present.Contains(p.Name)).Select(p => "\"" + p.Name + "\" " + p.TypeName
-                        + (set.ElementType.KeyMembers.Contains(p) ? " PRIMARY KEY" : string.Empty)).ToList();
+                    var columns = set.ElementType.Properties.Where(p => !present.Contains(p.Name)).Select(p => Column(p, set.ElementType.KeyMembers.Contains(p))).ToList();
                     if (present.Count == 0)
                     {
                         context.Database.ExecuteSqlCommand("CREATE TABLE \"" + set.Table + "\" (" + string.Join(", ", columns) + ")");
@@ -106,6 +105,24 @@ namespace MAMPCore.Model
                         columns.ForEach(c => context.Database.ExecuteSqlCommand("ALTER TABLE \"" + set.Table + "\" ADD COLUMN " + c));
                     }
                 }
+            }
+
+            /// <summary>
+            /// A generated key is the table's rowid (INTEGER PRIMARY KEY); a column added to a
+            /// table with rows gives them the empty value of its type.
+            /// </summary>
+            private static string Column(EdmProperty p, bool key)
+            {
+                string column = "\"" + p.Name + "\" " + p.TypeName;
+                if (key)
+                {
+                    return column.Replace(" int", " INTEGER") + " PRIMARY KEY";
+                }
+                if (!p.Nullable)
+                {
+                    column += p.TypeName == "datetime" ? " NOT NULL DEFAULT '0001-01-01 00:00:00'" : " NOT NULL DEFAULT 0";
+                }
+                return column;
             }
         }
     }
