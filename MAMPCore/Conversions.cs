@@ -54,6 +54,15 @@ namespace MAMPCore.Utility
             }
         }
 
+        /// <summary>
+        /// The key of the remote scripts (SEAUtilities.AESDecryptFile), which the product hides here.
+        /// It is not in the source and nothing stands in for it.
+        /// </summary>
+        public static string getremotedata()
+        {
+            return string.Empty;
+        }
+
         public static string EncodeBase64(string text)
         {
             return basicconverttoenc(text);

@@ -701,14 +701,18 @@ namespace MAMPCore.Settings
             return FileManager.GetMAMPFileVersion(Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly());
         }
 
+        /// <summary>
+        /// This build is no beta: empty, so the app runs its serial and trial check at start
+        /// (a beta caption would skip it) and reads the release feed.
+        /// </summary>
         public static string GetPROBetaVersion()
         {
-            return "1";
+            return string.Empty;
         }
 
         public static string GetPROBetaVersionWithCaption()
         {
-            return "Beta " + GetPROBetaVersion();
+            return string.IsNullOrEmpty(GetPROBetaVersion()) ? string.Empty : "Beta " + GetPROBetaVersion();
         }
 
         /// <summary>
