@@ -70,6 +70,9 @@ namespace MAMPCore.Model
             // Ids are the configurations' numbers (Settings.Configurations), not generated.
             modelBuilder.Entity<AppSettings>().ToTable("AppSettings").HasKey(a => a.id);
             modelBuilder.Entity<AppSettings>().Property(a => a.id).HasDatabaseGeneratedOption(DatabaseGeneratedOption.None);
+            // The app addresses the cache data rows by their id (row 1), not generated either.
+            modelBuilder.Entity<phpcachesdatael>().Property(a => a.id).HasDatabaseGeneratedOption(DatabaseGeneratedOption.None);
+            modelBuilder.Entity<phpcachesdataelva>().Property(a => a.id).HasDatabaseGeneratedOption(DatabaseGeneratedOption.None);
 
             // Each table is named as its class; a host's aliases, databases and extras point at it
             // by its id.
