@@ -311,6 +311,14 @@ namespace MAMPCore.Utility
             }
         }
 
+        /// <summary>
+        /// A generated configuration text with each run of blank lines left as one blank line.
+        /// </summary>
+        public static string CleanConfigFileTextFromExccess(string text)
+        {
+            return System.Text.RegularExpressions.Regex.Replace(text, @"\r?\n([ \t]*\r?\n){2,}", Environment.NewLine + Environment.NewLine);
+        }
+
         public static bool IsPathAbsolute(string path)
         {
             return Path.IsPathRooted(path);

@@ -31,6 +31,7 @@ namespace MAMPCore.Utility
         public delegate void HandleCloudLayerChangeState(bool state);
         public delegate void HandleCloudLayerSetMessage(string message, VirtualHosts host);
         public delegate void HandleCloudProgress(int number, VirtualHosts host);
+        public delegate void HandleRequestSSLGenerate(VirtualHosts host);
         #endregion
 
         /// <summary>

@@ -90,6 +90,16 @@ namespace MAMPCore.Utility
         }
 
         /// <summary>
+        /// DoShellExecuteCommandWithErrorHandler on a background thread (openssl's steps of a
+        /// certificate).
+        /// </summary>
+        public static void DoShellExecuteCommandWithErrorHandlerOkHandler(string path, string filename, string arguments,
+            ServiceHelper.HandleRequest ok, ServiceHelper.HandleRequest error)
+        {
+            new Thread(() => DoShellExecuteCommandWithErrorHandler(path, filename, arguments, ok, error)).Start();
+        }
+
+        /// <summary>
         /// Runs the program to its end on the calling thread and returns what it printed; a failure
         /// to start is logged and gives an empty string.
         /// </summary>
