@@ -8,6 +8,7 @@ namespace MAMPCore.Model
     public class AppSettings
     {
         public int apacheport { get; set; }
+        public int mysqlport { get; set; }
         public string phpversion { get; set; }
         /// <summary>Stored in Conversions.basicconverttoenc form.</summary>
         public string mysqlpassword { get; set; }
