@@ -2,7 +2,6 @@ namespace MAMPCore.Utility
 {
     using System.Collections.Generic;
     using System.Text;
-    using Newtonsoft.Json;
     using Settings = MAMPCore.Settings.Settings;
 
     /// <summary>
@@ -72,24 +71,14 @@ namespace MAMPCore.Utility
         }
 
         /// <summary>
-        /// Keeps the installer's (or with uninstaller, the uninstaller's) version that is now in
-        /// the install base, in bin\mampinstaller\installer.json.
+        /// Keeps the version of the installer (or with uninstaller, the uninstaller) that is now in
+        /// the install base, in bin\mampinstaller\installer.version (uninstaller.version).
         /// </summary>
         public void UpdateLatestVersionInDb(string version, bool uninstaller)
         {
             string folder = Settings.GetBaseMampPath() + @"bin\mampinstaller\";
-            string file = folder + "installer.json";
-            var data = (FileManager.FileExists(file) ? JsonConvert.DeserializeObject<MAMPInstallerData>(FileManager.LoadTextFromFile(file)) : null) ?? new MAMPInstallerData();
-            if (uninstaller)
-            {
-                data.uninstallerversion = version;
-            }
-            else
-            {
-                data.installerversion = version;
-            }
             FileManager.CheckAndCreateDirectory(folder);
-            FileManager.SaveTextToFile(file, JsonConvert.SerializeObject(data));
+            FileManager.SaveTextToFile(folder + (uninstaller ? "uninstaller.version" : "installer.version"), version ?? string.Empty);
         }
 
         private static void AddMissing(IDictionary<string, string> values, string key, string value)
