@@ -1,6 +1,7 @@
 // Stand-in for the Dropbox.Api client library, which no registry here serves. Only the members the
 // suite calls. The account's files live in a local folder: $DROPBOX_STANDIN_ROOT/files (default
-// <temp>/dropbox-standin/files); its quota is $DROPBOX_STANDIN_QUOTA bytes (default 2 GiB).
+// <temp>/dropbox-standin/files); its quota is $DROPBOX_STANDIN_QUOTA bytes (default 2 GiB). An
+// entry's id stays with it when it is moved (<root>/ids).
 // Sign-in is a plain stand-in: the authorize page approves at once and sends the browser on to
 // the redirect address with a code; a code gives an access token, which every call checks.
 using System;
@@ -172,7 +173,7 @@ namespace Dropbox.Api
         public static Metadata Meta(string local)
         {
             string remote = Remote(local);
-            string id = "id:" + Convert.ToBase64String(MD5.Create().ComputeHash(System.Text.Encoding.UTF8.GetBytes(remote.ToLowerInvariant()))).Substring(0, 22);
+            string id = IdOf(remote);
             if (Directory.Exists(local))
                 return new FolderMetadata { Name = Path.GetFileName(local), PathDisplay = remote, PathLower = remote.ToLowerInvariant(), Id = id };
             if (!File.Exists(local)) throw new DropboxException("path/not_found/ '" + remote + "'");
@@ -183,6 +184,41 @@ namespace Dropbox.Api
                 Size = (ulong)info.Length, ServerModified = info.LastWriteTimeUtc,
                 Rev = info.LastWriteTimeUtc.Ticks.ToString("x"), ContentHash = ContentHash(local)
             };
+        }
+
+        /// <summary>
+        /// An entry's id stays with it across moves, as Dropbox's does: <root>/ids holds "id path" lines.
+        /// </summary>
+        public static string IdOf(string remote)
+        {
+            string file = Path.Combine(Root, "ids"), key = remote.ToLowerInvariant();
+            lock (Lock)
+            {
+                string line = File.Exists(file) ? File.ReadAllLines(file).FirstOrDefault(l => l.Substring(l.IndexOf(' ') + 1) == key) : null;
+                if (line != null) return line.Substring(0, line.IndexOf(' '));
+                string id = "id:" + Guid.NewGuid().ToString("N").Substring(0, 22);
+                File.AppendAllLines(file, new[] { id + " " + key });
+                return id;
+            }
+        }
+
+        /// <summary>The ids under a moved path follow it; those under a deleted one (to null) go.</summary>
+        public static void Relocate(string from, string to)
+        {
+            string file = Path.Combine(Root, "ids");
+            from = from.ToLowerInvariant();
+            lock (Lock)
+            {
+                if (!File.Exists(file)) return;
+                var lines = new List<string>();
+                foreach (string l in File.ReadAllLines(file))
+                {
+                    string path = l.Substring(l.IndexOf(' ') + 1);
+                    if (path != from && !path.StartsWith(from + "/")) lines.Add(l);
+                    else if (to != null) lines.Add(l.Substring(0, l.IndexOf(' ') + 1) + to.ToLowerInvariant() + path.Substring(from.Length));
+                }
+                File.WriteAllLines(file, lines);
+            }
         }
 
         /// <summary>SHA-256 of the SHA-256 digests of each 4 MiB block, in lower-case hex.</summary>
@@ -325,6 +361,7 @@ namespace Dropbox.Api.Files
             var meta = Account.Meta(local);
             if (path == "") throw new DropboxException("path/malformed_path/ the root folder cannot be deleted");
             if (meta.IsFolder) Directory.Delete(local, true); else File.Delete(local);
+            Account.Relocate(meta.PathDisplay, null);
             return Task.FromResult(new DeleteResult { Metadata = meta });
         }
 
@@ -336,6 +373,7 @@ namespace Dropbox.Api.Files
             if (Directory.Exists(to) || File.Exists(to)) throw new DropboxException("to/conflict/ '" + toPath + "'");
             if (!Directory.Exists(Path.GetDirectoryName(to))) throw new DropboxException("to/not_found/ '" + toPath + "'");
             if (meta.IsFolder) Directory.Move(from, to); else File.Move(from, to);
+            Account.Relocate(meta.PathDisplay, Account.Remote(to));
             return Task.FromResult(new RelocationResult { Metadata = Account.Meta(to) });
         }
 
