@@ -1,3 +1,5 @@
+using System.Collections.ObjectModel;
+using MAMPCore.Model;
 using Prism.Events;
 
 namespace Infrastructure.Services
@@ -10,5 +12,12 @@ namespace Infrastructure.Services
         IEventAggregator eventAggregator { get; set; }
 
         int memcachePort { get; set; }
+
+        bool ActivateCloud { get; set; }
+        bool IsCloudEncrypted { get; set; }
+        string CloudEncryptionKey { get; set; }
+        ObservableCollection<VirtualHosts> HostsCollection { get; set; }
+        ObservableCollection<Databases> DatabasesCollection { get; set; }
+        ObservableCollection<DatabasesMapper> DatabasesMapperCollection { get; set; }
     }
 }

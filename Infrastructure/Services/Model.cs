@@ -1,3 +1,5 @@
+using System.Collections.ObjectModel;
+using MAMPCore.Model;
 using Prism.Events;
 using Prism.Mvvm;
 
@@ -17,6 +19,13 @@ namespace Infrastructure.Services
             get { return _memcachePort; }
             set { SetProperty(ref _memcachePort, value); }
         }
+
+        public bool ActivateCloud { get; set; }
+        public bool IsCloudEncrypted { get; set; }
+        public string CloudEncryptionKey { get; set; }
+        public ObservableCollection<VirtualHosts> HostsCollection { get; set; } = new ObservableCollection<VirtualHosts>();
+        public ObservableCollection<Databases> DatabasesCollection { get; set; } = new ObservableCollection<Databases>();
+        public ObservableCollection<DatabasesMapper> DatabasesMapperCollection { get; set; } = new ObservableCollection<DatabasesMapper>();
 
         private string _CloudLogFile;
         public string CloudLogFile

@@ -14,5 +14,8 @@ namespace MAMPCore.Model
 
         /// <summary>The dynamic-DNS provider that keeps the host's record (DNSProviders.id); 0 for none.</summary>
         public int dnsprovider { get; set; }
+        public string GUID { get; set; }
+        public string cloudFileId { get; set; }
+        public string cloudFileRev { get; set; }
     }
 }

@@ -173,14 +173,13 @@ namespace Dropbox.Api
         public static Metadata Meta(string local)
         {
             string remote = Remote(local);
-            string id = IdOf(remote);
             if (Directory.Exists(local))
-                return new FolderMetadata { Name = Path.GetFileName(local), PathDisplay = remote, PathLower = remote.ToLowerInvariant(), Id = id };
+                return new FolderMetadata { Name = Path.GetFileName(local), PathDisplay = remote, PathLower = remote.ToLowerInvariant(), Id = IdOf(remote) };
             if (!File.Exists(local)) throw new DropboxException("path/not_found/ '" + remote + "'");
             var info = new FileInfo(local);
             return new FileMetadata
             {
-                Name = info.Name, PathDisplay = remote, PathLower = remote.ToLowerInvariant(), Id = id,
+                Name = info.Name, PathDisplay = remote, PathLower = remote.ToLowerInvariant(), Id = IdOf(remote),
                 Size = (ulong)info.Length, ServerModified = info.LastWriteTimeUtc,
                 Rev = info.LastWriteTimeUtc.Ticks.ToString("x"), ContentHash = ContentHash(local)
             };
