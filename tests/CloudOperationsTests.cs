@@ -55,7 +55,7 @@ namespace Suite.Tests
         async Task Download()
         {
             var client = await cloud.LogInBeforeDownload();
-            await cloud.PrepareForDownload(host, 0, null, false, client);
+            cloud.PrepareForDownload(host, 0, null, false, client);
             await cloud.DownloadFileFromCloudAsync(client, host, 0, null, false, cloud.DownloadOperationHostPackFolder, cloud.DownloadOperationHostFileName);
             cloud.ExtractAfterDownload(host, 0, null, false, client, cloud.DownloadOperationMetadata);
             cloud.ImportDataAfterExtracting(host, cloud.DownloadOperationMetadata);

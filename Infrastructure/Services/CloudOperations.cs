@@ -228,7 +228,8 @@ namespace Infrastructure.Services
             return await CloudStorageHelper.GetClient();
         }
 
-        public async Task<bool> PrepareForDownload(VirtualHosts host, int mysqlport, string mysqlpassword, bool saveDesktop, DropboxClient client)
+        /// <summary>Runs on a worker thread of the download chain: the names, an empty pack folder and the file's metadata.</summary>
+        public bool PrepareForDownload(VirtualHosts host, int mysqlport, string mysqlpassword, bool saveDesktop, DropboxClient client)
         {
             downloadMySQLPort = mysqlport;
             downloadMySQLPassword = mysqlpassword;
@@ -237,7 +238,7 @@ namespace Infrastructure.Services
             DownloadOperationHostFileName = GetCloudFileName(data, host);
             DownloadOperationHostPackFolder = GetPackFolder(host);
             FileManager.CheckAndCreateDirectory(DownloadOperationHostPackFolder, true, log);
-            DownloadOperationMetadata = await client.Files.GetMetadataAsync("/" + DownloadOperationHostFileName);
+            DownloadOperationMetadata = client.Files.GetMetadataAsync("/" + DownloadOperationHostFileName).Result;
             return true;
         }
 
