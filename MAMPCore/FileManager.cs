@@ -106,7 +106,7 @@ namespace MAMPCore.Utility
         /// Names (without folder) of the files in the directory that fit the mask; none when the
         /// directory is missing.
         /// </summary>
-        public static ICollection<string> GetAllFileNamesFromDirectoryWithFileMask(string directory, string mask)
+        public static List<string> GetAllFileNamesFromDirectoryWithFileMask(string directory, string mask)
         {
             var names = new List<string>();
             if (Directory.Exists(directory))
@@ -487,6 +487,16 @@ namespace MAMPCore.Utility
         }
 
         /// <summary>
+        /// The folders, then the files, directly in a folder, as entries of the editor's file tree.
+        /// </summary>
+        public static ICollection<MAMPCore.Model.FileDir> GetFilesDirsWrapped(string path)
+        {
+            var entries = Directory.GetDirectories(path).OrderBy(d => d).Select(d => new MAMPCore.Model.FileDir(Path.GetFileName(d), d, true)).ToList();
+            entries.AddRange(Directory.GetFiles(path).OrderBy(f => f).Select(f => new MAMPCore.Model.FileDir(Path.GetFileName(f), f, false)));
+            return entries;
+        }
+
+        /// <summary>
         /// Full paths of every file in the folder and its subfolders.
         /// </summary>
         public static List<string> GetAllFilesFromDirectory(string path)
@@ -638,6 +648,50 @@ namespace MAMPCore.Utility
                 default:
                     return extension;
             }
+        }
+
+        /// <summary>
+        /// The programs registered to open files of an extension (".txt"): the extension's
+        /// OpenWithList under HKEY_CLASSES_ROOT and the user's, each resolved through
+        /// Applications\NAME\shell\open\command to its executable and icon. Names that resolve to
+        /// no existing executable are left out.
+        /// </summary>
+        public static List<MAMPCore.Model.RegisteredApplication> RegistryGetRegisteredApplicationExtended(string extension)
+        {
+            var result = new List<MAMPCore.Model.RegisteredApplication>();
+            var names = new List<string>();
+            using (var key = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(extension + "\\OpenWithList"))
+            {
+                if (key != null) names.AddRange(key.GetSubKeyNames());
+            }
+            using (var key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Explorer\\FileExts\\" + extension + "\\OpenWithList"))
+            {
+                if (key != null) names.AddRange(key.GetValueNames().Where(v => v != "MRUList").Select(v => key.GetValue(v) as string));
+            }
+            foreach (var name in names.Where(n => !string.IsNullOrEmpty(n)).Distinct(StringComparer.OrdinalIgnoreCase))
+            {
+                using (var command = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey("Applications\\" + name + "\\shell\\open\\command"))
+                {
+                    var line = command?.GetValue(null) as string;
+                    if (string.IsNullOrEmpty(line)) continue;
+                    var exe = line.StartsWith("\"") ? line.Substring(1, line.IndexOf('"', 1) - 1) : line.Split(' ')[0];
+                    exe = Environment.ExpandEnvironmentVariables(exe);
+                    if (!File.Exists(exe)) continue;
+                    System.Windows.Media.ImageSource icon = null;
+                    using (var ico = System.Drawing.Icon.ExtractAssociatedIcon(exe))
+                    {
+                        icon = System.Windows.Interop.Imaging.CreateBitmapSourceFromHIcon(ico.Handle, System.Windows.Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+                    }
+                    result.Add(new MAMPCore.Model.RegisteredApplication
+                    {
+                        Name = FileVersionInfo.GetVersionInfo(exe).FileDescription is string d && d.Length > 0 ? d : Path.GetFileNameWithoutExtension(exe),
+                        Path = exe,
+                        IconBitmapImage = icon,
+                        AppDerivedName = name
+                    });
+                }
+            }
+            return result;
         }
 
         /// <summary>

@@ -1,3 +1,4 @@
+using MAMPCore.Helpers;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using MAMPCore.Model;
@@ -19,7 +20,7 @@ namespace Infrastructure.Services
         bool ActivateMySQL { get; set; }
         bool ActivateNginx { get; set; }
         bool ActivateRedis { get; set; }
-        ObservableCollection<Server> ActiveServers { get; set; }
+        SortableBindingList<Server> ActiveServers { get; set; }
         string AddHostDatabaseName { get; set; }
         string AddHostDatabasePassword { get; set; }
         string AddHostDatabaseUser { get; set; }

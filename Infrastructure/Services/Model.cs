@@ -1,3 +1,4 @@
+using MAMPCore.Helpers;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Runtime.CompilerServices;
@@ -105,8 +106,8 @@ namespace Infrastructure.Services
         public bool ActivateNginx { get { return _ActivateNginx; } set { Set(ref _ActivateNginx, value, false); } }
         private bool _ActivateRedis;
         public bool ActivateRedis { get { return _ActivateRedis; } set { Set(ref _ActivateRedis, value, false); } }
-        private ObservableCollection<Server> _ActiveServers;
-        public ObservableCollection<Server> ActiveServers { get { return Made(ref _ActiveServers); } set { Set(ref _ActiveServers, value, false); } }
+        private SortableBindingList<Server> _ActiveServers;
+        public SortableBindingList<Server> ActiveServers { get { return Made(ref _ActiveServers); } set { Set(ref _ActiveServers, value, false); } }
         private string _AddHostDatabaseName;
         public string AddHostDatabaseName { get { return _AddHostDatabaseName; } set { Set(ref _AddHostDatabaseName, value, false); } }
         private string _AddHostDatabasePassword;

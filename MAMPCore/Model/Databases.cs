@@ -15,6 +15,23 @@ namespace MAMPCore.Model
         public string name { get; set; }
         public string virtualhostguid { get; set; }
         public int virtualhostid { get; set; }
+        [NotMapped]
+        public System.Collections.Generic.List<VirtualHostTables> Tables { get; set; } = new System.Collections.Generic.List<VirtualHostTables>();
+    }
+
+    /// <summary>
+    /// A table name of a database as the server lists it, with the GUID it was read under.
+    /// </summary>
+    public class VirtualHostTables
+    {
+        public VirtualHostTables(string tableName, string guid)
+        {
+            TableName = tableName;
+            GUID = guid;
+        }
+
+        public string TableName { get; set; }
+        public string GUID { get; set; }
     }
 
     /// <summary>

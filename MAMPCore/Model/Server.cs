@@ -6,7 +6,7 @@ namespace MAMPCore.Model
     /// </summary>
     public class Server
     {
-        public enum ServerState { stopped = 0, started = 2 }
+        public static class ServerState { public const int stopped = 0; public const int started = 2; }
 
         public string servername { get; set; }
         public string servericon { get; set; }

@@ -38,7 +38,7 @@ namespace MAMPCore.Model
         public string countrycodetext { get; set; }
         public string directory { get; set; }
         public int DirectoryAllow { get; set; }
-        public int DirectoryAllowOverride { get; set; }
+        public bool DirectoryAllowOverride { get; set; }
         public string DirectoryAllowOverrideText { get; set; }
         public string DirectoryAllowText { get; set; }
         public string DirectoryIndex { get; set; }
@@ -64,11 +64,11 @@ namespace MAMPCore.Model
         public bool localnameresolution { get; set; }
         public bool MultiViews { get; set; }
         public string NginxAdditionalParameters { get; set; }
-        public int NginxAllow { get; set; }
+        public bool NginxAllow { get; set; }
         public string NginxAllowText { get; set; }
         public bool NginxAutoIndex { get; set; }
         public string NginxCustom { get; set; }
-        public int NginxDeny { get; set; }
+        public bool NginxDeny { get; set; }
         public string NginxDenyText { get; set; }
         public string NginxDirectoryIndex { get; set; }
         public bool nginxserver { get; set; }

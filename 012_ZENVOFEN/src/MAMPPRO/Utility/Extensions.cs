@@ -502,7 +502,7 @@ public static class Extensions
                 // are dropped without notice.
                 if (json.ContainsKey("installedExtras"))
                 {
-                    virtualHost.installedPackages = new();
+                    virtualHost.installedPackages = new List<PackageInstalled>();
 
                     var t = json.GetValue("installedExtras") as JArray;
                     foreach (JObject package in t)

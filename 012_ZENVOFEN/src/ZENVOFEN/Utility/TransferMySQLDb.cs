@@ -1,6 +1,7 @@
 using MAMPCore;
 using MAMPCore.Model;
 using MAMPCore.Settings;
+using MAMPCore.Settings.Manager;
 using MAMPCore.Utility;
 using System;
 using System.Collections.Generic;

@@ -390,7 +390,7 @@ namespace ZENVOFEN.ViewModels
                 appendNumber = " (" + i.ToString() + ")";
 
             }
-            FileManager.CopyFile(singleItemViewModel.FullPath, destinationFile);
+            FileManager.CopyFile(singleItemViewModel.FullPath, destinationFile, false);
 
         }
 

@@ -14,6 +14,7 @@ using System.Collections.Generic;
 using ProcessHelper = MAMPCore.Utility.ProcessStartHelper;
 using MAMPCore.Model;
 using MAMPCore.Settings;
+using MAMPCore.Settings.Manager;
 
 namespace ZENVOFEN.Windows
 {
