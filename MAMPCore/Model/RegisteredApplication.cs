@@ -1,16 +1,15 @@
 namespace MAMPCore.Model
 {
-    using System.Windows.Media;
-
     /// <summary>
     /// A program that the system registers for a file extension: its name, executable, icon and
-    /// the name it is registered under.
+    /// the name it is registered under. The icon is a WPF ImageSource, held as object so that the
+    /// core's types load where WPF is missing (Entity Framework reads every type of the assembly).
     /// </summary>
     public class RegisteredApplication
     {
         public string Name { get; set; }
         public string Path { get; set; }
-        public ImageSource IconBitmapImage { get; set; }
+        public object IconBitmapImage { get; set; }
         public string AppDerivedName { get; set; }
     }
 }

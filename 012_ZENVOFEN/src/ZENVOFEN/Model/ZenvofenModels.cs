@@ -20,7 +20,7 @@ namespace ZENVOFEN.Model
     {
         public string Title { get; set; }
         public string AppExecutablePath { get; set; }
-        public ImageSource AppIcon { get; set; }
+        public object AppIcon { get; set; }
         public string AppDerivedName { get; set; }
     }
 
