@@ -1,6 +1,4 @@
-using MAMPCore.Logger;
 using MAMPCore.Settings;
-using MAMPCore.Settings.Helpers;
 using MAMPCore.Utility;
 using System;
 using System.Linq;

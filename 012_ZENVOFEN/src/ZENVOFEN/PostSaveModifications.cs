@@ -1,6 +1,5 @@
 using MAMPCore.Helpers;
 using MAMPCore.Model;
-using MAMPCore.Service;
 using MAMPCore.Utility;
 using MAMPCore.Utility.MySQLModel;
 using MAMPPRO.Utility;

@@ -3,7 +3,6 @@ using ICSharpCode.AvalonEdit.CodeCompletion;
 using ICSharpCode.AvalonEdit.Document;
 using ICSharpCode.AvalonEdit.Editing;
 using ICSharpCode.AvalonEdit.Folding;
-using Infrastructure.Model;
 using MAMPCore.Utility;
 using ZENVOFEN.Edit.Helper;
 using ZENVOFEN.Model;

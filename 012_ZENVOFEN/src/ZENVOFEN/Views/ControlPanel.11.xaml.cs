@@ -1,21 +1,12 @@
 namespace ZENVOFEN.Views
 {
-    using MAMPPRO.Services;
     using MAMPCore;
     using MAMPCore.Interfaces;
-    using MAMPCore.Interfaces.Factory;
-    using MAMPCore.Interfaces.ViewModels;
     using MAMPCore.Model;
     using MAMPCore.Settings;
     using MAMPCore.Utility;
-    using MAMPPRO.Extensions;
     using ZENVOFEN.Properties;
-    using MAMPPRO.Setup;
     using MAMPPRO.Utility;
-    using ZENVOFEN.Extensions;
-    using ZENVOFEN.IPC;
-    using ZENVOFEN.Navigation;
-    using ZENVOFEN.Setup;
     using ZENVOFEN.Utility;
     using ZENVOFEN.Windows;
     using Infrastructure.Services;

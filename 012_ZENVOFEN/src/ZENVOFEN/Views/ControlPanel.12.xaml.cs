@@ -1,3 +1,4 @@
+using static MAMPCore.Utility.ServiceHelper;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -20,17 +21,12 @@ using MAMPCore.Helpers;
 using MAMPCore.Interfaces;
 using MAMPCore.Settings;
 using MAMPCore.Utility;
-using MAMPCore.Utility.ServiceHelper;
-using MAMPCore.Utility.Control;
-using MAMPCore.Windows;
 using MAMPCore.Model;
 
 using ZENVOFEN.Utility;
 using ZENVOFEN.Windows;
 
-using Infrastructure.Events;
 using Infrastructure.Services;
-using Infrastructure.WPF.Utility;
 using CefSharp;
 using System.ComponentModel;
 

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using Infrastructure;
-using Infrastructure.Events;
 using Infrastructure.Services;
 using Infrastructure.Utility;
 using MAMPCore;

@@ -23,17 +23,13 @@ using System.Security.Cryptography;
 using Microsoft.Win32;
 using Infrastructure;
 using Logger;
-using MAMPFiles.Services;
 
-using MAMPCore.Services;
-using MAMPPRO.Classes;
 using System.Collections.Immutable;
 using Telerik.Windows.Controls;
 using ICSharpCode.AvalonEdit;
 using ICSharpCode.AvalonEdit.CodeCompletion;
 using System.Windows.Markup;
 using System.Windows.Media;
-using Telerik.Windows.Controls.Charting;
 using Unity;
 using Color = System.Windows.Media.Color;
 using Brushes = System.Windows.Media.Brushes;
@@ -588,11 +584,9 @@ namespace ZENVOFEN.Views
         /// <summary>
         /// The live model that the window binds to and edits.
         /// </summary>
-        private IModel data;
         /// <summary>
         /// The snapshot built from the database, set from the background task above.
         /// </summary>
-        private Infrastructure.Services.Model clone;
 
 
     }

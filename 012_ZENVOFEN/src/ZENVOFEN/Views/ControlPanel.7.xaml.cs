@@ -16,10 +16,8 @@ using System.Windows.Threading;
 using MAMPCore.Helpers;
 using MAMPCore.Model;
 using MAMPCore.Settings;
-using MAMPCore.Queries;
 using ZENVOFEN.Model;
 using ZENVOFEN.Utility;
-using ZENVOFEN.ViewModel;
 using MessageBox = System.Windows.MessageBox;
 using RadioButton = System.Windows.Controls.RadioButton;
 using ListView = System.Windows.Controls.ListView;
@@ -34,8 +32,6 @@ using System.Windows.Media.Animation;
 using MahApps.Metro.Controls.Dialogs;
 using MahApps.Metro.Controls;
 using CefSharp;
-using Infrastructure.Model;
-using static ZENVOFEN.Model.Enums;
 
 namespace ZENVOFEN.Views
 {

@@ -10,18 +10,6 @@ using Dropbox.Api;
 using Infrastructure;
 using Infrastructure.Services;
 using Logger;
-using MAMPPRO.Modules.ContentEditor.Utility;
-using MAMPPRO.Modules.Dropbox.Interface;
-using MAMPPRO.Modules.GoogleDrive;
-using MAMPPRO.Modules.HostEditor.Events;
-using MAMPPRO.Modules.Main.CefSharpUtility;
-using MAMPPRO.Modules.Main.DataService;
-using MAMPPRO.Modules.OneDrive.Interface;
-using MAMPPRO.Modules.Settings.DataService;
-using MAMPPRO.Modules.Settings.Events;
-using MAMPPRO.Modules.SharedResources.Events;
-using MAMPPRO.Modules.SharedResources.Utility;
-using MAMPPRO.Modules.SSL.Events;
 using MahApps.Metro.Controls.Dialogs;
 using MAMPCore;
 using MAMPCore.Helpers;
@@ -48,7 +36,6 @@ namespace ZENVOFEN.Views
 {
     public partial class ControlPanel : WindowBase
     {
-        private IModel data;
 
         /// <summary>
         /// Writes the edited host tree to the settings database in three phases: collect the rows

@@ -16,7 +16,6 @@ using MAMPCore.Model;
 using MAMPCore.Settings;
 using MAMPCore.Utility;
 using ZENVOFEN.Utility;
-using ZENVOFEN.ViewModel;
 using ZENVOFEN.Windows;
 using Microsoft.Win32;
 using Newtonsoft.Json;

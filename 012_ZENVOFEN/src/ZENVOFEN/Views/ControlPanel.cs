@@ -53,7 +53,6 @@ using Clipboard = System.Windows.Clipboard;
 using Color = System.Windows.Media.Color;
 using ColorConverter = System.Windows.Media.ColorConverter;
 using ContextMenu = System.Windows.Controls.ContextMenu;
-using ContextMenuEventArgs = System.Windows.Input.ContextMenuEventArgs;
 using DataFormats = System.Windows.Forms.DataFormats;
 using DataObject = System.Windows.DataObject;
 using DragEventArgs = System.Windows.DragEventArgs;

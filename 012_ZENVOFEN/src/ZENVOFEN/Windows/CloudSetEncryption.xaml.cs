@@ -8,7 +8,6 @@ using System.Windows.Controls;
 using Prism.Events;
 using MAMPCore.Utility;
 using System.IO;
-using ZENVOFEN.Helpers;
 using System.ComponentModel;
 
 namespace ZENVOFEN.Windows

@@ -1,3 +1,4 @@
+using static MAMPCore.Utility.ServiceHelper;
 using System;
 using System.IO;
 using System.Windows;
@@ -11,11 +12,9 @@ using System.ComponentModel;
 using Newtonsoft.Json;
 
 using MAMPCore.Utility;
-using MAMPCore.Mailing;
 using MAMPCore.Model;
 using Infrastructure.Services;
 
-using MAMPCore.Utility.ServiceHelper;
 using System.Net;
 using System.Linq;
 using System.Windows.Media;
@@ -31,7 +30,6 @@ using Visual = System.Windows.Media.Visual;
 using Properties = ZENVOFEN.Properties;
 using AutoMapper;
 using Prism.Events;
-using MAMPCore.Model.mappingProfiles;
 using KellermanSoftware.CompareNetObjects;
 using MAMPCore.Settings;
 using System.Windows.Controls;

@@ -1,6 +1,6 @@
 using MAMPCore;
+using MAMPCore.Model;
 using Infrastructure;
-using Infrastructure.Model;
 using Infrastructure.Services;
 using Infrastructure.Utility;
 using System;

@@ -16,7 +16,6 @@ using Infrastructure.Services;
 using System.ComponentModel;
 using System.Threading.Tasks;
 using System.Globalization;
-using MAMPCore.Controls.Extensions;
 
 namespace ZENVOFEN.Windows
 {

@@ -1,4 +1,3 @@
-using Infrastructure.Events;
 using MAMPCore;
 using MAMPCore.Settings;
 using MAMPCore.Utility;
