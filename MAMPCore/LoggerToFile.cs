@@ -36,6 +36,10 @@ namespace Logger
         /// </summary>
         public void Add2Log(string level, string text)
         {
+            if (!IsEnabled)
+            {
+                return;
+            }
             try
             {
                 FileManager.AppendTextToFile(path, DateTime.Now.ToString() + " [" + level + "] " + text + "\r\n");
@@ -44,5 +48,10 @@ namespace Logger
             {
             }
         }
+
+        /// <summary>
+        /// One switch for every instance; the main app sets it when started with "logenable".
+        /// </summary>
+        public static bool IsEnabled { get; set; } = true;
     }
 }

@@ -402,5 +402,14 @@ namespace MAMPCore.Utility
 			} catch (Exception) {
 			}
 		}
+
+		/// <summary>
+		/// Whether the current process runs with the administrators' role.
+		/// </summary>
+		public static bool IsAdministrator ()
+		{
+			var principal = new System.Security.Principal.WindowsPrincipal (System.Security.Principal.WindowsIdentity.GetCurrent ());
+			return principal.IsInRole (System.Security.Principal.WindowsBuiltInRole.Administrator);
+		}
 	}
 }

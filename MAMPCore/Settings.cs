@@ -64,6 +64,12 @@ namespace MAMPCore.Settings
         public static string GetBaseMampPath()
         {
             string pathMAMPware = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+            // The main app runs from netcoreapp3.1\ below the install base, where the launcher
+            // starts it; its base is the folder above.
+            if (Path.GetFileName(pathMAMPware) == "netcoreapp3.1")
+            {
+                pathMAMPware = Path.GetDirectoryName(pathMAMPware);
+            }
             if (Debugger.IsAttached)
             {
                 pathMAMPware = @"C:\MAMP\";

@@ -159,5 +159,14 @@ namespace MAMPCore.Utility
                 FileManager.AppendTextToFile(filename, DateTime.Now.ToString() + ":::" + text + "\r\n");
             }
         }
+
+        /// <summary>
+        /// The shared switch; the main app sets it when started with "logenable".
+        /// </summary>
+        public static bool IsEnabled
+        {
+            get { return logmessages; }
+            set { logmessages = value; }
+        }
     }
 }

@@ -33,7 +33,7 @@ namespace ZENVOFEN
         protected override void OnStartup(StartupEventArgs e)
         {
             base.OnStartup(e);
-            log = new LoggerToFile(FileManager.ClearExcessBackSlashes(Settings.GetBaseMampPath() + @"\logs\" + Constants.elteZoLogFile));
+            log = new LoggerToFile(FileManager.ClearExcessBackSlashes(Settings.GetBaseMampPath() + @"\logs\" + Constants.mampProLogFile));
             log.Add2Log("S", "BRIDATIA PRO start.");
             // Registers the code page encodings that .NET Core does not provide by default. This
             // happens before anything that may ask for one.
@@ -262,7 +262,7 @@ namespace ZENVOFEN
             MAMPIsInstalled = false;
             if (log == null)
             {
-                log = new LoggerToFile(FileManager.ClearExcessBackSlashes(Settings.GetBaseMampPath() + @"\logs\" + Constants.elteZoLogFile));
+                log = new LoggerToFile(FileManager.ClearExcessBackSlashes(Settings.GetBaseMampPath() + @"\logs\" + Constants.mampProLogFile));
             }
             log.Add2Log("S", "BRIDATIA PRO start.");
             MAMPIsInstalled = true;
@@ -422,7 +422,7 @@ namespace ZENVOFEN
                 // Expects the AppSettings row with id 1 to exist. When both start flags are set,
                 // the system start flag is cleared, so after this runs the two are never both
                 // true.
-                AppSettings appSettings = dataContext.AppSettings.SingleOrDefault(x => x.id == 1);
+                AppSettings appSettings = dataContext.AppSettingsData.SingleOrDefault(x => x.id == 1);
                 if (appSettings.SystemStartApacheMySQL && appSettings.StartWhenMAMPStart)
                 {
                     appSettings.SystemStartApacheMySQL = false;
@@ -885,7 +885,7 @@ namespace ZENVOFEN
         {
             using (var dataContext = new MAMPCore.Model.Model())
             {
-                AppSettings settings = dataContext.AppSettings.SingleOrDefault(a => a.id == 1);
+                AppSettings settings = dataContext.AppSettingsData.SingleOrDefault(a => a.id == 1);
                 if (settings != null)
                 {
                     if (!FileManager.IsPathAbsolute(settings.logfilesdir))
