@@ -96,7 +96,7 @@ namespace ZENVOFEN.ViewModels
             this.closeHandler = closeHandler;
             this.openFileLocationOfSingleItem = openFileLocationHandler;
             this.openFilePropertiesHandler = openFilePropertiesHandler;
-            IconSource = ISC.ConvertFromInvariantString("pack://application:,,/Images/document.png") as ImageSource;
+            IconSource = ISC.ConvertFromInvariantString("pack://application:,,,/Images/document.png") as ImageSource;
             PostInitilize();
         }
 
@@ -116,7 +116,7 @@ namespace ZENVOFEN.ViewModels
             this.closeHandler = closeHandler;
             this.openFileLocationOfSingleItem = openFileLocationHandler;
             this.openFilePropertiesHandler = openFilePropertiesHandler;
-            IconSource = ISC.ConvertFromInvariantString("pack://application:,,/Images/document.png") as ImageSource;
+            IconSource = ISC.ConvertFromInvariantString("pack://application:,,,/Images/document.png") as ImageSource;
 
             PostInitilize();
         }

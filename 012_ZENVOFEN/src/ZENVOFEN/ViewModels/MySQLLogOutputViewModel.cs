@@ -30,7 +30,7 @@ namespace ZENVOFEN.ViewModels
             LogFileName = modeldata.mysqlerrorloglocation ;
 
             InitilizeFileSystemWatcher();
-            IconSource = ISC.ConvertFromInvariantString("pack://application:,,/Images/logfile.png") as ImageSource;
+            IconSource = ISC.ConvertFromInvariantString("pack://application:,,,/Images/logfile.png") as ImageSource;
         }
 
         FileSystemWatcher watcher;

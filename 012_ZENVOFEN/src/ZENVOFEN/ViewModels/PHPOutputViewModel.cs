@@ -20,7 +20,7 @@ namespace ZENVOFEN.ViewModels
             : base("PHP Output")
         {
             ContentId = ToolContentId;
-            IconSource = ISC.ConvertFromInvariantString(@"pack://application:,,/Images/logfile.png") as ImageSource;
+            IconSource = ISC.ConvertFromInvariantString(@"pack://application:,,,/Images/logfile.png") as ImageSource;
             // This must be set before the watcher is set up, because that setup reads LogFileName.
             LogFileName = modeldata.logfilesPHP;
             InitilizeFileSystemWatcher();

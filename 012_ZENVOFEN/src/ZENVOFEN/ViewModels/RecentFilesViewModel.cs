@@ -592,7 +592,7 @@ namespace ZENVOFEN.ViewModels
         {
             get
             {
-                return ISC.ConvertFromInvariantString("pack://application:,,/Images/filemanager.png") as ImageSource;
+                return ISC.ConvertFromInvariantString("pack://application:,,,/Images/filemanager.png") as ImageSource;
             }
         }
 

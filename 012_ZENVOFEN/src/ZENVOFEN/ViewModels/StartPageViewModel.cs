@@ -40,7 +40,7 @@ namespace ZENVOFEN.ViewModels
             this.openFilePropertiesHandler = openFilePropertiesHandler;
         
             // The path must be a WPF pack URI to a resource compiled into the application.
-            this.IconSource = ISC.ConvertFromInvariantString("pack://application:,,/Images/document.png") as ImageSource;
+            this.IconSource = ISC.ConvertFromInvariantString("pack://application:,,,/Images/document.png") as ImageSource;
         }
 
         public StartPageViewModel()
@@ -100,7 +100,7 @@ namespace ZENVOFEN.ViewModels
             {
                 // A new image is converted on every read, and any value assigned to IconSource is
                 // ignored.
-                return ISC.ConvertFromInvariantString("pack://application:,,/Images/document.png") as ImageSource;
+                return ISC.ConvertFromInvariantString("pack://application:,,,/Images/document.png") as ImageSource;
             }
         }
 
