@@ -717,5 +717,78 @@ namespace MAMPCore.Utility
                     return "PHP";
             }
         }
+
+        /// <summary>
+        /// True for a UNC path (\\server\share) or a path on a mapped network drive.
+        /// </summary>
+        public static bool IsNetworkPath(this string path)
+        {
+            if (string.IsNullOrEmpty(path))
+            {
+                return false;
+            }
+            if (path.StartsWith(@"\\") || path.StartsWith("//"))
+            {
+                return true;
+            }
+            try
+            {
+                var root = Path.GetPathRoot(path);
+                return !string.IsNullOrEmpty(root) && new DriveInfo(root).DriveType == DriveType.Network;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Version, beta caption and build of the assembly in one line: "4.2 Beta 3 (build 17)".
+        /// </summary>
+        public static string GetMAMPBuildSummary(this Assembly assembly)
+        {
+            var beta = Settings.GetPROBetaVersionWithCaption();
+            return GetMAMPFileVersion(assembly) + (string.IsNullOrEmpty(beta) ? string.Empty : " " + beta) + " (build " + GetMAMPBuildVersion(assembly) + ")";
+        }
+
+        /// <summary>
+        /// A log file setting as a full path: a relative one lies under basePath; with
+        /// relativeToBase the base folder is cut off again.
+        /// </summary>
+        public static string CreateLogFilePathFromFilePath(string basePath, string filePath, bool relativeToBase)
+        {
+            return CreateFullPath(filePath, null, basePath, relativeToBase);
+        }
+
+        /// <summary>
+        /// The end of a file after its last numberOfTokens separators (a trailing newline counts
+        /// as one), read backwards while another program may still write it; the whole file when
+        /// it holds fewer.
+        /// </summary>
+        public static string ReadEndTokens(string path, long numberOfTokens, Encoding encoding, string tokenSeparator = "\n")
+        {
+            int sizeOfChar = encoding.GetByteCount("\n");
+            byte[] buffer = encoding.GetBytes(tokenSeparator);
+            using (var fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            {
+                long tokenCount = 0;
+                long endPosition = fs.Length / sizeOfChar;
+                for (long position = sizeOfChar; position < endPosition; position += sizeOfChar)
+                {
+                    fs.Seek(-position, SeekOrigin.End);
+                    fs.Read(buffer, 0, buffer.Length);
+                    if (encoding.GetString(buffer) == tokenSeparator && ++tokenCount == numberOfTokens)
+                    {
+                        var rest = new byte[fs.Length - fs.Position];
+                        fs.Read(rest, 0, rest.Length);
+                        return encoding.GetString(rest);
+                    }
+                }
+                fs.Seek(0, SeekOrigin.Begin);
+                buffer = new byte[fs.Length];
+                fs.Read(buffer, 0, buffer.Length);
+                return encoding.GetString(buffer);
+            }
+        }
     }
 }

@@ -211,5 +211,40 @@ namespace MAMPCore.Utility
             }
             return false;
         }
+
+        /// <summary>
+        /// True for a dotted IPv4 address of four numbers ("192.168.0.1"), not for a host name.
+        /// </summary>
+        public static bool ValidateIPv4(string ipString)
+        {
+            if (string.IsNullOrWhiteSpace(ipString) || ipString.Split('.').Length != 4)
+            {
+                return false;
+            }
+            return IPAddress.TryParse(ipString, out var address) && address.AddressFamily == AddressFamily.InterNetwork;
+        }
+
+        /// <summary>
+        /// The host's address on its own web server: Nginx's ports for an Nginx host, Apache's
+        /// otherwise; the host's own port wins (CreateLinkToOpenSite).
+        /// </summary>
+        public static string GetWebUrlForSingleVirtualHost(VirtualHosts host, int apachePort, int nginxPort, int sslPort, int nginxSslPort)
+        {
+            return host.nginxserver
+                ? CreateLinkToOpenSite(nginxPort, nginxSslPort, host.servername, host.sslenabled, host.hostip)
+                : CreateLinkToOpenSite(apachePort, sslPort, host.servername, host.sslenabled, host.hostip);
+        }
+
+        /// <summary>
+        /// GetWebUrlForSingleVirtualHost without a standard port (":80" for http, ":443" for
+        /// https), as a site stores its own address. The PHP mode (FastCGI or module) does not
+        /// change the address.
+        /// </summary>
+        public static string GetWebUrlForSingleVirtualHostClearPortStandard(VirtualHosts host, bool isFCGIMode, int apachePort, int nginxPort, int sslPort, int nginxSslPort)
+        {
+            var url = GetWebUrlForSingleVirtualHost(host, apachePort, nginxPort, sslPort, nginxSslPort);
+            var standard = host.sslenabled ? ":443" : ":80";
+            return url.EndsWith(standard) ? url.Substring(0, url.Length - standard.Length) : url;
+        }
     }
 }

@@ -232,5 +232,41 @@ namespace MAMPCore.Utility
                 ok?.Invoke();
             }) { IsBackground = true }.Start();
         }
+
+        /// <summary>
+        /// Runs a program of the base folder (filename relative to it) on a background thread and
+        /// waits for it; two seconds later (so that a service it installs or removes has settled)
+        /// request follows. A failure to start is logged and request is not called.
+        /// </summary>
+        public static void DoShellExecuteCommandWithHandlerExt(string filename, string arguments, ServiceHelper.HandleRequest request)
+        {
+            new Thread(() =>
+            {
+                try
+                {
+                    SimpleLogger.Add2LogDirectly("ShellExecute: " + filename + " " + arguments);
+                    using (var process = Start(Settings.Settings.GetBaseMampPath() + "\\", filename, arguments))
+                    {
+                        process.WaitForExit();
+                    }
+                    Thread.Sleep(2000);
+                }
+                catch (Exception e)
+                {
+                    SimpleLogger.Add2LogDirectly("Error starting process " + filename + ": " + e.Message);
+                    return;
+                }
+                request?.Invoke();
+            }).Start();
+        }
+
+        /// <summary>
+        /// Runs a system command (found on the PATH) to its end on the calling thread and returns
+        /// what it printed; empty when it cannot be started.
+        /// </summary>
+        public static string DoShellExecuteSystemCommandWaitForOutputUIBlocking(string command, string arguments)
+        {
+            return DoShellExecuteCommandWithResultNonThread(string.Empty, command, arguments);
+        }
     }
 }

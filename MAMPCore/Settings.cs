@@ -743,5 +743,13 @@ namespace MAMPCore.Settings
                 return settings != null && settings.ActivateDynDNS;
             }
         }
+
+        /// <summary>
+        /// The beta revision of this build; 0, as this build is no beta (GetPROBetaVersion).
+        /// </summary>
+        public static int GetBetaRevision()
+        {
+            return 0;
+        }
     }
 }

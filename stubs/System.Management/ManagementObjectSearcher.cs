@@ -1,6 +1,7 @@
 // Stand-in for WMI's System.Management, referenced only when not building on Windows: Mono leaves
 // ManagementObjectSearcher unimplemented. It answers the two Win32_Process queries the core makes
-// (a process's parent, a process's children) from /proc.
+// (a process's parent, a process's children) from /proc. A WMI method (ManagementObject.InvokeMethod,
+// e.g. Win32_Service.Change) has no service manager to act on here and throws.
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
@@ -89,10 +90,26 @@ namespace System.Management
     {
         private readonly IDictionary<string, object> properties;
 
+        private readonly ManagementPath path;
+
         internal ManagementObject(IDictionary<string, object> properties) { this.properties = properties; }
+
+        public ManagementObject(ManagementPath path) : this(new Dictionary<string, object>()) { this.path = path; }
+
+        public object InvokeMethod(string methodName, object[] args)
+        {
+            throw new PlatformNotSupportedException("WMI method " + methodName + " of " + path?.Path + " is not available here.");
+        }
 
         public object this[string propertyName] => properties[propertyName];
 
         public void Dispose() { }
+    }
+
+    public class ManagementPath
+    {
+        public ManagementPath(string path) { Path = path; }
+
+        public string Path { get; }
     }
 }

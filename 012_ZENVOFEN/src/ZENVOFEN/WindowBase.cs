@@ -313,7 +313,7 @@ namespace ZENVOFEN {
 
         protected bool DoesVirtualHostExist(string nameVirtualHost)
         {
-            using (Infrastructure.Services.Model dbcontext = new Infrastructure.Services.Model())
+            using (MAMPCore.Model.Model dbcontext = new MAMPCore.Model.Model())
             {
                 // Server names are compared exactly, so case or spacing differences count as
                 // different hosts.
@@ -666,7 +666,7 @@ namespace ZENVOFEN {
         /// Saves the database first, then writes settings, hosts and DNS providers as encrypted
         /// JSON files. The files are written only when a data context is given.
         /// </summary>
-        protected void SaveContext(Infrastructure.Services.Model dbcontext, IModel dataContext)
+        protected void SaveContext(MAMPCore.Model.Model dbcontext, IModel dataContext)
         {
             if (dbcontext != null)
             {
@@ -816,12 +816,12 @@ namespace ZENVOFEN {
                                                {
                                                    ShowNotifyIcon(version.version.latestVersion, 0);
                                                }
-                                               string theMessage = String.Format(Resources.WindowBase_detectednewversion, version.version.latestVersion);
+                                               string theMessage = String.Format(ZENVOFEN.Properties.Resources.WindowBase_detectednewversion, version.version.latestVersion);
                                                if (betaActive)
                                                {
-                                                   theMessage = String.Format(Resources.WindowBase_detectednewversion, "BETA " + version.version.latestVersion);
+                                                   theMessage = String.Format(ZENVOFEN.Properties.Resources.WindowBase_detectednewversion, "BETA " + version.version.latestVersion);
                                                }
-                                               MessageBoxWithCheckBox messageBox = new MessageBoxWithCheckBox(version.dataContext, theMessage, Resources.WindowBase_Checknewversion, Resources.WindowBase_ChecknewversionTitle, true, version.dataContext.AskToUpdate);
+                                               MessageBoxWithCheckBox messageBox = new MessageBoxWithCheckBox(version.dataContext, theMessage, ZENVOFEN.Properties.Resources.WindowBase_Checknewversion, ZENVOFEN.Properties.Resources.WindowBase_ChecknewversionTitle, true, version.dataContext.AskToUpdate);
                                                messageBox.ShowDialog();
                                                if (messageBox.DialogResult == true)
                                                {
@@ -842,7 +842,7 @@ namespace ZENVOFEN {
                                                     {
                                                         ShowNotifyIcon(version.version.latestVersion, 1);
                                                     }
-                                                    MessageBoxWithCheckBox messageBox = new MessageBoxWithCheckBox(version.dataContext, Resources.WindowBase_latestversion, Resources.WindowBase_Checknewversion, Resources.WindowBase_ChecknewversionTitle, false, version.dataContext.AskToUpdate);
+                                                    MessageBoxWithCheckBox messageBox = new MessageBoxWithCheckBox(version.dataContext, ZENVOFEN.Properties.Resources.WindowBase_latestversion, ZENVOFEN.Properties.Resources.WindowBase_Checknewversion, ZENVOFEN.Properties.Resources.WindowBase_ChecknewversionTitle, false, version.dataContext.AskToUpdate);
                                                     messageBox.ShowDialog();
                                                     // The checkbox choice is stored only from the "up to
                                                     // date" dialog.
@@ -862,10 +862,10 @@ namespace ZENVOFEN {
             Thread initJustAppSettings = new Thread(new ThreadStart(() =>
             {
                 AppSettings appData = null;
-                using (var dbcontext = new Infrastructure.Services.Model())
+                using (var dbcontext = new MAMPCore.Model.Model())
                 {
                     // When there are several settings rows, the last one read decides.
-                    foreach (MAMPCore.Model.AppSettings appSettings in dbcontext.AppSettings.Select(w => w))
+                    foreach (MAMPCore.Model.AppSettings appSettings in dbcontext.AppSettingsData.Select(w => w))
                     {
                         MapperConfiguration config = new MapperConfiguration(cfg =>
                         {
@@ -918,7 +918,7 @@ namespace ZENVOFEN {
         /// </summary>
         protected bool CheckForAllMAMPPROFolders()
         {
-            using (var dbcontext = new Infrastructure.Services.Model())
+            using (var dbcontext = new MAMPCore.Model.Model())
             {
                 foreach (MAMPCore.Model.VirtualHosts vhost in dbcontext.VirtualHosts.Select(w => w))
                 {

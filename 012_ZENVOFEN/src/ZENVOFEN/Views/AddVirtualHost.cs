@@ -1,6 +1,7 @@
 using MAMPCore.Utility;
 using MAMPPRO.Utility;
 using ZENVOFEN.Utility;
+using ZENVOFEN.Views.AddHost;
 using Prism.Events;
 using System;
 using System.Windows;
