@@ -303,9 +303,9 @@ namespace MAMPCore.Utility
         }
 
         /// <summary>
-        /// Writes the text as the file's whole content.
+        /// Writes the text as the file's whole content; true once written (a failure throws).
         /// </summary>
-        public static void SaveTextToFile(string filename, string text, Encoding encoding = null)
+        public static bool SaveTextToFile(string filename, string text, Encoding encoding = null)
         {
             if (encoding == null)
             {
@@ -315,6 +315,7 @@ namespace MAMPCore.Utility
             {
                 File.WriteAllText(filename, text, encoding);
             }
+            return true;
         }
 
         /// <summary>
@@ -441,18 +442,20 @@ namespace MAMPCore.Utility
         }
 
         /// <summary>
-        /// Copies the folder's files and subfolders into the destination, which is created.
+        /// Copies the folder's files and subfolders into the destination, which is created;
+        /// fileCopied, when given, is called after each file.
         /// </summary>
-        public static void CopyAllFilesFromSourceToDestination(string source, string destination, bool overwrite = true)
+        public static void CopyAllFilesFromSourceToDestination(string source, string destination, bool overwrite = true, NetworkHelper.HandleRequest fileCopied = null)
         {
             Directory.CreateDirectory(destination);
             foreach (var file in Directory.GetFiles(source))
             {
                 File.Copy(file, Path.Combine(destination, Path.GetFileName(file)), overwrite);
+                fileCopied?.Invoke();
             }
             foreach (var dir in Directory.GetDirectories(source))
             {
-                CopyAllFilesFromSourceToDestination(dir, Path.Combine(destination, Path.GetFileName(dir)), overwrite);
+                CopyAllFilesFromSourceToDestination(dir, Path.Combine(destination, Path.GetFileName(dir)), overwrite, fileCopied);
             }
         }
 
@@ -497,11 +500,11 @@ namespace MAMPCore.Utility
         }
 
         /// <summary>
-        /// Full paths of every file in the folder and its subfolders.
+        /// The number of files in the folder and its subfolders.
         /// </summary>
-        public static List<string> GetAllFilesFromDirectory(string path)
+        public static int GetAllFilesFromDirectory(string path)
         {
-            return Directory.GetFiles(path, "*", SearchOption.AllDirectories).ToList();
+            return Directory.GetFiles(path, "*", SearchOption.AllDirectories).Length;
         }
 
         public static long GetFileSize(string filename)
@@ -514,7 +517,7 @@ namespace MAMPCore.Utility
         /// </summary>
         public static long GetDirectorySize(string path)
         {
-            return GetAllFilesFromDirectory(path).Sum(f => new FileInfo(f).Length);
+            return Directory.GetFiles(path, "*", SearchOption.AllDirectories).Sum(f => new FileInfo(f).Length);
         }
 
         public static string GetFileNameFromPath(string path)
@@ -568,9 +571,12 @@ namespace MAMPCore.Utility
             return GetDirectoryPathFromFileNamePath(CheckAndCreateRootedPath(filename, basePath ?? Settings.GetBaseMampPath()));
         }
 
+        /// <summary>
+        /// The full path of the folder that holds the file or folder.
+        /// </summary>
         public static string GetFullPathFromFilePath(string path)
         {
-            return Path.GetFullPath(path);
+            return Path.GetDirectoryName(Path.GetFullPath(path));
         }
 
         /// <summary>
@@ -715,6 +721,46 @@ namespace MAMPCore.Utility
                     return "Text";
                 default:
                     return "PHP";
+            }
+        }
+
+        /// <summary>
+        /// Whether the folder is a drive root or one of the system's special folders (Windows,
+        /// Program Files, the user's profile and its known folders, ...), whose files must not be
+        /// deleted with a host.
+        /// </summary>
+        public static bool IsThisSystemOrSpecialFolder(string path)
+        {
+            if (string.IsNullOrEmpty(path))
+            {
+                return false;
+            }
+            var full = Path.GetFullPath(path).TrimEnd('\\', '/');
+            if (full.Length == 0 || string.Equals(full, Path.GetPathRoot(full).TrimEnd('\\', '/'), StringComparison.OrdinalIgnoreCase))
+            {
+                return true;
+            }
+            foreach (Environment.SpecialFolder folder in Enum.GetValues(typeof(Environment.SpecialFolder)))
+            {
+                var special = Environment.GetFolderPath(folder);
+                if (!string.IsNullOrEmpty(special) && string.Equals(full, Path.GetFullPath(special).TrimEnd('\\', '/'), StringComparison.OrdinalIgnoreCase))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// The SHA-256 digest of a file as lower-case hex, the form the Extras catalogue's
+        /// packageHash is compared with (as the PHP downloads' openssl digest is).
+        /// </summary>
+        public static string CalculateExtrasFileHash(string filename)
+        {
+            using (var sha = System.Security.Cryptography.SHA256.Create())
+            using (var stream = File.OpenRead(filename))
+            {
+                return string.Concat(sha.ComputeHash(stream).Select(b => b.ToString("x2")));
             }
         }
     }

@@ -211,5 +211,38 @@ namespace MAMPCore.Utility
             }
             return false;
         }
+
+        /// <summary>
+        /// The host's link as CreateLinkToOpenSite builds it, with the Nginx ports for a host that
+        /// Nginx serves.
+        /// </summary>
+        public static string CreateLinkToOpenSite(int defapacheport, int defsslport, string servername, bool isSsl, string hostport, bool isNginx, int nginxport, int nginxsslport)
+        {
+            if (isNginx)
+            {
+                return CreateLinkToOpenSite(nginxport, nginxsslport, servername, isSsl, hostport);
+            }
+            return CreateLinkToOpenSite(defapacheport, defsslport, servername, isSsl, hostport);
+        }
+
+        /// <summary>
+        /// The host's address with its port always written and a closing slash, e.g.
+        /// "http://site:80/", on the Nginx ports for a host that Nginx serves; the stored links of
+        /// installed extras begin with it.
+        /// </summary>
+        public static string GetWebUrlForSingleVirtualHost(VirtualHosts host, int apacheport, int nginxport, int sslport, int nginxsslport)
+        {
+            int port = host.nginxserver ? (host.sslenabled ? nginxsslport : nginxport) : (host.sslenabled ? sslport : apacheport);
+            return (host.sslenabled ? "https://" : "http://") + host.servername + ":" + port.ToString() + "/";
+        }
+
+        /// <summary>
+        /// The host's address as the site itself stores it (no closing slash, no port when it is
+        /// the standard one), on the Nginx ports only when FastCGI mode lets Nginx serve the host.
+        /// </summary>
+        public static string GetWebUrlForSingleVirtualHostClearPortStandard(VirtualHosts host, bool isFCGIModeEnabled, int apacheport, int nginxport, int sslport, int nginxsslport)
+        {
+            return CreateLinkToOpenSite(apacheport, sslport, host.servername, host.sslenabled, null, isFCGIModeEnabled && host.nginxserver, nginxport, nginxsslport);
+        }
     }
 }

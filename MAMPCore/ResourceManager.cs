@@ -26,5 +26,25 @@ namespace MAMPCore.Utility
                 }
             }
         }
+
+        /// <summary>
+        /// Writes an embedded resource's bytes to the file; false when the core holds no resource
+        /// of that name (nothing is written then).
+        /// </summary>
+        public static bool SaveResourceBinary(string name, string filename)
+        {
+            using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(name))
+            {
+                if (stream == null)
+                {
+                    return false;
+                }
+                using (var file = File.Create(filename))
+                {
+                    stream.CopyTo(file);
+                }
+                return true;
+            }
+        }
     }
 }

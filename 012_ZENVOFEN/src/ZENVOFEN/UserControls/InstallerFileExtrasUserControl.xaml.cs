@@ -92,7 +92,7 @@ namespace ZENVOFEN.UserControls
             //create the dialog instance
             System.Windows.Forms.FolderBrowserDialog dialog = new System.Windows.Forms.FolderBrowserDialog();
 
-            dialog.Description = Resources.ExtrasInstall_LocationDescription;
+            dialog.Description = Properties.Resources.ExtrasInstall_LocationDescription;
             dialog.SelectedPath = basepath;
 
             // The chosen folder must start with basepath, compared as plain text. Otherwise a
@@ -101,7 +101,7 @@ namespace ZENVOFEN.UserControls
             {
                 if (!dialog.SelectedPath.StartsWith(basepath))
                 {
-                    MessageBox.Show(Resources.ExtrasInstall_LocationError,Resources.ExtrasInstall_LocationErrorCaption ,MessageBoxButton.OK, MessageBoxImage.Warning);
+                    MessageBox.Show(Properties.Resources.ExtrasInstall_LocationError,Properties.Resources.ExtrasInstall_LocationErrorCaption ,MessageBoxButton.OK, MessageBoxImage.Warning);
                     // check again
                     OpenFileDialogAndCheckPath(basepath);
                     return false;

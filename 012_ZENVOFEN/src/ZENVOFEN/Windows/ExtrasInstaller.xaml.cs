@@ -27,6 +27,7 @@ using MessageBox = System.Windows.MessageBox;
 using Binding = System.Windows.Data.Binding;
 using Label = System.Windows.Controls.Label;
 using Visual = System.Windows.Media.Visual;
+using WebHelper = ZENVOFEN.Helper.WebHelper;
 using Properties = ZENVOFEN.Properties;
 using AutoMapper;
 using Prism.Events;
@@ -43,6 +44,12 @@ using Infrastructure.Aggregators;
 
 namespace ZENVOFEN.Windows
 {
+	/// <summary>
+	/// Called after an extra's removal with the host, the removed extra and whether its database
+	/// is deleted too.
+	/// </summary>
+	public delegate void HandleChangesAfterRemovingHostDatabase(VirtualHosts host, PackageInstalled package, bool deleteDatabase);
+
 	public partial class ExtrasInstaller : WindowBase
 	{
 		#region Properties
@@ -978,7 +985,7 @@ namespace ZENVOFEN.Windows
 				   //Inserting to host
 				   VirtualHosts host = data.HostsCollection.Single(b => b.id == (int)data.SelectedVirtualHost.id);
 
-				   using (Infrastructure.Services.Model m = new Infrastructure.Services.Model())
+				   using (MAMPCore.Model.Model m = new MAMPCore.Model.Model())
 				   {
 					   VirtualHosts context = m.VirtualHosts.SingleOrDefault(a => a.id == (int)data.SelectedVirtualHost.id);
 
@@ -1154,7 +1161,7 @@ namespace ZENVOFEN.Windows
 
 		private void InitMAMPExtras()
 		{
-			using (var m = new Infrastructure.Services.Model())
+			using (var m = new MAMPCore.Model.Model())
 			{
 				var ids = data.SelectedVirtualHost.id;
 				var mampextra = m.PackageInstalled.Where(a => a.virtualhostid == data.SelectedVirtualHost.id);
@@ -1726,7 +1733,7 @@ namespace ZENVOFEN.Windows
 				item = host.installedPackages.Single(b => b.id == data.singleSelectionPackage.id);
 				host.installedPackages.Remove(item);
 
-				using (Infrastructure.Services.Model m = new Infrastructure.Services.Model())
+				using (MAMPCore.Model.Model m = new MAMPCore.Model.Model())
 				{
 					
 					if(data.singleSelectionPackage.id != 0)
