@@ -225,26 +225,36 @@ namespace MAMPCore.Utility
         }
 
         /// <summary>
-        /// The host's address on its own web server: Nginx's ports for an Nginx host, Apache's
-        /// otherwise; the host's own port wins (CreateLinkToOpenSite).
+        /// The host's link as CreateLinkToOpenSite builds it, with the Nginx ports for a host that
+        /// Nginx serves.
         /// </summary>
-        public static string GetWebUrlForSingleVirtualHost(VirtualHosts host, int apachePort, int nginxPort, int sslPort, int nginxSslPort)
+        public static string CreateLinkToOpenSite(int defapacheport, int defsslport, string servername, bool isSsl, string hostport, bool isNginx, int nginxport, int nginxsslport)
         {
-            return host.nginxserver
-                ? CreateLinkToOpenSite(nginxPort, nginxSslPort, host.servername, host.sslenabled, host.hostip)
-                : CreateLinkToOpenSite(apachePort, sslPort, host.servername, host.sslenabled, host.hostip);
+            if (isNginx)
+            {
+                return CreateLinkToOpenSite(nginxport, nginxsslport, servername, isSsl, hostport);
+            }
+            return CreateLinkToOpenSite(defapacheport, defsslport, servername, isSsl, hostport);
         }
 
         /// <summary>
-        /// GetWebUrlForSingleVirtualHost without a standard port (":80" for http, ":443" for
-        /// https), as a site stores its own address. The PHP mode (FastCGI or module) does not
-        /// change the address.
+        /// The host's address with its port always written and a closing slash, e.g.
+        /// "http://site:80/", on the Nginx ports for a host that Nginx serves; the stored links of
+        /// installed extras begin with it.
         /// </summary>
-        public static string GetWebUrlForSingleVirtualHostClearPortStandard(VirtualHosts host, bool isFCGIMode, int apachePort, int nginxPort, int sslPort, int nginxSslPort)
+        public static string GetWebUrlForSingleVirtualHost(VirtualHosts host, int apacheport, int nginxport, int sslport, int nginxsslport)
         {
-            var url = GetWebUrlForSingleVirtualHost(host, apachePort, nginxPort, sslPort, nginxSslPort);
-            var standard = host.sslenabled ? ":443" : ":80";
-            return url.EndsWith(standard) ? url.Substring(0, url.Length - standard.Length) : url;
+            int port = host.nginxserver ? (host.sslenabled ? nginxsslport : nginxport) : (host.sslenabled ? sslport : apacheport);
+            return (host.sslenabled ? "https://" : "http://") + host.servername + ":" + port.ToString() + "/";
+        }
+
+        /// <summary>
+        /// The host's address as the site itself stores it (no closing slash, no port when it is
+        /// the standard one), on the Nginx ports only when FastCGI mode lets Nginx serve the host.
+        /// </summary>
+        public static string GetWebUrlForSingleVirtualHostClearPortStandard(VirtualHosts host, bool isFCGIModeEnabled, int apacheport, int nginxport, int sslport, int nginxsslport)
+        {
+            return CreateLinkToOpenSite(apacheport, sslport, host.servername, host.sslenabled, null, isFCGIModeEnabled && host.nginxserver, nginxport, nginxsslport);
         }
     }
 }
