@@ -83,5 +83,25 @@ namespace MAMPCore.Utility
             }
             return info.Values.First();
         }
+
+        /// <summary>
+        /// A random string of letters and digits (a private key's password), from the system's
+        /// cryptographic random source.
+        /// </summary>
+        public static string CreateRandomString(int length = 16)
+        {
+            const string chars = "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789";
+            var bytes = new byte[length];
+            using (var random = System.Security.Cryptography.RandomNumberGenerator.Create())
+            {
+                random.GetBytes(bytes);
+            }
+            var text = new StringBuilder(length);
+            foreach (var b in bytes)
+            {
+                text.Append(chars[b % chars.Length]);
+            }
+            return text.ToString();
+        }
     }
 }

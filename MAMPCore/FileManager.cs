@@ -717,5 +717,20 @@ namespace MAMPCore.Utility
                     return "PHP";
             }
         }
+
+        /// <summary>
+        /// True when path is the folder parent or lies anywhere below it; both are compared as
+        /// full paths, case-insensitively, whatever slashes they use.
+        /// </summary>
+        public static bool IsPathInPath(string parent, string path)
+        {
+            if (string.IsNullOrEmpty(parent) || string.IsNullOrEmpty(path))
+            {
+                return false;
+            }
+            string full = AppendBackSlashOnEndPath(ChangeSlashToBackSlash(Path.GetFullPath(path)));
+            string fullParent = AppendBackSlashOnEndPath(ChangeSlashToBackSlash(Path.GetFullPath(parent)));
+            return full.StartsWith(fullParent, StringComparison.OrdinalIgnoreCase);
+        }
     }
 }

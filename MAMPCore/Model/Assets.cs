@@ -43,6 +43,12 @@ namespace MAMPCore.Model
     {
         public string Name { get; set; }
         public string Path { get; set; }
+
+        /// <summary>The browser's program.</summary>
+        public string ExePath { get; set; }
+
+        /// <summary>The file that holds the browser's icon.</summary>
+        public string IconPath { get; set; }
     }
 
     /// <summary>

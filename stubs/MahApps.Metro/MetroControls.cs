@@ -14,6 +14,13 @@ namespace MahApps.Metro.Controls
     public class MetroWindow : Window
     {
         public MetroDialogSettings MetroDialogOptions { get; set; } = new MetroDialogSettings();
+
+        /// <summary>Without the title bar the plain window has no border style.</summary>
+        public bool ShowTitleBar
+        {
+            get => WindowStyle != WindowStyle.None;
+            set => WindowStyle = value ? WindowStyle.SingleBorderWindow : WindowStyle.None;
+        }
     }
 
     public class ProgressRing : Control

@@ -2,8 +2,7 @@ using System.Windows;
 using System.Windows.Forms;
 using System.Windows.Controls;
 using MAMPPRO.Helper;
-using MAMPPRO.Model;
-namespace MAMPPRO
+namespace ZENVOFEN
 {
     /// <summary>
     /// Interaktionslogik für SplashScreen.xaml

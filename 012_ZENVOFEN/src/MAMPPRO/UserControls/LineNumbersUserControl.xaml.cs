@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 
-namespace MAMPPRO.UserControls
+namespace ZENVOFEN.UserControls
 {
     /// <summary>
     /// Interaction logic for LineNumbersUserControl.xaml

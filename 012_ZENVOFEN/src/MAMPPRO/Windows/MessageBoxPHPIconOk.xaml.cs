@@ -3,7 +3,7 @@ using ZENVOFEN;
 using System.Windows;
 using System.Windows.Navigation;
 
-namespace MAMPPRO.Windows
+namespace ZENVOFEN.Windows
 {
     /// <summary>
     /// Interaction logic for MessageBoxPHPIconOk.xaml
@@ -40,7 +40,7 @@ namespace MAMPPRO.Windows
         /// </summary>
         private void Hyperlink_RequestNavigate(object sender, RequestNavigateEventArgs e)
         {
-            WindowBase.OpenDocumentOnSystemExt(this.hyperlink);
+            OpenDocumentOnSystemExt(this.hyperlink);
         }
     }
 }

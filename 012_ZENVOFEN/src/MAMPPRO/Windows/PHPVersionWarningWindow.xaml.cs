@@ -1,9 +1,7 @@
 using System.Windows;
-using MAMPPRO;
 using ZENVOFEN;
-using MAMPPRO.ViewModel;
 
-namespace MAMPPRO.Windows
+namespace ZENVOFEN.Windows
 {
     /// <summary>
     /// Интерактивная логика для PHPVersionWarningWindow.xaml

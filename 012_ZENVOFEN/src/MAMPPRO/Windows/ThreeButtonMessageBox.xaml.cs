@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 
-namespace MAMPPRO.Windows
+namespace ZENVOFEN.Windows
 {
     /// <summary>
     /// Interaction logic for ThreeButtonMessageBox.xaml
@@ -12,6 +12,8 @@ namespace MAMPPRO.Windows
         private bool IsDemo { get; set; }
         public bool EnteringSerial { get; set; }
         public string serialtext { get; set; }
+        /// <summary>True when the expired notice was closed with Quit.</summary>
+        public bool ShutItDown { get; set; }
 
         /// <summary>
         /// demo true shows the trial notice with its end date, and false shows the expired notice,
@@ -24,17 +26,17 @@ namespace MAMPPRO.Windows
             IsDemo = demo;
             if (!IsDemo)
             {
-                firstbtn.Content =  MAMPPRO.Properties.Resources.DemoVersion_Quit;
-                txtHeadline.Text = MAMPPRO.Properties.Resources.DemoVersion_Expired;
-                txtMessage.Text = MAMPPRO.Properties.Resources.DemoVersion_ExpiredMessage;
-                UnderMessage.Text = MAMPPRO.Properties.Resources.DemoVersion_ExpiredVisitStore;
+                firstbtn.Content =  ZENVOFEN.Properties.Resources.DemoVersion_Quit;
+                txtHeadline.Text = ZENVOFEN.Properties.Resources.DemoVersion_Expired;
+                txtMessage.Text = ZENVOFEN.Properties.Resources.DemoVersion_ExpiredMessage;
+                UnderMessage.Text = ZENVOFEN.Properties.Resources.DemoVersion_ExpiredVisitStore;
             }
             else
             {
-                firstbtn.Content =  MAMPPRO.Properties.Resources.DemoVersion_Demo;
-                txtHeadline.Text = MAMPPRO.Properties.Resources.DemoVersion_DemoVersion;
-                txtMessage.Text = MAMPPRO.Properties.Resources.DemoVersion_WillWorkUntil + " " + dt.ToLocalTime().ToShortDateString() + ".";
-                UnderMessage.Text = MAMPPRO.Properties.Resources.DemoVersion_ObtainSerial;
+                firstbtn.Content =  ZENVOFEN.Properties.Resources.DemoVersion_Demo;
+                txtHeadline.Text = ZENVOFEN.Properties.Resources.DemoVersion_DemoVersion;
+                txtMessage.Text = ZENVOFEN.Properties.Resources.DemoVersion_WillWorkUntil + " " + dt.ToLocalTime().ToShortDateString() + ".";
+                UnderMessage.Text = ZENVOFEN.Properties.Resources.DemoVersion_ObtainSerial;
             }
         }
 
@@ -45,6 +47,7 @@ namespace MAMPPRO.Windows
         private void firstbtn_Click_1(object sender, RoutedEventArgs e)
         {
             this.EnteringSerial = false;
+            this.ShutItDown = !IsDemo;
             this.DialogResult = true;
             this.Close();
         }
@@ -73,7 +76,7 @@ namespace MAMPPRO.Windows
 
         private void thrdbtn_Click_1(object sender, RoutedEventArgs e)
         {
-            this.OpenDocumentOnSystem("http://www.vendor.example/winstore");
+            this.OpenDocumentOnSystemExt("http://www.vendor.example/winstore");
         }
     }
 }

@@ -254,5 +254,13 @@ namespace ZENVOFEN.Properties
         public static string WindowBase_CouldnotopenTitle => ResourceManager.GetString("WindowBase_CouldnotopenTitle", Culture);
         public static string WindowBase_detectednewversion => ResourceManager.GetString("WindowBase_detectednewversion", Culture);
         public static string WindowBase_latestversion => ResourceManager.GetString("WindowBase_latestversion", Culture);
+        public static string DemoVersion_Demo => ResourceManager.GetString("DemoVersion_Demo", Culture);
+        public static string DemoVersion_DemoVersion => ResourceManager.GetString("DemoVersion_DemoVersion", Culture);
+        public static string DemoVersion_WillWorkUntil => ResourceManager.GetString("DemoVersion_WillWorkUntil", Culture);
+        public static string DemoVersion_ObtainSerial => ResourceManager.GetString("DemoVersion_ObtainSerial", Culture);
+        public static string DemoVersion_Quit => ResourceManager.GetString("DemoVersion_Quit", Culture);
+        public static string DemoVersion_Expired => ResourceManager.GetString("DemoVersion_Expired", Culture);
+        public static string DemoVersion_ExpiredMessage => ResourceManager.GetString("DemoVersion_ExpiredMessage", Culture);
+        public static string DemoVersion_ExpiredVisitStore => ResourceManager.GetString("DemoVersion_ExpiredVisitStore", Culture);
     }
 }

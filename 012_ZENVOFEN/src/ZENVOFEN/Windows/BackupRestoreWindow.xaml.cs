@@ -164,7 +164,7 @@ namespace ZENVOFEN.Windows
 					{
 						// Only plain host entries get an archive; group entries in the collection
 						// are skipped.
-						if (host.GroupType == VirtualHosts.VirtualHostType.host)
+						if (host.GroupType == (int)VirtualHosts.VirtualHostType.host)
 						{
 							string fullbackupHostname = fullbackupHosts + host.servername;
 							if (!Directory.Exists(fullbackupHostname))
@@ -210,9 +210,9 @@ namespace ZENVOFEN.Windows
 			if (File.Exists(fullbackupDB))
 			{
 				PostDataOnUIThread(ActionDescription, Properties.Resources.BackupRestore_Restoringdatabase);
-				// Overwrite true replaces files of the same name, but files not in the archive
+				// ZipDecompress replaces files of the same name, but files not in the archive
 				// stay in place.
-				System.IO.Compression.ZipFile.ExtractToDirectory(fullbackupDB, MAMPCore.Settings.Settings.GetAllUsersDBFolder(), true);
+				FileManager.ZipDecompress(fullbackupDB, MAMPCore.Settings.Settings.GetAllUsersDBFolder());
 			}
 			if (File.Exists(fullbackupHostPath))
 			{
@@ -225,13 +225,13 @@ namespace ZENVOFEN.Windows
 				{
 					string hostpath = FileManager.ClearExcessBackSlashes($"{fullbackupHosts}\\{host.servername}\\{Constants.resourcesArchiveFileName}");
 					PostDataOnUIThread(ActionDescription, Properties.Resources.BackupRestore_Restoringfiles);
-					if (host.GroupType == VirtualHosts.VirtualHostType.host && File.Exists(hostpath))
+					if (host.GroupType == (int)VirtualHosts.VirtualHostType.host && File.Exists(hostpath))
 					{
-						System.IO.Compression.ZipFile.ExtractToDirectory(hostpath, host.documentroot, true);
+						FileManager.ZipDecompress(hostpath, host.documentroot);
 					}
 					// vhwithgroup and vhwithoutgroup entries are not merged into the live
 					// collection; other entries are matched by id.
-					if (host.GroupType != VirtualHosts.VirtualHostType.vhwithgroup && host.GroupType != VirtualHosts.VirtualHostType.vhwithoutgroup)
+					if (host.GroupType != (int)VirtualHosts.VirtualHostType.vhwithgroup && host.GroupType != (int)VirtualHosts.VirtualHostType.vhwithoutgroup)
 					{
 						// SingleOrDefault throws if two live entries share the same id.
 						VirtualHosts apphostdata = data.HostsCollection.SingleOrDefault(apphost => apphost.id == host.id);
@@ -241,7 +241,7 @@ namespace ZENVOFEN.Windows
 						{
 							if (apphostdata != null)
 							{
-								if (apphostdata.GroupType == VirtualHosts.VirtualHostType.host)
+								if (apphostdata.GroupType == (int)VirtualHosts.VirtualHostType.host)
 								{
 									// An existing entry is replaced only when it is a plain host;
 									// a matching entry of another type is left as it is.

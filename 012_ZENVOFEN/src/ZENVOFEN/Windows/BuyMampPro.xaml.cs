@@ -6,11 +6,21 @@ namespace ZENVOFEN.Windows
 	public partial class BuyMampPro : Window
 	{
 		/// <summary>
-		/// No logic beyond the designer content.
+		/// The trial's skip window: shown instead of an action the demo version leaves out.
 		/// </summary>
 		public BuyMampPro()
 		{
 			InitializeComponent();
+		}
+
+		private void Store_Click(object sender, RoutedEventArgs e)
+		{
+			NetworkHelper.OpenDocumentOnSystem("https://www.vendor.example/store/");
+		}
+
+		private void Close_Click(object sender, RoutedEventArgs e)
+		{
+			Close();
 		}
 
 

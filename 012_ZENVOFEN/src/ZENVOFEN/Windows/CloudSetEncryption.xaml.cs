@@ -33,6 +33,8 @@ namespace ZENVOFEN.Windows
             // when the window opens and an unchanged OK stores the same key again.
             this.datax.FirstCode = MAMPCore.Utility.Conversions.basicconverttodec(this.datax.dataMAMP.CloudEncryptionKey);
             this.datax.SecondCode = MAMPCore.Utility.Conversions.basicconverttodec(this.datax.dataMAMP.CloudEncryptionKey);
+            tbFirstKey.Password = this.datax.FirstCode;
+            tbSecondKey.Password = this.datax.SecondCode;
             DataContext = this.datax;
             this.Closing += new CancelEventHandler(CloudSetEncryption_Closing);
         }
@@ -66,6 +68,8 @@ namespace ZENVOFEN.Windows
                 }
                 datax.FirstCode = text;
                 datax.SecondCode = text;
+                tbFirstKey.Password = text;
+                tbSecondKey.Password = text;
             }
         }
         private string GetEncryptionFileName()

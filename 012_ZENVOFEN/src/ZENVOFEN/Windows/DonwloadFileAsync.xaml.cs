@@ -214,7 +214,7 @@ namespace ZENVOFEN.Windows
              run openssl.exe -sha256 [filename]
              */
             var args = " dgst -sha256 \"" + filename + "\"";
-            var output = MAMPCore.Utility.ProcessStartHelper.DoShellExecuteCommandWithCommandOutputResultNonThread(MAMPCore.Settings.Settings.GetBaseMampPath(), "bin\\apache\\bin\\openssl.exe", args);
+            var output = MAMPCore.Utility.ProcessStartHelper.DoShellExecuteCommandWithResultNonThread(MAMPCore.Settings.Settings.GetBaseMampPath(), "bin\\apache\\bin\\openssl.exe", args);
             if (!string.IsNullOrEmpty(output))
             {
                 var md5hash = GetMD5FromProvidedData(output);

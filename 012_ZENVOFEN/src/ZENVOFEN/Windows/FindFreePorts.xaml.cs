@@ -35,7 +35,7 @@ namespace ZENVOFEN.Windows {
         private void CheckProvideAndSetNewValues() {
 
             Task.Factory.StartNew(() => {
-                return NetworkHelper.CheckAndProvideNewPorts(data);
+                return CheckAndProvideNewPorts(data);
             })
             .ContinueWith((continuation) => {
                 // Reading Result rethrows a fault from the check as an AggregateException here on
@@ -67,11 +67,57 @@ namespace ZENVOFEN.Windows {
         /// </summary>
         private void SetAllNewPorts(List<PortsUsed> usedports) {
 
-            NetworkHelper.SetAllNewPorts(usedports, data);
+            SetAllNewPorts(usedports, data);
             Close();
             MessageBox.Show("Please save now and restart servers for changes to take into effect.", "All ports set",
                             MessageBoxButton.OK, MessageBoxImage.Information);
 
+        }
+
+        /// <summary>
+        /// Each port of the stack that another program already answers on gets the next port above
+        /// it that is free and not given to another of the stack's programs.
+        /// </summary>
+        private static List<PortsUsed> CheckAndProvideNewPorts(IModel data) {
+            var current = new Dictionary<int, int> {
+                { (int)MAMPCore.Settings.Settings.MAMPApplications.apache, data.apacheport },
+                { (int)MAMPCore.Settings.Settings.MAMPApplications.apachessl, data.sslport },
+                { (int)MAMPCore.Settings.Settings.MAMPApplications.mysql, data.mysqlport },
+                { (int)MAMPCore.Settings.Settings.MAMPApplications.smtp, data.smtpRelayPort }
+            };
+            var taken = new HashSet<int>(current.Values);
+            var usedPorts = new List<PortsUsed>();
+            foreach (var app in current) {
+                if (!MAMPCore.Utility.NetworkHelper.CheckIfLocalPortIsOpen(app.Value)) {
+                    continue;
+                }
+                int portNew = app.Value + 1;
+                while (taken.Contains(portNew) || MAMPCore.Utility.NetworkHelper.CheckIfLocalPortIsOpen(portNew)) {
+                    portNew++;
+                }
+                taken.Add(portNew);
+                usedPorts.Add(new PortsUsed { typeApp = app.Key, port = app.Value, portNew = portNew });
+            }
+            return usedPorts;
+        }
+
+        private static void SetAllNewPorts(List<PortsUsed> usedports, IModel data) {
+            foreach (PortsUsed used in usedports) {
+                switch ((MAMPCore.Settings.Settings.MAMPApplications)used.typeApp) {
+                    case MAMPCore.Settings.Settings.MAMPApplications.apache:
+                        data.apacheport = used.portNew;
+                        break;
+                    case MAMPCore.Settings.Settings.MAMPApplications.apachessl:
+                        data.sslport = used.portNew;
+                        break;
+                    case MAMPCore.Settings.Settings.MAMPApplications.mysql:
+                        data.mysqlport = used.portNew;
+                        break;
+                    case MAMPCore.Settings.Settings.MAMPApplications.smtp:
+                        data.smtpRelayPort = used.portNew;
+                        break;
+                }
+            }
         }
 
     }
