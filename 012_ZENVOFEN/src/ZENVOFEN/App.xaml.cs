@@ -607,7 +607,7 @@ namespace ZENVOFEN
             {
                 //no serial, demo starting period is expired
                 ThreeButtonMessageBox serialBox =
-                    new ThreeButtonMessageBox(true, dataStart.Value.AddDays(18), false);
+                    new ThreeButtonMessageBox(true, dataStart.Value.AddDays(18));
                 var rb = serialBox.ShowDialog();
                 if (rb == false)
                 {
@@ -659,7 +659,7 @@ namespace ZENVOFEN
                 {
                     //show demo info then start
                     ThreeButtonMessageBox serialBox =
-                  new ThreeButtonMessageBox(false, dataStart.Value.AddDays(18), false);
+                  new ThreeButtonMessageBox(false, dataStart.Value.AddDays(18));
                     serialBox.ShowDialog();
                     // Quit exits. Otherwise an entered serial is saved or the main list data is
                     // set, and the app starts in both cases.
@@ -725,7 +725,7 @@ namespace ZENVOFEN
                     // shown and the app starts anyway.
                     if (DateTime.TryParse(serialTime, cult, DateTimeStyles.None, out dt))
                     {
-                        ThreeButtonMessageBox serialBox = new ThreeButtonMessageBox(true, dt, false);
+                        ThreeButtonMessageBox serialBox = new ThreeButtonMessageBox(true, dt);
                         var rb = serialBox.ShowDialog();
                         // ShowDialog returns bool?, so only an explicit false exits. A true or
                         // null result continues.
