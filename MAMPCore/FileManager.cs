@@ -303,18 +303,26 @@ namespace MAMPCore.Utility
         }
 
         /// <summary>
-        /// Writes the text as the file's whole content.
+        /// Writes the text as the file's whole content; false when the file cannot be written.
         /// </summary>
-        public static void SaveTextToFile(string filename, string text, Encoding encoding = null)
+        public static bool SaveTextToFile(string filename, string text, Encoding encoding = null)
         {
-            if (encoding == null)
+            try
             {
-                File.WriteAllText(filename, text);
+                if (encoding == null)
+                {
+                    File.WriteAllText(filename, text);
+                }
+                else
+                {
+                    File.WriteAllText(filename, text, encoding);
+                }
             }
-            else
+            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
             {
-                File.WriteAllText(filename, text, encoding);
+                return false;
             }
+            return true;
         }
 
         /// <summary>
@@ -716,6 +724,99 @@ namespace MAMPCore.Utility
                 default:
                     return "PHP";
             }
+        }
+
+        /// <summary>
+        /// Shows a file or folder in the system's file browser (Explorer), the file selected.
+        /// </summary>
+        public static void OpenFileInExplorerWinShell(string path)
+        {
+            string args = File.Exists(path) ? "/select,\"" + path + "\"" : "\"" + path + "\"";
+            Process.Start(new ProcessStartInfo("explorer.exe", args) { UseShellExecute = true });
+        }
+
+        /// <summary>The kinds of text that AssocQueryString gives for a file extension.</summary>
+        public enum AssocStr { Command = 1, Executable = 2, FriendlyDocName = 3, FriendlyAppName = 4 }
+
+        [System.Runtime.InteropServices.DllImport("Shlwapi.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode)]
+        private static extern uint AssocQueryString(uint flags, AssocStr str, string pszAssoc, string pszExtra, StringBuilder pszOut, ref uint pcchOut);
+
+        /// <summary>
+        /// What the system associates with a file extension (e.g. ".txt"): the program's name,
+        /// its executable or its open command. Throws where the shell's association API is
+        /// missing.
+        /// </summary>
+        public static string AssocQueryString(AssocStr association, string extension)
+        {
+            uint length = 0;
+            AssocQueryString(0, association, extension, null, null, ref length);
+            var text = new StringBuilder((int)length);
+            uint result = AssocQueryString(0, association, extension, null, text, ref length);
+            if (result != 0)
+            {
+                throw new InvalidOperationException("No association for " + extension + " (" + result + ").");
+            }
+            return text.ToString();
+        }
+
+        /// <summary>
+        /// The executable of a shell open command as the registry keeps it, e.g.
+        /// "C:\Program Files\app.exe" "%1" gives C:\Program Files\app.exe.
+        /// </summary>
+        public static string GetExecutablePathFromShellRegistryOpenPath(string openCommand)
+        {
+            return SplitCommandLine(openCommand)[0];
+        }
+
+        /// <summary>
+        /// A command line split into its program (quoted or up to the first space) and the rest.
+        /// </summary>
+        public static string[] SplitCommandLine(string commandLine)
+        {
+            string line = commandLine.Trim();
+            int end = line.StartsWith("\"") ? line.IndexOf('"', 1) : line.IndexOf(' ');
+            if (end < 0)
+            {
+                return new[] { line.Trim('"'), string.Empty };
+            }
+            return new[] { line.Substring(0, end + 1).Trim('"', ' '), line.Substring(end + 1).Trim() };
+        }
+
+        /// <summary>
+        /// Whether the path is the Windows folder or inside it.
+        /// </summary>
+        public static bool CheckIfPathIsInWindowsInstallFolder(string path)
+        {
+            return IsInsideFolder(path, Environment.GetFolderPath(Environment.SpecialFolder.Windows));
+        }
+
+        /// <summary>
+        /// Whether the path is inside a folder that the system protects for its users (the
+        /// program folders, the Windows folder), where a service account needs the right to
+        /// read.
+        /// </summary>
+        public static bool CheckIfPathIsInsideSystemOrSpecialFolder(string path)
+        {
+            return new[] { Environment.SpecialFolder.Windows, Environment.SpecialFolder.ProgramFiles, Environment.SpecialFolder.ProgramFilesX86 }
+                .Any(f => IsInsideFolder(path, Environment.GetFolderPath(f)));
+        }
+
+        private static bool IsInsideFolder(string path, string folder)
+        {
+            if (string.IsNullOrEmpty(path) || string.IsNullOrEmpty(folder))
+            {
+                return false;
+            }
+            string full = path.TrimEnd('\\', '/') + "\\";
+            return full.StartsWith(folder.TrimEnd('\\', '/') + "\\", StringComparison.OrdinalIgnoreCase);
+        }
+
+        /// <summary>
+        /// Whether the path is a network (UNC) path such as \\server\share.
+        /// </summary>
+        public static bool IsNetworkPath(string path)
+        {
+            return !string.IsNullOrEmpty(path) && (path.StartsWith(@"\\") || path.StartsWith("//"));
         }
     }
 }

@@ -1,6 +1,8 @@
 namespace MAMPCore.Utility
 {
     using System.Text.RegularExpressions;
+    using MAMPCore.Interfaces;
+    using MAMPCore.Servers;
     using Settings = MAMPCore.Settings.Settings;
 
     /// <summary>
@@ -60,6 +62,48 @@ namespace MAMPCore.Utility
         {
             Match match = Regex.Match(text, pattern, RegexOptions.Multiline | RegexOptions.IgnoreCase);
             return match.Success ? match.Groups[1].Value : string.Empty;
+        }
+
+        /// <summary>
+        /// The port of the first port line of my.ini ("port = 3306"); empty when there is none.
+        /// </summary>
+        public string GetMySQLPortFromConf()
+        {
+            return Find(mysqlConfText, @"^\s*port\s*=\s*(\d+)");
+        }
+
+        /// <summary>
+        /// The web server that the app's WebServer setting names: nginx on the listen port of
+        /// nginx.conf with the PHP version of httpd.conf (FastCGI on 9100), anything else Apache on
+        /// the given port.
+        /// </summary>
+        public static IWebServer ChooseWebServer(string serverName, ParserMAMPConfFiles parse, int apacheport)
+        {
+            if (serverName == Constants.nginx_app)
+            {
+                return ChooseWebServerCustom(serverName, parse.getNginxListenPort(), parse.GetPHPversion().Replace("php", string.Empty));
+            }
+            return new ApacheWebServer(apacheport);
+        }
+
+        /// <summary>
+        /// A web server of the given name ("apache" or "nginx") on the given port; nginx runs the
+        /// given PHP version (without the "php" prefix) through FastCGI on 9100. Null for another
+        /// name.
+        /// </summary>
+        public static IWebServer ChooseWebServerCustom(string serverName, int port, string phpversion)
+        {
+            if (serverName == Constants.apache_app)
+            {
+                return new ApacheWebServer(port);
+            }
+            if (serverName == Constants.nginx_app)
+            {
+                string phpfolder = "php" + phpversion;
+                return new NginxWebServer("127.0.0.1", port, 9100, phpfolder,
+                    FileManager.ClearExcessBackSlashes(Settings.GetBaseMampPath() + Constants.mainconfPath + phpfolder + "\\php.ini"));
+            }
+            return null;
         }
     }
 }

@@ -402,5 +402,15 @@ namespace MAMPCore.Utility
 			} catch (Exception) {
 			}
 		}
+
+		/// <summary>
+		/// Starts a program from a command line such as "C:\app.exe" "C:\file.txt" (program quoted
+		/// or up to the first space, then its arguments).
+		/// </summary>
+		public static Process CreateProcess (string commandLine)
+		{
+			string[] parts = FileManager.SplitCommandLine (commandLine);
+			return Process.Start (new ProcessStartInfo (parts [0], parts [1]) { UseShellExecute = false });
+		}
 	}
 }

@@ -238,5 +238,16 @@ namespace Infrastructure.Services
         string usernamesmtp { get; set; }
         bool WarningTemplateEdit { get; set; }
         UIDelegateText XioPathHandler { get; set; }
+
+        // The "open with" menus of the files and the icons of the default programs.
+        ObservableCollection<RegisteredApplication> OpenWithMenuItemsText { get; set; }
+        ObservableCollection<RegisteredApplication> OpenWithMenuItemsImage { get; set; }
+        ObservableCollection<RegisteredApplication> OpenWithMenuItemsPDF { get; set; }
+        ObservableCollection<RegisteredApplication> OpenWithMenuItemsMovie { get; set; }
+        ObservableCollection<RegisteredApplication> OpenWithMenuItemsAll { get; set; }
+        object DefTextAppIcon { get; set; }
+        object DefImageAppIcon { get; set; }
+        object DefPDFAppIcon { get; set; }
+        object DefMovieAppIcon { get; set; }
     }
 }

@@ -520,5 +520,35 @@ namespace Infrastructure.Services
         public string usernamesmtp { get { return _usernamesmtp; } set { Set(ref _usernamesmtp, value, true); } }
         private bool _WarningTemplateEdit;
         public bool WarningTemplateEdit { get { return _WarningTemplateEdit; } set { Set(ref _WarningTemplateEdit, value, true); } }
+
+        /// <summary>
+        /// A model made as the saved copy of the settings, which the live model is compared with
+        /// to tell whether there are unsaved changes.
+        /// </summary>
+        public Model(bool isThisCompareData) : this()
+        {
+            IsThisCompareData = isThisCompareData;
+        }
+
+        public bool IsThisCompareData { get; set; }
+
+        private ObservableCollection<RegisteredApplication> _OpenWithMenuItemsText;
+        public ObservableCollection<RegisteredApplication> OpenWithMenuItemsText { get { return Made(ref _OpenWithMenuItemsText); } set { Set(ref _OpenWithMenuItemsText, value, false); } }
+        private ObservableCollection<RegisteredApplication> _OpenWithMenuItemsImage;
+        public ObservableCollection<RegisteredApplication> OpenWithMenuItemsImage { get { return Made(ref _OpenWithMenuItemsImage); } set { Set(ref _OpenWithMenuItemsImage, value, false); } }
+        private ObservableCollection<RegisteredApplication> _OpenWithMenuItemsPDF;
+        public ObservableCollection<RegisteredApplication> OpenWithMenuItemsPDF { get { return Made(ref _OpenWithMenuItemsPDF); } set { Set(ref _OpenWithMenuItemsPDF, value, false); } }
+        private ObservableCollection<RegisteredApplication> _OpenWithMenuItemsMovie;
+        public ObservableCollection<RegisteredApplication> OpenWithMenuItemsMovie { get { return Made(ref _OpenWithMenuItemsMovie); } set { Set(ref _OpenWithMenuItemsMovie, value, false); } }
+        private ObservableCollection<RegisteredApplication> _OpenWithMenuItemsAll;
+        public ObservableCollection<RegisteredApplication> OpenWithMenuItemsAll { get { return Made(ref _OpenWithMenuItemsAll); } set { Set(ref _OpenWithMenuItemsAll, value, false); } }
+        private object _DefTextAppIcon;
+        public object DefTextAppIcon { get { return _DefTextAppIcon; } set { Set(ref _DefTextAppIcon, value, false); } }
+        private object _DefImageAppIcon;
+        public object DefImageAppIcon { get { return _DefImageAppIcon; } set { Set(ref _DefImageAppIcon, value, false); } }
+        private object _DefPDFAppIcon;
+        public object DefPDFAppIcon { get { return _DefPDFAppIcon; } set { Set(ref _DefPDFAppIcon, value, false); } }
+        private object _DefMovieAppIcon;
+        public object DefMovieAppIcon { get { return _DefMovieAppIcon; } set { Set(ref _DefMovieAppIcon, value, false); } }
     }
 }

@@ -50,6 +50,11 @@ namespace MAMPCore.Model
         public virtual DbSet<phpcachesdatael> phpcachesdatael { get; set; }
         public virtual DbSet<phpcachesdataelva> phpcachesdataelva { get; set; }
 
+        // The Apache modules and the memcached choices that the main window lists.
+        public virtual DbSet<ApacheModule> ApacheModule24 { get; set; }
+        public virtual DbSet<memcacheMemoryType> memcacheMemoryTypes { get; set; }
+        public virtual DbSet<memcacheLogType> memcacheLogTypes { get; set; }
+
         /// <summary>
         /// |DataDirectory| expanded here, with the separators of this system, because the SQLite
         /// engine opens the file itself.

@@ -41,5 +41,23 @@ namespace MAMPCore.Model
     public class ApacheModule
     {
         public string name { get; set; }
+
+        /// <summary>The module's row in the settings database (Model.ApacheModule24).</summary>
+        public int id { get; set; }
+        public bool IsEnabled { get; set; }
+    }
+
+    /// <summary>A memory size choice of memcached (a row of Model.memcacheMemoryTypes).</summary>
+    public class memcacheMemoryType
+    {
+        public int id { get; set; }
+        public string name { get; set; }
+    }
+
+    /// <summary>A log level choice of memcached (a row of Model.memcacheLogTypes).</summary>
+    public class memcacheLogType
+    {
+        public int id { get; set; }
+        public string name { get; set; }
     }
 }

@@ -254,5 +254,21 @@ namespace ZENVOFEN.Properties
         public static string WindowBase_CouldnotopenTitle => ResourceManager.GetString("WindowBase_CouldnotopenTitle", Culture);
         public static string WindowBase_detectednewversion => ResourceManager.GetString("WindowBase_detectednewversion", Culture);
         public static string WindowBase_latestversion => ResourceManager.GetString("WindowBase_latestversion", Culture);
+        public static string ControlPanel_Certificatefiledoesnotexist => ResourceManager.GetString("ControlPanel_Certificatefiledoesnotexist", Culture);
+        public static string ControlPanel_CertificateKeyfiledoesnotexist => ResourceManager.GetString("ControlPanel_CertificateKeyfiledoesnotexist", Culture);
+        public static string ControlPanel_Enteredhostnameisnotvalid => ResourceManager.GetString("ControlPanel_Enteredhostnameisnotvalid", Culture);
+        public static string ControlPanel_ConfigurationErrorMessage => ResourceManager.GetString("ControlPanel_ConfigurationErrorMessage", Culture);
+        public static string ControlPanel_MissingPHPversion => ResourceManager.GetString("ControlPanel_MissingPHPversion", Culture);
+        public static string ControlPanel_MissingPHPversionCaption => ResourceManager.GetString("ControlPanel_MissingPHPversionCaption", Culture);
+        public static string ControlPanel_InvalidDocumentRoot => ResourceManager.GetString("ControlPanel_InvalidDocumentRoot", Culture);
+        public static string ControlPanel_InvalidDocumentRootCaption => ResourceManager.GetString("ControlPanel_InvalidDocumentRootCaption", Culture);
+        public static string ControlPanel_InvalidDocumentRootHosts => ResourceManager.GetString("ControlPanel_InvalidDocumentRootHosts", Culture);
+        public static string ControlPanel_InvalidDocumentRootHostsFolder => ResourceManager.GetString("ControlPanel_InvalidDocumentRootHostsFolder", Culture);
+        public static string ControlPanel_InvalidDocumentRootHostsFolderMissing => ResourceManager.GetString("ControlPanel_InvalidDocumentRootHostsFolderMissing", Culture);
+        public static string ControlPanel_DuplicateNamesFront => ResourceManager.GetString("ControlPanel_DuplicateNamesFront", Culture);
+        public static string ControlPanel_DuplicateNamesBack => ResourceManager.GetString("ControlPanel_DuplicateNamesBack", Culture);
+        public static string ControlPanel_DuplicateNamesCaption => ResourceManager.GetString("ControlPanel_DuplicateNamesCaption", Culture);
+        public static string ControlPanel_SavingValidationError => ResourceManager.GetString("ControlPanel_SavingValidationError", Culture);
+        public static string ControlPanel_SavingValidationErrorCaption => ResourceManager.GetString("ControlPanel_SavingValidationErrorCaption", Culture);
     }
 }

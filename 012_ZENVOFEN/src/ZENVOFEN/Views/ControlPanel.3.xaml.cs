@@ -335,7 +335,7 @@ namespace ZENVOFEN.Views
             {
                 // Group rows are not added to recent hosts and do not trigger a cloud check. Only
                 // real hosts are tracked.
-                if (host.GroupType != EnumGroupType.Host)
+                if (host.GroupType != (int)GroupType.Host)
                 {
                     // ignore this one - is a group
                     return;
@@ -918,6 +918,75 @@ namespace ZENVOFEN.Views
                         }, TaskScheduler.FromCurrentSynchronizationContext())
                     .ContinueWith(continuation => { Thread.Sleep(1); })
                     .ContinueWith(continuation => { }, TaskScheduler.FromCurrentSynchronizationContext());
+            }
+        }
+
+        /// <summary>
+        ///     Lets the user pick one or more files
+        /// </summary>
+        /// <returns>the chosen files, null when the dialog was cancelled</returns>
+        private string[] OpenMultiSelectFileDialog(string filter, string initialDirectory)
+        {
+            OpenFileDialog dialog = new OpenFileDialog
+            {
+                Filter = filter,
+                InitialDirectory = initialDirectory,
+                Multiselect = true
+            };
+
+            if (dialog.ShowDialog(this) == true)
+            {
+                return dialog.FileNames;
+            }
+
+            return null;
+        }
+
+        /// <summary>
+        ///     Lets the user choose a host's document root, or with editorRoot its editor root. The
+        ///     dialog opens at pathin, else at the current folder, else at localhost's document root.
+        ///     A folder inside the Windows installation is refused and the dialog opens again.
+        /// </summary>
+        private void ShowFolderSelectionDialog(VirtualHosts host, bool editorRoot, string pathin = null)
+        {
+            System.Windows.Forms.FolderBrowserDialog dialog = new System.Windows.Forms.FolderBrowserDialog();
+            if (string.IsNullOrEmpty(pathin))
+            {
+                string current = editorRoot ? host.EditorDocumentRoot : host.documentroot;
+                dialog.SelectedPath = string.IsNullOrEmpty(current)
+                    ? VirtualHostController.GetLocalHostDocumentRoot(data.HostsCollection)
+                    : current;
+            }
+            else
+            {
+                dialog.SelectedPath = pathin;
+            }
+
+            if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            {
+                string selectedFolder = FileManager.CreateFullPath(dialog.SelectedPath, string.Empty, Settings.GetBaseMampPath(), false);
+                if (FileManager.CheckIfPathIsInWindowsInstallFolder(selectedFolder))
+                {
+                    MessageBox.Show(Application.Current.MainWindow, "Please do not use Windows installation folder for virtual host document root.", "Document root", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                    ShowFolderSelectionDialog(host, editorRoot, dialog.SelectedPath);
+                    return;
+                }
+                else if (FileManager.CheckIfPathIsInsideSystemOrSpecialFolder(selectedFolder) && data.ServiceRunId == 0)
+                {
+                    data.ServiceRunId = 1;
+                }
+
+                // The stored folder has no trailing separator: "C:\sites\" becomes "C:\sites".
+                selectedFolder = selectedFolder.TrimEnd('\\').TrimEnd('/');
+                if (editorRoot)
+                {
+                    host.EditorDocumentRoot = selectedFolder;
+                    host.EditorDocumentRootSelected = true;
+                }
+                else
+                {
+                    host.documentroot = selectedFolder;
+                }
             }
         }
 

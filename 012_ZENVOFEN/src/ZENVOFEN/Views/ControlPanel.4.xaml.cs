@@ -67,7 +67,7 @@ namespace ZENVOFEN.Views
 
             // Any host in the flat list with a cloud operation still running triggers a second
             // confirmation before exit.
-            if(data.HostsCollection.GetFlatVirtualHostList(true).Where(x => x.IsCloudWorking == true).ToList().Count > 0)
+            if(VirtualHostsHelper.GetFlatVirtualHostList(data.HostsCollection, true).Where(x => x.IsCloudWorking == true).ToList().Count > 0)
             {
                 if(MessageBox.Show(System.Windows.Application.Current.MainWindow, "BRIDATIA PRO is currently working with Cloud data. Are you sure that you want to exit BRIDATIA PRO?", "Cloud operations", MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.No)
                 {
@@ -490,9 +490,9 @@ namespace ZENVOFEN.Views
 				// Every AppSettings row is copied in turn, so the last row read wins. The mapper
 				// gives a separate copy, which outlives the context disposed at the end of the
 				// using block.
-				using (var db = new Infrastructure.Services.Model())
+				using (var db = new MAMPCore.Model.Model())
 				{
-					foreach (var app in db.AppSettings.Select(a => a))
+					foreach (var app in db.AppSettingsData.Select(a => a))
 					{
 						var config = new MapperConfiguration(cfg => cfg.CreateMap<AppSettings, AppSettings>());
 						var mapper = config.CreateMapper();
@@ -554,7 +554,7 @@ namespace ZENVOFEN.Views
                 showLoadingIndicator();
             }
 
-            var psm = new ProccessStartManagerFour(stoppedElteZocesses, request, mysqlport, requestChangeFoldersFilesAccessRights, changeFolderFileRights, data.ActiveServers, mysqlDBdir, 
+            var psm = new ProccessStartManagerFour(stoppedMAMPProcesses, request, mysqlport, requestChangeFoldersFilesAccessRights, changeFolderFileRights, data.ActiveServers, mysqlDBdir, 
                                                     Settings.GetAllUsersDBFolder(), ElteZoMySQLPassword, ElteZoMySQLProcessPort, IsSMTPEnabled, webprocserverApache, webprocserverNginx);
 
             // A null web server is logged with a stack trace. The stop still proceeds with null.
@@ -572,7 +572,7 @@ namespace ZENVOFEN.Views
         /// Callback run after the processes have stopped. Services are stopped as well only in
         /// service-oriented mode. Otherwise nothing further happens here.
         /// </summary>
-        private void stoppedElteZocesses(MAMPCore.Utility.ServiceHelper.HandleRequestWithBool request,
+        private void stoppedMAMPProcesses(MAMPCore.Utility.ServiceHelper.HandleRequestWithBool request,
                                           MAMPCore.Utility.ServiceHelper.HandleRequestWithBoolAndDelegateAsArgumentAndBool changeFoldersHandler,
                                           bool changeFolderFileRights,
                                           bool IsSMTPEnabled)
@@ -894,6 +894,369 @@ namespace ZENVOFEN.Views
             }
 
             StartConfigurator(startapps);
+        }
+
+        #endregion
+
+        #region "apply and save"
+
+        /// <summary>
+        /// Saves the settings and hosts, writes the configuration and, with startservers, restarts
+        /// the servers. Nothing is saved while two hosts share name, IP and SSL setting or the
+        /// window shows a validation error. finished runs after a successful save.
+        /// </summary>
+        private void ApplyChangesAndRestartServers(object sender = null, EventArgs e = null, bool startservers = true, NetworkHelper.HandleRequest finished = null)
+        {
+            // A hosts file that cannot be written only shows an error; saving still goes on.
+            if (!CheckIfHostsFileIsWriteable())
+            {
+                ShowErrorHostsFileBlocked();
+            }
+
+            ICollection<string> sNamesPortsDuplicated = CheckDuplicateVirtualHosts();
+            if (sNamesPortsDuplicated.Count > 0)
+            {
+                string hints = string.Join("; ", sNamesPortsDuplicated) + "; ";
+                log.Add2Log("E", "Duplicate virtual hosts server names and ports, aborting saving data." + hints);
+                MessageBox.Show(System.Windows.Application.Current.MainWindow, ZENVOFEN.Properties.Resources.ControlPanel_DuplicateNamesFront + " " + hints + ZENVOFEN.Properties.Resources.ControlPanel_DuplicateNamesBack,
+                    ZENVOFEN.Properties.Resources.ControlPanel_DuplicateNamesCaption, MessageBoxButton.OK, MessageBoxImage.Hand);
+                return;
+            }
+
+            if (!CheckVirtualHostsFolders())
+            {
+                log.Add2Log("E", "Missing folder(s) for one or more virtual hosts.");
+            }
+
+            if (!Validator.IsValid(this))
+            {
+                log.Add2Log("E", "Aborting saving data and restarting as UI contains validation errors.");
+                MessageBox.Show(System.Windows.Application.Current.MainWindow, ZENVOFEN.Properties.Resources.ControlPanel_SavingValidationError,
+                    ZENVOFEN.Properties.Resources.ControlPanel_SavingValidationErrorCaption, MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                return;
+            }
+
+            // The ServiceRunId stored before this save; another stored value than 1 counts as a
+            // change of the run type, which changes the folders' access rights.
+            int runType = 0;
+            using (var dataAccess = new MAMPCore.Model.Model())
+            {
+                foreach (AppSettings a in dataAccess.AppSettingsData)
+                {
+                    runType = a.ServiceRunId;
+                }
+            }
+
+            // Zero is treated as unset and stored as 1.
+            if (data.ServiceRunId == 0)
+            {
+                data.ServiceRunId = 1;
+            }
+
+            if (!SaveAppData())
+            {
+                return;
+            }
+
+            WindowBase.boolSystemStartApacheMySQL = data.SystemStartApacheMySQL;
+            WindowBase.boolStopWhenMAMPStop = data.StopWhenMAMPStop;
+            WindowBase.boolOpenStartPageOnMAMPStart = data.OpenStartPageOnMAMPStart;
+            WindowBase.boolLocalmysqlonly = data.localmysqlonly;
+
+            UpdateUserOnApacheAndMySQL(null, data.ServiceRunId);
+
+            bool changed = runType != 1;
+
+            if (webserver == null)
+            {
+                log.Add2Log("E", "WebServer is null before applying changes!");
+            }
+
+            bool result = ApplyChanges(false, MAMPMySQLPort, MAMPMySQLDataDir, webserver, ChangeAccessRightsForFilesAndFoldersForServiceUser,
+                CheckPHPVersionsPresenceFCGIMode, startservers, changed, MAMPCore.Utility.Conversions.basicconverttodec(data.mysqlpassword), data.mysqlport, data.IsSMTPEnabled);
+
+            // After a success the saved copy is read again and the changed flag cleared; after a
+            // failure the edited values stay on screen.
+            if (result)
+            {
+                InitializeCloneDataFromDbContext();
+                data.DataContextChangedState = false;
+                data.SavingIsEnabled = false;
+                finished?.Invoke();
+            }
+        }
+
+        /// <summary>
+        /// Writes the settings into every settings row and then the hosts. False (nothing
+        /// written) when a host's data is not valid and the user does not go on.
+        /// </summary>
+        private bool SaveAppData()
+        {
+            if (!CheckCurrentModelData())
+            {
+                return false;
+            }
+
+            using (var context = new MAMPCore.Model.Model())
+            {
+                foreach (var settings in context.AppSettingsData)
+                {
+                    settings.apacheport = data.apacheport;
+                    settings.mysqlport = data.mysqlport;
+                    settings.mysqlpassword = data.mysqlpassword;
+                    settings.sslport = data.sslport;
+                    settings.smtpRelayPort = data.smtpRelayPort;
+                    settings.memcachePort = data.memcachePort;
+                    settings.memcacheMemoryType = data.memcacheMemoryType;
+                    settings.memcacheLogType = data.memcacheLogType;
+                    settings.logmemcache = data.logmemcache;
+                    settings.NginxRelayProxy = data.NginxRelayProxy;
+                    settings.DocumentRoot = data.DocumentRoot;
+                    settings.SystemStartApacheMySQL = data.SystemStartApacheMySQL;
+                    settings.StartWhenMAMPStart = data.StartWhenMAMPStart;
+                    settings.StopWhenMAMPStop = data.StopWhenMAMPStop;
+                    settings.OpenStartPageOnMAMPStart = data.OpenStartPageOnMAMPStart;
+                    settings.ClearLogsOnStartup = data.ClearLogsOnStartup;
+                    settings.TrayStartOnSystemStart = data.TrayStartOnSystemStart;
+                    settings.logfilesdir = data.logfilesdir;
+                    settings.StartPageForMAMP = data.StartPageForMAMP;
+                    settings.DynDNSUserName = data.DynDNSUserName;
+                    settings.DynDnsPassword = data.DynDnsPassword;
+                    settings.EasyDynDnsUsername = data.EasyDynDnsUsername;
+                    settings.EasyDynDnsPassword = data.EasyDynDnsPassword;
+                    settings.NoIpUsername = data.NoIpUsername;
+                    settings.NoIpPassword = data.NoIpPassword;
+                    settings.DnsOMaticUsername = data.DnsOMaticUsername;
+                    settings.DnsOMaticPassword = data.DnsOMaticPassword;
+                    settings.servername = data.servername;
+                    settings.serveradmin = data.serveradmin;
+                    settings.IsFCGIModeEnabled = data.IsFCGIModeEnabled;
+                    settings.localmysqlonly = data.localmysqlonly;
+                    settings.PHPCacheID = data.PhpCacheSelected;
+                    settings.PHPVersionID = data.PhpVersionSelected;
+                    settings.PhpErrorLog_startuperrors = data.PhpErrorLog_startuperrors;
+                    settings.PHPAllErrorsAndWarnings = data.PHPAllErrorsAndWarnings;
+                    settings.PHPDispalyErrors = data.PHPDispalyErrors;
+                    settings.PHPDispalyWarnings = data.PHPDispalyWarnings;
+                    settings.PHPDispalyNoticies = data.PHPDispalyNoticies;
+                    settings.PHPDispalyOther = data.PHPDispalyOther;
+                    settings.PHPEnterOther = data.PHPEnterOther;
+                    settings.PHPDisplayTo = data.PHPDisplayTo;
+                    settings.PHPLogTo = data.PHPLogTo;
+                    settings.logfilesPHP = data.logfilesPHP;
+                    settings.mysqlerrorloglocation = data.mysqlerrorloglocation;
+                    settings.dnsservicelogfile = data.dnsservicelogfile;
+                    settings.DnsStartType = data.DnsStartType;
+                    settings.DnsUpdateInterval = data.DnsUpdateInterval;
+                    settings.smtpdomain = data.smtpdomain;
+                    settings.smtpport = data.smtpport;
+                    settings.smtpauthentication = data.authenticationsmtp;
+                    settings.smtpusername = data.usernamesmtp;
+                    settings.smtppassword = data.passwordsmtp;
+                    settings.smtpssl = data.sslsmtp;
+                    settings.smtplogfile = data.smtplogfile;
+                    settings.AskToUpdate = data.AskToUpdate;
+                    settings.IsXDebugEnabled = data.IsXDebugEnabled;
+                    settings.InvalidDocumentRoot = data.InvalidDocumentRoot;
+                    settings.InvalidIPAddress = data.InvalidIPAddress;
+                    settings.IgnoreMAMPServers = data.IgnoreMAMPServers;
+                    settings.phpversion = data.PhpVersionSelectedText;
+                    settings.phpcache = data.PhpCacheSelectedText;
+                    settings.WarningTemplateEdit = data.WarningTemplateEdit;
+                    settings.ServiceRunId = data.ServiceRunId;
+                    settings.IsSysPathEnabled = data.IsSysPathEnabled;
+                    settings.ServiceProcessType = data.ServiceProcessType;
+                    settings.IsSMTPEnabled = data.IsSMTPEnabled;
+                    settings.ActivateApache = data.ActivateApache;
+                    settings.ActivateNginx = data.ActivateNginx;
+                    settings.ActivateMySQL = data.ActivateMySQL;
+                    settings.ActivateDynDNS = data.ActivateDynDNS;
+                    settings.ActivateMemcached = data.ActivateMemcached;
+                    settings.ActivateCloud = data.ActivateCloud;
+                    settings.ActivateRedis = data.ActivateRedis;
+                    settings.MySQLDBVersion = data.MySQLDBVersion;
+                    settings.NginxPort = data.NginxPort;
+                    settings.NginxSSLport = data.NginxSSLport;
+                    settings.NginxLogFile = data.NginxLogFile;
+                    settings.EditorSaveAuto = data.EditorSaveAuto;
+                    settings.EditorShowInv = data.EditorShowInv;
+                    settings.EditorLineNum = data.EditorLineNum;
+                    settings.EditorMatchBrac = data.EditorMatchBrac;
+                    settings.EditorCodeFold = data.EditorCodeFold;
+                    settings.EditorPageGuide = data.EditorPageGuide;
+                    settings.EditorPageGuideColumn = data.EditorPageGuideColumn;
+                    settings.EditorTabWidth = data.EditorTabWidth;
+                    settings.EditorIndentWidth = data.EditorIndentWidth;
+                    settings.EditorIdentSpaces = data.EditorIdentSpaces;
+                    settings.EditorTabStops = data.EditorTabStops;
+                    settings.EditorIndentNewLinesSame = data.EditorIndentNewLinesSame;
+                    settings.EditorWrapLine = data.EditorWrapLine;
+                    settings.EditorHighlightCurrentLine = data.EditorHighlightCurrentLine;
+                    settings.EditorEnableRectangularSelection = data.EditorEnableRectangularSelection;
+                    settings.EditorEnableTextDragDrop = data.EditorEnableTextDragDrop;
+                    settings.EditorOpenIndex = data.EditorOpenIndex;
+                    settings.EditorOpenIndexFileNames = data.EditorOpenIndexFileNames;
+                    settings.CreateIndexFileRoot = data.CreateIndexFileRoot;
+                    settings.PythonPathEnabled = data.PythonPathEnabled;
+                    settings.PerlPathEnabled = data.PerlPathEnabled;
+                    settings.RubyPathEnabled = data.RubyPathEnabled;
+                    settings.DefTextApp = data.DefTextApp;
+                    settings.DefTextAppPath = data.DefTextAppPath;
+                    settings.DefImageApp = data.DefImageApp;
+                    settings.DefImageAppPath = data.DefImageAppPath;
+                    settings.DefPDFApp = data.DefPDFApp;
+                    settings.DefPDFAppPath = data.DefPDFAppPath;
+                    settings.DefMovieApp = data.DefMovieApp;
+                    settings.DefMovieAppPath = data.DefMovieAppPath;
+                    settings.DefTextAppDerivedName = data.DefTextAppDerivedName;
+                    settings.DefImageAppDerivedName = data.DefImageAppDerivedName;
+                    settings.DefPDFAppDerivedName = data.DefPDFAppDerivedName;
+                    settings.DefMovieAppDerivedName = data.DefMovieAppDerivedName;
+                    settings.ImagickEnabled = data.ImagickEnabled;
+                    settings.TidyEnabled = data.TidyEnabled;
+                    settings.OAuthEnabled = data.OAuthEnabled;
+                    settings.DisableWarningGroupStart = data.DisableWarningGroupStart;
+                    settings.DropBoxToken = data.DropBoxToken;
+                    settings.CloudLogFile = data.CloudLogFile;
+                    settings.IsCloudEncrypted = data.IsCloudEncrypted;
+                    settings.CloudEncryptionKey = data.CloudEncryptionKey;
+                    settings.IsCloudKeyOnDesktop = data.IsCloudKeyOnDesktop;
+                    settings.IsCloudPreventSleep = data.IsCloudPreventSleep;
+                    settings.DisableCloudNewWarning = data.DisableCloudNewWarning;
+                    settings.IsRedisEnabled = data.IsRedisEnabled;
+                    settings.RedisPort = data.RedisPort;
+                    settings.RedisLogType = data.RedisLogType;
+                    settings.RedisLogFile = data.RedisLogFile;
+                    settings.RedisCompressChecksumTurnOff = data.RedisCompressChecksumTurnOff;
+                    // The MySQL password changes only through its own window, which stores it.
+                    settings.mysqlpassword = appDataSettings.mysqlpassword;
+                }
+                SaveContext(context, data);
+            }
+            SaveVirtualHosts();
+            return true;
+        }
+
+        private bool CheckCurrentModelData()
+        {
+            try
+            {
+                CheckHostsCollection();
+            }
+            catch (Exception exgen)
+            {
+                log.Add2Log("E", "Error in hosts collection: " + exgen.Message);
+                if (MessageBox.Show(System.Windows.Application.Current.MainWindow, exgen.Message, ZENVOFEN.Properties.Resources.ControlPanel_ConfigurationErrorMessage, MessageBoxButton.YesNo, MessageBoxImage.Exclamation) == MessageBoxResult.No)
+                {
+                    log.Add2Log("E", "User has cancelled further action");
+                    return false;
+                }
+                log.Add2Log("I", "User has continued after hosts error validation.");
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Stops at the first host whose SSL certificate or key file is missing or whose IP
+        /// address belongs to no network card of this computer (unless invalid addresses are
+        /// allowed).
+        /// </summary>
+        private void CheckHostsCollection()
+        {
+            foreach (var host in VirtualHostsHelper.GetFlatVirtualHostList(data.HostsCollection, true))
+            {
+                if (host.sslenabled)
+                {
+                    if (!FileManager.FileExists(host.certificatefilename))
+                    {
+                        throw new Exception(String.Format(ZENVOFEN.Properties.Resources.ControlPanel_Certificatefiledoesnotexist, host.certificatefilename, host.servername));
+                    }
+                    if (!FileManager.FileExists(host.certificatekeyfilename))
+                    {
+                        throw new Exception(String.Format(ZENVOFEN.Properties.Resources.ControlPanel_CertificateKeyfiledoesnotexist, host.certificatekeyfilename, host.servername));
+                    }
+                }
+
+                if (!data.InvalidIPAddress && !String.IsNullOrWhiteSpace(host.hostname))
+                {
+                    if (!NetworkHelper.GetInterNetworkIPAddress().Contains(host.hostname))
+                    {
+                        throw new Exception(String.Format(ZENVOFEN.Properties.Resources.ControlPanel_Enteredhostnameisnotvalid, host.hostname, host.servername));
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Half a second after the call, in FCGI mode, warns about hosts whose PHP version is not
+        /// installed; every such host is logged in either mode.
+        /// </summary>
+        private void CheckPHPVersionsPresenceFCGIMode()
+        {
+            Task.Delay(500, ctCheckPHPVersions).ContinueWith(continuation =>
+            {
+                var missing = new Dictionary<string, string>();
+                foreach (var host in data.HostsCollection)
+                {
+                    if (!string.IsNullOrEmpty(host.phpversion) && data.PHPVersionListHosts.SingleOrDefault(x => x.phpversion == host.phpversion) == null)
+                    {
+                        log.Add2Log("E", "Missing PHP version as used in hosts collection: " + host.phpversion);
+                        missing[host.servername] = host.phpversion;
+                    }
+                }
+
+                if (missing.Count > 0)
+                {
+                    log.Add2Log("E", "Missing at least one PHP version as used in hosts collection!");
+                    if (data.IsFCGIModeEnabled)
+                    {
+                        var sb = new System.Text.StringBuilder();
+                        sb.AppendLine(ZENVOFEN.Properties.Resources.ControlPanel_MissingPHPversion);
+                        foreach (var pair in missing)
+                        {
+                            sb.AppendLine("on host : " + pair.Key + " missing PHP version : " + pair.Value);
+                        }
+                        MessageBox.Show(sb.ToString(), ZENVOFEN.Properties.Resources.ControlPanel_MissingPHPversionCaption, MessageBoxButton.OK, MessageBoxImage.Error);
+                    }
+                }
+            });
+        }
+
+        /// <summary>
+        /// Warns about hosts whose document root is missing (network paths are not checked);
+        /// false when there is one.
+        /// </summary>
+        private bool CheckVirtualHostsFolders()
+        {
+            var missing = VirtualHostsHelper.GetFlatVirtualHostList(data.HostsCollection, true)
+                .Where(host => !FileManager.IsNetworkPath(host.documentroot) && !Directory.Exists(host.documentroot))
+                .Select(host => new Tuple<string, string>(host.servername, host.documentroot)).ToList();
+
+            string message;
+            if (missing.Count == 0)
+            {
+                return true;
+            }
+            else if (missing.Count == 1)
+            {
+                message = string.Format(ZENVOFEN.Properties.Resources.ControlPanel_InvalidDocumentRoot, missing[0].Item1);
+            }
+            else
+            {
+                var sb = new System.Text.StringBuilder();
+                sb.AppendLine(ZENVOFEN.Properties.Resources.ControlPanel_InvalidDocumentRootHosts);
+                foreach (var item in missing)
+                {
+                    sb.AppendLine(item.Item2 != null
+                        ? string.Format(ZENVOFEN.Properties.Resources.ControlPanel_InvalidDocumentRootHostsFolder, item.Item1, item.Item2)
+                        : string.Format(ZENVOFEN.Properties.Resources.ControlPanel_InvalidDocumentRootHostsFolderMissing, item.Item1));
+                }
+                message = sb.ToString();
+            }
+
+            log.Add2Log("E", message);
+            Dispatcher.Invoke(() => MessageBox.Show(System.Windows.Application.Current.MainWindow, message, ZENVOFEN.Properties.Resources.ControlPanel_InvalidDocumentRootCaption, MessageBoxButton.OK, MessageBoxImage.Hand));
+            return false;
         }
 
         #endregion

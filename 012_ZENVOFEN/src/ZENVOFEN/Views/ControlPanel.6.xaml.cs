@@ -16,7 +16,7 @@ using KellermanSoftware.CompareNetObjects;
 using System.Windows.Threading;
 using ZENVOFEN.Properties;
 
-using Model = Infrastructure.Services.Model;
+
 using System.Collections.Concurrent;
 using System.Security.Cryptography;
 
@@ -60,7 +60,7 @@ namespace ZENVOFEN.Views
 
                 // Each using block opens and disposes its own context. The entities copied into
                 // clone are used after that context is gone.
-                using (var dbm = new Model(true))
+                using (var dbm = new MAMPCore.Model.Model())
                 {
                     foreach (var itemx in dbm.Databases.Select(a => a))
                     {
@@ -95,7 +95,7 @@ namespace ZENVOFEN.Views
                     GUID = Constants.GUIDTrashHosts
                 };
 
-                using (var dbm = new Model(true))
+                using (var dbm = new MAMPCore.Model.Model())
                 {
 
                     foreach (var hoster in dbm.VirtualHosts.Select(a => a))
@@ -279,7 +279,7 @@ namespace ZENVOFEN.Views
                 clone.phpVersionsList.Clear();
                 clone.DNSProvidersList.Clear();
 
-                using (var dbm = new Model(true))
+                using (var dbm = new MAMPCore.Model.Model())
                 {
                     foreach (var item in dbm.Assets.Select(a => a))
                     {
@@ -337,13 +337,13 @@ namespace ZENVOFEN.Views
                     }
                 }
 
-                using (var dbm = new Model(true))
+                using (var dbm = new MAMPCore.Model.Model())
                 {
                     // The module table is read once, before the settings loop, so the fallback
                     // below does not query once per settings row.
                     var allApacheModules = dbm.ApacheModule24.Select(am => am).ToList();
                     //Create settings
-                    foreach (var item in dbm.AppSettings.Select(a => a))
+                    foreach (var item in dbm.AppSettingsData.Select(a => a))
                     {
                         // Every AppSettings row overwrites appDataSettings and the clone's
                         // settings, so with several rows the last one read wins. With no rows,
@@ -563,7 +563,7 @@ namespace ZENVOFEN.Views
                     id = 0,
                     name = "-"
                 });
-                using (var dbm = new Model(true))
+                using (var dbm = new MAMPCore.Model.Model())
                 {
                     foreach (var item in dbm.DNSProviders.Select(a => a))
                     {

@@ -67,7 +67,7 @@ namespace ZENVOFEN.Views
             // The purchase data is read straight from the database context on the worker thread;
             // ShowBuy is true unless IsBought accepts it.
             List<phpcachesdataelva> paymentdatas = null;
-            using (Infrastructure.Services.Model ctent = new Infrastructure.Services.Model())
+            using (MAMPCore.Model.Model ctent = new MAMPCore.Model.Model())
             {
                 paymentdatas = ctent.phpcachesdataelva.ToList();
             }
@@ -106,7 +106,7 @@ namespace ZENVOFEN.Views
             log.Add2Log("I", "Initilizied UI data model.");
 
             log.Add2Log("I", "Checking Current PHP Version.");
-            List<PHPVersionBundle> phpchanged = CheckCurrentPHPVersion();
+            PostPHPSetActions phpchanged = CheckCurrentPHPVersion();
             // ElementAt throws if ServiceRunId is negative or not below the number of accounts, so
             // PopulateAllServiceAccounts must run before this line.
             var username = data.ServiceAccounts.ElementAt(data.ServiceRunId);
@@ -119,7 +119,7 @@ namespace ZENVOFEN.Views
             CheckAndHideMenuPHPItems();
             rbHosts.IsChecked = true;
 
-            // Receives the PHP versions found changed by CheckCurrentPHPVersion, so the check has
+            // Receives what follows the PHP version check (reconfigure or not), so the check has
             // to run first.
             workerReconfigureConfFiles.RunWorkerAsync(phpchanged);
             CheckPHPVersionsPresenceFCGIMode();
@@ -289,9 +289,9 @@ namespace ZENVOFEN.Views
         /// </summary>
         /// <param name="extension"></param>
         /// <returns></returns>
-        private DefaultApplicationHandler GetFileAssociation(string extension)
+        private RegisteredApplication GetFileAssociation(string extension)
         {
-            var r = new DefaultApplicationHandler();
+            var r = new RegisteredApplication();
             try
             {
                 r.Name = FileManager.AssocQueryString(FileManager.AssocStr.FriendlyAppName, extension);
@@ -431,11 +431,11 @@ namespace ZENVOFEN.Views
                 {
                     foreach (var brws in data.BrowsersAll)
                     {
-                        BitmapImage browserIcon = BrowserHelper.GetFileIcon(brws.IconPath);
-                        data.OpenWithMenuItemsImage.Add(new DefaultApplicationHandler()
+                        BitmapImage browserIcon = BrowserHelper.GetFileIcon(brws.Path);
+                        data.OpenWithMenuItemsImage.Add(new RegisteredApplication()
                         {
                             Name = brws.Name,
-                            Path = brws.ExePath,
+                            Path = brws.Path,
                             AppDerivedName = brws.Name,
                             IconBitmapImage = browserIcon
                         });

@@ -67,7 +67,7 @@ namespace ZENVOFEN.Views
 
             // One context holds every insert, update and removal, so they all reach the database
             // through the single SaveContext call further down.
-            using (var context = new Infrastructure.Services.Model())
+            using (var context = new MAMPCore.Model.Model())
             {
                 foreach (var hoster in toWriteVhosts)
                 {

@@ -530,7 +530,7 @@ namespace ZENVOFEN.Views
         private void DeleteCurrentUserTemplateFiles()
         {
 
-            string []files = MAMPCore.Utility.FileManager.GetAllFileNamesFromDirectoryWithFileMask(Settings.GetCurrentUserTemplatesFolder(), "*.*");
+            var files = MAMPCore.Utility.FileManager.GetAllFileNamesFromDirectoryWithFileMask(Settings.GetCurrentUserTemplatesFolder(), "*.*");
 
             foreach (var file in files)
             {

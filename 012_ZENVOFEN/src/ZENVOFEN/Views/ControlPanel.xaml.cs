@@ -27,6 +27,7 @@ using Application = System.Windows.Application;
 using System.Threading;
 using Dropbox.Api.Files;
 using MAMPCore.Model;
+using ZENVOFEN.Windows;
 
 namespace ZENVOFEN.Views
 {
@@ -442,7 +443,7 @@ namespace ZENVOFEN.Views
                 return;
 
             // Group nodes and other non-host types return here without any change.
-            if (obj.GroupType != VirtualHostHelper.VirtualHostsGroups.Hosts)
+            if (obj.GroupType != (int)GroupType.Host)
                 return;
 
             // don't worry host tree is so small that for each in that case is just fine
@@ -496,6 +497,252 @@ namespace ZENVOFEN.Views
             // Persistence runs once, after all children are re-parented, with only the removed
             // group in the list. The children are therefore kept, not deleted.
             SavingChangesAfterRemovingALLVirtualHost(new List<VirtualHosts>() {obj }, false, false, false, false, false);
+        }
+
+        #endregion
+
+        #region HOSTS AND EXTRAS IN THE HOSTS LIST
+
+        /// <summary>
+        /// Opens the host in the editor: the host becomes the selected one, whose files the editor
+        /// page shows.
+        /// </summary>
+        private void ItemSelectedInDataGrid(VirtualHosts host)
+        {
+            if (host == null)
+                return;
+
+            data.SelectedVirtualHost = host;
+            NavigationManager.NavigateToPage(PageSelect.Editor);
+        }
+
+        /// <summary>
+        /// Opens the host's address, on the web server that serves it, in the default browser.
+        /// </summary>
+        private void ItemOpenBrowserInDataGrid(VirtualHosts host)
+        {
+            if (host == null)
+                return;
+
+            OpenDocumentOnSystem(NetworkHelper.CreateLinkToOpenSite(data.apacheport, data.sslport, host.servername, host.sslenabled, host.hostip, host.nginxserver, data.NginxPort, data.NginxSSLport));
+        }
+
+        private void ChooseDocumentRootForHostInDataGrid(VirtualHosts host)
+        {
+            if (host == null)
+                return;
+
+            ShowFolderSelectionDialog(host, false);
+        }
+
+        /// <summary>
+        /// Opens the extras installer for the host. Unsaved changes are saved first (without a
+        /// restart); the installer then opens when the configuration is written (StartConfigurator).
+        /// </summary>
+        private void AddExtraToVirtualHost(VirtualHosts host)
+        {
+            if (TemplateChecker.DoISkip())
+            {
+                ShowSkipWindow();
+                return;
+            }
+
+            if (host == null)
+                return;
+
+            if (data.SavingIsEnabled || host.id == 0)
+            {
+                handlerSaveBeforeExtraAdding = OpenExtrasInstallerForHost;
+                hostBeforeExtraAdding = host;
+                ApplyChangesAndRestartServers(null, null, false);
+                return;
+            }
+
+            OpenExtrasInstallerForHost(host);
+        }
+
+        private void OpenExtrasInstallerForHost(VirtualHosts host)
+        {
+            handlerSaveBeforeExtraAdding = null;
+            hostBeforeExtraAdding = null;
+
+            data.actionInstaller = EnumExtrasAction.install;
+            data.hostToBeInstalled = host;
+            data.SelectedVirtualHost = host;
+            ShowExtrasInstaller();
+        }
+
+        /// <summary>
+        /// Opens the extras installer to remove an installed extra from the host that holds it.
+        /// </summary>
+        private void RemoveInstalledPackage(PackageInstalled package)
+        {
+            if (TemplateChecker.DoISkip())
+            {
+                ShowSkipWindow();
+                return;
+            }
+
+            if (package == null)
+                return;
+
+            var host = VirtualHostsHelper.GetFlatVirtualHostList(data.HostsCollection, true).FirstOrDefault(x => x.id == package.virtualhostid) ?? data.SelectedVirtualHost;
+
+            data.actionInstaller = EnumExtrasAction.remove;
+            data.singleSelectionPackage = package;
+            data.hostToBeInstalled = host;
+            ShowExtrasInstaller();
+        }
+
+        private void ShowExtrasInstaller()
+        {
+            ExtrasInstaller installer = new ExtrasInstaller(data, eventAggregator, useTestExtras, mysqlDataWatcher,
+                this.GenerateWpDbMetaData,
+                this.CheckDatabase)
+            {
+                Owner = this,
+                ResizeMode = ResizeMode.NoResize,
+                Width = 624,
+                Height = 350
+            };
+            installer.ShowDialog();
+        }
+
+        private void OpenExtraAdminInBrowser(PackageInstalled package)
+        {
+            if (package != null && !string.IsNullOrEmpty(package.adminUrlString))
+            {
+                OpenDocumentOnSystem(package.adminUrlString);
+            }
+        }
+
+        private void OpenExtraInBrowser(PackageInstalled package)
+        {
+            if (package != null && !string.IsNullOrEmpty(package.openInBrowserUrlString))
+            {
+                OpenDocumentOnSystem(package.openInBrowserUrlString);
+            }
+        }
+
+        /// <summary>
+        /// Opens the window that adds a host; it saves through ApplyChangesAndRestartServers.
+        /// </summary>
+        private void ShowAddNewHostWindow()
+        {
+            if (TemplateChecker.DoISkip())
+            {
+                ShowSkipWindow();
+                return;
+            }
+
+            var window = new AddVirtualHost(data, log, eventAggregator, mysqlDataWatcher, CreateSSLCertificateForHost,
+                ApplyChangesAndRestartServers, AfterInstallHandler, GenerateWpDbMetaData, CheckDatabase)
+            {
+                Owner = this
+            };
+            window.ShowDialog();
+        }
+
+        private void CreateSSLCertificateForHost(VirtualHosts host)
+        {
+            var window = new SSLCreateCertificateWindow(host) { Owner = this };
+            window.ShowDialog();
+        }
+
+        /// <summary>
+        /// Shown instead of an action that the trial does not allow (TemplateChecker.DoISkip).
+        /// </summary>
+        private void ShowSkipWindow()
+        {
+            var window = new BuyMampPro { Owner = this };
+            window.ShowDialog();
+        }
+
+        /// <summary>
+        /// The extras installer's callback after it removed the extras of several hosts (or when a
+        /// group is dissolved): with the user's choices, each host's document root, database
+        /// mappings, cloud copy and snapshots go, then the host itself (its row and tree entry).
+        /// </summary>
+        private void SavingChangesAfterRemovingALLVirtualHost(List<VirtualHosts> hosts, bool removeMappedDatabases, bool deleteDatabase, bool deleteAllFiles, bool removeCloud, bool removeSnapshots)
+        {
+            foreach (var host in hosts.ToList())
+            {
+                if (deleteAllFiles && host.GroupType == (int)GroupType.Host)
+                {
+                    try
+                    {
+                        FileManager.RemoveDirectory(host.documentroot);
+                    }
+                    catch (Exception err)
+                    {
+                        log.Add2Log("E", "Could not remove document root " + host.documentroot);
+                        log.Add2Log("E", FileManager.GetAllMessagesFromExceptionAndInnerException(err));
+                    }
+                }
+
+                if (removeMappedDatabases)
+                {
+                    foreach (var mapper in data.DatabasesMapperCollection.Where(x => x.guid_virtualhost == host.GUID).ToList())
+                    {
+                        data.DatabasesMapperCollection.Remove(mapper);
+                    }
+                }
+
+                if (removeCloud && !string.IsNullOrEmpty(host.cloudFileId))
+                {
+                    eventAggregator.GetEvent<CloudDeleteAgreggator>().Publish(host);
+                }
+
+                if (removeSnapshots)
+                {
+                    FileManager.DeleteDirectory(Settings.GetCurrentUserSnapshotFolder() + host.servername + @"\");
+                }
+
+                SavingChangesAfterRemovingVirtualHost(host);
+            }
+        }
+
+        /// <summary>
+        /// Removes a host from the settings database (its aliases and extras first) and from the
+        /// hosts tree. A host with id 0 was never saved and only leaves the tree.
+        /// </summary>
+        private void SavingChangesAfterRemovingVirtualHost(object sender)
+        {
+            VirtualHosts host = sender as VirtualHosts;
+            if (host != null)
+            {
+                if (host.id != 0)
+                {
+                    using (var model = new MAMPCore.Model.Model())
+                    {
+                        foreach (var alias in host.VirtualHostServerAliases)
+                        {
+                            var alias2Remove = model.VirtualHostServerAlias.SingleOrDefault(a => a.id == alias.id);
+                            if (alias2Remove != null)
+                                model.VirtualHostServerAlias.Remove(alias2Remove);
+                        }
+
+                        foreach (var pack in host.installedPackages)
+                        {
+                            var packRemove = model.PackageInstalled.SingleOrDefault(a => a.id == pack.id);
+                            if (packRemove != null)
+                                model.PackageInstalled.Remove(packRemove);
+                        }
+
+                        var host2Remove = model.VirtualHosts.SingleOrDefault(b => b.id == host.id);
+                        if (host2Remove != null)
+                            model.VirtualHosts.Remove(host2Remove);
+                        SaveContext(model, data);
+                    }
+                }
+
+                // The hosts tree is bound to the UI, so it changes on the UI thread.
+                Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
+                {
+                    VirtualHostsHelper.RemoveHostHostsTree(data.HostsCollection, host);
+                    RecentHostsManager.RemoveFromRecent(data.RecentHostsCollection, host);
+                }));
+            }
         }
 
         #endregion

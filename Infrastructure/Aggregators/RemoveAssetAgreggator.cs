@@ -1,0 +1,12 @@
+using MAMPCore.Model;
+using Prism.Events;
+
+namespace Infrastructure.Aggregators
+{
+    /// <summary>
+    /// Removes an asset.
+    /// </summary>
+    public class RemoveAssetAgreggator : PubSubEvent<Assets>
+    {
+    }
+}
