@@ -944,12 +944,5 @@ namespace MAMPCore.Utility
             return full.StartsWith(folder.TrimEnd('\\', '/') + "\\", StringComparison.OrdinalIgnoreCase);
         }
 
-        /// <summary>
-        /// Whether the path is a network (UNC) path such as \\server\share.
-        /// </summary>
-        public static bool IsNetworkPath(string path)
-        {
-            return !string.IsNullOrEmpty(path) && (path.StartsWith(@"\\") || path.StartsWith("//"));
-        }
     }
 }

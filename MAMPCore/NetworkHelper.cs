@@ -257,17 +257,5 @@ namespace MAMPCore.Utility
             return CreateLinkToOpenSite(apacheport, sslport, host.servername, host.sslenabled, null, isFCGIModeEnabled && host.nginxserver, nginxport, nginxsslport);
         }
 
-        /// <summary>
-        /// The address of a host on the web server that serves it: nginx's ports for an nginx
-        /// host, else Apache's. The host's IP takes no part: the host is reached by its name.
-        /// </summary>
-        public static string CreateLinkToOpenSite(int defapacheport, int defsslport, string servername, bool isSsl, string hostip, bool nginxserver, int nginxport, int nginxsslport)
-        {
-            if (nginxserver)
-            {
-                return CreateLinkToOpenSite(nginxport, nginxsslport, servername, isSsl, null);
-            }
-            return CreateLinkToOpenSite(defapacheport, defsslport, servername, isSsl, null);
-        }
     }
 }
