@@ -130,5 +130,9 @@ namespace MAMPCore.Model
 
         /// <summary>The kinds of entries of the host tree.</summary>
         public enum VirtualHostType { host, vhwithgroup, vhwithoutgroup }
+
+        /// <summary>The user was told about a change of the host's file on the cloud.</summary>
+        [NotMapped]
+        public bool CloudHostNotified { get; set; }
     }
 }

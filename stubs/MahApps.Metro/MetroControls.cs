@@ -27,6 +27,25 @@ namespace MahApps.Metro.Controls
             set => SetValue(IsActiveProperty, value);
         }
     }
+
+    /// <summary>A panel that slides over the window: shown while IsOpen, hidden otherwise.</summary>
+    public class Flyout : HeaderedContentControl
+    {
+        public static readonly DependencyProperty IsOpenProperty =
+            DependencyProperty.Register("IsOpen", typeof(bool), typeof(Flyout),
+                new PropertyMetadata(false, (d, e) => ((Flyout)d).Visibility = (bool)e.NewValue ? Visibility.Visible : Visibility.Collapsed));
+
+        public Flyout()
+        {
+            Visibility = Visibility.Collapsed;
+        }
+
+        public bool IsOpen
+        {
+            get => (bool)GetValue(IsOpenProperty);
+            set => SetValue(IsOpenProperty, value);
+        }
+    }
 }
 
 namespace MahApps.Metro.Controls.Dialogs

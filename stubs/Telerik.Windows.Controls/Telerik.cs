@@ -24,7 +24,12 @@ namespace Telerik.Windows.Controls
         public Point Location { get; set; }
         public Size Size { get; set; }
         public Point AnchorPoint { get; set; }
+
+        public ScreenEdge TaskbarEdge { get; set; }
     }
+
+    /// <summary>The screen edge the taskbar sits at.</summary>
+    public enum ScreenEdge { Left, Top, Right, Bottom }
 
     public class BalloonTip
     {
