@@ -12,6 +12,7 @@ using System.Windows.Documents;
 using System.Windows.Threading;
 using Infrastructure;
 using Infrastructure.Aggregators;
+using Infrastructure.Model;
 using Infrastructure.Services;
 using MAMPCore;
 using MAMPCore.Helpers;
@@ -161,7 +162,7 @@ namespace ZENVOFEN.Views
 
             if (dialog.serialok)
             {
-                using (var ctx = new Infrastructure.Services.Model())
+                using (var ctx = new MAMPCore.Model.Model())
                 {
                     var elva = ctx.phpcachesdataelva.SingleOrDefault(w => w.id == 1);
                     elva.text = dialog.serialtext;
@@ -591,7 +592,7 @@ namespace ZENVOFEN.Views
                        var doUpgrade = MessageBox.Show(mainWindow, "MySQL need to upgrade databases to version 5.7. It is highly recommended that you do upgrade process now. Would you continue with upgrade process now?", "MySQL upgrade", MessageBoxButton.YesNo, MessageBoxImage.Warning);
                        if (doUpgrade == MessageBoxResult.Yes)
                        {
-                           var upgrade = new MySQLTransferDatabasesSimple(1, 2, 0, data, log);
+                           var upgrade = new MySQLTransferDatabasesSimple(1, 2, 0, data, log, Settings.GetAllUsersDBFolder());
                            upgrade.ShowDialog();
                        }
 
@@ -664,6 +665,87 @@ namespace ZENVOFEN.Views
             {
                 UpdateMySQLDatabasesLists(false);
             }));
+        }
+
+        /// <summary>
+        /// Shows the page of the view type and checks its radio button. Memcached, Redis and the
+        /// cloud have no page of their own: their settings are the modules' views in the content
+        /// region. Extras are installed per host, so they show the hosts page.
+        /// </summary>
+        private void SelectPageBasedOnType(SelectViewType type)
+        {
+            switch (type)
+            {
+                case SelectViewType.Apache: rbApache.IsChecked = true; NavigationManager.NavigateToPage(PageSelect.Apache); break;
+                case SelectViewType.Nginx: rbNginx.IsChecked = true; NavigationManager.NavigateToPage(PageSelect.Nginx); break;
+                case SelectViewType.MySQL: rbMySQL.IsChecked = true; NavigationManager.NavigateToPage(PageSelect.MySQL); break;
+                case SelectViewType.DynDNS: rbDNS.IsChecked = true; NavigationManager.NavigateToPage(PageSelect.DynDNS); break;
+                case SelectViewType.SMTP: rbSMTP.IsChecked = true; NavigationManager.NavigateToPage(PageSelect.SMTP); break;
+                case SelectViewType.Ports: rbPorts.IsChecked = true; NavigationManager.NavigateToPage(PageSelect.Ports); break;
+                case SelectViewType.EditorSettings: rbEditor.IsChecked = true; NavigationManager.NavigateToPage(PageSelect.EditorSettings); break;
+                case SelectViewType.PHP: rbPHP.IsChecked = true; NavigationManager.NavigateToPage(PageSelect.PHPLang); break;
+                case SelectViewType.Perl: rbPerl.IsChecked = true; NavigationManager.NavigateToPage(PageSelect.PerlLang); break;
+                case SelectViewType.Python: rbPython.IsChecked = true; NavigationManager.NavigateToPage(PageSelect.PythonLang); break;
+                case SelectViewType.Ruby: rbRuby.IsChecked = true; NavigationManager.NavigateToPage(PageSelect.RubyLang); break;
+                case SelectViewType.Memcached: rbMemcached.IsChecked = true; break;
+                case SelectViewType.Cloud: rbCloud.IsChecked = true; break;
+                case SelectViewType.Redis: rbRedis.IsChecked = true; break;
+                default: rbHosts.IsChecked = true; NavigationManager.NavigateToPage(PageSelect.Hosts); break;
+            }
+        }
+
+        /// <summary>
+        /// Makes the host the selected one and shows it on the hosts page.
+        /// </summary>
+        private void SelectVirtualHostInHostsPage(VirtualHosts host)
+        {
+            if (host == null) return;
+            data.SelectedVirtualHost = host;
+            SelectPageBasedOnType(SelectViewType.Hosts);
+        }
+
+        private void OverviewOpenHostInEditor(VirtualHosts host)
+        {
+            OpenEditorWithVirtualHost(host);
+        }
+
+        /// <summary>
+        /// Opens the host's site: its own port when it names one, else the port of its web server
+        /// (nginx or Apache) for http or https.
+        /// </summary>
+        private void OpenSelectedHostInBrowser(VirtualHosts host)
+        {
+            if (host == null) return;
+            int port = host.nginxserver ? data.NginxPort : data.apacheport;
+            int sslport = host.nginxserver ? data.NginxSSLport : data.sslport;
+            OpenDocumentOnSystem(NetworkHelper.CreateLinkToOpenSite(port, sslport, host.servername, host.sslenabled, host.ipport));
+        }
+
+        /// <summary>
+        /// Opens the log file of the type in a viewer, as the log menu does.
+        /// </summary>
+        private void OpenLogWindowBasedOnType(LogOpenType type)
+        {
+            switch (type)
+            {
+                case LogOpenType.Apache: OpenLogFileInTextViewer(Constants.APP_APACHE, data.logfilesdir); break;
+                case LogOpenType.Nginx: OpenLogFileInTextViewer(Constants.APP_NGINX, data.NginxLogFile); break;
+                case LogOpenType.MySQL: OpenLogFileInTextViewer(Constants.APP_MYSQL, data.mysqlerrorloglocation); break;
+                case LogOpenType.PHP: OpenLogFileInTextViewer(Constants.APP_PHP, data.logfilesPHP); break;
+                case LogOpenType.DynDNS: OpenLogFileInTextViewer(Constants.APP_DNSSERVICE, data.dnsservicelogfile); break;
+                case LogOpenType.SMTP: OpenLogFileInTextViewer(Constants.APP_SMTP, data.smtplogfile); break;
+                case LogOpenType.Memcached: OpenLogFileInTextViewer("memcached", data.logmemcache); break;
+                case LogOpenType.Redis: OpenLogFileInTextViewer("redis", data.RedisLogFile); break;
+                case LogOpenType.DropBoxLocation: OpenLogFileInTextViewer("cloud", data.CloudLogFile); break;
+            }
+        }
+
+        /// <summary>
+        /// Shows a text a view sends (such as a server's answer) in a viewer.
+        /// </summary>
+        private void ShowTextInTextViewer(string text)
+        {
+            new TextViewer(Title, text, true).Show();
         }
     }
 }

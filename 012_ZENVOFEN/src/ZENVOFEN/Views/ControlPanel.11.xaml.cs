@@ -102,7 +102,7 @@ namespace ZENVOFEN.Views
             {
                 // This step runs on the UI synchronization context because DatabasesCollection is
                 // changed here.
-                using (var Databases = new Model())
+                using (var Databases = new MAMPCore.Model.Model())
                 {
                     // Runs on a detected difference or on forceupdate, and in both cases only with
                     // a server list present.
@@ -203,7 +203,7 @@ namespace ZENVOFEN.Views
                  // plain check that finds no difference leaves the servers alone.
                  if (toupdate && allDbs != null || forceupdate && allDbs != null)
                  {
-                     using (var Databases = new Model())
+                     using (var Databases = new MAMPCore.Model.Model())
                      {
                          if (this.data.SavingIsEnabled == false) // saving ist NOT enabled means at least one end Dialog was NOT opened which needs to be extra saved here
                          {

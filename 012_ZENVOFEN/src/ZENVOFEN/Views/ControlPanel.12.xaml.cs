@@ -141,8 +141,8 @@ namespace ZENVOFEN.Views
         /// <param name="url"></param>
         private void OpenEmailUrlOnSytem(String url)
         {
-            string subject = String.Format(Resources.ControlPanel_XipIOEmailSubject, selectedVirtualHostData.servername);
-            string body = String.Format(Resources.ControlPanel_XipIOEmailBody, selectedVirtualHostData.servername, url);
+            string subject = String.Format(ZENVOFEN.Properties.Resources.ControlPanel_XipIOEmailSubject, selectedVirtualHostData.servername);
+            string body = String.Format(ZENVOFEN.Properties.Resources.ControlPanel_XipIOEmailBody, selectedVirtualHostData.servername, url);
             // The recipient is empty on purpose, so the mail client opens with only the subject
             // and body filled in. Subject and body are inserted without URL encoding.
             string uri = String.Format("mailto:{0}?subject={1}&body={2}", String.Empty, subject, body);
@@ -184,11 +184,11 @@ namespace ZENVOFEN.Views
                         webprocserverApache.SetNextProgramEntity(null);
                         if (start)
                         {
-                            webprocserverApache.StartProcesses(server);
+                            webprocserverApache.StartProcesses();
                         }
                         else
                         {
-                            webprocserverApache.StopProcesses(server);
+                            webprocserverApache.StopProcesses();
                         }
                     }
                     else
@@ -203,11 +203,11 @@ namespace ZENVOFEN.Views
                         webprocserverNginx.SetNextProgramEntity(null);
                         if (start)
                         {
-                            webprocserverNginx.StartProcesses(server);
+                            webprocserverNginx.StartProcesses();
                         }
                         else
                         {
-                            webprocserverNginx.StopProcesses(server);
+                            webprocserverNginx.StopProcesses();
                         }
                     }
                     else
@@ -510,7 +510,7 @@ namespace ZENVOFEN.Views
                 }
             }
 
-            string[] filePHPInis = FileManager.GetAllFileNamesFromDirectoryWithFileMask(Settings.GetCurrentUserTemplatesFolder(), "*php*.ini");
+            List<string> filePHPInis = FileManager.GetAllFileNamesFromDirectoryWithFileMask(Settings.GetCurrentUserTemplatesFolder(), "*php*.ini");
             foreach (string filePHPIni in filePHPInis)
             {
                 if (!string.IsNullOrEmpty(filePHPIni))
@@ -578,7 +578,7 @@ namespace ZENVOFEN.Views
                 // would throw.
                 if ((bool)e.Result)
                 {
-                    MessageBox.Show(Application.Current.MainWindow, Resources.ControlPanel_OldTemplatesbackup, Resources.ControlPanel_OldTemplatesbackupCaption, MessageBoxButton.OK, MessageBoxImage.Warning);
+                    MessageBox.Show(Application.Current.MainWindow, ZENVOFEN.Properties.Resources.ControlPanel_OldTemplatesbackup, ZENVOFEN.Properties.Resources.ControlPanel_OldTemplatesbackupCaption, MessageBoxButton.OK, MessageBoxImage.Warning);
 
                     // The user chooses where to back up the templates. Cancelling the dialog skips
                     // both the backup and the deletion, so outdated templates stay in place.
@@ -597,7 +597,7 @@ namespace ZENVOFEN.Views
 
                             log.Add2Log("I", "Deleting files from user template directory.");
 
-                            string[] allfilesindir = FileManager.GetAllFileNamesFromDirectoryWithFileMask(Settings.GetCurrentUserTemplatesFolder(), "*.*");
+                            List<string> allfilesindir = FileManager.GetAllFileNamesFromDirectoryWithFileMask(Settings.GetCurrentUserTemplatesFolder(), "*.*");
                             foreach (string randomFile in allfilesindir)
                             {
                                 // ClearExcessBackSlashes collapses the doubled separator produced
@@ -609,7 +609,7 @@ namespace ZENVOFEN.Views
                                 }
                             }
                         }
-                        MessageBox.Show(Application.Current.MainWindow, Resources.ControlPanel_OldTemplatesbackupFinished, Resources.ControlPanel_OldTemplatesbackup, MessageBoxButton.OK, MessageBoxImage.Information);
+                        MessageBox.Show(Application.Current.MainWindow, ZENVOFEN.Properties.Resources.ControlPanel_OldTemplatesbackupFinished, ZENVOFEN.Properties.Resources.ControlPanel_OldTemplatesbackup, MessageBoxButton.OK, MessageBoxImage.Information);
                     }
                 }
             }

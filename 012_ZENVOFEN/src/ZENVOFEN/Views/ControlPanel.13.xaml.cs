@@ -46,7 +46,7 @@ namespace ZENVOFEN.Views
             // The timestamp is in the folder name so each revert gets its own backup folder on the
             // desktop; dots replace colons because colons are not allowed in Windows paths.
             string newfolder = "MAMP PRO Saved Templates " + string.Format("{0:yyyy-MM-dd HH.mm.ss}", DateTime.Now);
-            string destfolder = MAMPCore.Utility.FileManager.GetPathToDesktop() + "\\" + newfolder;
+            string destfolder = Settings.GetCurrentUserDesktopFolder() + newfolder;
 
             // Nothing is touched unless the user confirms; Cancel or closing the box returns
             // before any file is moved.
@@ -452,7 +452,7 @@ namespace ZENVOFEN.Views
                                 // Single throws if the selected id is not exactly once in the
                                 // hosts collection.
                                 VirtualHosts vhost = data.HostsCollection.Single(b => b.id == (int)data.SelectedVirtualHost.id);
-                                using (var model = new Infrastructure.Services.Model())
+                                using (var model = new MAMPCore.Model.Model())
                                 {
                                     VirtualHosts host = model.VirtualHosts.SingleOrDefault(a => a.id == (int)data.SelectedVirtualHost.id);
                                     if (host != null)

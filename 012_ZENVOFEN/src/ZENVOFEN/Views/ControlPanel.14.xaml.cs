@@ -74,12 +74,12 @@ namespace ZENVOFEN.Views
 
         private void MenuItem_Click_15(object sender, RoutedEventArgs e)
         {
-            ControlPanel.OpenDocumentOnSystem("https://www.vendor.example/en/release-notes/windows/");
+            NetworkHelper.OpenDocumentOnSystem("https://www.vendor.example/en/release-notes/windows/");
         }
 
         private void MenuItem_Click_16(object sender, RoutedEventArgs e)
         {
-            ControlPanel.OpenDocumentOnSystem("https://www.vendor.example/store/");
+            NetworkHelper.OpenDocumentOnSystem("https://www.vendor.example/store/");
         }
 
         private void MenuItem_Click_17(object sender, RoutedEventArgs e)

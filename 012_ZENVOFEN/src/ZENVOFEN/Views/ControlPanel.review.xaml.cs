@@ -142,7 +142,7 @@ namespace ZENVOFEN.Views
         {
             data.dnsModel.Clear();
             data.dnsModel.Add(new MAMPCore.Model.DNSProviders { id = 0, name = "-" });
-            using (Infrastructure.Services.Model ctx = new Infrastructure.Services.Model())
+            using (MAMPCore.Model.Model ctx = new MAMPCore.Model.Model())
             {
                 foreach (MAMPCore.Model.DNSProviders e in ctx.DNSProviders.Select(a => a))
                 {
@@ -210,9 +210,9 @@ namespace ZENVOFEN.Views
         private void OneTimeStartInitialization()
         {
 
-            using (Infrastructure.Services.Model ctx = new Infrastructure.Services.Model())
+            using (MAMPCore.Model.Model ctx = new MAMPCore.Model.Model())
             {
-                foreach (MAMPCore.Model.AppSettings conf in ctx.AppSettings.Select(a => a))
+                foreach (MAMPCore.Model.AppSettings conf in ctx.AppSettingsData.Select(a => a))
                 {
                     appDataSettings = new MapperConfiguration(cfg => {
                             cfg.CreateMap<MAMPCore.Model.AppSettings, MAMPCore.Model.AppSettings>();
@@ -246,10 +246,10 @@ namespace ZENVOFEN.Views
                     log.Add2Log("I", "PHP version is not set. Setting default php version.");
                     string phpversion = GetCheckedPhpMax(data.PHPVersionList);
 
-                    using (Infrastructure.Services.Model ctx = new Infrastructure.Services.Model())
+                    using (MAMPCore.Model.Model ctx = new MAMPCore.Model.Model())
                     {
                         int currentActiveConfig = Settings.Settings.GetActiveConfigurationId();
-                        var conf = ctx.AppSettings.SingleOrDefault(a => a.id == currentActiveConfig);
+                        var conf = ctx.AppSettingsData.SingleOrDefault(a => a.id == currentActiveConfig);
                         if (conf != null)
                         {
                             conf.phpversion = phpversion;
@@ -280,10 +280,10 @@ namespace ZENVOFEN.Views
                     {
                         string phpversion = GetCheckedPhpMax(data.PHPVersionList);
 
-                        using (Infrastructure.Services.Model ctx = new Infrastructure.Services.Model())
+                        using (MAMPCore.Model.Model ctx = new MAMPCore.Model.Model())
                         {
                             int currentActiveConfig = Settings.Settings.GetActiveConfigurationId();
-                            var conf = ctx.AppSettings.SingleOrDefault(a => a.id == currentActiveConfig);
+                            var conf = ctx.AppSettingsData.SingleOrDefault(a => a.id == currentActiveConfig);
                             if (conf != null)
                             {
                                 conf.phpversion = phpversion;
@@ -327,10 +327,10 @@ namespace ZENVOFEN.Views
                             data.PhpCacheSelectedText = null;
                         }
                     }
-                    using (Infrastructure.Services.Model ctx = new Infrastructure.Services.Model())
+                    using (MAMPCore.Model.Model ctx = new MAMPCore.Model.Model())
                     {
                         int currentActiveConfig = Settings.Settings.GetActiveConfigurationId();
-                        var conf = ctx.AppSettings.SingleOrDefault(a => a.id == currentActiveConfig);
+                        var conf = ctx.AppSettingsData.SingleOrDefault(a => a.id == currentActiveConfig);
                         if (conf != null)
                         {
                             conf.phpversion = data.PhpVersionSelectedText;
