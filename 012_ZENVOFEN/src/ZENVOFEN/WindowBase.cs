@@ -666,7 +666,7 @@ namespace ZENVOFEN {
         /// Saves the database first, then writes settings, hosts and DNS providers as encrypted
         /// JSON files. The files are written only when a data context is given.
         /// </summary>
-        protected void SaveContext(Infrastructure.Services.Model dbcontext, IModel dataContext)
+        protected void SaveContext(MAMPCore.Model.Model dbcontext, IModel dataContext)
         {
             if (dbcontext != null)
             {
