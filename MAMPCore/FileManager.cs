@@ -718,37 +718,6 @@ namespace MAMPCore.Utility
                     return "HTML";
                 case "js":
 
-        /// <summary>
-        /// Shows the folder (or the folder of the file) in the system's file browser; false when
-        /// it does not exist or the browser cannot be started.
-        /// </summary>
-        public static bool OpenFileInExplorerWinShell(string path)
-        {
-            if (!Directory.Exists(path) && !File.Exists(path))
-            {
-                return false;
-            }
-            try
-            {
-                Process.Start("explorer.exe", (File.Exists(path) ? "/select,\"" : "\"") + path + "\"");
-                return true;
-            }
-            catch (Exception)
-            {
-                return false;
-            }
-        }
-
-        /// <summary>
-        /// The version a template states in its comment header ("# template version: 3", with
-        /// # or ;); -1 when it states none.
-        /// </summary>
-        public static int GetTemplateVersionNumberFromString(string text)
-        {
-            var match = System.Text.RegularExpressions.Regex.Match(text ?? string.Empty, @"^\s*[#;]+.*?template\s+version\s*[:=]?\s*(\d+)",
-                System.Text.RegularExpressions.RegexOptions.Multiline | System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-            return match.Success ? int.Parse(match.Groups[1].Value, CultureInfo.InvariantCulture) : -1;
-        }
                     return "JavaScript";
                 case "css":
                     return "CSS";
@@ -976,5 +945,16 @@ namespace MAMPCore.Utility
             return full.StartsWith(folder.TrimEnd('\\', '/') + "\\", StringComparison.OrdinalIgnoreCase);
         }
 
+
+        /// <summary>
+        /// The version a template states in its comment header ("# template version: 3", with
+        /// # or ;); -1 when it states none.
+        /// </summary>
+        public static int GetTemplateVersionNumberFromString(string text)
+        {
+            var match = System.Text.RegularExpressions.Regex.Match(text ?? string.Empty, @"^\s*[#;]+.*?template\s+version\s*[:=]?\s*(\d+)",
+                System.Text.RegularExpressions.RegexOptions.Multiline | System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            return match.Success ? int.Parse(match.Groups[1].Value, CultureInfo.InvariantCulture) : -1;
+        }
     }
 }

@@ -105,19 +105,5 @@ namespace MAMPCore.Utility
             }
             return null;
         }
-
-        /// <summary>
-        /// The process-mode web server for the name ("nginx" or else Apache) on the given port;
-        /// nginx runs PHP of the given version folder (e.g. "php7.4.33") through php-cgi on 9100.
-        /// </summary>
-        public static MAMPCore.Interfaces.IWebServer ChooseWebServerCustom(string serverName, int port, string phpversion)
-        {
-            if (serverName == Constants.nginx_app)
-            {
-                return new MAMPCore.Servers.NginxWebServer("127.0.0.1", port, 9100, phpversion,
-                    FileManager.ClearExcessBackSlashes(Settings.GetBaseMampPath() + Constants.mainconfPath + phpversion + "\\php.ini"));
-            }
-            return new MAMPCore.Servers.ApacheWebServer(port);
-        }
     }
 }

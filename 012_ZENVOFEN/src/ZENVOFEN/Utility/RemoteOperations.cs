@@ -1945,7 +1945,7 @@ namespace ZENVOFEN.Utility
         {
             HandleCancelRequest();
 
-            if (data.ActiveServers[(int)EnumServerType.Apache].serverstate != (int)EnumServerState.Running)
+            if (data.ActiveServers[(int)ZENVOFEN.Views.ActiveServerIndex.ApacheServer].serverstate != (int)EnumServerState.Running)
             {
                 LastError = -3101;
                 return false;
