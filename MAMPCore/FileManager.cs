@@ -303,18 +303,26 @@ namespace MAMPCore.Utility
         }
 
         /// <summary>
-        /// Writes the text as the file's whole content.
+        /// Writes the text as the file's whole content; false when the file cannot be written.
         /// </summary>
-        public static void SaveTextToFile(string filename, string text, Encoding encoding = null)
+        public static bool SaveTextToFile(string filename, string text, Encoding encoding = null)
         {
-            if (encoding == null)
+            try
             {
-                File.WriteAllText(filename, text);
+                if (encoding == null)
+                {
+                    File.WriteAllText(filename, text);
+                }
+                else
+                {
+                    File.WriteAllText(filename, text, encoding);
+                }
             }
-            else
+            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
             {
-                File.WriteAllText(filename, text, encoding);
+                return false;
             }
+            return true;
         }
 
         /// <summary>
@@ -441,18 +449,20 @@ namespace MAMPCore.Utility
         }
 
         /// <summary>
-        /// Copies the folder's files and subfolders into the destination, which is created.
+        /// Copies the folder's files and subfolders into the destination, which is created;
+        /// fileCopied, when given, is called after each file.
         /// </summary>
-        public static void CopyAllFilesFromSourceToDestination(string source, string destination, bool overwrite = true)
+        public static void CopyAllFilesFromSourceToDestination(string source, string destination, bool overwrite = true, NetworkHelper.HandleRequest fileCopied = null)
         {
             Directory.CreateDirectory(destination);
             foreach (var file in Directory.GetFiles(source))
             {
                 File.Copy(file, Path.Combine(destination, Path.GetFileName(file)), overwrite);
+                fileCopied?.Invoke();
             }
             foreach (var dir in Directory.GetDirectories(source))
             {
-                CopyAllFilesFromSourceToDestination(dir, Path.Combine(destination, Path.GetFileName(dir)), overwrite);
+                CopyAllFilesFromSourceToDestination(dir, Path.Combine(destination, Path.GetFileName(dir)), overwrite, fileCopied);
             }
         }
 
@@ -497,11 +507,11 @@ namespace MAMPCore.Utility
         }
 
         /// <summary>
-        /// Full paths of every file in the folder and its subfolders.
+        /// The number of files in the folder and its subfolders.
         /// </summary>
-        public static List<string> GetAllFilesFromDirectory(string path)
+        public static int GetAllFilesFromDirectory(string path)
         {
-            return Directory.GetFiles(path, "*", SearchOption.AllDirectories).ToList();
+            return Directory.GetFiles(path, "*", SearchOption.AllDirectories).Length;
         }
 
         public static long GetFileSize(string filename)
@@ -514,7 +524,7 @@ namespace MAMPCore.Utility
         /// </summary>
         public static long GetDirectorySize(string path)
         {
-            return GetAllFilesFromDirectory(path).Sum(f => new FileInfo(f).Length);
+            return Directory.GetFiles(path, "*", SearchOption.AllDirectories).Sum(f => new FileInfo(f).Length);
         }
 
         public static string GetFileNameFromPath(string path)
@@ -568,9 +578,12 @@ namespace MAMPCore.Utility
             return GetDirectoryPathFromFileNamePath(CheckAndCreateRootedPath(filename, basePath ?? Settings.GetBaseMampPath()));
         }
 
+        /// <summary>
+        /// The full path of the folder that holds the file or folder.
+        /// </summary>
         public static string GetFullPathFromFilePath(string path)
         {
-            return Path.GetFullPath(path);
+            return Path.GetDirectoryName(Path.GetFullPath(path));
         }
 
         /// <summary>
@@ -704,6 +717,7 @@ namespace MAMPCore.Utility
                 case "html":
                     return "HTML";
                 case "js":
+
                     return "JavaScript";
                 case "css":
                     return "CSS";
@@ -716,6 +730,231 @@ namespace MAMPCore.Utility
                 default:
                     return "PHP";
             }
+        }
+
+        /// <summary>
+        /// True for a UNC path (\\server\share) or a path on a mapped network drive.
+        /// </summary>
+        public static bool IsNetworkPath(this string path)
+        {
+            if (string.IsNullOrEmpty(path))
+            {
+                return false;
+            }
+            if (path.StartsWith(@"\\") || path.StartsWith("//"))
+            {
+                return true;
+            }
+            try
+            {
+                var root = Path.GetPathRoot(path);
+                return !string.IsNullOrEmpty(root) && new DriveInfo(root).DriveType == DriveType.Network;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Version, beta caption and build of the assembly in one line: "4.2 Beta 3 (build 17)".
+        /// </summary>
+        public static string GetMAMPBuildSummary(this Assembly assembly)
+        {
+            var beta = Settings.GetPROBetaVersionWithCaption();
+            return GetMAMPFileVersion(assembly) + (string.IsNullOrEmpty(beta) ? string.Empty : " " + beta) + " (build " + GetMAMPBuildVersion(assembly) + ")";
+        }
+
+        /// <summary>
+        /// A log file setting as a full path: a relative one lies under basePath; with
+        /// relativeToBase the base folder is cut off again.
+        /// </summary>
+        public static string CreateLogFilePathFromFilePath(string basePath, string filePath, bool relativeToBase)
+        {
+            return CreateFullPath(filePath, null, basePath, relativeToBase);
+        }
+
+        /// <summary>
+        /// The end of a file after its last numberOfTokens separators (a trailing newline counts
+        /// as one), read backwards while another program may still write it; the whole file when
+        /// it holds fewer.
+        /// </summary>
+        public static string ReadEndTokens(string path, long numberOfTokens, Encoding encoding, string tokenSeparator = "\n")
+        {
+            int sizeOfChar = encoding.GetByteCount("\n");
+            byte[] buffer = encoding.GetBytes(tokenSeparator);
+            using (var fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            {
+                long tokenCount = 0;
+                long endPosition = fs.Length / sizeOfChar;
+                for (long position = sizeOfChar; position < endPosition; position += sizeOfChar)
+                {
+                    fs.Seek(-position, SeekOrigin.End);
+                    fs.Read(buffer, 0, buffer.Length);
+                    if (encoding.GetString(buffer) == tokenSeparator && ++tokenCount == numberOfTokens)
+                    {
+                        var rest = new byte[fs.Length - fs.Position];
+                        fs.Read(rest, 0, rest.Length);
+                        return encoding.GetString(rest);
+                    }
+                }
+                fs.Seek(0, SeekOrigin.Begin);
+                buffer = new byte[fs.Length];
+                fs.Read(buffer, 0, buffer.Length);
+                return encoding.GetString(buffer);
+            }
+        }
+
+        /// <summary>
+        /// Whether the folder is a drive root or one of the system's special folders (Windows,
+        /// Program Files, the user's profile and its known folders, ...), whose files must not be
+        /// deleted with a host.
+        /// </summary>
+        public static bool IsThisSystemOrSpecialFolder(string path)
+        {
+            if (string.IsNullOrEmpty(path))
+            {
+                return false;
+            }
+            var full = Path.GetFullPath(path).TrimEnd('\\', '/');
+            if (full.Length == 0 || string.Equals(full, Path.GetPathRoot(full).TrimEnd('\\', '/'), StringComparison.OrdinalIgnoreCase))
+            {
+                return true;
+            }
+            foreach (Environment.SpecialFolder folder in Enum.GetValues(typeof(Environment.SpecialFolder)))
+            {
+                var special = Environment.GetFolderPath(folder);
+                if (!string.IsNullOrEmpty(special) && string.Equals(full, Path.GetFullPath(special).TrimEnd('\\', '/'), StringComparison.OrdinalIgnoreCase))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// The SHA-256 digest of a file as lower-case hex, the form the Extras catalogue's
+        /// packageHash is compared with (as the PHP downloads' openssl digest is).
+        /// </summary>
+        public static string CalculateExtrasFileHash(string filename)
+        {
+            using (var sha = System.Security.Cryptography.SHA256.Create())
+            using (var stream = File.OpenRead(filename))
+            {
+                return string.Concat(sha.ComputeHash(stream).Select(b => b.ToString("x2")));
+            }
+        }
+
+        /// <summary>
+        /// True when path is the folder parent or lies anywhere below it; both are compared as
+        /// full paths, case-insensitively, whatever slashes they use.
+        /// </summary>
+        public static bool IsPathInPath(string parent, string path)
+        {
+            if (string.IsNullOrEmpty(parent) || string.IsNullOrEmpty(path))
+            {
+                return false;
+            }
+            string full = AppendBackSlashOnEndPath(ChangeSlashToBackSlash(Path.GetFullPath(path)));
+            string fullParent = AppendBackSlashOnEndPath(ChangeSlashToBackSlash(Path.GetFullPath(parent)));
+            return full.StartsWith(fullParent, StringComparison.OrdinalIgnoreCase);
+        }
+
+        /// <summary>
+        /// Shows a file or folder in the system's file browser (Explorer), the file selected.
+        /// </summary>
+        public static void OpenFileInExplorerWinShell(string path)
+        {
+            string args = File.Exists(path) ? "/select,\"" + path + "\"" : "\"" + path + "\"";
+            Process.Start(new ProcessStartInfo("explorer.exe", args) { UseShellExecute = true });
+        }
+
+        /// <summary>The kinds of text that AssocQueryString gives for a file extension.</summary>
+        public enum AssocStr { Command = 1, Executable = 2, FriendlyDocName = 3, FriendlyAppName = 4 }
+
+        [System.Runtime.InteropServices.DllImport("Shlwapi.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode)]
+        private static extern uint AssocQueryString(uint flags, AssocStr str, string pszAssoc, string pszExtra, StringBuilder pszOut, ref uint pcchOut);
+
+        /// <summary>
+        /// What the system associates with a file extension (e.g. ".txt"): the program's name,
+        /// its executable or its open command. Throws where the shell's association API is
+        /// missing.
+        /// </summary>
+        public static string AssocQueryString(AssocStr association, string extension)
+        {
+            uint length = 0;
+            AssocQueryString(0, association, extension, null, null, ref length);
+            var text = new StringBuilder((int)length);
+            uint result = AssocQueryString(0, association, extension, null, text, ref length);
+            if (result != 0)
+            {
+                throw new InvalidOperationException("No association for " + extension + " (" + result + ").");
+            }
+            return text.ToString();
+        }
+
+        /// <summary>
+        /// The executable of a shell open command as the registry keeps it, e.g.
+        /// "C:\Program Files\app.exe" "%1" gives C:\Program Files\app.exe.
+        /// </summary>
+        public static string GetExecutablePathFromShellRegistryOpenPath(string openCommand)
+        {
+            return SplitCommandLine(openCommand)[0];
+        }
+
+        /// <summary>
+        /// A command line split into its program (quoted or up to the first space) and the rest.
+        /// </summary>
+        public static string[] SplitCommandLine(string commandLine)
+        {
+            string line = commandLine.Trim();
+            int end = line.StartsWith("\"") ? line.IndexOf('"', 1) : line.IndexOf(' ');
+            if (end < 0)
+            {
+                return new[] { line.Trim('"'), string.Empty };
+            }
+            return new[] { line.Substring(0, end + 1).Trim('"', ' '), line.Substring(end + 1).Trim() };
+        }
+
+        /// <summary>
+        /// Whether the path is the Windows folder or inside it.
+        /// </summary>
+        public static bool CheckIfPathIsInWindowsInstallFolder(string path)
+        {
+            return IsInsideFolder(path, Environment.GetFolderPath(Environment.SpecialFolder.Windows));
+        }
+
+        /// <summary>
+        /// Whether the path is inside a folder that the system protects for its users (the
+        /// program folders, the Windows folder), where a service account needs the right to
+        /// read.
+        /// </summary>
+        public static bool CheckIfPathIsInsideSystemOrSpecialFolder(string path)
+        {
+            return new[] { Environment.SpecialFolder.Windows, Environment.SpecialFolder.ProgramFiles, Environment.SpecialFolder.ProgramFilesX86 }
+                .Any(f => IsInsideFolder(path, Environment.GetFolderPath(f)));
+        }
+
+        private static bool IsInsideFolder(string path, string folder)
+        {
+            if (string.IsNullOrEmpty(path) || string.IsNullOrEmpty(folder))
+            {
+                return false;
+            }
+            string full = path.TrimEnd('\\', '/') + "\\";
+            return full.StartsWith(folder.TrimEnd('\\', '/') + "\\", StringComparison.OrdinalIgnoreCase);
+        }
+
+
+        /// <summary>
+        /// The version a template states in its comment header ("# template version: 3", with
+        /// # or ;); -1 when it states none.
+        /// </summary>
+        public static int GetTemplateVersionNumberFromString(string text)
+        {
+            var match = System.Text.RegularExpressions.Regex.Match(text ?? string.Empty, @"^\s*[#;]+.*?template\s+version\s*[:=]?\s*(\d+)",
+                System.Text.RegularExpressions.RegexOptions.Multiline | System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            return match.Success ? int.Parse(match.Groups[1].Value, CultureInfo.InvariantCulture) : -1;
         }
     }
 }

@@ -402,5 +402,24 @@ namespace MAMPCore.Utility
 			} catch (Exception) {
 			}
 		}
+
+		/// <summary>
+		/// Whether the current process runs with the administrators' role.
+		/// </summary>
+		public static bool IsAdministrator ()
+		{
+			var principal = new System.Security.Principal.WindowsPrincipal (System.Security.Principal.WindowsIdentity.GetCurrent ());
+			return principal.IsInRole (System.Security.Principal.WindowsBuiltInRole.Administrator);
+		}
+
+		/// <summary>
+		/// Starts a program from a command line such as "C:\app.exe" "C:\file.txt" (program quoted
+		/// or up to the first space, then its arguments).
+		/// </summary>
+		public static Process CreateProcess (string commandLine)
+		{
+			string[] parts = FileManager.SplitCommandLine (commandLine);
+			return Process.Start (new ProcessStartInfo (parts [0], parts [1]) { UseShellExecute = false });
+		}
 	}
 }

@@ -64,6 +64,12 @@ namespace MAMPCore.Settings
         public static string GetBaseMampPath()
         {
             string pathMAMPware = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+            // The main app runs from netcoreapp3.1\ below the install base, where the launcher
+            // starts it; its base is the folder above.
+            if (Path.GetFileName(pathMAMPware) == "netcoreapp3.1")
+            {
+                pathMAMPware = Path.GetDirectoryName(pathMAMPware);
+            }
             if (Debugger.IsAttached)
             {
                 pathMAMPware = @"C:\MAMP\";
@@ -742,6 +748,14 @@ namespace MAMPCore.Settings
                 var settings = context.AppSettingsData.SingleOrDefault(a => a.id == id);
                 return settings != null && settings.ActivateDynDNS;
             }
+        }
+
+        /// <summary>
+        /// The beta revision of this build; 0, as this build is no beta (GetPROBetaVersion).
+        /// </summary>
+        public static int GetBetaRevision()
+        {
+            return 0;
         }
     }
 }

@@ -14,6 +14,13 @@ namespace MahApps.Metro.Controls
     public class MetroWindow : Window
     {
         public MetroDialogSettings MetroDialogOptions { get; set; } = new MetroDialogSettings();
+
+        /// <summary>Without the title bar the plain window has no border style.</summary>
+        public bool ShowTitleBar
+        {
+            get => WindowStyle != WindowStyle.None;
+            set => WindowStyle = value ? WindowStyle.SingleBorderWindow : WindowStyle.None;
+        }
     }
 
     public class ProgressRing : Control
@@ -25,6 +32,25 @@ namespace MahApps.Metro.Controls
         {
             get => (bool)GetValue(IsActiveProperty);
             set => SetValue(IsActiveProperty, value);
+        }
+    }
+
+    /// <summary>A panel that slides over the window: shown while IsOpen, hidden otherwise.</summary>
+    public class Flyout : HeaderedContentControl
+    {
+        public static readonly DependencyProperty IsOpenProperty =
+            DependencyProperty.Register("IsOpen", typeof(bool), typeof(Flyout),
+                new PropertyMetadata(false, (d, e) => ((Flyout)d).Visibility = (bool)e.NewValue ? Visibility.Visible : Visibility.Collapsed));
+
+        public Flyout()
+        {
+            Visibility = Visibility.Collapsed;
+        }
+
+        public bool IsOpen
+        {
+            get => (bool)GetValue(IsOpenProperty);
+            set => SetValue(IsOpenProperty, value);
         }
     }
 }

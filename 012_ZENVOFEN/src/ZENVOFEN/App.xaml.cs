@@ -33,7 +33,7 @@ namespace ZENVOFEN
         protected override void OnStartup(StartupEventArgs e)
         {
             base.OnStartup(e);
-            log = new LoggerToFile(FileManager.ClearExcessBackSlashes(Settings.GetBaseMampPath() + @"\logs\" + Constants.elteZoLogFile));
+            log = new LoggerToFile(FileManager.ClearExcessBackSlashes(Settings.GetBaseMampPath() + @"\logs\" + Constants.mampProLogFile));
             log.Add2Log("S", "BRIDATIA PRO start.");
             // Registers the code page encodings that .NET Core does not provide by default. This
             // happens before anything that may ask for one.
@@ -262,7 +262,7 @@ namespace ZENVOFEN
             MAMPIsInstalled = false;
             if (log == null)
             {
-                log = new LoggerToFile(FileManager.ClearExcessBackSlashes(Settings.GetBaseMampPath() + @"\logs\" + Constants.elteZoLogFile));
+                log = new LoggerToFile(FileManager.ClearExcessBackSlashes(Settings.GetBaseMampPath() + @"\logs\" + Constants.mampProLogFile));
             }
             log.Add2Log("S", "BRIDATIA PRO start.");
             MAMPIsInstalled = true;
@@ -422,7 +422,7 @@ namespace ZENVOFEN
                 // Expects the AppSettings row with id 1 to exist. When both start flags are set,
                 // the system start flag is cleared, so after this runs the two are never both
                 // true.
-                AppSettings appSettings = dataContext.AppSettings.SingleOrDefault(x => x.id == 1);
+                AppSettings appSettings = dataContext.AppSettingsData.SingleOrDefault(x => x.id == 1);
                 if (appSettings.SystemStartApacheMySQL && appSettings.StartWhenMAMPStart)
                 {
                     appSettings.SystemStartApacheMySQL = false;
@@ -607,7 +607,7 @@ namespace ZENVOFEN
             {
                 //no serial, demo starting period is expired
                 ThreeButtonMessageBox serialBox =
-                    new ThreeButtonMessageBox(true, dataStart.Value.AddDays(18), false);
+                    new ThreeButtonMessageBox(true, dataStart.Value.AddDays(18));
                 var rb = serialBox.ShowDialog();
                 if (rb == false)
                 {
@@ -659,7 +659,7 @@ namespace ZENVOFEN
                 {
                     //show demo info then start
                     ThreeButtonMessageBox serialBox =
-                  new ThreeButtonMessageBox(false, dataStart.Value.AddDays(18), false);
+                  new ThreeButtonMessageBox(false, dataStart.Value.AddDays(18));
                     serialBox.ShowDialog();
                     // Quit exits. Otherwise an entered serial is saved or the main list data is
                     // set, and the app starts in both cases.
@@ -725,7 +725,7 @@ namespace ZENVOFEN
                     // shown and the app starts anyway.
                     if (DateTime.TryParse(serialTime, cult, DateTimeStyles.None, out dt))
                     {
-                        ThreeButtonMessageBox serialBox = new ThreeButtonMessageBox(true, dt, false);
+                        ThreeButtonMessageBox serialBox = new ThreeButtonMessageBox(true, dt);
                         var rb = serialBox.ShowDialog();
                         // ShowDialog returns bool?, so only an explicit false exits. A true or
                         // null result continues.
@@ -885,7 +885,7 @@ namespace ZENVOFEN
         {
             using (var dataContext = new MAMPCore.Model.Model())
             {
-                AppSettings settings = dataContext.AppSettings.SingleOrDefault(a => a.id == 1);
+                AppSettings settings = dataContext.AppSettingsData.SingleOrDefault(a => a.id == 1);
                 if (settings != null)
                 {
                     if (!FileManager.IsPathAbsolute(settings.logfilesdir))

@@ -1,30 +1,9 @@
 #nullable enable
 using Infrastructure;
 using Infrastructure.Aggregators;
-using Infrastructure.Interface;
-using Infrastructure.Requests;
-using Infrastructure.Requests.Exception;
-using Infrastructure.Requests.Model;
-using Infrastructure.Requests.Service.Model;
-using Infrastructure.Requests.TCP.Model;
-using Infrastructure.Services.Contract;
 using MAMPCore.Model;
-using MAMPCore.Model.DataSource;
-using MAMPCore.Services.JsonIO.DataSource;
-using MAMPCore.Services.MapperConfiguration.DataSource;
-using MAMPCore.Services.Repository;
-using MAMPCore.Services.Repository.ConfigFile;
-using MAMPCore.Services.Repository.TemplateConfig;
-using MAMPCore.Services.SPChecker;
-using MAMPCore.Services.TLD;
-using MAMPCore.Services.Tunnel;
-using MAMPCore.Services.Tunnel.ConnectionExceptions;
-using MAMPCore.Services.VHost;
-using MAMPCore.Services.VHost.Exception;
 using MAMPCore.Utility;
 using ZENVOFEN.Controls;
-using ZENVOFEN.Navigation.Pages;
-using ZENVOFEN.Schedulers.Tasks;
 using ZENVOFEN.Utility;
 using ZENVOFEN.ViewModels;
 using MahApps.Metro;
@@ -95,12 +74,12 @@ namespace ZENVOFEN.Views
 
         private void MenuItem_Click_15(object sender, RoutedEventArgs e)
         {
-            ControlPanel.OpenDocumentOnSystem("https://www.vendor.example/en/release-notes/windows/");
+            NetworkHelper.OpenDocumentOnSystem("https://www.vendor.example/en/release-notes/windows/");
         }
 
         private void MenuItem_Click_16(object sender, RoutedEventArgs e)
         {
-            ControlPanel.OpenDocumentOnSystem("https://www.vendor.example/store/");
+            NetworkHelper.OpenDocumentOnSystem("https://www.vendor.example/store/");
         }
 
         private void MenuItem_Click_17(object sender, RoutedEventArgs e)

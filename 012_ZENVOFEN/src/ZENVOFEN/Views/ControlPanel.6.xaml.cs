@@ -16,24 +16,20 @@ using KellermanSoftware.CompareNetObjects;
 using System.Windows.Threading;
 using ZENVOFEN.Properties;
 
-using Model = Infrastructure.Services.Model;
+
 using System.Collections.Concurrent;
 using System.Security.Cryptography;
 
 using Microsoft.Win32;
 using Infrastructure;
 using Logger;
-using MAMPFiles.Services;
 
-using MAMPCore.Services;
-using MAMPPRO.Classes;
 using System.Collections.Immutable;
 using Telerik.Windows.Controls;
 using ICSharpCode.AvalonEdit;
 using ICSharpCode.AvalonEdit.CodeCompletion;
 using System.Windows.Markup;
 using System.Windows.Media;
-using Telerik.Windows.Controls.Charting;
 using Unity;
 using Color = System.Windows.Media.Color;
 using Brushes = System.Windows.Media.Brushes;
@@ -64,7 +60,7 @@ namespace ZENVOFEN.Views
 
                 // Each using block opens and disposes its own context. The entities copied into
                 // clone are used after that context is gone.
-                using (var dbm = new Model(true))
+                using (var dbm = new MAMPCore.Model.Model())
                 {
                     foreach (var itemx in dbm.Databases.Select(a => a))
                     {
@@ -99,7 +95,7 @@ namespace ZENVOFEN.Views
                     GUID = Constants.GUIDTrashHosts
                 };
 
-                using (var dbm = new Model(true))
+                using (var dbm = new MAMPCore.Model.Model())
                 {
 
                     foreach (var hoster in dbm.VirtualHosts.Select(a => a))
@@ -283,7 +279,7 @@ namespace ZENVOFEN.Views
                 clone.phpVersionsList.Clear();
                 clone.DNSProvidersList.Clear();
 
-                using (var dbm = new Model(true))
+                using (var dbm = new MAMPCore.Model.Model())
                 {
                     foreach (var item in dbm.Assets.Select(a => a))
                     {
@@ -341,13 +337,13 @@ namespace ZENVOFEN.Views
                     }
                 }
 
-                using (var dbm = new Model(true))
+                using (var dbm = new MAMPCore.Model.Model())
                 {
                     // The module table is read once, before the settings loop, so the fallback
                     // below does not query once per settings row.
                     var allApacheModules = dbm.ApacheModule24.Select(am => am).ToList();
                     //Create settings
-                    foreach (var item in dbm.AppSettings.Select(a => a))
+                    foreach (var item in dbm.AppSettingsData.Select(a => a))
                     {
                         // Every AppSettings row overwrites appDataSettings and the clone's
                         // settings, so with several rows the last one read wins. With no rows,
@@ -567,7 +563,7 @@ namespace ZENVOFEN.Views
                     id = 0,
                     name = "-"
                 });
-                using (var dbm = new Model(true))
+                using (var dbm = new MAMPCore.Model.Model())
                 {
                     foreach (var item in dbm.DNSProviders.Select(a => a))
                     {
@@ -588,11 +584,9 @@ namespace ZENVOFEN.Views
         /// <summary>
         /// The live model that the window binds to and edits.
         /// </summary>
-        private IModel data;
         /// <summary>
         /// The snapshot built from the database, set from the background task above.
         /// </summary>
-        private Infrastructure.Services.Model clone;
 
 
     }

@@ -10,18 +10,6 @@ using Dropbox.Api;
 using Infrastructure;
 using Infrastructure.Services;
 using Logger;
-using MAMPPRO.Modules.ContentEditor.Utility;
-using MAMPPRO.Modules.Dropbox.Interface;
-using MAMPPRO.Modules.GoogleDrive;
-using MAMPPRO.Modules.HostEditor.Events;
-using MAMPPRO.Modules.Main.CefSharpUtility;
-using MAMPPRO.Modules.Main.DataService;
-using MAMPPRO.Modules.OneDrive.Interface;
-using MAMPPRO.Modules.Settings.DataService;
-using MAMPPRO.Modules.Settings.Events;
-using MAMPPRO.Modules.SharedResources.Events;
-using MAMPPRO.Modules.SharedResources.Utility;
-using MAMPPRO.Modules.SSL.Events;
 using MahApps.Metro.Controls.Dialogs;
 using MAMPCore;
 using MAMPCore.Helpers;
@@ -48,7 +36,6 @@ namespace ZENVOFEN.Views
 {
     public partial class ControlPanel : WindowBase
     {
-        private IModel data;
 
         /// <summary>
         /// Writes the edited host tree to the settings database in three phases: collect the rows
@@ -80,7 +67,7 @@ namespace ZENVOFEN.Views
 
             // One context holds every insert, update and removal, so they all reach the database
             // through the single SaveContext call further down.
-            using (var context = new Infrastructure.Services.Model())
+            using (var context = new MAMPCore.Model.Model())
             {
                 foreach (var hoster in toWriteVhosts)
                 {

@@ -1,20 +1,12 @@
 using AutoMapper;
 using CefSharp;
 using GongSolutions.Wpf.DragDrop;
-using MAMPCore.Localization;
 using MAMPCore.Model;
 using MAMPCore.Servers;
-using MAMPCore.Service;
 using MAMPCore.Settings.Manager;
 using MAMPCore.Utility;
-using MAMPCore.Utility.Network;
 using ZENVOFEN.Properties;
-using ZENVOFEN.ExtraInformation;
-using ZENVOFEN.Helpers;
-using ZENVOFEN.MySQLFiles;
-using ZENVOFEN.Navigation;
 using ZENVOFEN.Services;
-using ZENVOFEN.Strings;
 using ZENVOFEN.Windows;
 using Newtonsoft.Json;
 using Prism.Events;
@@ -538,7 +530,7 @@ namespace ZENVOFEN.Views
         private void DeleteCurrentUserTemplateFiles()
         {
 
-            string []files = MAMPCore.Utility.FileManager.GetAllFileNamesFromDirectoryWithFileMask(Settings.GetCurrentUserTemplatesFolder(), "*.*");
+            var files = MAMPCore.Utility.FileManager.GetAllFileNamesFromDirectoryWithFileMask(Settings.GetCurrentUserTemplatesFolder(), "*.*");
 
             foreach (var file in files)
             {

@@ -8,7 +8,6 @@ using System.Windows.Controls;
 using Prism.Events;
 using MAMPCore.Utility;
 using System.IO;
-using ZENVOFEN.Helpers;
 using System.ComponentModel;
 
 namespace ZENVOFEN.Windows
@@ -34,6 +33,8 @@ namespace ZENVOFEN.Windows
             // when the window opens and an unchanged OK stores the same key again.
             this.datax.FirstCode = MAMPCore.Utility.Conversions.basicconverttodec(this.datax.dataMAMP.CloudEncryptionKey);
             this.datax.SecondCode = MAMPCore.Utility.Conversions.basicconverttodec(this.datax.dataMAMP.CloudEncryptionKey);
+            tbFirstKey.Password = this.datax.FirstCode;
+            tbSecondKey.Password = this.datax.SecondCode;
             DataContext = this.datax;
             this.Closing += new CancelEventHandler(CloudSetEncryption_Closing);
         }
@@ -67,6 +68,8 @@ namespace ZENVOFEN.Windows
                 }
                 datax.FirstCode = text;
                 datax.SecondCode = text;
+                tbFirstKey.Password = text;
+                tbSecondKey.Password = text;
             }
         }
         private string GetEncryptionFileName()
