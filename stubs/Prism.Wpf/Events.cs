@@ -33,42 +33,28 @@ namespace Prism.Events
     {
     }
 
-    public class SubscriptionToken
-    {
-    }
-
     public class PubSubEvent<TPayload> : EventBase
     {
-        private readonly List<KeyValuePair<SubscriptionToken, Action<TPayload>>> subscribers = new List<KeyValuePair<SubscriptionToken, Action<TPayload>>>();
+        private readonly List<Action<TPayload>> subscribers = new List<Action<TPayload>>();
 
-        public SubscriptionToken Subscribe(Action<TPayload> action)
-        {
-            var token = new SubscriptionToken();
-            lock (subscribers)
-            {
-                subscribers.Add(new KeyValuePair<SubscriptionToken, Action<TPayload>>(token, action));
-            }
-            return token;
-        }
-
-        public void Unsubscribe(SubscriptionToken token)
+        public void Subscribe(Action<TPayload> action)
         {
             lock (subscribers)
             {
-                subscribers.RemoveAll(s => s.Key == token);
+                subscribers.Add(action);
             }
         }
 
         public void Publish(TPayload payload)
         {
-            KeyValuePair<SubscriptionToken, Action<TPayload>>[] now;
+            Action<TPayload>[] now;
             lock (subscribers)
             {
                 now = subscribers.ToArray();
             }
             foreach (var s in now)
             {
-                s.Value(payload);
+                s(payload);
             }
         }
     }
@@ -77,9 +63,7 @@ namespace Prism.Events
     {
         private readonly PubSubEvent<object> inner = new PubSubEvent<object>();
 
-        public SubscriptionToken Subscribe(Action action) => inner.Subscribe(o => action());
-
-        public void Unsubscribe(SubscriptionToken token) => inner.Unsubscribe(token);
+        public void Subscribe(Action action) => inner.Subscribe(o => action());
 
         public void Publish() => inner.Publish(null);
     }

@@ -13,11 +13,7 @@ namespace Prism.Ioc
 
     public interface IContainerRegistry
     {
-        IContainerRegistry RegisterInstance(Type type, object instance);
-
         IContainerRegistry RegisterSingleton(Type from, Type to);
-
-        IContainerRegistry Register(Type from, Type to);
     }
 
     public interface IContainerExtension : IContainerProvider, IContainerRegistry
@@ -28,11 +24,7 @@ namespace Prism.Ioc
     {
         public static T Resolve<T>(this IContainerProvider provider) => (T)provider.Resolve(typeof(T));
 
-        public static IContainerRegistry RegisterInstance<T>(this IContainerRegistry registry, T instance) => registry.RegisterInstance(typeof(T), instance);
-
         public static IContainerRegistry RegisterSingleton<TFrom, TTo>(this IContainerRegistry registry) where TTo : TFrom => registry.RegisterSingleton(typeof(TFrom), typeof(TTo));
-
-        public static IContainerRegistry Register<TFrom, TTo>(this IContainerRegistry registry) where TTo : TFrom => registry.Register(typeof(TFrom), typeof(TTo));
     }
 
     /// <summary>The application's container, set once at start; views and regions make their parts through it.</summary>
@@ -50,35 +42,19 @@ namespace Prism.Unity
 
     public class UnityContainerExtension : IContainerExtension
     {
-        public IUnityContainer Instance { get; }
-
-        public UnityContainerExtension() : this(new UnityContainer()) { }
+        private readonly IUnityContainer container;
 
         public UnityContainerExtension(IUnityContainer container)
         {
-            Instance = container;
-            Instance.RegisterInstance(typeof(IContainerProvider), null, this, new ContainerControlledLifetimeManager());
-            Instance.RegisterInstance(typeof(IContainerRegistry), null, this, new ContainerControlledLifetimeManager());
-            Instance.RegisterInstance(typeof(IContainerExtension), null, this, new ContainerControlledLifetimeManager());
+            this.container = container;
+            container.RegisterInstance(typeof(IContainerExtension), null, this, new ContainerControlledLifetimeManager());
         }
 
-        public object Resolve(Type type) => Instance.Resolve(type, null);
-
-        public IContainerRegistry RegisterInstance(Type type, object instance)
-        {
-            Instance.RegisterInstance(type, null, instance, new ContainerControlledLifetimeManager());
-            return this;
-        }
+        public object Resolve(Type type) => container.Resolve(type, null);
 
         public IContainerRegistry RegisterSingleton(Type from, Type to)
         {
-            Instance.RegisterType(from, to, null, new ContainerControlledLifetimeManager());
-            return this;
-        }
-
-        public IContainerRegistry Register(Type from, Type to)
-        {
-            Instance.RegisterType(from, to, null, null);
+            container.RegisterType(from, to, null, new ContainerControlledLifetimeManager());
             return this;
         }
     }
