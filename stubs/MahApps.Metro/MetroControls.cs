@@ -57,16 +57,16 @@ namespace MahApps.Metro.Controls
 
 namespace MahApps.Metro.Controls.Dialogs
 {
-    public enum MetroDialogColorScheme { Theme, Accented, Inverted }
+    public enum MetroDialogColorScheme { Theme }
 
-    public enum MessageDialogStyle { Affirmative, AffirmativeAndNegative, AffirmativeAndNegativeAndSingleAuxiliary }
+    public enum MessageDialogStyle { Affirmative, AffirmativeAndNegativeAndSingleAuxiliary }
 
-    public enum MessageDialogResult { Canceled, Negative, Affirmative, FirstAuxiliary }
+    public enum MessageDialogResult { Negative, Affirmative, FirstAuxiliary }
 
     public class MetroDialogSettings
     {
-        public string AffirmativeButtonText { get; set; } = "OK";
-        public string NegativeButtonText { get; set; } = "Cancel";
+        public string AffirmativeButtonText { get; set; }
+        public string NegativeButtonText { get; set; }
         public string FirstAuxiliaryButtonText { get; set; }
         public MetroDialogColorScheme ColorScheme { get; set; }
     }
@@ -75,14 +75,12 @@ namespace MahApps.Metro.Controls.Dialogs
     {
         /// <summary>Affirmative is OK (or Yes), Negative No, the auxiliary button Cancel.</summary>
         public static Task<MessageDialogResult> ShowMessageAsync(MetroWindow window, string title, string message,
-            MessageDialogStyle style = MessageDialogStyle.Affirmative, MetroDialogSettings settings = null)
+            MessageDialogStyle style, MetroDialogSettings settings = null)
         {
-            var buttons = style == MessageDialogStyle.Affirmative ? MessageBoxButton.OK
-                : style == MessageDialogStyle.AffirmativeAndNegative ? MessageBoxButton.YesNo : MessageBoxButton.YesNoCancel;
+            var buttons = style == MessageDialogStyle.Affirmative ? MessageBoxButton.OK : MessageBoxButton.YesNoCancel;
             var answer = MessageBox.Show(window, message, title, buttons);
             var result = answer == MessageBoxResult.OK || answer == MessageBoxResult.Yes ? MessageDialogResult.Affirmative
-                : answer == MessageBoxResult.No ? MessageDialogResult.Negative
-                : style == MessageDialogStyle.AffirmativeAndNegativeAndSingleAuxiliary ? MessageDialogResult.FirstAuxiliary : MessageDialogResult.Canceled;
+                : answer == MessageBoxResult.No ? MessageDialogResult.Negative : MessageDialogResult.FirstAuxiliary;
             return Task.FromResult(result);
         }
     }
