@@ -1,5 +1,5 @@
-// Stand-in for the Telerik WPF controls the suite uses: a tray icon with a balloon (the window's
-// own notification area is not rebuilt: the icon and balloon are kept as state), a callout shape,
+// Stand-in for the Telerik WPF controls the suite uses: a tray icon (the window's own notification
+// area is not rebuilt: the icon is kept as state and a balloon shows nothing), a callout shape,
 // a visual-tree search and zip archives made with the framework's System.IO.Compression. Only the
 // members the suite calls; written from their callers.
 using System;
@@ -31,19 +31,11 @@ namespace Telerik.Windows.Controls
     /// <summary>The screen edge the taskbar sits at.</summary>
     public enum ScreenEdge { Left, Top, Right, Bottom }
 
-    public class BalloonTip
-    {
-        public string Title { get; set; }
-        public string Text { get; set; }
-        public object Icon { get; set; }
-    }
-
     public class RadNotifyIcon : Control
     {
         public Guid GuidItem { get; set; }
         public bool ShowTrayIcon { get; private set; }
-        public ImageSource TrayIcon { get; set; }
-        public BalloonTip LastBalloonTip { get; private set; }
+        public ImageSource TrayIcon { get; }
 
         public event EventHandler<NotifyIconPopupOpeningEventArgs> PopupOpening;
         public event EventHandler BalloonTipClicked;
@@ -54,7 +46,6 @@ namespace Telerik.Windows.Controls
 
         public void ShowBalloonTip(string title, string text, object icon, bool respectQuietTime, bool playSound, int timeoutSeconds)
         {
-            LastBalloonTip = new BalloonTip { Title = title, Text = text, Icon = icon };
         }
     }
 
@@ -75,7 +66,7 @@ namespace Telerik.Windows.Controls
 
 namespace Telerik.Windows.Zip
 {
-    public enum CompressionLevel { Optimal, Fastest, NoCompression }
+    public enum CompressionLevel { Fastest }
 }
 
 namespace Telerik.Windows.Zip.Extensions
@@ -84,9 +75,7 @@ namespace Telerik.Windows.Zip.Extensions
     {
         public static void CreateFromDirectory(string sourceDirectoryName, string destinationArchiveFileName, CompressionLevel compressionLevel, bool includeBaseDirectory)
         {
-            var level = compressionLevel == CompressionLevel.Fastest ? System.IO.Compression.CompressionLevel.Fastest
-                : compressionLevel == CompressionLevel.NoCompression ? System.IO.Compression.CompressionLevel.NoCompression : System.IO.Compression.CompressionLevel.Optimal;
-            System.IO.Compression.ZipFile.CreateFromDirectory(sourceDirectoryName, destinationArchiveFileName, level, includeBaseDirectory);
+            System.IO.Compression.ZipFile.CreateFromDirectory(sourceDirectoryName, destinationArchiveFileName, System.IO.Compression.CompressionLevel.Fastest, includeBaseDirectory);
         }
 
         public static void ExtractToDirectory(string sourceArchiveFileName, string destinationDirectoryName)
