@@ -10,16 +10,11 @@ namespace CefSharp
 {
     public class FrameLoadEndEventArgs : EventArgs
     {
-        public FrameLoadEndEventArgs(string url) { Url = url; }
-
-        public string Url { get; }
     }
 
     public class JavascriptResponse
     {
         public bool Success { get; set; }
-
-        public string Message { get; set; }
 
         public object Result { get; set; }
     }
@@ -41,7 +36,7 @@ namespace CefSharp.Wpf
             {
                 var browser = (ChromiumWebBrowser)d;
                 browser.Content = e.NewValue;
-                browser.FrameLoadEnd?.Invoke(browser, new FrameLoadEndEventArgs((string)e.NewValue));
+                browser.FrameLoadEnd?.Invoke(browser, new FrameLoadEndEventArgs());
             }));
 
         public string Address
@@ -54,7 +49,7 @@ namespace CefSharp.Wpf
 
         public Task<JavascriptResponse> EvaluateScriptAsync(string script)
         {
-            return Task.FromResult(new JavascriptResponse { Success = false, Message = "No script engine in this build." });
+            return Task.FromResult(new JavascriptResponse { Success = false });
         }
     }
 }
