@@ -1,6 +1,6 @@
-// Stand-in for GongSolutions.Wpf.DragDrop: a drop target attached to a control gets WPF's
-// DragOver and Drop with the dragged data and sets the allowed effects. Only the members the
-// suite calls; written from their callers.
+// Stand-in for GongSolutions.Wpf.DragDrop: the drop target contract the suite's view models
+// implement (no XAML attaches them, so nothing calls them). Only the members the suite names;
+// written from their users.
 using System.Windows;
 
 namespace GongSolutions.Wpf.DragDrop
@@ -19,42 +19,8 @@ namespace GongSolutions.Wpf.DragDrop
         void Drop(IDropInfo dropInfo);
     }
 
-    public class DropInfo : IDropInfo
-    {
-        public DropInfo(DragEventArgs e)
-        {
-            Data = e.Data.GetFormats().Length > 0 ? e.Data.GetData(e.Data.GetFormats()[0]) : null;
-        }
-
-        public object Data { get; }
-
-        public DragDropEffects Effects { get; set; }
-    }
-
+    /// <summary>Named by a using alias of the main app.</summary>
     public static class DragDrop
     {
-        public static readonly DependencyProperty IsDropTargetProperty =
-            DependencyProperty.RegisterAttached("IsDropTarget", typeof(bool), typeof(DragDrop), new PropertyMetadata(false, (d, e) =>
-            {
-                if (d is UIElement element) element.AllowDrop = (bool)e.NewValue;
-            }));
-
-        public static readonly DependencyProperty DropHandlerProperty =
-            DependencyProperty.RegisterAttached("DropHandler", typeof(IDropTarget), typeof(DragDrop), new PropertyMetadata(null, (d, e) =>
-            {
-                if (d is UIElement element && e.NewValue is IDropTarget target)
-                {
-                    element.DragOver += (s, a) => { var info = new DropInfo(a); target.DragOver(info); a.Effects = info.Effects; a.Handled = true; };
-                    element.Drop += (s, a) => { var info = new DropInfo(a); target.Drop(info); a.Effects = info.Effects; a.Handled = true; };
-                }
-            }));
-
-        public static bool GetIsDropTarget(DependencyObject obj) => (bool)obj.GetValue(IsDropTargetProperty);
-
-        public static void SetIsDropTarget(DependencyObject obj, bool value) => obj.SetValue(IsDropTargetProperty, value);
-
-        public static IDropTarget GetDropHandler(DependencyObject obj) => (IDropTarget)obj.GetValue(DropHandlerProperty);
-
-        public static void SetDropHandler(DependencyObject obj, IDropTarget value) => obj.SetValue(DropHandlerProperty, value);
     }
 }
