@@ -26,17 +26,11 @@ namespace Dropbox.Api
         public AuthException(string message) : base(message) { }
     }
 
-    public class OAuth2Exception : DropboxException
-    {
-        public OAuth2Exception(string message) : base(message) { }
-    }
-
     public enum OAuthResponseType { Code }
 
     public class OAuth2Response
     {
         public string AccessToken { get; internal set; }
-        public string Uid { get; internal set; }
     }
 
     public static class DropboxOAuth2Helper
@@ -45,7 +39,7 @@ namespace Dropbox.Api
         /// The stand-in's authorize page approves at once: the address given back is the redirect
         /// address with a new code, and it is also requested once, as the user's browser would.
         /// </summary>
-        public static Uri GetAuthorizeUri(OAuthResponseType oauthResponseType, string clientId, string redirectUri, string state = null)
+        public static Uri GetAuthorizeUri(OAuthResponseType oauthResponseType, string clientId, string redirectUri, string state)
         {
             if (string.IsNullOrEmpty(clientId)) throw new ArgumentNullException(nameof(clientId));
             string code = Account.Issue("code");
@@ -58,10 +52,10 @@ namespace Dropbox.Api
             return uri;
         }
 
-        public static Task<OAuth2Response> ProcessCodeFlowAsync(string code, string appKey, string appSecret = null, string redirectUri = null)
+        public static Task<OAuth2Response> ProcessCodeFlowAsync(string code, string appKey, string appSecret, string redirectUri)
         {
-            if (!Account.Take("code", code)) throw new OAuth2Exception("invalid_grant");
-            return Task.FromResult(new OAuth2Response { AccessToken = Account.Issue("token"), Uid = Account.Uid });
+            if (!Account.Take("code", code)) throw new DropboxException("invalid_grant");
+            return Task.FromResult(new OAuth2Response { AccessToken = Account.Issue("token") });
         }
     }
 
@@ -174,13 +168,12 @@ namespace Dropbox.Api
         {
             string remote = Remote(local);
             if (Directory.Exists(local))
-                return new FolderMetadata { Name = Path.GetFileName(local), PathDisplay = remote, PathLower = remote.ToLowerInvariant(), Id = IdOf(remote) };
+                return new FolderMetadata { Name = Path.GetFileName(local), PathDisplay = remote };
             if (!File.Exists(local)) throw new DropboxException("path/not_found/ '" + remote + "'");
             var info = new FileInfo(local);
             return new FileMetadata
             {
-                Name = info.Name, PathDisplay = remote, PathLower = remote.ToLowerInvariant(), Id = IdOf(remote),
-                Size = (ulong)info.Length, ServerModified = info.LastWriteTimeUtc,
+                Name = info.Name, PathDisplay = remote, Id = IdOf(remote), Size = (ulong)info.Length,
                 Rev = info.LastWriteTimeUtc.Ticks.ToString("x"), ContentHash = ContentHash(local)
             };
         }
@@ -257,12 +250,10 @@ namespace Dropbox.Api.Files
     public abstract class Metadata
     {
         public string Name { get; internal set; }
-        public string PathLower { get; internal set; }
         public string PathDisplay { get; internal set; }
         public bool IsFile => this is FileMetadata;
         public bool IsFolder => this is FolderMetadata;
         public FileMetadata AsFile => this as FileMetadata;
-        public FolderMetadata AsFolder => this as FolderMetadata;
     }
 
     public class FileMetadata : Metadata
@@ -270,25 +261,21 @@ namespace Dropbox.Api.Files
         public string Id { get; internal set; }
         public string Rev { get; internal set; }
         public ulong Size { get; internal set; }
-        public DateTime ServerModified { get; internal set; }
         public string ContentHash { get; internal set; }
     }
 
     public class FolderMetadata : Metadata
     {
-        public string Id { get; internal set; }
     }
 
     public class ListFolderResult
     {
         public IList<Metadata> Entries { get; internal set; }
-        public bool HasMore { get; internal set; }
-        public string Cursor { get; internal set; }
     }
 
-    public class CreateFolderResult { public FolderMetadata Metadata { get; internal set; } }
-    public class DeleteResult { public Metadata Metadata { get; internal set; } }
-    public class RelocationResult { public Metadata Metadata { get; internal set; } }
+    public class CreateFolderResult { }
+    public class DeleteResult { }
+    public class RelocationResult { }
     public class UploadSessionStartResult { public string SessionId { get; internal set; } }
 
     public class UploadSessionCursor
@@ -298,13 +285,12 @@ namespace Dropbox.Api.Files
         public ulong Offset { get; }
     }
 
-    public enum WriteMode { Add, Overwrite }
+    public enum WriteMode { Overwrite }
 
     public class CommitInfo
     {
-        public CommitInfo(string path, WriteMode mode = WriteMode.Add) { Path = path; Mode = mode; }
+        public CommitInfo(string path, WriteMode mode) { Path = path; }
         public string Path { get; }
-        public WriteMode Mode { get; }
     }
 
     public interface IDownloadResponse<T> : IDisposable
@@ -334,7 +320,7 @@ namespace Dropbox.Api.Files
             if (!Directory.Exists(local)) throw new DropboxException("path/not_found/ '" + path + "'");
             var entries = Directory.EnumerateFileSystemEntries(local, "*", recursive ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly)
                 .Where(e => !Path.GetFileName(e).StartsWith(".upload-")).OrderBy(e => e).Select(Account.Meta).ToList();
-            return Task.FromResult(new ListFolderResult { Entries = entries, HasMore = false, Cursor = path });
+            return Task.FromResult(new ListFolderResult { Entries = entries });
         }
 
         public Task<Metadata> GetMetadataAsync(string path)
@@ -350,7 +336,7 @@ namespace Dropbox.Api.Files
             string local = Account.Local(path);
             if (path == "" || Directory.Exists(local) || File.Exists(local)) throw new DropboxException("path/conflict/ '" + path + "'");
             Directory.CreateDirectory(local);
-            return Task.FromResult(new CreateFolderResult { Metadata = (FolderMetadata)Account.Meta(local) });
+            return Task.FromResult(new CreateFolderResult());
         }
 
         public Task<DeleteResult> DeleteV2Async(string path)
@@ -361,7 +347,7 @@ namespace Dropbox.Api.Files
             if (path == "") throw new DropboxException("path/malformed_path/ the root folder cannot be deleted");
             if (meta.IsFolder) Directory.Delete(local, true); else File.Delete(local);
             Account.Relocate(meta.PathDisplay, null);
-            return Task.FromResult(new DeleteResult { Metadata = meta });
+            return Task.FromResult(new DeleteResult());
         }
 
         public Task<RelocationResult> MoveV2Async(string fromPath, string toPath)
@@ -373,7 +359,7 @@ namespace Dropbox.Api.Files
             if (!Directory.Exists(Path.GetDirectoryName(to))) throw new DropboxException("to/not_found/ '" + toPath + "'");
             if (meta.IsFolder) Directory.Move(from, to); else File.Move(from, to);
             Account.Relocate(meta.PathDisplay, Account.Remote(to));
-            return Task.FromResult(new RelocationResult { Metadata = Account.Meta(to) });
+            return Task.FromResult(new RelocationResult());
         }
 
         // An upload session collects its parts in <files>/.upload-<id> until it is finished.
@@ -401,7 +387,6 @@ namespace Dropbox.Api.Files
             await UploadSessionAppendV2Async(cursor, body);
             string file = SessionFile(cursor.SessionId), target = Account.Local(commit.Path);
             if (Account.Used() > Account.Quota) { File.Delete(file); throw new DropboxException("path/insufficient_space/"); }
-            if (File.Exists(target) && commit.Mode != WriteMode.Overwrite) { File.Delete(file); throw new DropboxException("path/conflict/file/ '" + commit.Path + "'"); }
             if (Directory.Exists(target)) { File.Delete(file); throw new DropboxException("path/conflict/folder/ '" + commit.Path + "'"); }
             Directory.CreateDirectory(Path.GetDirectoryName(target));
             if (File.Exists(target)) File.Delete(target);
@@ -426,7 +411,6 @@ namespace Dropbox.Api.Users
 
     public class FullAccount
     {
-        public string AccountId { get; internal set; }
         public Name Name { get; internal set; }
         public string Email { get; internal set; }
     }
@@ -453,7 +437,7 @@ namespace Dropbox.Api.Users
         public Task<FullAccount> GetCurrentAccountAsync()
         {
             client.Check();
-            return Task.FromResult(new FullAccount { AccountId = "dbid:" + Account.Uid, Name = new Name { DisplayName = Account.Uid }, Email = Account.Uid + "@localhost" });
+            return Task.FromResult(new FullAccount { Name = new Name { DisplayName = Account.Uid }, Email = Account.Uid + "@localhost" });
         }
 
         public Task<SpaceUsage> GetSpaceUsageAsync()
