@@ -40,22 +40,14 @@ namespace Microsoft.Graph
 
     public class Folder
     {
-        public int? ChildCount { get; set; }
-    }
-
-    public class ItemReference
-    {
-        public string Path { get; set; }
     }
 
     public class DriveItem
     {
-        public string Id { get; set; }
         public string Name { get; set; }
         public long? Size { get; set; }
         public Folder Folder { get; set; }
         public File File { get; set; }
-        public ItemReference ParentReference { get; set; }
     }
 
     public class Quota
@@ -128,16 +120,10 @@ namespace Microsoft.Graph
         public DriveItem Item(string path)
         {
             string local = Local(path);
-            string parent = path.Contains("/") ? "/" + path.Substring(0, path.LastIndexOf('/')) : "";
-            var item = new DriveItem
-            {
-                Id = Convert.ToHexString(MD5.HashData(System.Text.Encoding.UTF8.GetBytes(path.ToLowerInvariant()))),
-                Name = Path.GetFileName(local),
-                ParentReference = new ItemReference { Path = "/drive/root:" + parent }
-            };
+            var item = new DriveItem { Name = Path.GetFileName(local) };
             if (Directory.Exists(local))
             {
-                item.Folder = new Folder { ChildCount = Directory.EnumerateFileSystemEntries(local).Count() };
+                item.Folder = new Folder();
                 item.Size = new DirectoryInfo(local).EnumerateFiles("*", SearchOption.AllDirectories).Sum(f => f.Length);
             }
             else if (System.IO.File.Exists(local))
