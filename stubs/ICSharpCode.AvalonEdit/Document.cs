@@ -105,9 +105,7 @@ namespace ICSharpCode.AvalonEdit.Document
             return new TextLocation(last.LineNumber, last.Length + 1);
         }
 
-        public string GetText(int offset, int length) => text.ToString(offset, length);
-
-        public string GetText(ISegment segment) => GetText(segment.Offset, segment.Length);
+        public string GetText(ISegment segment) => text.ToString(segment.Offset, segment.Length);
 
         public void Insert(int offset, string newText) => Replace(offset, 0, newText);
 

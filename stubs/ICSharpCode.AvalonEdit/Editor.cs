@@ -1,6 +1,6 @@
 // Stand-in for AvalonEdit's editor (ICSharpCode.AvalonEdit, .Editing, .Folding, .CodeCompletion,
 // .Highlighting): plain WPF controls over the document that keep the caret, the selection, typed
-// text, foldings and completion entries. No text is drawn and nothing is coloured: the code editor
+// text and completion entries. No text is drawn and nothing is coloured: the code editor
 // is not rebuilt. Only the members the suite calls; written from their callers.
 using System;
 using System.Collections.Generic;
@@ -10,7 +10,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using System.Windows.Media;
 using ICSharpCode.AvalonEdit.Document;
 using ICSharpCode.AvalonEdit.Editing;
 
@@ -164,11 +163,9 @@ namespace ICSharpCode.AvalonEdit.Folding
 {
     public class NewFolding
     {
-        public NewFolding(int start, int end) { StartOffset = start; EndOffset = end; }
+        public NewFolding(int start, int end) { StartOffset = start; }
 
         public int StartOffset { get; set; }
-
-        public int EndOffset { get; set; }
     }
 
     /// <summary>Keeps a text area's foldings; installed as a service of its text view.</summary>
@@ -177,8 +174,6 @@ namespace ICSharpCode.AvalonEdit.Folding
         private readonly TextArea area;
 
         private FoldingManager(TextArea area) { this.area = area; }
-
-        public IList<NewFolding> Foldings { get; private set; } = new List<NewFolding>();
 
         public static FoldingManager Install(TextArea textArea)
         {
@@ -192,9 +187,9 @@ namespace ICSharpCode.AvalonEdit.Folding
             manager.area.TextView.Services.RemoveService(typeof(FoldingManager));
         }
 
+        /// <summary>Nothing is drawn, so the foldings are not kept.</summary>
         public void UpdateFoldings(IEnumerable<NewFolding> newFoldings, int firstErrorOffset)
         {
-            Foldings = newFoldings.ToList();
         }
     }
 }
@@ -203,16 +198,6 @@ namespace ICSharpCode.AvalonEdit.CodeCompletion
 {
     public interface ICompletionData
     {
-        ImageSource Image { get; }
-
-        string Text { get; }
-
-        object Content { get; }
-
-        object Description { get; }
-
-        double Priority { get; }
-
         void Complete(TextArea textArea, ISegment completionSegment, EventArgs insertionRequestEventArgs);
     }
 
@@ -232,16 +217,13 @@ namespace ICSharpCode.AvalonEdit.CodeCompletion
     {
         public CompletionWindow(TextArea textArea)
         {
-            TextArea = textArea;
             Content = CompletionList;
             CompletionList.InsertionRequested += (s, e) =>
             {
-                CompletionList.SelectedItem?.Complete(TextArea, new TextSegment { Offset = TextArea.Caret.Offset }, e);
+                CompletionList.SelectedItem?.Complete(textArea, new TextSegment { Offset = textArea.Caret.Offset }, e);
                 Close();
             };
         }
-
-        public TextArea TextArea { get; }
 
         public CompletionList CompletionList { get; } = new CompletionList();
     }
