@@ -1,6 +1,6 @@
 // Stand-in for Prism's regions (Prism.Regions): named places in the shell that receive the views
 // registered for them. A region is made for a control through the attached RegionName (a
-// ContentControl shows the last view added, an ItemsControl lists them all). Only the members the
+// ContentControl shows the first view added, as Prism activates it, an ItemsControl lists them all). Only the members the
 // suite calls; written from their callers.
 using System;
 using System.Collections.Generic;
@@ -69,7 +69,7 @@ namespace Prism.Regions
             {
                 items.Items.Add(view);
             }
-            else if (host is ContentControl content)
+            else if (host is ContentControl content && content.Content == null)
             {
                 content.Content = view;
             }
