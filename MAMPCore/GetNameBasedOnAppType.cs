@@ -17,8 +17,6 @@ namespace MAMPCore
                     return "Apache SSL";
                 case Apps.mysql:
                     return "MySQL";
-                case Apps.php:
-                    return "PHP";
                 case Apps.smtp:
                     return "SMTP";
                 default:
