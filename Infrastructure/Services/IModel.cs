@@ -97,7 +97,6 @@ namespace Infrastructure.Services
         bool EditorTabStops { get; set; }
         int EditorTabWidth { get; set; }
         bool EditorWrapLine { get; set; }
-        bool EnableFCGIMode { get; set; }
         IEventAggregator eventAggregator { get; set; }
         bool ExtraDoesHaveEmail { get; set; }
         ObservableCollection<string> FTPTypesAll { get; set; }
@@ -110,7 +109,6 @@ namespace Infrastructure.Services
         bool IgnoreMAMPServers { get; set; }
         bool ImagickEnabled { get; set; }
         ObservableCollection<SinglePackage> InstalledPackagesList { get; set; }
-        MAMPInstallerData installerData { get; set; }
         bool InvalidDocumentRoot { get; set; }
         bool InvalidIPAddress { get; set; }
         bool IsBonjourInstalled { get; set; }
@@ -161,7 +159,6 @@ namespace Infrastructure.Services
         int mysqlport { get; set; }
         ObservableCollection<object> MySQLVersionsDestination { get; set; }
         ObservableCollection<object> MySQLVersionsSource { get; set; }
-        string Name { get; set; }
         VirtualHosts NewVirtualHost { get; set; }
         string NginxLogFile { get; set; }
         int NginxPort { get; set; }

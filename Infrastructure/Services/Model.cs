@@ -61,7 +61,6 @@ namespace Infrastructure.Services
         public HandleMultipleHosts handlerMultipleHosts { get; set; }
         public UIDelegateText XioPathHandler { get; set; }
         public NetworkHelper.HandleRequest HandleContextChanged { get; set; }
-        public MAMPInstallerData installerData { get; set; }
         public VirtualHosts hostToBeInstalled { get; set; }
         public EnumExtrasAction actionInstaller { get; set; }
         public PackageInstalled singleSelectionPackage { get; set; }
@@ -80,17 +79,7 @@ namespace Infrastructure.Services
         }
 
         private bool _IsFCGIModeEnabled;
-        /// <summary>Also sets EnableFCGIMode; the link runs one way.</summary>
-        public bool IsFCGIModeEnabled
-        {
-            get { return _IsFCGIModeEnabled; }
-            set
-            {
-                _IsFCGIModeEnabled = value;
-                EnableFCGIMode = value;
-                Set(ref _IsFCGIModeEnabled, value, true);
-            }
-        }
+        public bool IsFCGIModeEnabled { get { return _IsFCGIModeEnabled; } set { Set(ref _IsFCGIModeEnabled, value, true); } }
 
         private bool _ActivateApache;
         public bool ActivateApache { get { return _ActivateApache; } set { Set(ref _ActivateApache, value, false); } }
@@ -258,8 +247,6 @@ namespace Infrastructure.Services
         public int EditorTabWidth { get { return _EditorTabWidth; } set { Set(ref _EditorTabWidth, value, false); } }
         private bool _EditorWrapLine;
         public bool EditorWrapLine { get { return _EditorWrapLine; } set { Set(ref _EditorWrapLine, value, false); } }
-        private bool _EnableFCGIMode;
-        public bool EnableFCGIMode { get { return _EnableFCGIMode; } set { Set(ref _EnableFCGIMode, value, true); } }
         private bool _ExtraDoesHaveEmail;
         public bool ExtraDoesHaveEmail { get { return _ExtraDoesHaveEmail; } set { Set(ref _ExtraDoesHaveEmail, value, false); } }
         private ObservableCollection<string> _FTPTypesAll;
@@ -374,8 +361,6 @@ namespace Infrastructure.Services
         public ObservableCollection<object> MySQLVersionsDestination { get { return Made(ref _MySQLVersionsDestination); } set { Set(ref _MySQLVersionsDestination, value, false); } }
         private ObservableCollection<object> _MySQLVersionsSource;
         public ObservableCollection<object> MySQLVersionsSource { get { return Made(ref _MySQLVersionsSource); } set { Set(ref _MySQLVersionsSource, value, false); } }
-        private string _Name;
-        public string Name { get { return _Name; } set { Set(ref _Name, value, true); } }
         private VirtualHosts _NewVirtualHost;
         public VirtualHosts NewVirtualHost { get { return _NewVirtualHost; } set { Set(ref _NewVirtualHost, value, false); } }
         private string _NginxLogFile;

@@ -21,14 +21,10 @@ namespace Infrastructure.Services
         /// <summary>
         /// Loads the hosts, PHP versions and cache modules, DNS providers, databases with their
         /// host mappings and tables, and the assets into the model's lists (from the given
-        /// context, or a new one). A null model is left alone.
+        /// context, or a new one).
         /// </summary>
         public static void InitilizeData(Model data, MAMPCore.Model.Model context = null)
         {
-            if (data == null)
-            {
-                return;
-            }
             var db = context ?? new MAMPCore.Model.Model();
             try
             {
