@@ -42,7 +42,6 @@ namespace MAMPCore.Model
     public class Browser
     {
         public string Name { get; set; }
-        public string Path { get; set; }
 
         /// <summary>The browser's program.</summary>
         public string ExePath { get; set; }

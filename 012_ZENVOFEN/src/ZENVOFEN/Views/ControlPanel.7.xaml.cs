@@ -431,11 +431,11 @@ namespace ZENVOFEN.Views
                 {
                     foreach (var brws in data.BrowsersAll)
                     {
-                        BitmapImage browserIcon = BrowserHelper.GetFileIcon(brws.Path);
+                        BitmapImage browserIcon = BrowserHelper.GetFileIcon(brws.IconPath);
                         data.OpenWithMenuItemsImage.Add(new RegisteredApplication()
                         {
                             Name = brws.Name,
-                            Path = brws.Path,
+                            Path = brws.ExePath,
                             AppDerivedName = brws.Name,
                             IconBitmapImage = browserIcon
                         });
