@@ -6,7 +6,6 @@ namespace MAMPCore.Model
     public class PHPVersion
     {
         public int id { get; set; }
-        public string phpversion { get; set; }
     }
 
     /// <summary>
@@ -23,7 +22,6 @@ namespace MAMPCore.Model
     public class PHPCacheVersions
     {
         public int id { get; set; }
-        public string name { get; set; }
     }
 
     /// <summary>
@@ -40,24 +38,19 @@ namespace MAMPCore.Model
     /// </summary>
     public class ApacheModule
     {
-        public string name { get; set; }
-
         /// <summary>The module's row in the settings database (Model.ApacheModule24).</summary>
         public int id { get; set; }
-        public bool IsEnabled { get; set; }
     }
 
     /// <summary>A memory size choice of memcached (a row of Model.memcacheMemoryTypes).</summary>
     public class memcacheMemoryType
     {
         public int id { get; set; }
-        public string name { get; set; }
     }
 
     /// <summary>A log level choice of memcached (a row of Model.memcacheLogTypes).</summary>
     public class memcacheLogType
     {
         public int id { get; set; }
-        public string name { get; set; }
     }
 }
