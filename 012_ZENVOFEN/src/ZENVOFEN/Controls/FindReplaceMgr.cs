@@ -10,12 +10,12 @@ namespace ZENVOFEN.Controls
     /// </summary>
     public class FindReplaceMgr
     {
+        private readonly MvvmTextEditor Editor;
+
         public FindReplaceMgr(MvvmTextEditor editor)
         {
             Editor = editor;
         }
-
-        public MvvmTextEditor Editor { get; }
 
         public string TextToFind { get; set; }
 

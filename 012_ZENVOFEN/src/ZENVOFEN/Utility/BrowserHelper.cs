@@ -1,8 +1,7 @@
 using System;
 using System.IO;
-using System.Windows;
-using System.Windows.Interop;
 using System.Windows.Media.Imaging;
+using MAMPCore.Helpers;
 
 namespace ZENVOFEN.Utility
 {
@@ -23,21 +22,9 @@ namespace ZENVOFEN.Utility
             }
 
             using (var icon = System.Drawing.Icon.ExtractAssociatedIcon(path))
-            using (var stream = new MemoryStream())
+            using (var bitmap = icon.ToBitmap())
             {
-                var source = Imaging.CreateBitmapSourceFromHIcon(icon.Handle, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
-                var encoder = new PngBitmapEncoder();
-                encoder.Frames.Add(BitmapFrame.Create(source));
-                encoder.Save(stream);
-                stream.Position = 0;
-
-                var image = new BitmapImage();
-                image.BeginInit();
-                image.CacheOption = BitmapCacheOption.OnLoad;
-                image.StreamSource = stream;
-                image.EndInit();
-                image.Freeze();
-                return image;
+                return ImageHelper.ToBitmapImage(bitmap);
             }
         }
 

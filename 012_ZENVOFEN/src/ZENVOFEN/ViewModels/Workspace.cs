@@ -26,9 +26,6 @@ namespace ZENVOFEN.ViewModels
         public delegate void OpenFilePropertiesHandler(FileBaseViewModel file);
 
         private readonly ObservableCollection<FileBaseViewModel> _files = new ObservableCollection<FileBaseViewModel>();
-        private readonly ObservableCollection<IMenuItemEx> _menuLanguages = new ObservableCollection<IMenuItemEx>();
-        private RecentFilesViewModel _recentFiles;
-        private string _messageOnActivate;
         private ICommand _openFileCommand;
 
         public ObservableCollection<FileBaseViewModel> Files
@@ -36,23 +33,9 @@ namespace ZENVOFEN.ViewModels
             get { return _files; }
         }
 
-        public ObservableCollection<IMenuItemEx> MenuLanguages
-        {
-            get { return _menuLanguages; }
-        }
+        public ObservableCollection<IMenuItemEx> MenuLanguages { get; } = new ObservableCollection<IMenuItemEx>();
 
-        public RecentFilesViewModel RecentFiles
-        {
-            get { return _recentFiles; }
-            set
-            {
-                if (_recentFiles != value)
-                {
-                    _recentFiles = value;
-                    RaisePropertyChanged("RecentFiles");
-                }
-            }
-        }
+        public RecentFilesViewModel RecentFiles { get; set; }
 
         public string documentRoot { get; set; }
 
@@ -67,18 +50,7 @@ namespace ZENVOFEN.ViewModels
         /// <summary>
         /// A message the editor window shows when it is activated next.
         /// </summary>
-        public string MessageOnActivate
-        {
-            get { return _messageOnActivate; }
-            set
-            {
-                if (_messageOnActivate != value)
-                {
-                    _messageOnActivate = value;
-                    RaisePropertyChanged("MessageOnActivate");
-                }
-            }
-        }
+        public string MessageOnActivate { get; set; }
 
         /// <summary>
         /// Opens the file of a file-manager item (the command parameter) in the editor.
@@ -131,7 +103,6 @@ namespace ZENVOFEN.ViewModels
             {
                 item.IsActive = item == file;
             }
-            file.IsSelected = true;
         }
 
         private void Save(FileBaseViewModel fileToSave, bool saveAsFlag)

@@ -15,15 +15,11 @@ namespace ZENVOFEN.Windows
     public partial class AddNewDatabaseToVirtualHost : WindowBase
     {
         private readonly ModelAddNewDatabase model;
-        private readonly IEventAggregator eventAggregator;
-        private readonly MySQLDatabaseQueueWatcher watcher;
         private readonly NetworkHelper.HandleParamString createDatabase;
 
         public AddNewDatabaseToVirtualHost(IModel data, IEventAggregator eventAggregator, MySQLDatabaseQueueWatcher watcher, NetworkHelper.HandleParamString createDatabase)
         {
             InitializeComponent();
-            this.eventAggregator = eventAggregator;
-            this.watcher = watcher;
             this.createDatabase = createDatabase;
             model = new ModelAddNewDatabase { data = data };
             DataContext = model;

@@ -18,7 +18,6 @@ namespace ZENVOFEN.Windows
         public EditorTemplates(IModel data, string path, NetworkHelper.HandleRequestInBoolOutVoid afterSave)
         {
             InitializeComponent();
-            DataContext = data;
             this.path = path;
             this.afterSave = afterSave;
             Title = FileManager.GetFileNameFromPath(path);

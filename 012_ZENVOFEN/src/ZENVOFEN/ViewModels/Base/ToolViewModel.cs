@@ -5,28 +5,9 @@ namespace ZENVOFEN.ViewModels.Base
     /// </summary>
     public class ToolViewModel : PaneViewModel
     {
-        private bool _isVisible = true;
-        private string _hostName;
-
         public ToolViewModel(string name)
         {
-            Name = name;
             Title = name;
-        }
-
-        public string Name { get; private set; }
-
-        public bool IsVisible
-        {
-            get { return _isVisible; }
-            set
-            {
-                if (_isVisible != value)
-                {
-                    _isVisible = value;
-                    RaisePropertyChanged("IsVisible");
-                }
-            }
         }
 
         /// <summary>
@@ -42,17 +23,6 @@ namespace ZENVOFEN.ViewModels.Base
         /// <summary>
         /// The host whose files the tool shows.
         /// </summary>
-        public string HostName
-        {
-            get { return _hostName; }
-            set
-            {
-                if (_hostName != value)
-                {
-                    _hostName = value;
-                    RaisePropertyChanged("HostName");
-                }
-            }
-        }
+        public string HostName { get; set; }
     }
 }
