@@ -24,7 +24,6 @@ namespace ZENVOFEN.Utility
     {
         private readonly ILogger log;
         private readonly IModel data;
-        private readonly VirtualHosts host;
         private readonly NetworkHelper.HandleCloudLayerChangeState layerChangeState;
         private readonly NetworkHelper.HandleCloudLayerSetMessage layerSetMessage;
         private readonly NetworkHelper.HandleCloudProgress progressInit;
@@ -42,7 +41,6 @@ namespace ZENVOFEN.Utility
         {
             this.log = log;
             this.data = data;
-            this.host = host;
             this.layerChangeState = layerChangeState;
             this.layerSetMessage = layerSetMessage;
             this.progressInit = progressInit;

@@ -715,10 +715,7 @@ namespace ZENVOFEN.Views
         /// </summary>
         private void OpenSelectedHostInBrowser(VirtualHosts host)
         {
-            if (host == null) return;
-            int port = host.nginxserver ? data.NginxPort : data.apacheport;
-            int sslport = host.nginxserver ? data.NginxSSLport : data.sslport;
-            OpenDocumentOnSystem(NetworkHelper.CreateLinkToOpenSite(port, sslport, host.servername, host.sslenabled, host.ipport));
+            ItemOpenBrowserInDataGrid(host);
         }
 
         /// <summary>
