@@ -5,7 +5,15 @@ using Infrastructure.Services;
 namespace MAMPCore.Model
 {
     /// <summary>
-    /// One repository entry (in the WPF assembly, since it carries an image), with the paths of its package and manifest files and the package's hash.
+    /// Top level of a repository listing: the packages it offers.
+    /// </summary>
+    public class RepositoryPackages
+    {
+        public List<SinglePackage> packages;
+    }
+
+    /// <summary>
+    /// One repository entry (in the WPF assembly, since it carries an image), with paths and hashes for its package and manifest files.
     /// </summary>
     public class SinglePackage
     {
@@ -16,12 +24,20 @@ namespace MAMPCore.Model
         public string icon { get; set; }
         public string packagePath { get; set; }
         public string manifestPath { get; set; }
+        public string moreInfo { get; set; }
+        public string phpMinVersion { get; set; }
+        public int minDiskSpace { get; set; }
+
+        public bool mac { get; set; }
+        public bool win { get; set; }
+        public bool multiInstall { get; set; }
 
         /// <summary>
         /// Image is filled in by the application rather than read from the listing.
         /// </summary>
         public BitmapImage Image { get; set; }
         public string packageHash { get; set; }
+        public string manifestHash { get; set; }
 
         /// <summary>
         /// The settings model of the window that lists the package.

@@ -18,11 +18,18 @@ namespace MAMPCore.Model
         CTRLPREMOVEALLVIRTUALHOSTS
     }
     /// <summary>
-    /// What the app's start reads: no trial data yet, a match, a match whose period is in
+    /// Lowercase names are kept as declared; ok, the first member, is the default value.
+    /// The app's start reads the others: no trial data yet, a match, a match whose period is in
     /// the serial, no match, a fatal state and an over trial.
     /// </summary>
     public enum xdebugCacheModelTypes
     {
+        ok,
+        confnotvalid,
+        expired,
+        demo,
+        failed,
+        trialactive,
         NoKeyFound,
         MatchOk,
         MatchOkPeriodInSerial,
