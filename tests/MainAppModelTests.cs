@@ -64,6 +64,8 @@ namespace Suite.Tests
         [Fact]
         public void The_local_host_is_the_host_with_id_1()
         {
+            // The miss is logged to logs\debug.log below the base folder, as in an install.
+            Directory.CreateDirectory(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "logs"));
             var hosts = new[] { new VirtualHosts { id = 2, documentroot = "/b" }, new VirtualHosts { id = 1, documentroot = "/a" } };
             Assert.Equal("/a", VirtualHostController.GetLocalHostDocumentRoot(hosts));
             Assert.Null(VirtualHostController.GetLocalHostDocumentRoot(hosts.Take(1)));
