@@ -343,12 +343,27 @@ namespace MAMPCore.Settings
         }
 
         /// <summary>
-        /// Creates the folder of the per-user settings database when it is missing; the Model
-        /// creates the database itself on first use.
+        /// Creates the settings database of DataDirectory (the current user's folder) with the
+        /// Model's tables when it is missing, and the rows that the main app's start and window
+        /// read: the Development configuration's AppSettings row (the ports of its Development
+        /// reset) and row 1 of phpcachesdataelva, where the start stores the trial's start. A
+        /// database without them (the tray makes an empty one) gets them; DBVersionUpgrader then
+        /// stamps its version.
         /// </summary>
         public static void CurrentUserSqlLiteSettingsDBCheckAndCreate()
         {
-            FileManager.CheckAndCreateDirectory(GetCurrentUserSqliteDBFolder());
+            using (var context = new MAMPCore.Model.Model())
+            {
+                if (context.AppSettingsData.Find((int)Configurations.Development) == null)
+                {
+                    context.AppSettingsData.Add(new MAMPCore.Model.AppSettings { id = (int)Configurations.Development, apacheport = 8888, sslport = 8890, mysqlport = 8889, StopWhenMAMPStop = true });
+                }
+                if (context.phpcachesdataelva.Find(1) == null)
+                {
+                    context.phpcachesdataelva.Add(new MAMPCore.Model.phpcachesdataelva { id = 1 });
+                }
+                context.SaveChanges();
+            }
         }
 
         /// <summary>

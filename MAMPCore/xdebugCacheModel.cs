@@ -10,8 +10,9 @@ namespace MAMPCore.Utility
     /// The serial and trial check of the main app's start (App.CheckDataForStartup). Row id 1 of
     /// phpcachesdataelva holds what the app stores: the serial entered, or the trial's start date
     /// (basicconverttoenc of an en-US date). Row id 1 of phpcachesdatael keeps the first start
-    /// date, which the app never writes, so storing a later date does not lengthen the trial.
-    /// No serial is accepted and no key is made: a stored serial answers NoMatch.
+    /// date, which the app never writes and which, once kept, stays, so storing a later date does
+    /// not lengthen the trial. No serial is accepted and no key is made: a stored serial answers
+    /// NoMatch, and no answer is MatchOk.
     /// </summary>
     public class xdebugCacheModel
     {
@@ -24,13 +25,14 @@ namespace MAMPCore.Utility
         public string compressdata { get; set; }
 
         /// <summary>
-        /// No trial data: NoKeyFound, and the trial begins (its start is kept, three days back as
-        /// the app counts it). A trial in its period: NoKeyFound. A trial over: FatalNoStartWarning.
-        /// A stored serial: NoMatch. Every answer keeps the trial's limits (TemplateChecker.DoISkip).
+        /// Answers as App.CheckDataForStartup reads them. No trial data: FatalNoStartWarning, and
+        /// the trial begins (its start is kept, three days back as the app counts it). A trial in
+        /// its period: MatchOkPeriodInSerial, compressdata its end date. A trial over: NoKeyFound.
+        /// A stored serial: NoMatch. The answers set no limits: the start sets them when the user
+        /// goes on after the trial, and TemplateChecker.Needsbackup when the stored data says so.
         /// </summary>
         public xdebugCacheModelTypes InitDataCache(List<phpcachesdatael> basicdata, List<phpcachesdataelva> internData)
         {
-            TemplateChecker.SetDataForList = Constants.SerialDataForMain;
             string stored = internData?.SingleOrDefault(a => a.id == 1)?.text;
             string kept = basicdata?.SingleOrDefault(a => a.id == 1)?.text;
             DateTime? storedStart = ReadDate(stored);
@@ -49,7 +51,11 @@ namespace MAMPCore.Utility
             }
             DateTime end = start.AddDays(TrialDays);
             compressdata = Conversions.basicconverttoenc(end.ToString(enUS));
-            return DateTime.Now > end ? xdebugCacheModelTypes.FatalNoStartWarning : xdebugCacheModelTypes.NoKeyFound;
+            if (storedStart == null && keptStart == null)
+            {
+                return xdebugCacheModelTypes.FatalNoStartWarning;
+            }
+            return DateTime.Now > end ? xdebugCacheModelTypes.NoKeyFound : xdebugCacheModelTypes.MatchOkPeriodInSerial;
         }
 
         /// <summary>A date stored as the app stores it, else null (empty, or a serial).</summary>
@@ -73,6 +79,11 @@ namespace MAMPCore.Utility
             using (var dataContext = new MAMPCore.Model.Model())
             {
                 var row = dataContext.phpcachesdatael.SingleOrDefault(a => a.id == 1);
+                if (!string.IsNullOrEmpty(row?.text))
+                {
+                    // The first start stays, whatever lists the caller passed.
+                    return;
+                }
                 if (row == null)
                 {
                     row = new phpcachesdatael { id = 1 };

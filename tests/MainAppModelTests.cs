@@ -30,7 +30,7 @@ namespace Suite.Tests
             Initialize();
             using (var model = new Model())
             {
-                var host = new VirtualHosts { id = 1, servername = "localhost", documentroot = "/srv/www" };
+                var host = new VirtualHosts { id = 1, servername = "localhost", documentroot = "/srv/www", EditorDocumentRootSelected = true };
                 host.VirtualHostServerAliases.Add(new VirtualHostServerAlias { id = 1, serveralias = "www.localhost" });
                 model.VirtualHosts.Add(host);
                 model.phpcachesdataelva.Add(new phpcachesdataelva { id = 1 });
@@ -40,6 +40,8 @@ namespace Suite.Tests
             {
                 Assert.Equal("www.localhost", model.VirtualHostServerAlias.Single(a => a.hostid == 1).serveralias);
                 Assert.Equal(1, model.phpcachesdataelva.Count());
+                // The start (CheckAndFixDbIncosistency) queries the hosts by their stored editor root choice.
+                Assert.Equal(1, model.VirtualHosts.Count(h => h.EditorDocumentRootSelected));
             }
         }
 

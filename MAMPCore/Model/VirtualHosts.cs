@@ -45,6 +45,7 @@ namespace MAMPCore.Model
         public int DirectoryOrder { get; set; }
         public string DirectoryOrderText { get; set; }
         public string EditorDocumentRoot { get; set; }
+        public bool EditorDocumentRootSelected { get; set; }
         public string emailssltext { get; set; }
         public bool ExecCGI { get; set; }
         public bool FollowSymLinks { get; set; }
@@ -115,8 +116,6 @@ namespace MAMPCore.Model
         public int CloudProgressMax { get; set; }
         [NotMapped]
         public string CloudWorkingMessage { get; set; }
-        [NotMapped]
-        public bool EditorDocumentRootSelected { get; set; }
         [NotMapped]
         public bool IsCloudProgress { get; set; }
         [NotMapped]

@@ -19,8 +19,9 @@ namespace MAMPCore.Model
     }
     /// <summary>
     /// Lowercase names are kept as declared; ok, the first member, is the default value.
-    /// The app's start reads the others: no trial data yet, a match, a match whose period is in
-    /// the serial, no match, a fatal state and an over trial.
+    /// The app's start (App.CheckDataForStartup) reads the others: FatalNoStartWarning no trial
+    /// data yet, MatchOkPeriodInSerial a running trial, NoKeyFound a trial over, NoMatch a refused
+    /// serial, Fatal a fatal state; MatchOk, an accepted serial, is never answered.
     /// </summary>
     public enum xdebugCacheModelTypes
     {

@@ -272,6 +272,10 @@ namespace ZENVOFEN
             }
             else
             {
+                log.Add2Log("I", "Setting datadirectory app domain.");
+                // Set before the user db file is created or checked, and before its version is
+                // read: every Model context opens the database of this folder.
+                AppDomain.CurrentDomain.SetData("DataDirectory", Settings.GetCurrentUserMAMPFolder());
                 try
                 {
                     log.Add2Log("I", "BRIDATIA PRO executable: " + Assembly.GetExecutingAssembly().Location);
@@ -290,10 +294,6 @@ namespace ZENVOFEN
                     throw exc;
                 }
 
-                log.Add2Log("I", "Setting datadirectory app domain.");
-                // Set before CheckUserDBVersion and before the first Model context below is
-                // created.
-                AppDomain.CurrentDomain.SetData("DataDirectory", Settings.GetCurrentUserMAMPFolder());
                 CheckUserDBVersion();
             }
 
@@ -602,10 +602,11 @@ namespace ZENVOFEN
 
             // A false dialog result exits. Otherwise the entered serial is saved to row id 1, or
             // the encoded start date is saved there and the demo end date becomes the serial box
-            // message. Both paths then start the app. Row id 1 of phpcachesdataelva must exist.
+            // message. Both paths then start the app. Row id 1 of phpcachesdataelva is made with
+            // the user db file (Settings.CurrentUserSqlLiteSettingsDBCheckAndCreate).
             if (res == xdebugCacheModelTypes.FatalNoStartWarning)
             {
-                //no serial, demo starting period is expired
+                //no serial and no trial data: the demo period starts
                 ThreeButtonMessageBox serialBox =
                     new ThreeButtonMessageBox(true, dataStart.Value.AddDays(18));
                 var rb = serialBox.ShowDialog();
@@ -627,7 +628,7 @@ namespace ZENVOFEN
                         }
                         else
                         {
-                            //ok continuing BRIDATIA when expired
+                            //ok continuing BRIDATIA in the demo period
                             var rowToSave = dataContext.phpcachesdataelva.SingleOrDefault(a => a.id == 1);
                             // Written with en-US so the stored text has one fixed format whatever
                             // the thread culture is. Read it back with the same culture.
@@ -657,7 +658,7 @@ namespace ZENVOFEN
             {
                 if (res == xdebugCacheModelTypes.NoKeyFound)
                 {
-                    //show demo info then start
+                    //demo period has expired: show the expired info, quit or go on with the limits
                     ThreeButtonMessageBox serialBox =
                   new ThreeButtonMessageBox(false, dataStart.Value.AddDays(18));
                     serialBox.ShowDialog();

@@ -229,6 +229,8 @@ namespace ZENVOFEN.Properties
         public static string Splash_DemoVersion => ResourceManager.GetString("Splash_DemoVersion");
         public static string Splash_InitFileStructure => ResourceManager.GetString("Splash_InitFileStructure");
         public static string Splash_InitServices => ResourceManager.GetString("Splash_InitServices");
+        public static string Splash_SerialMessageCaption => ResourceManager.GetString("Splash_SerialMessageCaption");
+        public static string Splash_SerialNotValid => ResourceManager.GetString("Splash_SerialNotValid");
         public static string Template_UsesTemplate => ResourceManager.GetString("Template_UsesTemplate");
         public static string Template_WarningConfirmClose => ResourceManager.GetString("Template_WarningConfirmClose");
         public static string ToolsHostsFile_HostsFileCaption => ResourceManager.GetString("ToolsHostsFile_HostsFileCaption");

@@ -1,14 +1,19 @@
+using System.Collections.Generic;
 using System.Windows;
+using MAMPCore.Model;
+using MAMPCore.Utility;
 
 namespace ZENVOFEN.Windows
 {
     /// <summary>
-    /// Takes the serial the user types. The callers store it; whether it is valid is decided by
-    /// the serial and trial check when the app starts.
+    /// Takes the serial the user types. The callers store it only when it is valid.
     /// </summary>
     public partial class EnterSerial : WindowBase
     {
-        /// <summary>True when OK closed the window with a serial typed in.</summary>
+        /// <summary>
+        /// True when OK closed the window with a serial that the serial and trial check accepts as
+        /// the stored row (AppUtility.IsBought); it accepts none.
+        /// </summary>
         public bool serialok { get; private set; }
         public string serialtext { get; private set; }
 
@@ -20,7 +25,11 @@ namespace ZENVOFEN.Windows
         private void OK_Click(object sender, RoutedEventArgs e)
         {
             serialtext = tbSerial.Text.Trim();
-            serialok = serialtext.Length > 0;
+            serialok = AppUtility.IsBought(new List<phpcachesdataelva> { new phpcachesdataelva { id = 1, text = serialtext } });
+            if (!serialok)
+            {
+                MessageBox.Show(this, ZENVOFEN.Properties.Resources.Splash_SerialNotValid, ZENVOFEN.Properties.Resources.Splash_SerialMessageCaption, MessageBoxButton.OK, MessageBoxImage.Exclamation);
+            }
             Close();
         }
 
