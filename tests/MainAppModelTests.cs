@@ -2,8 +2,12 @@ using System;
 using System.Data.SQLite;
 using System.IO;
 using System.Linq;
+using Infrastructure.Aggregators;
+using Infrastructure.Services;
 using MAMPCore.Model;
+using Prism.Events;
 using Xunit;
+using Model = MAMPCore.Model.Model;
 
 namespace Suite.Tests
 {
@@ -59,6 +63,50 @@ namespace Suite.Tests
                 Assert.Equal(0, model.AppSettingsData.Single().NginxPort);
                 Assert.Empty(model.PHPVersion);
             }
+        }
+
+        [Fact]
+        public void The_window_model_takes_the_active_configurations_settings_row()
+        {
+            using (var model = new Model())
+            {
+                model.AppSettingsData.Add(new AppSettings { id = MAMPCore.Settings.Settings.GetActiveConfigurationId(), apacheport = 8888, mysqlport = 8889,
+                    mysqlpassword = "c2VjcmV0", ActivateApache = true, ActivateMySQL = true, smtpusername = "relay" });
+                model.AppSettingsData.Add(new AppSettings { id = 99, apacheport = 1 });
+                model.SaveChanges();
+            }
+            var data = new Infrastructure.Services.Model();
+            ModelRepository.InitilizeData(data);
+
+            Assert.Equal(8888, data.apacheport);
+            Assert.Equal(8889, data.mysqlport);
+            Assert.Equal("c2VjcmV0", data.mysqlpassword);
+            Assert.True(data.ActivateApache && data.ActivateMySQL);
+            Assert.Equal("relay", data.usernamesmtp);
+        }
+
+        [Fact]
+        public void A_database_removed_from_its_host_leaves_the_window_models_list()
+        {
+            using (var model = new Model())
+            {
+                model.VirtualHosts.Add(new VirtualHosts { id = 1, servername = "site.test", GUID = "h1" });
+                model.Databases.Add(new Databases { id = 1, name = "shop", GUID = "d1", virtualhostid = 1 });
+                model.SaveChanges();
+            }
+            var data = new Infrastructure.Services.Model();
+            ModelRepository.InitilizeData(data);
+            // The window's DatabaseRemove, and the steps of ExecutedRemovingDatabaseMappings after the DROP.
+            var events = new EventAggregator();
+            events.GetEvent<DatabaseRemoveAggregator>().Subscribe(db => data.DatabasesCollection.Remove(db));
+            var host = data.HostsCollection.Single();
+            foreach (var db in host.VirtualHostDatabases.Where(x => x.GUID == "d1").ToList())
+            {
+                host.VirtualHostDatabases.Remove(db);
+                events.GetEvent<DatabaseRemoveAggregator>().Publish(db);
+            }
+
+            Assert.Empty(data.DatabasesCollection);
         }
 
         [Fact]

@@ -22,8 +22,9 @@ namespace Infrastructure.Services
     /// The bindable settings data behind the views; each setter raises PropertyChanged with the
     /// property's name. As in the app's ModelTest, a setter of the settings form also marks an
     /// unsaved edit through DataContextChangedState, which keeps its value until the static
-    /// finishedInitialization is set, so values filled in while loading are no edits. Collections
-    /// are made on first read; adding or removing hosts marks an edit.
+    /// finishedInitialization is set, so values filled in while loading are no edits. An edit
+    /// made while none is marked calls HandleContextChanged, through which the window enables
+    /// Save and Revert. Collections are made on first read; adding or removing hosts marks an edit.
     /// </summary>
     public class Model : BindableBase, IModel
     {
@@ -73,7 +74,12 @@ namespace Infrastructure.Services
             {
                 if (finishedInitialization)
                 {
+                    bool edit = value && !_DataContextChangedState;
                     Set(ref _DataContextChangedState, value, false);
+                    if (edit)
+                    {
+                        HandleContextChanged?.Invoke();
+                    }
                 }
             }
         }

@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
+using AutoMapper;
 using MAMPCore.Model;
 
 namespace Infrastructure.Services
@@ -11,6 +13,20 @@ namespace Infrastructure.Services
     public static class ModelRepository
     {
         /// <summary>
+        /// A settings row onto the model, as the window's compare copy takes it: each column to the
+        /// member of its name, and the few the model names otherwise.
+        /// </summary>
+        private static readonly IMapper SettingsMapper = new MapperConfiguration(cfg => cfg.CreateMap<AppSettings, Model>()
+            .ForMember(m => m.PhpCacheSelected, o => o.MapFrom(s => s.PHPCacheID))
+            .ForMember(m => m.PhpVersionSelected, o => o.MapFrom(s => s.PHPVersionID))
+            .ForMember(m => m.PhpCacheSelectedText, o => o.MapFrom(s => s.phpcache))
+            .ForMember(m => m.PhpVersionSelectedText, o => o.MapFrom(s => s.phpversion))
+            .ForMember(m => m.authenticationsmtp, o => o.MapFrom(s => s.smtpauthentication))
+            .ForMember(m => m.usernamesmtp, o => o.MapFrom(s => s.smtpusername))
+            .ForMember(m => m.passwordsmtp, o => o.MapFrom(s => s.smtppassword))
+            .ForMember(m => m.sslsmtp, o => o.MapFrom(s => s.smtpssl))).CreateMapper();
+
+        /// <summary>
         /// The PHP version a host runs: its own, or the settings' version when it names none.
         /// </summary>
         public static string GetPHPVersionDefaultOrVirtualHost(IModel data, VirtualHosts host)
@@ -20,8 +36,8 @@ namespace Infrastructure.Services
 
         /// <summary>
         /// Loads the hosts, PHP versions and cache modules, DNS providers, databases with their
-        /// host mappings and tables, and the assets into the model's lists (from the given
-        /// context, or a new one).
+        /// host mappings and tables, and the assets into the model's lists, and the active
+        /// configuration's settings row into its settings (from the given context, or a new one).
         /// </summary>
         public static void InitilizeData(Model data, MAMPCore.Model.Model context = null)
         {
@@ -37,6 +53,12 @@ namespace Infrastructure.Services
                 Fill(data.DatabasesMapperCollection, db.DatabasesMapper);
                 Fill(data.TablesCollection, db.Tables);
                 Fill(data.AssetsCollection, db.Assets);
+                int id = MAMPCore.Settings.Settings.GetActiveConfigurationId();
+                AppSettings settings = db.AppSettingsData.SingleOrDefault(a => a.id == id);
+                if (settings != null)
+                {
+                    SettingsMapper.Map(settings, data);
+                }
             }
             finally
             {

@@ -300,7 +300,7 @@ namespace ZENVOFEN.Views
                 foreach (Databases dbapsesForDeleting in ad)
                 {
                     data.SelectedVirtualHost.VirtualHostDatabases.Remove(dbapsesForDeleting);
-                    eventAggregator.GetEvent<DatabaseDeleteAggregator>().Publish(dbapsesForDeleting);
+                    eventAggregator.GetEvent<DatabaseRemoveAggregator>().Publish(dbapsesForDeleting);
                 }
                 log.AddToLog("I", "Database mapping removed.");
             }));
