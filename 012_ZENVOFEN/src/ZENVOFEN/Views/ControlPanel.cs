@@ -284,5 +284,21 @@ namespace ZENVOFEN.Views
                 log.Add2Log("E", "Not yet available properties for window position and size.");
             }
         }
+
+        /// <summary>
+        /// Fills the PHP version lists with the installed versions (the bin\php\php&lt;version&gt;
+        /// folders); the hosts' list starts with "-", the choice of no version of their own.
+        /// </summary>
+        private void SetAllPhpVersions()
+        {
+            data.PHPVersionListHosts.Add(new PHPVersionBundle() { phpversion = "-" });
+
+            // Both lists keep the same order.
+            foreach (string version in PHPSettings.InitPhpSettings())
+            {
+                data.PHPVersionList.Add(new PHPVersionBundle() { phpversion = version });
+                data.PHPVersionListHosts.Add(new PHPVersionBundle() { phpversion = version });
+            }
+        }
     }
 }

@@ -586,6 +586,7 @@ namespace ZENVOFEN.Views
                 isMySQLFirstStart = true;
                 isAppStart = true;
                 webbrowsers = new BrowserPreview();
+                SetAllPhpVersions();
                 workerInitilizeUIData.RunWorkerAsync();
             }));
         }
