@@ -136,7 +136,8 @@ namespace MAMPCore.Utility
 
         /// <summary>
         /// Stops every running service of the suite on another thread, then hands request to the
-        /// folders' handler (or calls it with true when there is none) and calls finishedrequest.
+        /// folders' handler with "start servers" true (or calls it with true when there is none)
+        /// and calls finishedrequest.
         /// </summary>
         public void StopServices(ServiceHelper.HandleRequestWithBool request)
         {
@@ -152,7 +153,7 @@ namespace MAMPCore.Utility
                 }
                 if (changeFoldersHandler != null)
                 {
-                    changeFoldersHandler(changeFolderFileRights, request, startSMTP);
+                    changeFoldersHandler(changeFolderFileRights, request, true);
                 }
                 else
                 {
