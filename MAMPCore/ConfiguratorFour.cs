@@ -33,7 +33,7 @@ namespace MAMPCore
         /// <summary>The settings written from; read from the settings database when not set.</summary>
         public AppSettings AppSettings { get; set; }
 
-        /// <summary>The hosts written from; read from the settings database when not set.</summary>
+        /// <summary>The hosts written from; read from the settings database (its hosts, not the hosts tree's groups) when not set.</summary>
         public List<VirtualHosts> Hosts { get; set; }
 
         public ConfiguratorFour(string publicFolder, bool readSettings)
@@ -268,7 +268,7 @@ namespace MAMPCore
                 AppSettings = AppSettings ?? context.AppSettingsData.SingleOrDefault(a => a.id == id) ?? new AppSettings();
                 if (Hosts == null)
                 {
-                    Hosts = context.VirtualHosts.ToList();
+                    Hosts = context.VirtualHosts.Where(h => h.GroupType == (int)GroupType.Host).ToList();
                     ILookup<int, VirtualHostServerAlias> aliases = context.VirtualHostServerAlias.ToLookup(a => a.hostid);
                     foreach (VirtualHosts host in Hosts)
                     {

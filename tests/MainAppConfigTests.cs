@@ -65,6 +65,23 @@ namespace Suite.Tests
         }
 
         [Fact]
+        public void Httpd_conf_read_from_the_settings_database_has_no_VirtualHost_for_a_group()
+        {
+            System.AppDomain.CurrentDomain.SetData("DataDirectory", Path.Combine(Path.GetTempPath(), "groups-" + System.Guid.NewGuid().ToString("N")) + "/");
+            using (var model = new Model())
+            {
+                model.VirtualHosts.Add(new VirtualHosts { id = 1, servername = "site.test", documentroot = @"C:\sites\site" });
+                model.VirtualHosts.Add(new VirtualHosts { id = 2, servername = "work-group", GroupType = (int)GroupType.Group });
+                model.SaveChanges();
+            }
+            new ConfiguratorFour(@"C:\Public\MAMPPRO", true).WriteApacheConfiguration();
+
+            string httpd = File.ReadAllText(conf + @"apache\httpd.conf");
+            Assert.Contains("ServerName site.test", httpd);
+            Assert.DoesNotContain("work-group", httpd);
+        }
+
+        [Fact]
         public void Php_ini_takes_the_error_options_and_hides_errors_when_asked()
         {
             var settings = new AppSettings { PHPDisplayTo = true, PHPDispalyWarnings = true };
