@@ -472,11 +472,11 @@ namespace ZENVOFEN.Views
         /// <summary>
         /// The group's children move to the top level of HostsCollection with ParentGUID cleared,
         /// and the group itself is removed. Children are copied to a list first, so removing the
-        /// group does not affect the loop. A null group is ignored.
+        /// group does not affect the loop. A null entry and a plain host are ignored.
         /// </summary>
         void GroupUnGroup(VirtualHosts obj)
         {
-            if (obj == null)
+            if (obj == null || obj.GroupType == (int)GroupType.Host)
                 return;
 
             // The group type is read before the group is removed from the collection.
