@@ -88,20 +88,25 @@ namespace Suite.Tests
         }
 
         [Fact]
-        public void A_database_removed_from_its_host_leaves_the_window_models_list()
+        public void The_window_models_hosts_hold_their_aliases_and_groups_and_a_removed_database_leaves_its_list()
         {
             using (var model = new Model())
             {
                 model.VirtualHosts.Add(new VirtualHosts { id = 1, servername = "site.test", GUID = "h1" });
+                model.VirtualHosts.Add(new VirtualHosts { id = 2, servername = "old.test", GUID = "h2", ParentGUID = MAMPCore.Constants.GUIDTrashHosts });
+                model.VirtualHostServerAlias.Add(new VirtualHostServerAlias { hostid = 1, serveralias = "www.site.test" });
                 model.Databases.Add(new Databases { id = 1, name = "shop", GUID = "d1", virtualhostid = 1 });
                 model.SaveChanges();
             }
             var data = new Infrastructure.Services.Model();
             ModelRepository.InitilizeData(data);
+            // A Save deletes the stored aliases that the model's host lacks; the trash takes moved hosts.
+            Assert.Equal("www.site.test", data.HostsCollection.Single(h => h.GUID == "h1").VirtualHostServerAliases.Single().serveralias);
+            Assert.Equal("old.test", data.HostsCollection.Single(h => h.GUID == MAMPCore.Constants.GUIDTrashHosts).Children.Single().servername);
             // The window's DatabaseRemove, and the steps of ExecutedRemovingDatabaseMappings after the DROP.
             var events = new EventAggregator();
             events.GetEvent<DatabaseRemoveAggregator>().Subscribe(db => data.DatabasesCollection.Remove(db));
-            var host = data.HostsCollection.Single();
+            var host = data.HostsCollection.Single(h => h.GUID == "h1");
             foreach (var db in host.VirtualHostDatabases.Where(x => x.GUID == "d1").ToList())
             {
                 host.VirtualHostDatabases.Remove(db);

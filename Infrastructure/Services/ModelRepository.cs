@@ -38,12 +38,17 @@ namespace Infrastructure.Services
         /// Loads the hosts, PHP versions and cache modules, DNS providers, databases with their
         /// host mappings and tables, and the assets into the model's lists, and the active
         /// configuration's settings row into its settings (from the given context, or a new one).
+        /// The hosts come as the window's compare copy builds them: with their aliases, packages
+        /// and databases, and as a tree under their groups and the Inactive and Trash groups.
         /// </summary>
         public static void InitilizeData(Model data, MAMPCore.Model.Model context = null)
         {
             var db = context ?? new MAMPCore.Model.Model();
             try
             {
+                // Loaded into the context, aliases and packages join their hosts' lists.
+                db.VirtualHostServerAlias.ToList();
+                db.PackageInstalled.ToList();
                 Fill(data.HostsCollection, db.VirtualHosts);
                 Fill(data.PhpVersions, db.PHPVersion);
                 Fill(data.phpVersionsList, db.PHPVersion);
@@ -53,6 +58,27 @@ namespace Infrastructure.Services
                 Fill(data.DatabasesMapperCollection, db.DatabasesMapper);
                 Fill(data.TablesCollection, db.Tables);
                 Fill(data.AssetsCollection, db.Assets);
+                foreach (DatabasesMapper map in data.DatabasesMapperCollection)
+                {
+                    VirtualHosts host = data.HostsCollection.FirstOrDefault(h => h.GUID == map.guid_virtualhost);
+                    Databases mapped = data.DatabasesCollection.FirstOrDefault(d => d.GUID == map.guid_database);
+                    if (host != null && mapped != null && !host.VirtualHostDatabases.Contains(mapped))
+                    {
+                        host.VirtualHostDatabases.Add(mapped);
+                    }
+                }
+                data.HostsCollection.Add(new VirtualHosts { servername = "Inactive", GroupType = (int)GroupType.InactiveGroup, GUID = MAMPCore.Constants.GUIDInactiveHosts });
+                data.HostsCollection.Add(new VirtualHosts { servername = "Trash", GroupType = (int)GroupType.TrashGroup, GUID = MAMPCore.Constants.GUIDTrashHosts });
+                List<VirtualHosts> all = data.HostsCollection.ToList();
+                foreach (VirtualHosts child in all.Where(h => !string.IsNullOrEmpty(h.ParentGUID)))
+                {
+                    VirtualHosts parent = all.FirstOrDefault(h => h.GUID == child.ParentGUID);
+                    if (parent != null)
+                    {
+                        parent.Children.Add(child);
+                        data.HostsCollection.Remove(child);
+                    }
+                }
                 int id = MAMPCore.Settings.Settings.GetActiveConfigurationId();
                 AppSettings settings = db.AppSettingsData.SingleOrDefault(a => a.id == id);
                 if (settings != null)
