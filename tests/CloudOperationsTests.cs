@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading;
 using System.Threading.Tasks;
 using Dropbox.Api.Files;
 using Infrastructure.Aggregators;
@@ -52,13 +53,21 @@ namespace Suite.Tests
             Assert.True(File.Exists(CloudFile(name)));
         }
 
-        async Task Download()
+        async Task Download(bool saveDesktop = false)
         {
             var client = await cloud.LogInBeforeDownload();
-            cloud.PrepareForDownload(host, 0, null, false, client);
-            await cloud.DownloadFileFromCloudAsync(client, host, 0, null, false, cloud.DownloadOperationHostPackFolder, cloud.DownloadOperationHostFileName);
-            cloud.ExtractAfterDownload(host, 0, null, false, client, cloud.DownloadOperationMetadata);
+            cloud.PrepareForDownload(host, 0, null, saveDesktop, client);
+            await cloud.DownloadFileFromCloudAsync(client, host, 0, null, saveDesktop, cloud.DownloadOperationHostPackFolder, cloud.DownloadOperationHostFileName);
+            cloud.ExtractAfterDownload(host, 0, null, saveDesktop, client, cloud.DownloadOperationMetadata);
             cloud.ImportDataAfterExtracting(host, cloud.DownloadOperationMetadata);
+        }
+
+        // The user's desktop, as an install has it.
+        static string Desktop()
+        {
+            string desktop = MAMPCore.Settings.Settings.GetCurrentUserDesktopFolder();
+            Directory.CreateDirectory(desktop);
+            return desktop;
         }
 
         [Fact]
@@ -103,6 +112,55 @@ namespace Suite.Tests
             Assert.Null(await cloud.DoesFileExists("/other" + host.servername + ".zip"));
         }
 
+        /// <summary>Save to desktop: the packed host goes to the desktop, not to the cloud, and the cloud layer closes.</summary>
+        [Fact]
+        public void A_host_is_saved_to_the_desktop()
+        {
+            var layer = new List<bool>();
+            var desktop = Desktop();
+            var op = new CloudOperations(new LoggerToFile(Path.Combine(Path.GetTempPath(), "cloud-tests.log")), data, host, layer.Add, null, null, null, null, null, null, events);
+            op.PackFolder(host, 0, null, false, true);
+            Assert.True(File.Exists(Path.Combine(desktop, host.servername + ".zip")));
+            Assert.False(File.Exists(CloudFile(host.servername + ".zip")));
+            Assert.Equal(new[] { false }, layer);
+            File.Delete(Path.Combine(desktop, host.servername + ".zip"));
+        }
+
+        /// <summary>Load to desktop: the cloud copy is unpacked into a folder on the desktop; the host keeps its files.</summary>
+        [Fact]
+        public async Task A_cloud_copy_is_loaded_to_the_desktop_and_the_host_stays()
+        {
+            await Upload();
+            File.WriteAllText(Path.Combine(host.documentroot, "local.txt"), "only here");
+            await Download(true);
+            Assert.Equal("h1{}", File.ReadAllText(Path.Combine(Desktop(), host.servername, "documentroot", "css", "site.css")));
+            Assert.True(File.Exists(Path.Combine(host.documentroot, "local.txt")));
+            Assert.Equal(new[] { 0 }, saved);
+            Directory.Delete(Path.Combine(Desktop(), host.servername), true);
+        }
+
+        /// <summary>A host added under the name of a cloud copy gets that file's id through the new-host event.</summary>
+        [Fact]
+        public async Task A_new_host_finds_its_cloud_file()
+        {
+            await Upload();
+            var ids = new List<string>();
+            events.GetEvent<CloudNewHostMetadataUpdateAggregator>().Subscribe(c => ids.Add(c.cloudFileId));
+            await cloud.CloudCheckForSpecificHostMetaData(new VirtualHosts { servername = host.servername }, true);
+            await cloud.CloudCheckForSpecificHostMetaData(new VirtualHosts { servername = "none" + host.servername }, true);
+            Assert.Equal(new[] { host.cloudFileId }, ids);
+        }
+
+        /// <summary>The cancel of a cloud operation cancels its token: packing stops.</summary>
+        [Fact]
+        public void A_cancelled_operation_packs_nothing()
+        {
+            var cancel = new CancellationTokenSource();
+            var op = new CloudOperations(new LoggerToFile(Path.Combine(Path.GetTempPath(), "cloud-tests.log")), data, host, null, null, null, null, null, null, null, events, null, cancel);
+            cancel.Cancel();
+            Assert.Throws<OperationCanceledException>(() => op.PackFolder(host, 0, null, false));
+        }
+
         [Fact]
         public async Task An_encrypted_copy_needs_its_key()
         {
@@ -116,7 +174,7 @@ namespace Suite.Tests
             Assert.True(File.Exists(Path.Combine(host.documentroot, "index.php")));
 
             data.CloudEncryptionKey = "fedcba9876543210".basicconverttoenc();
-            var error = await Assert.ThrowsAsync<Exception>(Download);
+            var error = await Assert.ThrowsAsync<Exception>(() => Download());
             Assert.StartsWith("PKZIPError-", error.Message);
         }
     }

@@ -248,11 +248,13 @@ namespace ZENVOFEN.Views
         private void ShowLoadingIndicatorUI()
         {
             this.data.GeneralWorkingState = true;
+            Publish<Infrastructure.Aggregators.GeneralWorkingStateAggregator, bool>(true);
         }
 
         private void HideLoadingIndicatorUI()
         {
             this.data.GeneralWorkingState = false;
+            Publish<Infrastructure.Aggregators.GeneralWorkingStateAggregator, bool>(false);
         }
 
         // Menu to show Database migration

@@ -141,8 +141,8 @@ namespace ZENVOFEN.Views
         /// <param name="url"></param>
         private void OpenEmailUrlOnSytem(String url)
         {
-            string subject = String.Format(ZENVOFEN.Properties.Resources.ControlPanel_XipIOEmailSubject, selectedVirtualHostData.servername);
-            string body = String.Format(ZENVOFEN.Properties.Resources.ControlPanel_XipIOEmailBody, selectedVirtualHostData.servername, url);
+            string subject = String.Format(ZENVOFEN.Properties.Resources.ControlPanel_XipIOEmailSubject, data.SelectedVirtualHost.servername);
+            string body = String.Format(ZENVOFEN.Properties.Resources.ControlPanel_XipIOEmailBody, data.SelectedVirtualHost.servername, url);
             // The recipient is empty on purpose, so the mail client opens with only the subject
             // and body filled in. Subject and body are inserted without URL encoding.
             string uri = String.Format("mailto:{0}?subject={1}&body={2}", String.Empty, subject, body);

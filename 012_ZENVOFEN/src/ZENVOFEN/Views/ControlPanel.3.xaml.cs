@@ -766,6 +766,7 @@ namespace ZENVOFEN.Views
                 {
                     data.HostsCollection.Remove(SingleHost);
                     RecentHostsManager.RemoveFromRecent(data.RecentHostsCollection, SingleHost);
+                    eventAggregator.GetEvent<Infrastructure.Aggregators.RecentHostsCollectionChangedAggregator>().Publish();
                     SetLastNewVirtualHosts();
                     return;
                 }

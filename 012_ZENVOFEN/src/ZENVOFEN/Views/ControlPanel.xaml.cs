@@ -741,6 +741,7 @@ namespace ZENVOFEN.Views
                 {
                     VirtualHostsHelper.RemoveHostHostsTree(data.HostsCollection, host);
                     RecentHostsManager.RemoveFromRecent(data.RecentHostsCollection, host);
+                    eventAggregator.GetEvent<RecentHostsCollectionChangedAggregator>().Publish();
                 }));
             }
         }

@@ -1,3 +1,4 @@
+using Infrastructure.Aggregators;
 using Infrastructure.Services;
 using MAMPCore.Helpers;
 using MAMPCore.Model;
@@ -119,6 +120,8 @@ namespace ZENVOFEN.Views.AddHost
             };
             data.HostsCollection.Add(host);
             data.SelectedVirtualHost = host;
+            eventAggregator?.GetEvent<CheckNewHostServerActiveAggregator>().Publish(host);
+            eventAggregator?.GetEvent<AddCloudMetadataForHostAggregator>().Publish(host);
             log.AddToLog("I", "Added host " + servername + " with document root " + documentroot);
             btnCreate.IsEnabled = false;
 
