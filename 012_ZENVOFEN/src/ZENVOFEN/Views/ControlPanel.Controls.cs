@@ -1,5 +1,6 @@
 using Infrastructure.Aggregators;
 using MAMPCore.Model;
+using MAMPCore.Utility;
 using Prism.Events;
 using System.Windows;
 using System.Windows.Controls;
@@ -10,7 +11,7 @@ namespace ZENVOFEN.Views
     /// <summary>
     /// The controls of ControlPanel.xaml that raise the window's job events: the hosts grid and its
     /// menu, the selected host's PHP version, aliases, databases, extras and assets, the server
-    /// switches and the recent hosts.
+    /// switches, the recent hosts, cloud, remote publish and the links.
     /// </summary>
     public partial class ControlPanel : WindowBase
     {
@@ -20,11 +21,12 @@ namespace ZENVOFEN.Views
         }
 
         /// <summary>
-        /// The host actions act on the selected host; with none selected nothing is raised.
+        /// The host actions act on the grid's selection when it is a host: their subscribers
+        /// dereference it, and a group has no site of its own.
         /// </summary>
         private void PublishSelectedHost<TEvent>() where TEvent : PubSubEvent<VirtualHosts>, new()
         {
-            if (data.SelectedVirtualHost != null)
+            if (data.SelectedVirtualHost?.GroupType == (int)GroupType.Host)
             {
                 Publish<TEvent, VirtualHosts>(data.SelectedVirtualHost);
             }
@@ -54,7 +56,7 @@ namespace ZENVOFEN.Views
 
         private void GroupCreate_Click(object sender, RoutedEventArgs e) => Publish<GroupCreateAggregator, VirtualHosts>(data.SelectedVirtualHost);
 
-        private void GroupUnGroup_Click(object sender, RoutedEventArgs e) => PublishSelectedHost<GroupUnGroupAggregator>();
+        private void GroupUnGroup_Click(object sender, RoutedEventArgs e) => Publish<GroupUnGroupAggregator, VirtualHosts>(data.SelectedVirtualHost);
 
         private void TrashMoveTo_Click(object sender, RoutedEventArgs e) => PublishSelectedHost<TrashMoveToAggregator>();
 
@@ -160,6 +162,113 @@ namespace ZENVOFEN.Views
         private void SwitchRedis_Click(object sender, RoutedEventArgs e) => Publish<ToggleRedisServerAggregator, bool?>(swRedis.IsChecked);
 
         private void lstRecentHosts_SelectionChanged(object sender, SelectionChangedEventArgs e) => Publish<RecentVirtualHostSelectionChangedAggregator, RecentVirtualHost>(lstRecentHosts.SelectedItem as RecentVirtualHost);
+
+        #endregion
+
+        #region Cloud
+
+        private void CloudSave_Click(object sender, RoutedEventArgs e) => PublishSelectedHost<CloudSaveAgreggator>();
+
+        private void CloudLoad_Click(object sender, RoutedEventArgs e) => PublishSelectedHost<CloudLoadAgreggator>();
+
+        private void CloudSaveDesktop_Click(object sender, RoutedEventArgs e) => PublishSelectedHost<CloudSaveDesktopAgreggator>();
+
+        private void CloudLoadDesktop_Click(object sender, RoutedEventArgs e) => PublishSelectedHost<CloudLoadDesktopAgreggator>();
+
+        private void CloudDelete_Click(object sender, RoutedEventArgs e) => PublishSelectedHost<CloudDeleteAgreggator>();
+
+        /// <summary>
+        /// The rename window resolves a name change found on the cloud; without one it would give
+        /// the host the empty name of no file.
+        /// </summary>
+        private void CloudChangeName_Click(object sender, RoutedEventArgs e)
+        {
+            if (data.SelectedVirtualHost?.CloudNameChange == true)
+            {
+                PublishSelectedHost<ShowCloudChangeNameAggregator>();
+            }
+        }
+
+        private void CloudCancel_Click(object sender, RoutedEventArgs e) => eventAggregator.GetEvent<CloudCancelOperationAggregator>().Publish();
+
+        /// <summary>
+        /// The switches' bindings have written the setting when Click comes; their subscribers
+        /// read it from the model.
+        /// </summary>
+        private void CloudActive_Click(object sender, RoutedEventArgs e) => eventAggregator.GetEvent<CloudActiveChangedAggregator>().Publish();
+
+        private void CloudEncryption_Click(object sender, RoutedEventArgs e) => eventAggregator.GetEvent<CloudEncryptionCloudChangedAggregator>().Publish();
+
+        private void CloudEncryptionKey_Click(object sender, RoutedEventArgs e) => eventAggregator.GetEvent<CloudEncryptionSetAggregator>().Publish();
+
+        #endregion
+
+        #region Remote
+
+        private void RemotePublish_Click(object sender, RoutedEventArgs e) => PublishSelectedHost<PublishRemoteHostAggregator>();
+
+        private void RemoteImport_Click(object sender, RoutedEventArgs e) => PublishSelectedHost<ImportRemoteHostAggregator>();
+
+        private void RemoteValidate_Click(object sender, RoutedEventArgs e) => PublishSelectedHost<ValidateRemoteCredentialsAggregator>();
+
+        private void RemoteDetect_Click(object sender, RoutedEventArgs e) => PublishSelectedHost<DetectRemoteHostAggregator>();
+
+        private void RemoteCancel_Click(object sender, RoutedEventArgs e) => eventAggregator.GetEvent<CancelRemoteOperationAggregator>().Publish();
+
+        /// <summary>
+        /// The clicked host of the submenu is the one whose remote account the selected host takes;
+        /// the account's fields are bound again to show it.
+        /// </summary>
+        private void RemoteCopyServer_Click(object sender, RoutedEventArgs e)
+        {
+            Publish<RemoteCopyServerAggregator, VirtualHosts>((e.OriginalSource as MenuItem)?.DataContext as VirtualHosts);
+            remoteAccount.DataContext = null;
+            remoteAccount.SetBinding(DataContextProperty, nameof(data.SelectedVirtualHost));
+        }
+
+        /// <summary>
+        /// The passwords are kept encoded on the host (the remote operations decode them); the
+        /// boxes show the selected host's.
+        /// </summary>
+        private void RemoteAccount_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            var host = e.NewValue as VirtualHosts;
+            pbRemotePassword.Password = string.IsNullOrEmpty(host?.remotePassword) ? string.Empty : host.remotePassword.basicconverttodec();
+            pbRemoteMySqlPassword.Password = string.IsNullOrEmpty(host?.remoteMySqlPassword) ? string.Empty : host.remoteMySqlPassword.basicconverttodec();
+        }
+
+        private void RemotePassword_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            var host = remoteAccount.DataContext as VirtualHosts;
+            var encoded = ((PasswordBox)sender).Password.basicconverttoenc();
+            if (host != null && sender == pbRemotePassword && (host.remotePassword ?? string.Empty) != encoded)
+            {
+                host.remotePassword = encoded;
+            }
+            if (host != null && sender == pbRemoteMySqlPassword && (host.remoteMySqlPassword ?? string.Empty) != encoded)
+            {
+                host.remoteMySqlPassword = encoded;
+            }
+        }
+
+        #endregion
+
+        #region Links
+
+        private void RemotePublicUrlOpen_Click(object sender, RoutedEventArgs e) => Publish<OpenUrlDefaultBrowserAggregator, string>(data.SelectedVirtualHost?.publicUrl);
+
+        /// <summary>
+        /// The mail names the selected host, which it needs.
+        /// </summary>
+        private void RemotePublicUrlEmail_Click(object sender, RoutedEventArgs e)
+        {
+            if (data.SelectedVirtualHost != null)
+            {
+                Publish<OpenEmailUrlOnSystemAggreagtor, string>(data.SelectedVirtualHost.publicUrl);
+            }
+        }
+
+        private void Downloads_Click(object sender, RoutedEventArgs e) => eventAggregator.GetEvent<OpenMampViewerStoresPagesAggregator>().Publish();
 
         #endregion
     }
