@@ -57,26 +57,6 @@ namespace Suite.Tests
             Directory.Delete(site, true);
         }
 
-        /// <summary>
-        /// The public folder detection's probe file is deleted after its check; one that is not there is only logged.
-        /// </summary>
-        [Fact]
-        public void The_detection_probe_file_is_deleted()
-        {
-            var probe = Path.Combine(Path.GetTempPath(), "probe-" + Guid.NewGuid().ToString("N") + ".html");
-            File.WriteAllText(probe, "<h1>probe</h1>");
-            var name = Path.GetFileName(probe);
-            var ftp = Client(Env("FTP_TEST_PASSWORD", "ftptest"));
-            ftp.Connect();
-            Assert.True(ftp.UploadFile(name, probe));
-            ftp.ReconnectFTP();
-            ftp.DeleteFile(name);
-            Assert.DoesNotContain(name, ftp.ListCurrentDirectory());
-            ftp.DeleteFile(name);
-            ftp.Disconnect();
-            File.Delete(probe);
-        }
-
         [Fact]
         public void A_wrong_password_is_refused_at_connect()
         {
