@@ -34,7 +34,7 @@ namespace Suite.Tests
         }
 
         [Fact]
-        public void Recent_hosts_keep_the_last_selected_on_top_and_drop_removed_hosts()
+        public void Recent_hosts_keep_the_last_selected_on_top_drop_removed_hosts_and_show_the_hosts_names()
         {
             var a = Host("a.test");
             var b = Host("b.test");
@@ -44,8 +44,10 @@ namespace Suite.Tests
             RecentHostsManager.AddToRecent(recent, a);
             Assert.Equal(a.GUID, recent.OrderByDescending(x => x.Sort).First().Guid);
 
-            RecentHostsManager.LoadFromFileClearOld(recent, new[] { b });
+            b.servername = "b-renamed.test";
+            RecentHostsManager.LoadFromFileClearOld(recent, new[] { Host("group-1", 1, b) });
             Assert.Equal(new[] { b.GUID }, recent.Select(x => x.Guid));
+            Assert.Equal(new[] { "b-renamed.test" }, recent.Select(x => x.Name));
             RecentHostsManager.RemoveFromRecent(recent, b);
             Assert.Empty(recent);
         }

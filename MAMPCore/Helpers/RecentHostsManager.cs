@@ -18,7 +18,7 @@ namespace MAMPCore.Helpers
             get { return Settings.GetCurrentUserMAMPFolder() + "recenthosts.json"; }
         }
 
-        /// <summary>Fills the list from the file, without the entries whose host is no longer in the hosts tree.</summary>
+        /// <summary>Fills the list from the file, without the entries whose host is no longer in the hosts tree, with the hosts' names.</summary>
         public static void LoadFromFileClearOld(ICollection<RecentVirtualHost> recent, IEnumerable<VirtualHosts> hosts)
         {
             recent.Clear();
@@ -29,6 +29,7 @@ namespace MAMPCore.Helpers
                 {
                     if (VirtualHostsHelper.CheckHostPresentInCollection(hosts, item.Guid))
                     {
+                        item.Name = VirtualHostsHelper.GetFlatVirtualHostList(hosts, false).First(x => x.GUID == item.Guid).servername;
                         recent.Add(item);
                     }
                 }
@@ -43,7 +44,7 @@ namespace MAMPCore.Helpers
             var item = recent.FirstOrDefault(x => x.Guid == host.GUID);
             if (item == null)
             {
-                recent.Add(new RecentVirtualHost { Guid = host.GUID, Sort = top + 1 });
+                recent.Add(new RecentVirtualHost { Guid = host.GUID, Sort = top + 1, Name = host.servername });
             }
             else if (item.Sort != top)
             {

@@ -28,12 +28,15 @@ namespace MAMPCore.Model
     }
 
     /// <summary>
-    /// A recently selected host (by GUID); Sort orders the list.
+    /// A recently selected host (by GUID); Sort orders the list. Name, the host's name that the
+    /// list shows, is not stored: it is taken from the host as the list is loaded or the host added.
     /// </summary>
     public class RecentVirtualHost
     {
         public string Guid { get; set; }
         public int Sort { get; set; }
+        [Newtonsoft.Json.JsonIgnore]
+        public string Name { get; set; }
     }
 
     /// <summary>

@@ -16,8 +16,8 @@ using System.Windows.Forms;
 namespace ModuleCloud.ViewModels
 {
 	/// <summary>
-	/// Backs the cloud settings page: opening the storage site, help, and choosing where the cloud
-	/// log is written.
+	/// Backs the cloud settings page: the encryption checkbox, opening the storage site, help, and
+	/// choosing where the cloud log is written.
 	/// </summary>
 	public class ViewCloudViewModel : BindableBase
 	{
@@ -46,6 +46,12 @@ namespace ModuleCloud.ViewModels
 			set { _chooseCloudLogCommand = value; }
 		}
 
+		/// <summary>
+		/// Runs when the encryption checkbox was clicked, after its binding wrote the setting: the
+		/// window asks for a key when encryption is on and none is set.
+		/// </summary>
+		public ICommand CloudEncryptionChangedCommand { get; }
+
 
 		public ViewCloudViewModel(IModel data, IEventAggregator eventAggregator)
 		{
@@ -55,6 +61,7 @@ namespace ModuleCloud.ViewModels
 			OpenDropBoxAccountCommand = new DelegateCommand(OpenDropBoxAccount);
 			LearnMoreDropBoxAccountCommand = new DelegateCommand(LearnMoreDropBoxAccount);
 			ChooseCloudLogCommand = new DelegateCommand(openChooseDir);
+			CloudEncryptionChangedCommand = new DelegateCommand(() => eventAggregator.GetEvent<CloudEncryptionCloudChangedAggregator>().Publish());
 
 		}
 

@@ -340,6 +340,7 @@ namespace ZENVOFEN.Views
                         data.ActiveServers[6].serverstate = ServerRunningToServerState(ActiveServersLocal[6]);
                     }
 
+                    ShowServerSwitches();
                 }));
             });
         }

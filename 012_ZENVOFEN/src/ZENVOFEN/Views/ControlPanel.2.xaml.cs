@@ -171,6 +171,7 @@ namespace ZENVOFEN.Views
                 data.SelectedVirtualHost.remotePort = obj.remotePort;
                 data.SelectedVirtualHost.remoteServer = obj.remoteServer;
                 data.SelectedVirtualHost.remoteUsername = obj.remoteUsername;
+                data.DataContextChangedState = true;
             }
         }
 
@@ -301,6 +302,8 @@ namespace ZENVOFEN.Views
                 Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
                 {
                     obj.remotePath = newpath;
+                    data.DataContextChangedState = true;
+                    ShowRemoteAccount();
                 }));                
             }
         }

@@ -696,6 +696,7 @@ namespace ZENVOFEN.Views
             if (operatedHost != null)
             {
                 operatedHost.VirtualHostServerAliases.Remove(alias);
+                data.DataContextChangedState = true;
             }
         }
 
@@ -717,6 +718,7 @@ namespace ZENVOFEN.Views
             };
 
             host.VirtualHostServerAliases.Add(alias);
+            data.DataContextChangedState = true;
         }
 
         /// <summary>
@@ -988,6 +990,7 @@ namespace ZENVOFEN.Views
                 {
                     host.documentroot = selectedFolder;
                 }
+                data.DataContextChangedState = true;
             }
         }
 

@@ -233,6 +233,7 @@ namespace ZENVOFEN.Views {
                             // The local copy now matches the cloud, so a later change report for
                             // this host is allowed through again.
                             host.CloudHostNotified = false;
+                            ShowRemoteAccount();
                         }));
                     }
 

@@ -1,9 +1,12 @@
 using Infrastructure.Aggregators;
+using MAMPCore.Helpers;
 using MAMPCore.Model;
 using MAMPCore.Utility;
 using Prism.Events;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
+using System.Windows.Input;
 using ZENVOFEN.ViewModels;
 
 namespace ZENVOFEN.Views
@@ -34,7 +37,22 @@ namespace ZENVOFEN.Views
 
         #region Hosts grid
 
-        private void dgHosts_SelectionChanged(object sender, SelectionChangedEventArgs e) => Publish<SelectHostInUIEventAggregator, VirtualHosts>(dgHosts.SelectedItem as VirtualHosts);
+        /// <summary>
+        /// A host without a PHP version of its own shows the version list's first entry, "Default host".
+        /// </summary>
+        private void dgHosts_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            Publish<SelectHostInUIEventAggregator, VirtualHosts>(dgHosts.SelectedItem as VirtualHosts);
+            if (data.SelectedVirtualHost != null && string.IsNullOrEmpty(data.SelectedVirtualHost.phpversion) && cbHostPHPVersion.Items.Count > 0)
+            {
+                cbHostPHPVersion.SelectedIndex = 0;
+            }
+        }
+
+        /// <summary>
+        /// "Copy remote settings from" lists the hosts of the tree, without its groups.
+        /// </summary>
+        private void HostsMenu_Opened(object sender, RoutedEventArgs e) => miRemoteCopyServer.ItemsSource = VirtualHostsHelper.GetFlatVirtualHostList(data.HostsCollection, true);
 
         private void HostAdd_Click(object sender, RoutedEventArgs e) => eventAggregator.GetEvent<AddNewHostAggregator>().Publish();
 
@@ -94,6 +112,11 @@ namespace ZENVOFEN.Views
             lstAliases.Items.Refresh();
         }
 
+        /// <summary>
+        /// An alias is named in place; the one being edited is the selected one that "Remove alias" takes.
+        /// </summary>
+        private void AliasItem_GotKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e) => ((ListBoxItem)sender).IsSelected = true;
+
         private void AliasRemove_Click(object sender, RoutedEventArgs e)
         {
             if (lstAliases.SelectedItem is VirtualHostServerAlias alias)
@@ -105,7 +128,7 @@ namespace ZENVOFEN.Views
 
         private void DatabaseAdd_Click(object sender, RoutedEventArgs e)
         {
-            Publish<AddNewDatabaseAggregator, VirtualHosts>(data.SelectedVirtualHost);
+            PublishSelectedHost<AddNewDatabaseAggregator>();
             lstDatabases.Items.Refresh();
         }
 
@@ -114,6 +137,12 @@ namespace ZENVOFEN.Views
             Publish<RemoveDatabaseAggregator, Databases>(lstDatabases.SelectedItem as Databases);
             lstDatabases.Items.Refresh();
         }
+
+        /// <summary>
+        /// An edit of the selected host's fields (an alias's name, the remote account) marks the
+        /// model edited, so Save and Revert enable.
+        /// </summary>
+        private void SelectedHost_SourceUpdated(object sender, DataTransferEventArgs e) => data.DataContextChangedState = true;
 
         private void DBUsersGrant_Click(object sender, RoutedEventArgs e) => eventAggregator.GetEvent<CheckListDbAggregator>().Publish();
 
@@ -161,6 +190,19 @@ namespace ZENVOFEN.Views
 
         private void SwitchRedis_Click(object sender, RoutedEventArgs e) => Publish<ToggleRedisServerAggregator, bool?>(swRedis.IsChecked);
 
+        /// <summary>
+        /// The switches show the servers' states as the status check found them, so a click on a
+        /// running server stops it and one on a stopped server starts it.
+        /// </summary>
+        private void ShowServerSwitches()
+        {
+            var switches = new[] { swApache, swNginx, swMySQL, swDynDNS, swSMTP, swMemcached, swRedis };
+            for (int i = 0; i < switches.Length; i++)
+            {
+                switches[i].IsChecked = data.ActiveServers[i].serverstate == (int)State.Running;
+            }
+        }
+
         private void lstRecentHosts_SelectionChanged(object sender, SelectionChangedEventArgs e) => Publish<RecentVirtualHostSelectionChangedAggregator, RecentVirtualHost>(lstRecentHosts.SelectedItem as RecentVirtualHost);
 
         #endregion
@@ -192,12 +234,10 @@ namespace ZENVOFEN.Views
         private void CloudCancel_Click(object sender, RoutedEventArgs e) => eventAggregator.GetEvent<CloudCancelOperationAggregator>().Publish();
 
         /// <summary>
-        /// The switches' bindings have written the setting when Click comes; their subscribers
-        /// read it from the model.
+        /// The switch's binding has written the setting when Click comes; its subscriber reads it
+        /// from the model.
         /// </summary>
         private void CloudActive_Click(object sender, RoutedEventArgs e) => eventAggregator.GetEvent<CloudActiveChangedAggregator>().Publish();
-
-        private void CloudEncryption_Click(object sender, RoutedEventArgs e) => eventAggregator.GetEvent<CloudEncryptionCloudChangedAggregator>().Publish();
 
         private void CloudEncryptionKey_Click(object sender, RoutedEventArgs e) => eventAggregator.GetEvent<CloudEncryptionSetAggregator>().Publish();
 
@@ -216,12 +256,24 @@ namespace ZENVOFEN.Views
         private void RemoteCancel_Click(object sender, RoutedEventArgs e) => eventAggregator.GetEvent<CancelRemoteOperationAggregator>().Publish();
 
         /// <summary>
-        /// The clicked host of the submenu is the one whose remote account the selected host takes;
-        /// the account's fields are bound again to show it.
+        /// The clicked host of the submenu is the one whose remote account the selected host, a
+        /// host and not a group, takes.
         /// </summary>
         private void RemoteCopyServer_Click(object sender, RoutedEventArgs e)
         {
-            Publish<RemoteCopyServerAggregator, VirtualHosts>((e.OriginalSource as MenuItem)?.DataContext as VirtualHosts);
+            if (data.SelectedVirtualHost?.GroupType == (int)GroupType.Host)
+            {
+                Publish<RemoteCopyServerAggregator, VirtualHosts>((e.OriginalSource as MenuItem)?.DataContext as VirtualHosts);
+                ShowRemoteAccount();
+            }
+        }
+
+        /// <summary>
+        /// The host's fields raise no change notice, so after code writes them the account's
+        /// fields are bound again to show them.
+        /// </summary>
+        private void ShowRemoteAccount()
+        {
             remoteAccount.DataContext = null;
             remoteAccount.SetBinding(DataContextProperty, nameof(data.SelectedVirtualHost));
         }
@@ -244,10 +296,12 @@ namespace ZENVOFEN.Views
             if (host != null && sender == pbRemotePassword && (host.remotePassword ?? string.Empty) != encoded)
             {
                 host.remotePassword = encoded;
+                data.DataContextChangedState = true;
             }
             if (host != null && sender == pbRemoteMySqlPassword && (host.remoteMySqlPassword ?? string.Empty) != encoded)
             {
                 host.remoteMySqlPassword = encoded;
+                data.DataContextChangedState = true;
             }
         }
 

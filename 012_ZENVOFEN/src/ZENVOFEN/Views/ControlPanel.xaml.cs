@@ -276,10 +276,12 @@ namespace ZENVOFEN.Views
 
         void SetPHPVersionOnSelectedHost(PHPVersionBundle obj)
         {
-            // Without a selected host, the chosen PHP version is dropped.
+            // Without a selected host, the chosen PHP version is dropped. The list's first entry,
+            // "Default host", leaves the host without a version of its own.
             if (data.SelectedVirtualHost != null)
             {
-                data.SelectedVirtualHost.phpversion = obj.phpversion;
+                data.SelectedVirtualHost.phpversion = obj == data.PHPVersionListHosts.FirstOrDefault() ? null : obj.phpversion;
+                data.DataContextChangedState = true;
             }
         }
 
@@ -472,11 +474,12 @@ namespace ZENVOFEN.Views
         /// <summary>
         /// The group's children move to the top level of HostsCollection with ParentGUID cleared,
         /// and the group itself is removed. Children are copied to a list first, so removing the
-        /// group does not affect the loop. A null entry and a plain host are ignored.
+        /// group does not affect the loop. Only a user group is ungrouped: a null entry, a plain
+        /// host and the Inactive and Trash groups are ignored.
         /// </summary>
         void GroupUnGroup(VirtualHosts obj)
         {
-            if (obj == null || obj.GroupType == (int)GroupType.Host)
+            if (obj == null || obj.GroupType != (int)GroupType.Group)
                 return;
 
             // The group type is read before the group is removed from the collection.
