@@ -43,11 +43,11 @@ namespace MAMPCore.Servers
                 try
                 {
                     string phpcgipath = @"bin\php\" + PhpVersion + @"\php-cgi.exe";
-                    string phpargs = $@" -b {PhpHost}:{PhpCGIPort}" + @" -c " + PhpConf;
+                    string phpargs = $@" -b {PhpHost}:{PhpCGIPort}" + @" -c """ + PhpConf + @"""";
                     ProcessStartHelper.DoShellExecuteCommandProcessIDBlockUI(Settings.GetBaseMampPath(), phpcgipath, phpargs);
                     // PHP FastCGI is launched before nginx, so the worker is already listening on
                     // host and CGI port when nginx begins forwarding requests to it.
-                    ProcessStartHelper.DoShellExecuteCommandProcessIDBlockUI(Settings.GetBaseMampPath(), @"bin\nginx\nginx.exe", $@" -c {FileManager.ChangeBackSlashToSlash(Settings.GetBaseMampPath()+Constants.mainconfPath+@"nginx/nginx.conf")}", @"c:\MAMP\bin\nginx\");
+                    ProcessStartHelper.DoShellExecuteCommandProcessIDBlockUI(Settings.GetBaseMampPath(), @"bin\nginx\nginx.exe", $@" -c ""{FileManager.ChangeBackSlashToSlash(Settings.GetBaseMampPath()+Constants.mainconfPath+@"nginx/nginx.conf")}""", Settings.GetBaseMampPath() + @"bin\nginx\");
                     OperationSuccess();
                 }
                 catch (Exception e)
@@ -80,7 +80,7 @@ namespace MAMPCore.Servers
             {
                 // Sends stop using the same config file used at start, so nginx stops the instance
                 // it launched.
-                ProcessStartHelper.DoShellExecuteCommandProcessIDBlockUI(Settings.GetBaseMampPath(), @"bin\nginx\nginx.exe", $@" -s stop -c ""{FileManager.ChangeBackSlashToSlash(Settings.GetBaseMampPath()+Constants.mainconfPath+@"nginx/nginx.conf")}""", @"c:\MAMP\bin\nginx\");
+                ProcessStartHelper.DoShellExecuteCommandProcessIDBlockUI(Settings.GetBaseMampPath(), @"bin\nginx\nginx.exe", $@" -s stop -c ""{FileManager.ChangeBackSlashToSlash(Settings.GetBaseMampPath()+Constants.mainconfPath+@"nginx/nginx.conf")}""", Settings.GetBaseMampPath() + @"bin\nginx\");
 
                 // Every php-cgi process found by name is killed, along with its child processes.
                 foreach (int proc in ProccessHelper.GetProccessIDsByName(Constants.PROC_PHP_CGI))
