@@ -77,9 +77,13 @@ namespace checkMAMPservers
         {
             if (e.Result is Exception)
             {
-                // Only the static handler is called here, so the handler given to the constructor
-                // does not see start failures.
-                if (exceptionHandler != null)
+                // The handler given to the constructor is called first; the static handler is used
+                // when none was given.
+                if (simpleExceptionHandler != null)
+                {
+                    simpleExceptionHandler((Exception)e.Result);
+                }
+                else if (exceptionHandler != null)
                 {
                     exceptionHandler((Exception)e.Result);
                 }
@@ -190,11 +194,23 @@ namespace checkMAMPservers
         }
 
         /// <summary>
-        /// A MySQL start failure is dropped here, and finishedrequest is not raised.
+        /// A MySQL start failure is logged and reported to the error handler, and finishedrequest is then raised.
         /// </summary>
         void mysqlnotstarted(Exception e)
         {
-
+            SimpleLogger.Add2LogDirectly("MySQL did not start: " + (e != null ? e.Message : ""));
+            if (simpleExceptionHandler != null)
+            {
+                simpleExceptionHandler(e);
+            }
+            else if (exceptionHandler != null)
+            {
+                exceptionHandler(e);
+            }
+            if (finishedrequest != null)
+            {
+                finishedrequest();
+            }
         }
 
         void mysqlstarted(int ProcID)
