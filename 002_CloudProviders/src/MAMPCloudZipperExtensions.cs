@@ -145,6 +145,7 @@ namespace CloudProviders
                     ZipFile.CreateFromDirectory(localDirectory, decryptedArchive);
                 }).ContinueWith((someTask) =>
                 {
+                    someTask.GetAwaiter().GetResult();
                     //Check if the zipped archive is too big to fit in the remaining cloud storage
 
                     if (!session.Provider.FitsOnCloud((ulong)new FileInfo(decryptedArchive).Length).Result)
@@ -165,9 +166,9 @@ namespace CloudProviders
                         string encryptedArchive = directory + fileName + EncryptionSuffix;
                         if (File.Exists(encryptedArchive)) File.Delete(encryptedArchive);
                         if (EncryptionFunc == null) throw new Exception(Translations.Errors.Errors.Error_BadEncryptionKey);
-                        // The return value is ignored, so a failed encryption still leads to an
-                        // upload attempt.
-                        EncryptionFunc(decryptedArchive, encryptedArchive, encryptionKey);
+                        // A failed encryption stops before any upload attempt.
+                        if (EncryptionFunc(decryptedArchive, encryptedArchive, encryptionKey) == false)
+                            throw new CloudUploadException(Translations.Errors.Errors.Error_BadEncryptionKey);
                         //Upload the archive to the leading remote path
                         OnZipped?.Invoke();
                         session.Upload(encryptedArchive, remoteZippedFile.GetLeadingRemoteDirectories()).Wait();

@@ -251,6 +251,11 @@ namespace CloudProviders.Tests
                 // A decryption hook that fails gives a CloudDownloadException, not an unpacked folder.
                 Assert.IsType<CloudDownloadException>(await download.ZippedDownload("/enc/site.encryptedzip", Path.Combine(dir, "out"), "wrong"));
                 Assert.False(File.Exists(Path.Combine(dir, "out", "noise.bin")));
+                // An encryption hook that fails gives a CloudUploadException, and nothing is uploaded.
+                MAMPCloudZipperExtensions.EncryptionFunc = (s, d, k) => false;
+                var refused = await upload.ZippedUpload(Path.Combine(dir, "site"), "/enc/refused.encryptedzip", "k");
+                Assert.IsType<CloudUploadException>(refused is AggregateException r ? r.InnerException : refused);
+                Assert.False(await provider.FileExistRemote("/enc/refused.encryptedzip"));
 
                 Environment.SetEnvironmentVariable("DROPBOX_STANDIN_QUOTA", "100");
                 var error = await upload.ZippedUpload(Path.Combine(dir, "site"), "/site.zip");
