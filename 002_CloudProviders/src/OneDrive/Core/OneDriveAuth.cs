@@ -265,8 +265,8 @@ namespace CloudProviders.OneDrive.Core
         }
 
         /// <summary>
-        /// If authorization throws, the request is disposed and returned without an Authorization
-        /// header, and the error is not passed on.
+        /// If authorization throws, the request is disposed and the error is passed on to the
+        /// caller.
         /// </summary>
         public async Task AuthenticateRequestAsync(HttpRequestMessage request)
         {
@@ -279,7 +279,7 @@ namespace CloudProviders.OneDrive.Core
                 catch 
                 {
                     request.Dispose();
-                    return;
+                    throw;
                 }
             }
 
