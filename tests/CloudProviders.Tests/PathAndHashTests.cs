@@ -73,8 +73,9 @@ namespace CloudProviders.Tests
             Assert.False(OneDriveHash.IsSameFile(file, new Microsoft.Graph.Hashes()));
             Assert.False(OneDriveHash.IsSameFile(file + ".missing", new Microsoft.Graph.Hashes { Sha1Hash = sha1 }));
 
-            // QuickXor: "ab" puts 'a' at bit 0 and 'b' at bit 11; the length 2 goes into byte 12.
-            Assert.True(OneDriveHash.IsSameFile(TempFile("ab"), new Microsoft.Graph.Hashes { QuickXorHash = "6110030000000000000000000200000000000000" }));
+            // QuickXor, as the service gives it in Base64: "ab" puts 'a' at bit 0 and 'b' at bit 11
+            // (bytes 61 10 03); the length 2 goes into byte 12.
+            Assert.True(OneDriveHash.IsSameFile(TempFile("ab"), new Microsoft.Graph.Hashes { QuickXorHash = "YRADAAAAAAAAAAAAAgAAAAAAAAA=" }));
         }
 
         [Fact]

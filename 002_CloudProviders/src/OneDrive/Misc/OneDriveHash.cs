@@ -21,7 +21,7 @@ namespace CloudProviders.OneDrive.Misc
         private static string QuickXoR(byte[] data)
         {
             QuickXorHash quickXorHash = new QuickXorHash();
-            return string.Concat(quickXorHash.ComputeHash(data).Select(b => b.ToString("x2")));
+            return Convert.ToBase64String(quickXorHash.ComputeHash(data));
         }
 
         /// <summary>
