@@ -124,6 +124,7 @@ namespace MAMPDNSService
             catch (Exception ex)
             {
                 Console.Error.WriteLine(ex.Message);
+                throw;
             }
         }
     }
