@@ -18,12 +18,12 @@ namespace MAMPPROService.Modules
 
         LoggerToFile log = null;
         /// <summary>
-        /// Plain bools read across threads with no volatile or locking, and each loop only checks
-        /// them after WaitForConnection returns. A thread blocked waiting does not stop until one
-        /// more client connects.
+        /// Volatile bools read across threads, and each loop only checks them after
+        /// WaitForConnection returns. A thread blocked waiting does not stop until one
+        /// more client connects, so onStop connects one client to each pipe.
         /// </summary>
-        bool work = true;
-        bool workCommandObject = true;
+        volatile bool work = true;
+        volatile bool workCommandObject = true;
         public CheckMainServicesState()
         {
             log = new LoggerToFile("mampstateservice.log");
@@ -124,7 +124,31 @@ namespace MAMPPROService.Modules
                 workCommandObject = false;
                 log.Add2Log("I", "Stopping command object.");
             }
-            
+
+            if (threadService != null)
+            {
+                WakePipe(Constants.NamedPipeMAMPRO, PipeDirection.In);
+            }
+
+            if (threadPipeCommandService != null)
+            {
+                WakePipe(Constants.NamedPipeMAMPRODNS, PipeDirection.Out);
+            }
+        }
+
+        private void WakePipe(string pipeName, PipeDirection direction)
+        {
+            try
+            {
+                using (NamedPipeClientStream client = new NamedPipeClientStream(".", pipeName, direction))
+                {
+                    client.Connect(1000);
+                }
+            }
+            catch (Exception e)
+            {
+                log.Add2Log("E", "There was an error in pipe connection: " + e.Message.ToString());
+            }
         }
 
         public class StreamString
