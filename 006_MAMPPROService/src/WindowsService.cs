@@ -80,6 +80,7 @@ namespace MAMPPROService
         {
             
             base.OnShutdown();            
+            this.engine.onStop();
 
         }
         protected override void OnCustomCommand(int command)
