@@ -544,11 +544,11 @@ namespace MAMPPRO
             {
                 ct.Add2Log("I", "Setting php version for old OS (OS<Vista, XP or 2003, etc.)");
                 //5x supported
-                if (data.PhpVersionSelectedText.StartsWith("5.4") ||
+                if (data.PhpVersionSelectedText != null && (data.PhpVersionSelectedText.StartsWith("5.4") ||
                  data.PhpVersionSelectedText.StartsWith("5.3") ||
                  data.PhpVersionSelectedText.StartsWith("5.2")||
                   data.PhpVersionSelectedText.StartsWith("5.1")    
-                     )
+                     ))
                 {
                     return PostPHPSetActions.noaction;
                 }else
@@ -613,7 +613,7 @@ namespace MAMPPRO
                 //MAMP PRO 3.3.1- PHP version is set to some but not existing**
                 else
                 {
-                    var phpInAppSettings = data.PHPVersionList.SingleOrDefault(x => x.phpversion.Contains(data.PhpVersionSelectedText) == true);
+                    var phpInAppSettings = data.PHPVersionList.FirstOrDefault(x => x.phpversion.Contains(data.PhpVersionSelectedText) == true);
                     if (phpInAppSettings == null)
                     {
                         var maxPHP = data.PHPVersionList.Last();
