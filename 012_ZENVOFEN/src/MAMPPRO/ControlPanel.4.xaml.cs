@@ -788,10 +788,10 @@ namespace MAMPPRO
 
                 // Collects document roots but skips any root that starts with a path already
                 // collected. This prefix test is order-dependent: a parent listed after its child
-                // is added as well. SingleOrDefault throws if two collected paths both match.
+                // is added as well. The first collected path that matches is used.
                 foreach (var hostzz in this.data.HostsCollection)
                 {
-                    string test =  paths.SingleOrDefault(x => hostzz.documentroot.StartsWith(x));
+                    string test =  paths.FirstOrDefault(x => hostzz.documentroot.StartsWith(x));
 
                     if (string.IsNullOrEmpty(test))
                     {
