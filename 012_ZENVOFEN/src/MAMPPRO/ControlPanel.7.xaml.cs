@@ -300,6 +300,7 @@ namespace MAMPPRO
                         // than one row matches, the last id returned wins, as it does for hosts.
                         if (alias.id == 0)
                         {
+                            alias.hostid = hoster.id;
                             var thalis = from a in model.VirtualHostServerAliases
                                          where a.hostid == alias.hostid && a.serveralias == alias.serveralias && a.dnsprovider == alias.dnsprovider && a.localnameresolution == alias.localnameresolution
                                          select a.id;
@@ -317,6 +318,7 @@ namespace MAMPPRO
                         // same key the update path uses to find existing packages.
                         if (pack.id == 0)
                         {
+                            pack.virtualhostid = hoster.id;
                             var thalis = from a in model.installedPackages
                                          where a.virtualhostid == pack.virtualhostid && a.sitepath == pack.sitepath && a.sitename == pack.sitename
                                          select a.id;
@@ -342,8 +344,16 @@ namespace MAMPPRO
         {
             // The link is built from the global Apache and SSL ports, the selected host's
             // servername, the SSL checkbox and the typed port. IsChecked.Value throws if the
-            // checkbox is in its indeterminate state. The selected host is not checked for null
-            // here, unlike in showlocation_Click.
+            // checkbox is in its indeterminate state. If no host is selected, a warning is shown,
+            // as in showlocation_Click.
+            if (WindowBase.selectedVirtualHostData == null)
+            {
+                MessageBox.Show(Resources.ControlPanel_VirtualHostSelectNull,
+                    Resources.ControlPanel_SelectionError,
+                    MessageBoxButton.OK,
+                    MessageBoxImage.Warning);
+                return;
+            }
             var browserText = NetworkHelper.CreateLinkToOpenSite(data.apacheport, data.sslport, WindowBase.selectedVirtualHostData.servername, this.sslchoose.IsChecked.Value, this.portvhost.Text);
             this.OpenDocumentOnSystem(browserText);
         }
@@ -353,6 +363,14 @@ namespace MAMPPRO
 
             // This is the same link as the plain open button, so the split button's main action
             // behaves the same way.
+            if (WindowBase.selectedVirtualHostData == null)
+            {
+                MessageBox.Show(Resources.ControlPanel_VirtualHostSelectNull,
+                    Resources.ControlPanel_SelectionError,
+                    MessageBoxButton.OK,
+                    MessageBoxImage.Warning);
+                return;
+            }
             var browserText = NetworkHelper.CreateLinkToOpenSite(data.apacheport, data.sslport, WindowBase.selectedVirtualHostData.servername, this.sslchoose.IsChecked.Value, this.portvhost.Text);
             this.OpenDocumentOnSystem(browserText);
 
