@@ -189,10 +189,13 @@ namespace MAMPPRO
                 // removed. Changing the folder name in ExportTemplates breaks this step.
                 FileManager.ZipExtract(openFileDialog.FileName, Settings.GetCurrentUserTemplatesFolder());
 
-                FileManager.CopyAllFilesFromSourceToDestination(Settings.GetCurrentUserTemplatesFolder() + "Templates\\",
-                    Settings.GetCurrentUserTemplatesFolder());
+                if (Directory.Exists(targetgTemplateFolderTmpFullPathName))
+                {
+                    FileManager.CopyAllFilesFromSourceToDestination(Settings.GetCurrentUserTemplatesFolder() + "Templates\\",
+                        Settings.GetCurrentUserTemplatesFolder());
 
-                Directory.Delete(targetgTemplateFolderTmpFullPathName, true);
+                    Directory.Delete(targetgTemplateFolderTmpFullPathName, true);
+                }
             }
         }
 
