@@ -324,7 +324,7 @@ namespace MAMPPRO
             {
                 HideLoadingIndicatorUI();
                 MessageBox.Show(MAMPPRO.Properties.Resources.ControlPanel_errorininstallingservices, MAMPPRO.Properties.Resources.ControlPanel_Installingserviceserrorcaption, MessageBoxButton.OK, MessageBoxImage.Error);
-            });
+            }).Start();
         }
         #endregion
 
