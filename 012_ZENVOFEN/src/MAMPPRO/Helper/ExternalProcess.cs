@@ -16,7 +16,15 @@ namespace MAMPPRO.Helper
         public static bool SetExternalWindowToForeground(Process prc)
         {
             // Looks the process up again by id to read its current main window handle.
-            var externalProcess = Process.GetProcessById(prc.Id);
+            Process externalProcess;
+            try
+            {
+                externalProcess = Process.GetProcessById(prc.Id);
+            }
+            catch (ArgumentException)
+            {
+                externalProcess = null;
+            }
             if (externalProcess != null)
             {
                 SetForegroundWindow(externalProcess.MainWindowHandle);
