@@ -10,11 +10,12 @@ namespace ZENVOFEN
     public partial class SplashScreen : WindowBase
     {
         /// <summary>
-        /// The constructor body is empty, so the version, beta and 64-bit labels are filled in
+        /// The constructor only loads the XAML content, so the version, beta and 64-bit labels are filled in
         /// elsewhere.
         /// </summary>
         public SplashScreen()
         {
+            InitializeComponent();
         }
     }
 }
