@@ -8,7 +8,8 @@ namespace ZENVOFEN.UserControls
     /// </summary>
     public partial class LineNumbersUserControl : UserControl
     {
-        public static DependencyProperty DescriptionProperty = DependencyProperty.Register("UserControltbtbLinenumber", typeof(string), typeof(LineNumbersUserControl));
+        public static DependencyProperty DescriptionProperty = DependencyProperty.Register("UserControltbtbLinenumber", typeof(string), typeof(LineNumbersUserControl),
+            new PropertyMetadata(null, (d, e) => ((LineNumbersUserControl)d).tbLinenumber.Text = (string)e.NewValue));
 
         public LineNumbersUserControl()
         {
