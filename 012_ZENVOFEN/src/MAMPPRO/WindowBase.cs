@@ -530,7 +530,7 @@ namespace MAMPPRO
                 }
 
                 // When no settings row exists appDataSettings stays null and this line throws,
-                // which the catch below swallows, so no port check runs.
+                // which the catch below logs, so no port check runs.
                 int apacheport = appDataSettings.apacheport;
                 int mysqlport = appDataSettings.mysqlport;
                 int sslport = appDataSettings.sslport;
@@ -553,9 +553,14 @@ namespace MAMPPRO
             }
             catch(Exception exc)
             {
-                // Any failure here is dropped without logging and the loading indicator stays as
-                // it was.
+                // Any failure here is logged and the loading indicator is hidden.
                 string exstr = exc.Message.ToString();
+                ct.Add2Log("E", "Error in start apps: " + exstr);
+                ct.Add2Log("E", FileManager.GetAllMessagesFromExceptionAndInnerException(exc));
+                if(hideLoadingIndicator != null)
+                {
+                    hideLoadingIndicator();
+                }
             }
         }
         
@@ -1252,9 +1257,9 @@ namespace MAMPPRO
             resultSSLokHandler = resultok;
             resultSSLExceptionHandler = exceptionquest;
 
-            string argumentsTail = " -config " + MAMPCore.Settings.Settings.GetBaseMampPath() + @"bin\apache\conf\openssl.cnf -subj "
+            string argumentsTail = " -config \"" + MAMPCore.Settings.Settings.GetBaseMampPath() + @"bin\apache\conf\openssl.cnf"" -subj "
                 + "\"/C=" + EscapeArgumentText(countryCode) + "/ST=" + EscapeArgumentText(state) + "/L=" + EscapeArgumentText(location) + "/O=" + EscapeArgumentText(orgnization)
-                + "/OU=" + EscapeArgumentText(organizationunit) + "/CN=" + EscapeArgumentText(hostservername) + "/emailAddress=" + EscapeArgumentText(emailAddress) + "\" -new -out " + full;
+                + "/OU=" + EscapeArgumentText(organizationunit) + "/CN=" + EscapeArgumentText(hostservername) + "/emailAddress=" + EscapeArgumentText(emailAddress) + "\" -new -out \"" + full + "\"";
             string arguments1 = " req -passout " + QuotePassArgument(password) + argumentsTail;
             // The log line prints the tail with the password masked; the real argument is built
             // separately.
@@ -1274,7 +1279,7 @@ namespace MAMPPRO
 
             // privkey.pem is a relative path, resolved against openssl's working directory set by
             // the helper.
-            string argumentsTail = " -in privkey.pem -out " + full;
+            string argumentsTail = " -in privkey.pem -out \"" + full + "\"";
             string arguments1 = " rsa -passin " + QuotePassArgument(sslpassword) + argumentsTail;
             ct.Add2Log("I", "Creating key file with arguments: rsa -passin pass:********" + argumentsTail);
             ProcessStartHelper.DoShellExecuteCommandWithErrorHandlerOkHandler(MAMPCore.Settings.Settings.GetBaseMampPath(), @"\bin\apache\bin\openssl.exe",
@@ -1290,8 +1295,8 @@ namespace MAMPPRO
             string full2 = ssloutdir + sslservername + ".key";
             string full3 = ssloutdir + sslservername + ".cert";
 
-            string argumentsTail = " -in " + full + " -out " + full3
-                + " -req -signkey " + full2 + " -days 3660 ";
+            string argumentsTail = " -in \"" + full + "\" -out \"" + full3
+                + "\" -req -signkey \"" + full2 + "\" -days 3660 ";
             string arguments1 = " x509 -passin " + QuotePassArgument(sslpassword) + argumentsTail;
             ct.Add2Log("I", "Creating certification with arguments: x509 -passin pass:********" + argumentsTail);
             ProcessStartHelper.DoShellExecuteCommandWithErrorHandlerOkHandler(MAMPCore.Settings.Settings.GetBaseMampPath(), @"\bin\apache\bin\openssl.exe",
@@ -1588,9 +1593,6 @@ namespace MAMPPRO
             if(e.Result is VersionResultComplex)
             {
                 VersionResultComplex version = (VersionResultComplex)e.Result;
-                // This dereferences the result before the null checks below, so a missing
-                // latestVersion throws here.
-                string ver = version.version.latestVersion.Trim();
                 if(version == null) { 
                     ct.Add2Log("I", "Version is Nullable from internet!"); 
                     return; 
@@ -1599,6 +1601,13 @@ namespace MAMPPRO
                     ct.Add2Log("I", "Version.dataContext is Nullable from internet!");
                     return; 
                 }
+
+                if(version.version == null || version.version.latestVersion == null) {
+                    ct.Add2Log("I", "Version.latestVersion is Nullable from internet!");
+                    return;
+                }
+                // The result is read only after the null checks above.
+                string ver = version.version.latestVersion.Trim();
 
                 ct.Add2Log("I", "Setup version from internet:" + ver);
 
