@@ -140,10 +140,15 @@ namespace MAMPPRO.Windows
                     binTargetPath = FileManager.ChangeSlashToBackSlash(cpTo);
                     // new datadir file name (oldname-newuuid.pid)
                     List<string> patternResultFileList = null;
+                    DateTime pidWaitStart = DateTime.Now;
                     // The loop repeats until the target folder holds at least one .pid file, which
-                    // shows that the server is using that data folder.
+                    // shows that the server is using that data folder, or gives up after a minute.
                     do
                     {
+                        if ((DateTime.Now - pidWaitStart).TotalSeconds > 60)
+                        {
+                            throw new Exception("No MySQL pid file found in destination db folder.");
+                        }
                         patternResultFileList = FileManager.GetAllFileNamesFromDirectoryWithFileMask(binTargetPath, "*.pid");
                     }
                     while (patternResultFileList.Count < 1);
