@@ -581,10 +581,20 @@ namespace MAMPPRO
             }
 
 
-            var iresult = JsonConvert.DeserializeObject<InstallerResult>(result);
+            InstallerResult iresult = null;
+            try
+            {
+                iresult = JsonConvert.DeserializeObject<InstallerResult>(result);
+            }
+            catch (JsonException jex)
+            {
+                ct.Add2Log("E", "Result could not be deserialized: " + jex.Message);
+            }
             if (iresult == null)
             {
                 ct.Add2Log("E", "After deserilize result code is null. Aborting save.");
+                ShowErrorInformation(MAMPPRO.Properties.Resources.ExtrasIntall_Installererror,
+                                     MAMPPRO.Properties.Resources.ExtrasIntall_errorinstalling);
                 return;
             }
             ct.Add2Log("I", "Result code is : "+iresult.code);
