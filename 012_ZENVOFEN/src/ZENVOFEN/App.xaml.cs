@@ -186,7 +186,7 @@ namespace ZENVOFEN
                 }
 
                 // A failure to read the version shows this message and ends startup. A failed
-                // upgrade below is only logged, and startup continues.
+                // upgrade below is logged and also ends startup.
                 MessageBox.Show(ZENVOFEN.Properties.Resources.MAMPPRO_DBVersion_Missing, ZENVOFEN.Properties.Resources.MAMPPRO_UserSettingsData_Caption, MessageBoxButton.OK, MessageBoxImage.Error);
                 throw exc;
             }
@@ -196,7 +196,7 @@ namespace ZENVOFEN
                 log.Add2Log("I", "User db updating.");
                 log.Add2Log("I", "User db current version:" + upg.currentVersion.ToString());
                 ComplexResult cres = upg.DoUpdateDb();
-                // Upgrade results are only logged. Neither outcome stops startup.
+                // Upgrade results are logged. A failed upgrade ends startup.
                 if (cres.success)
                 {
                     log.Add2Log("I", "Db upgraded ok.");
@@ -219,6 +219,7 @@ namespace ZENVOFEN
                             log.Add2Log("E", "Error. Db not upgraded.");
                         }
                     }
+                    throw new InvalidOperationException("User db upgrade failed.", cres.exception);
                 }
             }
             else
@@ -468,8 +469,16 @@ namespace ZENVOFEN
                 {
                     //there are no tables, must be first run
                     List<KeyValuePair<string, string>> added = new List<KeyValuePair<string, string>>();
+                    if (doUpdate)
+                    {
+                        SaveContext(dataContext, null);
+                    }
                     foreach (var singleDb in dataContext.Databases.Where(c => !string.IsNullOrEmpty(c.virtualhostguid)).ToList())
                     {
+                        if (string.IsNullOrEmpty(singleDb.GUID))
+                        {
+                            singleDb.GUID = Guid.NewGuid().ToString();
+                        }
                         dataContext.Tables.Add(new Tables() { databaseGUID = singleDb.GUID, hostGUID = singleDb.virtualhostguid, IsChecked = true });
                         added.Add(new KeyValuePair<string, string>(singleDb.GUID, singleDb.virtualhostguid));
                     }
@@ -845,6 +854,7 @@ namespace ZENVOFEN
                 {
                     SaveExceptionStackToLogger(exc);
                 }
+                ExitApp();
             }
         }
 
@@ -998,7 +1008,7 @@ namespace ZENVOFEN
             try
             {
                 // Any exception from Process.Start yields false.
-                Process.Start(page);
+                Process.Start(new ProcessStartInfo(page) { UseShellExecute = true });
                 return true;
             }
             catch (Exception)
