@@ -107,6 +107,8 @@ namespace ICSharpCode.AvalonEdit.Document
 
         public string GetText(ISegment segment) => text.ToString(segment.Offset, segment.Length);
 
+        public string GetText(int offset, int length) => text.ToString(offset, length);
+
         public void Insert(int offset, string newText) => Replace(offset, 0, newText);
 
         public void Replace(int offset, int length, string newText)

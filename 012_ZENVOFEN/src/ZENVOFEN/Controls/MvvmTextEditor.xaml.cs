@@ -33,6 +33,7 @@ namespace ZENVOFEN.Controls
     public class MvvmTextEditor : TextEditor, INotifyPropertyChanged
     {
         private CompletionWindow completionWindow;
+        private Task scrapPadSave = Task.CompletedTask;
 
         /// <summary>
         /// Search Dependencys
@@ -394,7 +395,7 @@ namespace ZENVOFEN.Controls
             var lastLineFromEnd = Document.Lines.ElementAt((sender as TextArea).Caret.Line - 1);
             var offset = Document.GetOffset((sender as TextArea).Caret.Position.Line,
                                             (sender as TextArea).Caret.Position.Column);
-            var lineText = Document.GetText(lastLineFromEnd);
+            var lineText = Document.GetText(lastLineFromEnd.Offset, offset - lastLineFromEnd.Offset);
 
             var @extension = GetValue(FileNameExProperty) as string;
             @extension = FileManager.GetFileNameExtension(@extension);
@@ -415,7 +416,7 @@ namespace ZENVOFEN.Controls
                 words = (from Match m in Regex.Matches(lineText, @"\w+") select m.Value).ToArray();
             }
 
-            // Completion is offered only when the line text ends with the last token, so nothing
+            // Completion is offered only when the line text before the caret ends with the last token, so nothing
             // pops up while typing in the middle of a line.
             if (words.Length == 0 || !lineText.EndsWith(words[^1])) return;
 
@@ -423,7 +424,8 @@ namespace ZENVOFEN.Controls
 
             // A new completion window is created for every typed character that ends a word.
             completionWindow = new(TextArea) { Width = 250 };
-            var data = completionWindow.CompletionList.CompletionData;
+            var window = completionWindow;
+            var data = window.CompletionList.CompletionData;
             // The keyword lists are filtered off the UI thread. Showing the window and hooking its
             // events happens in the continuation, which runs on the UI thread.
             Task.Factory.StartNew(() =>
@@ -470,16 +472,16 @@ namespace ZENVOFEN.Controls
                     data.Add(new EditorCompletitionData(keyValuePair.Key, keyValuePair.Value));
             }).ContinueWith(continuaton =>
             {
-                if (data.Count > 0)
-                    completionWindow.Show();
-                completionWindow.Closed += delegate
+                if (data.Count > 0 && completionWindow == window)
+                    window.Show();
+                window.Closed += delegate
                 {
-                    completionWindow = null;
+                    if (completionWindow == window) completionWindow = null;
                 };
                 // Before the chosen entry is inserted, the prefix already typed is removed so the
                 // entry replaces it. It uses the offset and token captured when the key was
                 // entered.
-                completionWindow.CompletionList.InsertionRequested += delegate(object sn, EventArgs exaz)
+                window.CompletionList.InsertionRequested += delegate(object sn, EventArgs exaz)
                 {
                     if (sn is not CompletionList list) return;
                     if (list.SelectedItem == null) return;
@@ -594,17 +596,22 @@ namespace ZENVOFEN.Controls
             int index = 0;
             // BeginChange and EndChange group all replacements into one undo step.
             editor.BeginChange();
-            foreach (Match m in regex.Matches(editor.Text))
+            try
             {
-                // Match positions refer to the text before any replacement, so each one is moved
-                // by the net length change so far.
-                editor.Document.Replace(index + m.Index, m.Length, replaceText);
-                // Replacing "ab" (2) with "xyz" (3) at matches 0 and 5 adds 1 per replacement, so
-                // the second edit lands at 6.
-                index += replaceText.Length - m.Length;
+                foreach (Match m in regex.Matches(editor.Text))
+                {
+                    // Match positions refer to the text before any replacement, so each one is moved
+                    // by the net length change so far.
+                    editor.Document.Replace(index + m.Index, m.Length, replaceText);
+                    // Replacing "ab" (2) with "xyz" (3) at matches 0 and 5 adds 1 per replacement, so
+                    // the second edit lands at 6.
+                    index += replaceText.Length - m.Length;
+                }
             }
-
-            editor.EndChange();
+            finally
+            {
+                editor.EndChange();
+            }
         }
         #endregion
 
@@ -623,7 +630,7 @@ namespace ZENVOFEN.Controls
             // belongs to that thread.
             var text = editor.Document.Text;
             var filenametosave = editor.GetValue(ScrapPadFileNameProperty) as string;
-            _ = Task.Factory.StartNew(() =>
+            scrapPadSave = scrapPadSave.ContinueWith(_ =>
             {
                 // Empty text is never written, so clearing the scratch pad leaves the last saved
                 // content on disk.
@@ -631,7 +638,7 @@ namespace ZENVOFEN.Controls
                 {
                     FileManager.SaveTextToFile(filenametosave, text, null);
                 }
-            });
+            }, TaskScheduler.Default);
         }
 
         /// <summary>
