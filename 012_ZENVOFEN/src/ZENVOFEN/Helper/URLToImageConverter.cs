@@ -51,6 +51,7 @@ namespace ZENVOFEN.Helper
                     // from the file stream after this method returns.
                     bitmap.CacheOption = BitmapCacheOption.OnLoad;
                     bitmap.EndInit();
+                    fileStream.Dispose();
 
                     amplog.AddToLog("I", string.Format("Loaded bitmap."));
 
