@@ -22,9 +22,9 @@ namespace ZENVOFEN.Helper
 
             using (var stream = resp.GetResponseStream())
             {
-                // The buffer size comes from the Content-Length header, so the byte count written
-                // depends on the server sending that length.
-                var buffer = new byte[resp.ContentLength];
+                // The buffer size comes from the Content-Length header when the server sends one;
+                // otherwise the whole response is read into the buffer first.
+                var buffer = resp.ContentLength >= 0 ? new byte[resp.ContentLength] : ReadAll(stream);
                 var total = 0;
                 int rb;
 
@@ -38,6 +38,15 @@ namespace ZENVOFEN.Helper
 
                 File.WriteAllBytes(savePath, buffer);
                 return new MemoryStream(buffer);
+            }
+        }
+
+        private static byte[] ReadAll(Stream stream)
+        {
+            using (var ms = new MemoryStream())
+            {
+                stream.CopyTo(ms);
+                return ms.ToArray();
             }
         }
     }
