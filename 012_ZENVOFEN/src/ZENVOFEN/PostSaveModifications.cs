@@ -59,6 +59,9 @@ namespace ZENVOFEN
 			})
 				.ContinueWith((cont) =>
 			{
+				if (cont.IsFaulted && cont.Exception != null)
+					Add2LogPostSave("Error in updating hosts: " + cont.Exception.GetBaseException().ToString(), "E");
+
 				this.Close();
 			}, TaskScheduler.FromCurrentSynchronizationContext());
 		}
