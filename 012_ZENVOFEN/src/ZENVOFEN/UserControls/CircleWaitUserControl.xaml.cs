@@ -30,6 +30,7 @@ namespace ZENVOFEN.UserControls
             InitializeComponent();
 
             this.Loaded += OnLoaded;
+            this.Unloaded += OnUnloaded;
 
             // The control is its own DataContext, so the XAML ellipses can bind Fill to
             // CircleBarColor.
@@ -55,9 +56,21 @@ namespace ZENVOFEN.UserControls
         /// </summary>
         void OnLoaded(object sender, RoutedEventArgs e)
         {
+            OnUnloaded(sender, e);
             timer = new System.Timers.Timer(100);
             timer.Elapsed += OnTimerElapsed;
             timer.Start();
+        }
+
+        void OnUnloaded(object sender, RoutedEventArgs e)
+        {
+            if (timer != null)
+            {
+                timer.Stop();
+                timer.Elapsed -= OnTimerElapsed;
+                timer.Dispose();
+                timer = null;
+            }
         }
 
         delegate void VoidDelegete();
