@@ -345,7 +345,7 @@ namespace ZENVOFEN.Utility
         private void CompletedExtrasDownloadHandler(object sender, AsyncCompletedEventArgs e)
         {
             sw.Stop();
-            if (!e.Cancelled)
+            if (!e.Cancelled && e.Error == null)
             {
                 log.AddToLog("I", "Download completed:" + mampinstallerpackagefilename );
                 System.IO.File.Copy(mampextrasfile, mampinstallerpackagefilename, true);
