@@ -114,7 +114,15 @@ namespace ZENVOFEN.Utility
             {
                 // The callback receives this watcher, so it can read GetCount or reset the working
                 // state itself.
-                updateDatabase(obj);
+                try
+                {
+                    updateDatabase(obj);
+                }
+                catch (Exception ex)
+                {
+                    log.Add2Log("E", "MySQL watch: Database collection update failed: " + ex.Message);
+                    setWorking(false);
+                }
             }
 
             log.Add2Log("I", "MySQL watch: Database collection update finished.");
