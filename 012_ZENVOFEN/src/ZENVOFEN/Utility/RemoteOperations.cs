@@ -185,7 +185,7 @@ namespace ZENVOFEN.Utility
 
             // The version of this assembly is formatted into the URL, so the downloaded scripts
             // follow the installed application version.
-            string url = string.Format(Constants.urlRemoteScriptsEncrypted + "!!!qwer!!!", FileManager.GetMAMPFileVersion(Assembly.GetExecutingAssembly()));
+            string url = string.Format(Constants.urlRemoteScriptsEncrypted, FileManager.GetMAMPFileVersion(Assembly.GetExecutingAssembly()));
 
             downloader.DoDownload(url, localzip, CompletedScriptsDownload, DownloadProgress);
 
@@ -206,6 +206,16 @@ namespace ZENVOFEN.Utility
         {
 
             HandleRemoteMessage("I", "Remote scripts downloaded.");
+            if (ctsToken.IsCancellationRequested)
+            {
+                log.Add2Log("I", "Remote operation was canceled.");
+                RemoteResult canceledResult = new RemoteResult();
+                canceledResult.Message = "Remote operation was canceled.";
+                canceledResult.typeRemote = opsType;
+                canceledResult.IsCanceled = true;
+                handlerPostOperations?.Invoke(false, canceledResult);
+                return;
+            }
             HandleCancelRequest();
             string dirToExtract = this.localZipFolder;
             string finalArchiveDirectory = dirToExtract;
@@ -1657,9 +1667,12 @@ namespace ZENVOFEN.Utility
                 int mainres = 0;
                 while (mainres == 0)
                 {
+                    HandleCancelRequest();
                     string completedData = this.ExecuteRemoteScript(remoteZipScript);
 
                     mainres = CheckResultAndProgress(completedData);
+                    if (mainres == 0 && GetFromResultData(completedData, "result").result != "0")
+                        mainres = -1;
 
                     log.Add2Log("I", "Zip remote document root result: " + completedData);
                 }
@@ -1706,9 +1719,12 @@ namespace ZENVOFEN.Utility
                 int mainres = 0;
                 while (mainres == 0)
                 {
+                    HandleCancelRequest();
                     string completedData = this.ExecuteRemoteScript(remoteUnzipScript);
 
                     mainres = CheckResultAndProgress(completedData);
+                    if (mainres == 0 && GetFromResultData(completedData, "result").result != "0")
+                        mainres = -1;
 
                     log.Add2Log("I", "Zip remote document root result: " + completedData);
                 }
