@@ -119,10 +119,10 @@ namespace  ZENVOFEN.Utility
                 /// db folder
                 FileManager.CopyAllFilesFromSourceToDestination(sourcePath, targetPath, false);
 
-                foreach (var x in FileManager.GetAllFileNamesFromDirectoryWithFileMask(targetPath, ".pid"))
+                foreach (var x in FileManager.GetAllFileNamesFromDirectoryWithFileMask(targetPath, "*.pid"))
                 {
                     log.Add2Log("I", "Clearing pid file:" + x);
-                    FileManager.DeleteFile(x);
+                    FileManager.DeleteFile(targetPath + x);
                 }
                 log.Add2Log("I", "Copying finished ok for:" + target.ToString());
                 /// conf file
