@@ -228,9 +228,9 @@ namespace ZENVOFEN.ViewModels
                     if (overrideFileShare)
                     {
                         // Shares read and write access, so a file another process holds open for
-                        // writing can still be read. Because it also asks for write access, the
-                        // file must be writable.
-                        using (FileStream fs = new FileStream(_filePath, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite))
+                        // writing can still be read. It asks only for read access, so a read-only
+                        // file can be loaded too.
+                        using (FileStream fs = new FileStream(_filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                         using (StreamReader reader = ICSharpCode.AvalonEdit.Utils.FileReader.OpenStream(fs, Encoding.UTF8))
                         {
                             // Assigned to the field rather than Document, so loading neither marks
@@ -323,7 +323,7 @@ namespace ZENVOFEN.ViewModels
         {
             // Computed from the path and dirty flag every time. The setter writes only the base
             // title, and the getter never reads it back.
-            get { return Path.GetFileName(FilePath) + (IsDirty ? "*" : string.Empty); }
+            get { return FileName; }
             set
             {
                 base.Title = value;
@@ -983,7 +983,7 @@ namespace ZENVOFEN.ViewModels
         public void Drop(IDropInfo dropInfo)
         {
             // Assets payloads are ignored here; only file paths are opened.
-            if (!(dropInfo.Data is Assets))
+            if (!(dropInfo.Data is Assets) && !(dropInfo.Data is IEnumerable<Assets>))
             {
                 List<string> fileList = ((DataObject)dropInfo.Data).GetFileDropList().Cast<string>().ToList();
 
