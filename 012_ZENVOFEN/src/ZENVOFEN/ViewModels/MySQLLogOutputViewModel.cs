@@ -35,6 +35,8 @@ namespace ZENVOFEN.ViewModels
 
         FileSystemWatcher watcher;
 
+        private readonly object _logTextOldLock = new object();
+
 
         private void InitilizeFileSystemWatcher()
         {
@@ -191,6 +193,8 @@ namespace ZENVOFEN.ViewModels
 
                 }
 
+                lock (_logTextOldLock)
+                {
                 IEnumerable<string> difference = this.GetListDifference(LogTextOld, NewData);
 
                 StringBuilder sb = new StringBuilder();
@@ -204,6 +208,7 @@ namespace ZENVOFEN.ViewModels
                 }
 
                 return sb.ToString();
+                }
 
             });
 
