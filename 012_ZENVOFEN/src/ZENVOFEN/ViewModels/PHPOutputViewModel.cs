@@ -15,6 +15,7 @@ namespace ZENVOFEN.ViewModels
     {
         private static ImageSourceConverter ISC = new ImageSourceConverter();
         private FileSystemWatcher watcher;
+        private readonly object _logTextOldLock = new object();
 
         public PHPOutputViewModel(IModel modeldata)
             : base("PHP Output")
@@ -147,14 +148,17 @@ namespace ZENVOFEN.ViewModels
 
                 // only show new lines
                 // -> calculate new lines and only show the new parts
-                IEnumerable<string> different = GetListDifference(LogTextOld, oblines);
                 StringBuilder builder = new StringBuilder();
-                foreach (string str in different)
+                lock (_logTextOldLock)
                 {
-                    builder.AppendLine(str);
-                    // Every shown line is remembered, so the next change reports only lines not
-                    // yet seen.
-                    LogTextOld.Add(str);
+                    List<string> different = GetListDifference(LogTextOld, oblines).ToList();
+                    foreach (string str in different)
+                    {
+                        builder.AppendLine(str);
+                        // Every shown line is remembered, so the next change reports only lines not
+                        // yet seen.
+                        LogTextOld.Add(str);
+                    }
                 }
                 return builder.ToString();
             }).ContinueWith((obj) =>
