@@ -382,7 +382,7 @@ namespace ZENVOFEN.ViewModels
 
         /// <summary>
         /// Top-level matches are updated on the dispatcher. Nested matches are found by
-        /// FindObjectAndUpdate, which looks only one level below each top-level item.
+        /// FindObjectAndUpdate, which searches every level below each top-level item.
         /// </summary>
         private void FindObjectAndUpdateFromList(TreeViewItemViewModel item, string path, string name)
         {
@@ -459,6 +459,10 @@ namespace ZENVOFEN.ViewModels
                             UpdateAllModelFilesAndFoldersPaths(singo);
                         }
                     }
+                }
+                else if (childitem.Children != null)
+                {
+                    FindObjectAndUpdate(childitem, item, path, name);
                 }
             }
         }
@@ -642,12 +646,15 @@ namespace ZENVOFEN.ViewModels
         }
 
         /// <summary>
-        /// Throws InvalidOperationException when the tree is empty, because First() needs at least
-        /// one item.
+        /// Does nothing when the tree is empty.
         /// </summary>
         internal void PerformSearch()
         {
-            SingleItemViewModel sivm = this._items.First<SingleItemViewModel>();
+            SingleItemViewModel sivm = this._items.FirstOrDefault<SingleItemViewModel>();
+            if (sivm == null)
+            {
+                return;
+            }
 
             sivm.IsSelected = true;
             sivm.IsExpanded = true;
