@@ -231,7 +231,7 @@ namespace ZENVOFEN.ViewModels
             // a separator gives "C:\\". ClearExcessBackSlashes is applied for that case.
             string basePath = System.IO.Path.GetDirectoryName(_filedir.Path) + "\\";
             basePath = FileManager.ClearExcessBackSlashes(basePath);
-            if (_filedir.IsDir == true)
+            if (_filedir.IsDir == true && _filedir.Name != value)
             {
                 if (FileManager.DoesDirectoryExists(basePath + value) == true)
                 {
@@ -250,6 +250,10 @@ namespace ZENVOFEN.ViewModels
                     if (System.Windows.MessageBox.Show("File already exists with the same name. Would you like to overwrite existing file?", "Confirm overwrite", System.Windows.MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.No)
                     {
                         return false;
+                    }
+                    if (string.Equals(_filedir.Name, value, StringComparison.OrdinalIgnoreCase) == false)
+                    {
+                        System.IO.File.Delete(basePath + value);
                     }
                 }
                 System.IO.File.Move(basePath + _filedir.Name, basePath + value);
@@ -496,7 +500,7 @@ namespace ZENVOFEN.ViewModels
         }
 
         /// <summary>
-        /// The whole line is lower-cased, then split at the last "exe", because ".*" is greedy.
+        /// The whole line is lower-cased, then split at the first ".exe", because ".*?" is lazy.
         /// Everything up to there is the executable and the rest is the argument. Example:
         /// "c:\app\x.exe" "c:\www\a.php" gives the command c:\app\x.exe and the argument
         /// "c:\www\a.php" (leading space kept).
@@ -508,7 +512,7 @@ namespace ZENVOFEN.ViewModels
             try
             {
                 page = page.ToLower();
-                Match matchDefault = Regex.Match(page, @".*exe");
+                Match matchDefault = Regex.Match(page, @".*?\.exe");
                 
                 // With no "exe" in the line nothing is started, and the method still returns true.
                 if (matchDefault.Success)
