@@ -81,7 +81,7 @@ namespace ZENVOFEN.Views
                     log.Add2Log("I", "Backup was success. Templates saved to desktop folder: " + newfolder);
 
                 }
-            }); 
+            }, TaskScheduler.FromCurrentSynchronizationContext()); 
         }
         #endregion . AMDIN
 
@@ -201,6 +201,12 @@ namespace ZENVOFEN.Views
                     // identifier; for example a`b becomes `a``b`.
                     con.ExecuteSQLOnPHPInline("CREATE DATABASE IF NOT EXISTS `" + databaseName.Replace("`", "``") + "`");
                 }
+                else
+                {
+                    con.CloseConnection();
+                    log.AddToLog("E", "Could not connect to MySQL. Database was not created.");
+                    return false;
+                }
                 con.CloseConnection();
             }
             catch (Exception ex)
@@ -212,7 +218,7 @@ namespace ZENVOFEN.Views
                 // below is skipped whenever this path is taken.
                 throw ex;
             }
-            // The mapping is added even when TestConnection returned false and no CREATE was sent.
+            // The mapping is added only after CREATE was sent.
             ExecutedDatabaseMapping(databaseName);
             return true;
         }
@@ -275,6 +281,12 @@ namespace ZENVOFEN.Views
                     // removal below is skipped.
                     con.ExecuteSQLOnPHPInline("DROP DATABASE `" + database.name.Replace("`", "``") + "`");
                 }
+                else
+                {
+                    con.CloseConnection();
+                    log.AddToLog("E", "Could not connect to MySQL. Database was not removed.");
+                    return false;
+                }
                 con.CloseConnection();
             }
             catch (Exception ex)
@@ -284,7 +296,7 @@ namespace ZENVOFEN.Views
                 log.AddToLog("E", FileManager.GetAllMessagesFromExceptionAndInnerException(ex));
                 throw ex;
             }
-            // Runs even when TestConnection failed and no DROP was sent.
+            // Runs only after the DROP was sent.
             ExecutedRemovingDatabaseMappings(database);
             return true;
         }
@@ -463,6 +475,7 @@ namespace ZENVOFEN.Views
                                         {
                                             host.installedPackages.Add(package);
                                         }
+                                        model.SaveChanges();
                                     }
                                     model.VirtualHosts.SingleOrDefault(a => a.id == (int)data.SelectedVirtualHost.id);
                                     foreach (var package in vhost.installedPackages.Where(singz => singz.id == 0))
