@@ -47,7 +47,7 @@ namespace ZENVOFEN.Views
         /// <summary>
         /// Runs before the window closes and may cancel it. The steps are ordered: the prompts that
         /// can cancel come first, so nothing is shut down if the user backs out. After that come
-        /// the browser engine, the editor windows, the tool windows, an optional relaunch, the
+        /// the editor windows, the browser engine, the tool windows, an optional relaunch, the
         /// saved layout and the server stop.
         /// </summary>
         private void MainWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e)
@@ -76,12 +76,16 @@ namespace ZENVOFEN.Views
                 }
             }
 
-            // The browser engine is shut down only after both prompts have passed, so a cancelled
-            // close leaves it running.
-            Cef.Shutdown();
-            
             // This can set e.Cancel when an editor file is unsaved and auto-save is off.
             WorkSpaceWindowsClose(e);
+            if (e.Cancel)
+            {
+                return;
+            }
+
+            // The browser engine is shut down only after the prompts and the editor check have
+            // passed, so a cancelled close leaves it running.
+            Cef.Shutdown();
             
             if (overviewWnd != null)
             {
