@@ -447,9 +447,9 @@ namespace ZENVOFEN.Views
                 SaveContext(context, data);
 
 
-                // Only top-level entries of HostsCollection are visited here. The child hosts
-                // written above are not read back by this loop.
-                foreach (var hoster in data.HostsCollection)
+                // Every host written above, top-level entries and child hosts alike, is read back
+                // by this loop.
+                foreach (var hoster in toWriteVhosts)
                 {
                     // New hosts are found again by servername and documentroot. When several
                     // stored rows match, the last one enumerated wins. Example: two rows with the
@@ -549,7 +549,7 @@ namespace ZENVOFEN.Views
         {
             // Sets the progress flag on whichever host is selected when the UI thread runs the
             // action, which is not necessarily the host the operation started on.
-            Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() => { data.SelectedVirtualHost.IsCloudProgress = state; }));
+            Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() => { if (data.SelectedVirtualHost != null) data.SelectedVirtualHost.IsCloudProgress = state; }));
         }
 
         /// <summary>
