@@ -114,14 +114,14 @@ namespace ZENVOFEN.Views
         {
                         Dictionary<int, Dictionary<string, ICollection<VirtualHosts>>> pairs = PHPSettings.GetNginxPortConfigurations(9100, this.hostController, appDataSettings);
 
-             // First() throws when no host matches, which stops the method before any
-             // configuration is written.
+             // When no host matches, an empty message is shown and the configuration is still
+             // written.
              MessageBox.Show(pairs.
                        SelectMany(x         => x.Value).
                        Where(y              => y.Key == "7.0.0").
                        SelectMany(vh        => vh.Value).
                        Where(sh             => sh.servername == "host-11" && string.IsNullOrEmpty(sh.hostip) && sh.sslenabled).
-                       First().
+                       FirstOrDefault()?.
                        servername
                        );
 
