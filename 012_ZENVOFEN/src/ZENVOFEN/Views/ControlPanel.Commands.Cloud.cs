@@ -48,13 +48,14 @@ namespace ZENVOFEN.Views {
 
             // test if exists and if in future normal or encrypted normal
             dropbox.DoesFileExists("/" + dropbox.GetCloudFileNameNormal(host)).ContinueWith((Task<Metadata> contNormal) => {
-                // A failed existence check only writes to the log. Neither
-                // CloudLayerChangeState(false) nor any dialog is reached, so the cloud layer stays
-                // in its busy state.
+                // A failed existence check is logged, a message is shown and the cloud layer is
+                // cleared.
                 if (contNormal.Status != TaskStatus.RanToCompletion || contNormal.Exception != null) {
                     // do exception
                     log.Add2Log("E", "Error in Dropbox operations.");
                     log.Add2Log("E", FileManager.GetAllMessagesFromExceptionAndInnerException(contNormal.Exception));
+                    ShowMainWindowMessageBoxNonBlocking("There was an error in downloading data from cloud. Check your local preferences, dropbox account and try again.", ZENVOFEN.Properties.Resources.ControlPanel_CloudFileEncryptedErrorTitle, MessageBoxImage.Warning);
+                    CloudLayerChangeState(false);
                 }
                 else {
                     // DoesFileExists is taken to mean "found" only when it returns metadata; a
@@ -69,6 +70,8 @@ namespace ZENVOFEN.Views {
                             // do exception
                             log.Add2Log("E", "Error in Dropbox operations.");
                             log.Add2Log("E", FileManager.GetAllMessagesFromExceptionAndInnerException(contx.Exception));
+                            ShowMainWindowMessageBoxNonBlocking("There was an error in downloading data from cloud. Check your local preferences, dropbox account and try again.", ZENVOFEN.Properties.Resources.ControlPanel_CloudFileEncryptedErrorTitle, MessageBoxImage.Warning);
+                            CloudLayerChangeState(false);
                         }
                         else {
                             if (contx.Exception == null && contx.Result != null) {
