@@ -448,11 +448,14 @@ namespace ZENVOFEN.Views
             if (obj.GroupType != (int)GroupType.Host)
                 return;
 
-            // don't worry host tree is so small that for each in that case is just fine
-            VirtualHostsHelper.RemoveHostHostsTree(data.HostsCollection, obj);
-
             // Find the trash 
             var trashhost = data.HostsCollection.SingleOrDefault(x => x.GUID == MAMPCore.Constants.GUIDTrashHosts);
+
+            if (trashhost == null)
+                return;
+
+            // don't worry host tree is so small that for each in that case is just fine
+            VirtualHostsHelper.RemoveHostHostsTree(data.HostsCollection, obj);
 
             // Update host
             obj.ParentGUID = MAMPCore.Constants.GUIDTrashHosts;
