@@ -344,7 +344,7 @@ namespace ZENVOFEN {
             resultSSLExceptionHandler = exceptionquest;
             // This overload always uses a fixed common name. The overload below takes the host
             // name as the CN instead.
-            string commandLine = " req -passout " + PasswordArgument(password) + " -config " + MAMPCore.Settings.Settings.GetBaseMampPath()  + @"bin\apache\conf\openssl.cnf -subj ""/C=" + StripQuotes(countryCode) + "/ST=" + StripQuotes(state) + "/L=" + StripQuotes(location) + "/O=" + StripQuotes(orgnization) + "/OU=" + StripQuotes(organizationunit) + "/CN=MAMP PRO Test CA/emailAddress=" + StripQuotes(emailAddress) + "\"" + " -new -out " + serverKey;
+            string commandLine = " req -passout " + PasswordArgument(password) + " -config \"" + MAMPCore.Settings.Settings.GetBaseMampPath()  + @"bin\apache\conf\openssl.cnf"" -subj ""/C=" + StripQuotes(countryCode) + "/ST=" + StripQuotes(state) + "/L=" + StripQuotes(location) + "/O=" + StripQuotes(orgnization) + "/OU=" + StripQuotes(organizationunit) + "/CN=MAMP PRO Test CA/emailAddress=" + StripQuotes(emailAddress) + "\"" + " -new -out \"" + serverKey + "\"";
             log.Add2Log("I", "Creating csr with arguments:" + HidePassword(commandLine, password));
             // SSLCreateKey runs only after openssl succeeds. Any failure goes straight to the
             // caller's exception handler.
@@ -362,7 +362,7 @@ namespace ZENVOFEN {
             ssloutdir = outdir;
             resultSSLokHandler = resultok;
             resultSSLExceptionHandler = exceptionquest;
-            string commandLine = " req -passout " + PasswordArgument(password) + " -config " + MAMPCore.Settings.Settings.GetBaseMampPath()  + @"bin\apache\conf\openssl.cnf -subj ""/C=" + StripQuotes(countryCode) + "/ST=" + StripQuotes(state) + "/L=" + StripQuotes(location) + "/O=" + StripQuotes(orgnization) + "/OU=" + StripQuotes(organizationunit) + "/CN=" + StripQuotes(hostservername) + "/emailAddress=" + StripQuotes(emailAddress) + "\"" + " -new -out " + serverKey;
+            string commandLine = " req -passout " + PasswordArgument(password) + " -config \"" + MAMPCore.Settings.Settings.GetBaseMampPath()  + @"bin\apache\conf\openssl.cnf"" -subj ""/C=" + StripQuotes(countryCode) + "/ST=" + StripQuotes(state) + "/L=" + StripQuotes(location) + "/O=" + StripQuotes(orgnization) + "/OU=" + StripQuotes(organizationunit) + "/CN=" + StripQuotes(hostservername) + "/emailAddress=" + StripQuotes(emailAddress) + "\"" + " -new -out \"" + serverKey + "\"";
             log.Add2Log("I", "Creating csr with arguments:" + HidePassword(commandLine, password));
             MAMPCore.Utility.ProcessStartHelper.DoShellExecuteCommandWithErrorHandlerOkHandler(MAMPCore.Settings.Settings.GetBaseMampPath(), @"\bin\apache\bin\openssl.exe", commandLine, new MAMPCore.Utility.ServiceHelper.HandleRequest(SSLCreateKey), resultSSLExceptionHandler);
 
@@ -441,7 +441,7 @@ namespace ZENVOFEN {
             string serverKey = ssloutdir + sslservername + ".key";
             // This step and the next depend on outdir ending in a separator, because the file name
             // is appended to it directly.
-            string commandLine = " rsa -passin " + PasswordArgument(sslpassword) + " -in privkey.pem -out " + serverKey;
+            string commandLine = " rsa -passin " + PasswordArgument(sslpassword) + " -in privkey.pem -out \"" + serverKey + "\"";
             log.Add2Log("I","Creating key file with arguments:" + HidePassword(commandLine, sslpassword));
             MAMPCore.Utility.ProcessStartHelper.DoShellExecuteCommandWithErrorHandlerOkHandler(MAMPCore.Settings.Settings.GetBaseMampPath(), @"\bin\apache\bin\openssl.exe", commandLine, new MAMPCore.Utility.ServiceHelper.HandleRequest(SSLCreateCertificate), resultSSLExceptionHandler);
 
@@ -456,7 +456,7 @@ namespace ZENVOFEN {
             string serverCsr = ssloutdir + sslservername + ".csr";
             string serverKey = ssloutdir + sslservername + ".key";
             string serverCert = ssloutdir + sslservername + ".crt";
-            string commandLine = " x509 -passin " + PasswordArgument(sslpassword) + " -in " + serverCsr + " -out " + serverCert + " -req -signkey " + serverKey + " -days 3660 ";
+            string commandLine = " x509 -passin " + PasswordArgument(sslpassword) + " -in \"" + serverCsr + "\" -out \"" + serverCert + "\" -req -signkey \"" + serverKey + "\" -days 3660 ";
             log.Add2Log("I", "Creating certification with arguments:" + HidePassword(commandLine, sslpassword));
             MAMPCore.Utility.ProcessStartHelper.DoShellExecuteCommandWithErrorHandlerOkHandler(MAMPCore.Settings.Settings.GetBaseMampPath(), @"\bin\apache\bin\openssl.exe", commandLine, resultSSLokHandler, resultSSLExceptionHandler);
 
@@ -770,8 +770,7 @@ namespace ZENVOFEN {
             if (e.Result is VersionResultComplex)
             {
                 VersionResultComplex version = (VersionResultComplex)e.Result;
-                string latestVersionFromEnetString = version.version.latestVersion.Trim();
-                if (version == null)
+                if (version == null || version.version == null || version.version.latestVersion == null)
                 {
                     log.Add2Log("I", "Version is Nullable from internet!");
                     return;
@@ -782,6 +781,7 @@ namespace ZENVOFEN {
                     log.Add2Log("I", "Version.dataContext is Nullable from internet!");
                     return;
                 }
+                string latestVersionFromEnetString = version.version.latestVersion.Trim();
 
                 log.Add2Log("I", "Setup version from internet:" + latestVersionFromEnetString);
 
