@@ -863,10 +863,8 @@ namespace ZENVOFEN.Windows
 			MAMPInstaller.CreateConfigForMAMPInstaller(newFullPathToVirtualHost, GetBaseMampPath(), data.SelectedVirtualHost.documentroot, mampinstallerconf, data.SelectedVirtualHost.servername, mampExtrasDictionary, "127.0.0.1", mysqlpass, port);
 
 			log.Add2Log("I", "Created configuration for mampinstaller configuration.");
-			// The whole generated config, including the database password, is written to the log.
-			string mampinstallerconfcontent = FileManager.LoadTextFromFile(mampinstallerconf);
-
-			log.Add2Log("I", "Configuration text for extra:" + mampinstallerconfcontent);
+			// The generated config holds the database password, so only its path is written to the log.
+			log.Add2Log("I", "Configuration file for extra:" + mampinstallerconf);
 
 			PHPSettings.InitPhpSettings();
 
@@ -911,8 +909,8 @@ namespace ZENVOFEN.Windows
 			log.Add2Log("I","installerapppath:" + phpinstallerpath);
 
 			// MySQL monitoring is paused while the installer creates its database. It is switched
-			// back on when the window closes after an empty, success or error result; a result
-			// that cannot be deserialized returns before that.
+			// back on when the window closes after an empty, success, error or unreadable
+			// result.
 			mysqlWatcher.DisableMonitoring();
 			ProcessStartHelper.DoShellExecuteCommandErrorResultHandler(GetBaseMampPath(), phpbinpath, phpinstallerpath, new HandleRequestWithResult(phpinstallerFinished), new HandleErrorRequest(phperrorFinished));
 		}
@@ -959,13 +957,28 @@ namespace ZENVOFEN.Windows
 				return;
 			}
 
-			InstallerResult iresult = JsonConvert.DeserializeObject<InstallerResult>(result);
+			InstallerResult iresult = null;
+			try
+			{
+				iresult = JsonConvert.DeserializeObject<InstallerResult>(result);
+			}
+			catch (Exception ex)
+			{
+				log.Add2Log("E", FileManager.GetAllMessagesFromExceptionAndInnerException(ex));
+			}
 
-			// A result that deserializes to null stops here: nothing is saved and the window stays
-			// open.
+			// A result that cannot be deserialized stops here: nothing is saved, monitoring comes
+			// back on and the window closes.
 			if (iresult == null)
 			{
 				log.Add2Log("E", "After deserilize result code is null. Aborting save.");
+				this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Background, new Action(
+				   () =>
+				   {
+					   MessageBox.Show(Properties.Resources.ExtrasIntall_errorinstalling, Properties.Resources.ExtrasIntall_Installererror, MessageBoxButton.OK, MessageBoxImage.Error);
+					   this.mysqlWatcher.EnableMonitoring();
+					   this.Close();
+				   }));
 				return;
 			}
 
@@ -1755,6 +1768,14 @@ namespace ZENVOFEN.Windows
 
 		private void phpuninstallErrorFinished(Exception exc)
 		{
+			log.Add2Log("E", "There was an error in uninstalling extra.");
+			SaveExceptionMessagesAndTrace(exc);
+			this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Background, new Action(
+			() =>
+			{
+				MessageBox.Show(Properties.Resources.ExtrasIntall_couldnotremove, Properties.Resources.ExtrasIntall_uninstallpackageTitle, MessageBoxButton.OK, MessageBoxImage.Error);
+				this.Close();
+			}));
 		}
 
 		private void Cancel_Click(object sender, RoutedEventArgs e)
@@ -2180,6 +2201,8 @@ namespace ZENVOFEN.Windows
 
 		private void NotCompletedJSONPackage(object text)
 		{
+			log.Add2Log("E", "There was an error in downloading package manifest.");
+			ShowErrorInformation("Package error", "There was an error in downloaded package data. Please try again later.");
 		}
 
 		private void ShowPackageFields(PackageManifest package)
