@@ -38,8 +38,13 @@ namespace ZENVOFEN.Windows {
                 return CheckAndProvideNewPorts(data);
             })
             .ContinueWith((continuation) => {
-                // Reading Result rethrows a fault from the check as an AggregateException here on
-                // the UI thread; nothing in this continuation catches it.
+                // A fault from the check is reported and the window closed before Result is read.
+                if (continuation.IsFaulted) {
+                    MessageBox.Show(continuation.Exception.GetBaseException().Message, "Set ports",
+                                    MessageBoxButton.OK, MessageBoxImage.Error);
+                    Close();
+                    return;
+                }
                 List<PortsUsed> usedPorts = continuation.Result;
                 StringBuilder sb = new StringBuilder();
                 sb.AppendLine("MAMP PRO can help by setting following ports to new values:");
