@@ -176,13 +176,13 @@ namespace ZENVOFEN.Windows
                     DispatchOnMainThread("Finished copying database files...");
                     log.Add2Log("I", "Finished copying database files: " + SourceDbPath + " to " + TargetDbPath);
 
-                    // This mask is ".pid" without a wildcard, unlike the "*.pid" masks used
+                    // This mask is "*.pid", the same as the masks used
                     // elsewhere.
-                    var allFilesInDb = FileManager.GetAllFileNamesFromDirectoryWithFileMask(TargetDbPath, ".pid");
+                    var allFilesInDb = FileManager.GetAllFileNamesFromDirectoryWithFileMask(TargetDbPath, "*.pid");
                     foreach (var pidfile in allFilesInDb)
                     {
                         log.Add2Log("I", "Clearing pid file:" + pidfile);
-                        FileManager.DeleteFile(pidfile);
+                        FileManager.DeleteFile(TargetDbPath + pidfile);
                     }
 
                     log.Add2Log("I", "Copying finished ok for:" + currentDb.ToString());
