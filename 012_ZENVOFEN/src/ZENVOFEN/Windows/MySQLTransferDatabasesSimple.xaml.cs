@@ -140,8 +140,9 @@ namespace ZENVOFEN.Windows
 
                     string folderPath = FileManager.ChangeSlashToBackSlash(SourceDbPath);
                     List<string> allFilesCheck = null;
-                    // Busy-waits until a pid file shows the server is running; it never ends if
-                    // the server is not started.
+                    DateTime pidWaitStart = DateTime.Now;
+                    // Waits for a pid file that shows the server is running; stops with an error
+                    // when none appears within a minute.
                     while (true)
                     {
                         var al = FileManager.GetAllFileNamesFromDirectoryWithFileMask(folderPath, "*.pid");
@@ -150,6 +151,12 @@ namespace ZENVOFEN.Windows
                         {
                             break;
                         }
+                        if ((DateTime.Now - pidWaitStart).TotalSeconds > 60)
+                        {
+                            log.Add2Log("E", "No MySQL pid file found in db folder: " + folderPath);
+                            throw new Exception("MySQL server is not running.");
+                        }
+                        System.Threading.Thread.Sleep(500);
                     }
 
                     string pidlocation = string.Empty;
