@@ -45,14 +45,16 @@ namespace ZENVOFEN.Windows
         {
             try
             {
-                // The wait overlay is cleared only by the email check, ResultOk and ResultExc.
-                // Every other return path leaves it visible.
+                // The wait overlay is cleared by the early returns, the catch, ResultOk and ResultExc.
+                // Only the return that closes the window leaves it visible.
                 this.PleaseWaitLayer.Visibility = Visibility.Visible;
 
-                // An empty country code shows a message, but execution still continues.
+                // An empty country code shows a message and stops creation.
                 if (String.IsNullOrEmpty(countrycodetext.Text))
                 {
                     MessageBox.Show(CommonResources.ExtrasIntall_addressnotvalid, "Missing parameters", MessageBoxButton.OK, MessageBoxImage.Error);
+                    this.PleaseWaitLayer.Visibility = Visibility.Collapsed;
+                    return;
                 }
 
                 if (!EMailHelper.IsEmailAddressValid(emailssltext.Text))
@@ -88,7 +90,10 @@ namespace ZENVOFEN.Windows
                     // prompt closes the window.
                     MessageBoxResult messageresult = MessageBox.Show("Certificate file already exists for " + host.servername + " Would you like to overwrite?", "Certificate file", MessageBoxButton.YesNo, MessageBoxImage.Warning);
                     if (messageresult == MessageBoxResult.No)
+                    {
+                        this.PleaseWaitLayer.Visibility = Visibility.Collapsed;
                         return;
+                    }
                 }
 
                 if (FileManager.FileExists(keypath))
@@ -125,6 +130,7 @@ namespace ZENVOFEN.Windows
                 WindowBase.pathToSSLCertificate = String.Empty;
                 WindowBase.pathToSSLKey = String.Empty;
                 MessageBox.Show(CommonResources.SSLCreate_CouldNotCreate, CommonResources.SSLCreate_CouldNotCreateCaption, MessageBoxButton.OK, MessageBoxImage.Error);
+                this.PleaseWaitLayer.Visibility = Visibility.Collapsed;
             }
         }
 
