@@ -21,6 +21,18 @@ namespace Suite.Tests
         }
 
         [Fact]
+        public void A_program_that_does_not_start_gives_minus_two()
+        {
+            using (var b = new InstallBase())
+            {
+                Directory.CreateDirectory(b.PathOf("C:/temp"));
+                var (code, output) = b.Run("ServiceManager.exe", b.PathOf("missing") + " start 64");
+                Assert.Equal(254, code); // -2 as a process exit code
+                Assert.Contains("Finished Service Manager.", output);
+            }
+        }
+
+        [Fact]
         public void Any_other_number_of_arguments_is_refused()
         {
             using (var b = new InstallBase())

@@ -22,10 +22,10 @@ internal class Program
         // The bit width becomes a trailing argument, so "remove" and "64" become "remove 64".
         arguments = arguments + " " + bits; // Command 32 or 64
 
-        UnInstallMySQLBlockUI(execPath, arguments, null);
+        int result = UnInstallMySQLBlockUI(execPath, arguments, null);
 
         Console.WriteLine("Finished Service Manager.");
-        return 0;
+        return result;
     }
 
     static int UnInstallMySQLBlockUI(string execpath, string arguments, 
