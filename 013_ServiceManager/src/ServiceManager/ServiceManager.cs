@@ -35,7 +35,8 @@ namespace ServiceManager
                 processStartInfo.Verb = "runas";
                 processStartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                 // Each call appends the command line and arguments to the log, one per line; the
-                // folder must already exist or AppendAllText throws.
+                // folder is created first if it is missing.
+                Directory.CreateDirectory(@"C:\temp");
                 File.AppendAllText(@"C:\temp\outexec.txt", pathMamp + filename);
                 File.AppendAllText(@"C:\temp\outexec.txt", "\n");
                 File.AppendAllText(@"C:\temp\outexec.txt", arguments);
