@@ -62,7 +62,7 @@ namespace MAMPCore.Utility
         {
             try
             {
-                IPAddress localAddr = Dns.GetHostEntry("localhost").AddressList[0];
+                IPAddress localAddr = IPAddress.Loopback;
                 var l = new TcpListener(localAddr, port);
                 l.Start();
                 l.Stop();
