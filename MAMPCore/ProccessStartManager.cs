@@ -21,8 +21,8 @@ namespace MAMPCore.Utility
 		public ServiceHelper.HandleRequest finishedrequest;
 		public ServiceHelper.HandleErrorRequest simpleExceptionHandler{ get; set; }
 		/// <summary>
-		/// This field is static and is never set by the constructors, so a worker failure is
-		/// reported only if something assigns it.
+		/// This field is static and is never set by the constructors. It receives a worker failure
+		/// only when no simpleExceptionHandler is supplied.
 		/// </summary>
 		public static ServiceHelper.HandleErrorRequest exceptionHandler;
 
@@ -75,9 +75,12 @@ namespace MAMPCore.Utility
 		{
 			// DoWork stores exceptions in Result instead of throwing, so errors surface here and
 			// not through e.Error.
-			if (e.Result is Exception)
-				if (exceptionHandler != null)
+			if (e.Result is Exception) {
+				if (simpleExceptionHandler != null)
+					simpleExceptionHandler.Invoke ((Exception)e.Result);
+				else if (exceptionHandler != null)
 					exceptionHandler.Invoke ((Exception)e.Result);
+			}
 		}
 
 		public void StartProcesses (IWebServer webServer)
@@ -170,10 +173,16 @@ namespace MAMPCore.Utility
 		}
 
 		/// <summary>
-		/// A start failure is swallowed, so finishedrequest is never called on that path.
+		/// A start failure is passed to simpleExceptionHandler, then finishedrequest is called.
 		/// </summary>
 		void mysqlnotstarted(Exception e)
 		{
+			if (simpleExceptionHandler != null) {
+				simpleExceptionHandler.Invoke (e);
+			}
+			if (finishedrequest != null) {
+				finishedrequest.Invoke ();
+			}
 		}
 
 
