@@ -123,7 +123,7 @@ namespace MAMPNGINX
 
         /// <summary>
         /// undo selects uninstall; install is committed only after Install succeeds. Errors are
-        /// printed here and never reach Main, so Main still returns 0.
+        /// printed here and passed on to Main, which returns -1.
         /// </summary>
         private static void Install(bool undo, string[] args)
         {
@@ -166,6 +166,7 @@ namespace MAMPNGINX
             catch (Exception ex)
             {
                 Console.Error.WriteLine(ex.Message);
+                throw;
             }
         }
         #endregion MAIN

@@ -113,8 +113,7 @@ namespace MAMPPROService
 
         /// <summary>
         /// Install runs Install followed by Commit. Any failure triggers Rollback, whose own errors
-        /// are swallowed, and then the original error is printed. It is not rethrown, so Main still
-        /// returns 0.
+        /// are swallowed, and then the original error is printed and rethrown, so Main returns -1.
         /// </summary>
         static void Install(bool undo, string[] args)
         {
@@ -155,6 +154,7 @@ namespace MAMPPROService
             catch (Exception ex)
             {
                 Console.Error.WriteLine(ex.Message);
+                throw;
             }
         }
     }
