@@ -110,6 +110,8 @@ namespace MAMPDNSService
         protected override void OnShutdown()
         {
             base.OnShutdown();
+
+            engine.onStop();
         }
         #endregion
 
