@@ -1233,6 +1233,10 @@ namespace ZENVOFEN.Utility
                         // already created.
                         mysqlinstance.ExecuteSQLOnPHPInline("CREATE DATABASE IF NOT EXISTS " + newDBname);
                     }
+                    else
+                    {
+                        throw new Exception("Could not connect to MySQL. Database was not created.");
+                    }
                 }
                 catch (Exception ex)
                 {
