@@ -1318,7 +1318,7 @@ namespace MAMPPRO
         void CompletedExtrasDownloadHandler(object sender, AsyncCompletedEventArgs e)
         {
             sw.Stop();
-            if (!e.Cancelled)
+            if (!e.Cancelled && e.Error == null)
             {
                 ct.Add2Log("I", "Download completed:" + mampinstallerpackagefilename);
                 File.Copy(mampextrasfile, mampinstallerpackagefilename, true);

@@ -2050,7 +2050,7 @@ namespace ZENVOFEN.Windows
 		void CompletedExtrasDownloadHandler(object sender, AsyncCompletedEventArgs e)
 		{
 			sw.Stop();
-			if (!e.Cancelled)
+			if (!e.Cancelled && e.Error == null)
 			{
 				log.Add2Log("I", "Download completed:" + this.mampinstallerpackagefilename);
 				// The download goes to the cache path and is then copied into the host's installer
