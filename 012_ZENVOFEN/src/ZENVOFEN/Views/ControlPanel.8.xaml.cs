@@ -469,6 +469,7 @@ namespace ZENVOFEN.Views
                     {
                         if (alias.id == 0)
                         {
+                            alias.hostid = hoster.id;
                             // An alias row is identified by every field written at insert time,
                             // including GUID. Changing any of them between the save and this point
                             // would leave the alias at id 0.
@@ -489,6 +490,8 @@ namespace ZENVOFEN.Views
                         // Packages are found again by virtualhostid, sitepath and sitename only.
                         // Two packages sharing all three values end up with the same id.
                         if (pack.id == 0)
+                        {
+                            pack.virtualhostid = hoster.id;
                             foreach (var item in from a in context.PackageInstalled
                                 where a.virtualhostid == pack.virtualhostid && a.sitepath == pack.sitepath &&
                                       a.sitename == pack.sitename
@@ -496,6 +499,7 @@ namespace ZENVOFEN.Views
                             {
                                 pack.id = item.id;
                             }
+                        }
                     }
                 }
             }
