@@ -307,8 +307,8 @@ namespace ZENVOFEN.Views
 
                 // On older systems only the 5.1 to 5.4 lines are accepted. A selection from those
                 // lines is kept as it is.
-                if (data.PhpVersionSelectedText.StartsWith("5.4") == true || data.PhpVersionSelectedText.StartsWith("5.3") == true || 
-                    data.PhpVersionSelectedText.StartsWith("5.2") == true || data.PhpVersionSelectedText.StartsWith("5.1") == true)
+                if (data.PhpVersionSelectedText != null && (data.PhpVersionSelectedText.StartsWith("5.4") == true || data.PhpVersionSelectedText.StartsWith("5.3") == true || 
+                    data.PhpVersionSelectedText.StartsWith("5.2") == true || data.PhpVersionSelectedText.StartsWith("5.1") == true))
                 {
                     return PostPHPSetActions.noaction;
                 }
@@ -593,8 +593,9 @@ namespace ZENVOFEN.Views
 
         private void ShowInstallServicesExceptions(System.Exception e)
         {
-            Thread th = new Thread((ThreadStart)(() =>
+            Dispatcher.BeginInvoke((Action)(() =>
             {
+                HideLoadingIndicatorUI();
                 MessageBox.Show(Application.Current.MainWindow, ZENVOFEN.Properties.Resources.ControlPanel_errorininstallingservices, ZENVOFEN.Properties.Resources.ControlPanel_Installingserviceserrorcaption, MessageBoxButton.OK, MessageBoxImage.Error);
             }));
 
