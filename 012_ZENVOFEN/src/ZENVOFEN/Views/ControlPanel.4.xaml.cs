@@ -519,7 +519,7 @@ namespace ZENVOFEN.Views
 				}
 
 				// These reads run even when the null branch above was taken. In that case the
-				// resulting exception is caught and logged below.
+				// resulting exception is caught and logged below, and the loading indicator hidden.
 				pwpapacheport = WindowBase.appDataSettings.apacheport;
 				pwpmysqlport = WindowBase.appDataSettings.mysqlport;
 				pwpsslport = WindowBase.appDataSettings.sslport;
@@ -543,6 +543,10 @@ namespace ZENVOFEN.Views
 			{
 				log.Add2Log("E", "Exception during servers start.");
 				log.Add2Log("E", FileManager.GetAllMessagesFromExceptionAndInnerException(err));
+				if (hideLoadingIndicator != null)
+				{
+					hideLoadingIndicator();
+				}
 			}
 		}
 
