@@ -1139,6 +1139,8 @@ namespace MAMPPRO
 
         private void phpuninstallErrorFinished(Exception exc)
         {
+            ct.Add2Log("E", "There was an error in uninstalling extra: " + exc.Message);
+            ShowErrorInformation(MAMPPRO.Properties.Resources.ExtrasIntall_uninstallpackageTitle, MAMPPRO.Properties.Resources.ExtrasIntall_couldnotremove);
         }
 
         private void Cancel_Click(object sender, RoutedEventArgs e)
@@ -1432,6 +1434,8 @@ namespace MAMPPRO
 
         private void NotCompletedJSONPackage(Object text)
         {
+            ct.Add2Log("E", "There was an error in downloading package manifest.");
+            ShowErrorInformation("Package error", "There was an error in downloaded package data. Please try again later.");
         }
 
         private void ShowPackageFields(PackageManifest allRepoPackages)
