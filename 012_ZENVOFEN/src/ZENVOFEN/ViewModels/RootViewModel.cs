@@ -60,12 +60,15 @@ namespace ZENVOFEN.ViewModels
         }
 
         /// <summary>
-        /// Throws InvalidOperationException when there are no children, because First() needs at
-        /// least one item.
+        /// Does nothing when there are no children.
         /// </summary>
         internal void PerformSearch()
         {
-            SingleItemViewModel sivm = this._items.First<SingleItemViewModel>();
+            SingleItemViewModel sivm = this._items.FirstOrDefault<SingleItemViewModel>();
+            if (sivm == null)
+            {
+                return;
+            }
 
             sivm.IsSelected = true;
 
