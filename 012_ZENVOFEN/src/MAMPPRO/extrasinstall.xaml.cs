@@ -581,10 +581,20 @@ namespace MAMPPRO
             }
 
 
-            var iresult = JsonConvert.DeserializeObject<InstallerResult>(result);
+            InstallerResult iresult = null;
+            try
+            {
+                iresult = JsonConvert.DeserializeObject<InstallerResult>(result);
+            }
+            catch (JsonException jex)
+            {
+                ct.Add2Log("E", "Result could not be deserialized: " + jex.Message);
+            }
             if (iresult == null)
             {
                 ct.Add2Log("E", "After deserilize result code is null. Aborting save.");
+                ShowErrorInformation(MAMPPRO.Properties.Resources.ExtrasIntall_Installererror,
+                                     MAMPPRO.Properties.Resources.ExtrasIntall_errorinstalling);
                 return;
             }
             ct.Add2Log("I", "Result code is : "+iresult.code);
@@ -1129,6 +1139,8 @@ namespace MAMPPRO
 
         private void phpuninstallErrorFinished(Exception exc)
         {
+            ct.Add2Log("E", "There was an error in uninstalling extra: " + exc.Message);
+            ShowErrorInformation(MAMPPRO.Properties.Resources.ExtrasIntall_uninstallpackageTitle, MAMPPRO.Properties.Resources.ExtrasIntall_couldnotremove);
         }
 
         private void Cancel_Click(object sender, RoutedEventArgs e)
@@ -1308,7 +1320,7 @@ namespace MAMPPRO
         void CompletedExtrasDownloadHandler(object sender, AsyncCompletedEventArgs e)
         {
             sw.Stop();
-            if (!e.Cancelled)
+            if (!e.Cancelled && e.Error == null)
             {
                 ct.Add2Log("I", "Download completed:" + mampinstallerpackagefilename);
                 File.Copy(mampextrasfile, mampinstallerpackagefilename, true);
@@ -1422,6 +1434,8 @@ namespace MAMPPRO
 
         private void NotCompletedJSONPackage(Object text)
         {
+            ct.Add2Log("E", "There was an error in downloading package manifest.");
+            ShowErrorInformation("Package error", "There was an error in downloaded package data. Please try again later.");
         }
 
         private void ShowPackageFields(PackageManifest allRepoPackages)

@@ -447,9 +447,9 @@ namespace ZENVOFEN.Views
                 SaveContext(context, data);
 
 
-                // Only top-level entries of HostsCollection are visited here. The child hosts
-                // written above are not read back by this loop.
-                foreach (var hoster in data.HostsCollection)
+                // Every host written above, top-level entries and child hosts alike, is read back
+                // by this loop.
+                foreach (var hoster in toWriteVhosts)
                 {
                     // New hosts are found again by servername and documentroot. When several
                     // stored rows match, the last one enumerated wins. Example: two rows with the
@@ -469,6 +469,7 @@ namespace ZENVOFEN.Views
                     {
                         if (alias.id == 0)
                         {
+                            alias.hostid = hoster.id;
                             // An alias row is identified by every field written at insert time,
                             // including GUID. Changing any of them between the save and this point
                             // would leave the alias at id 0.
@@ -489,6 +490,8 @@ namespace ZENVOFEN.Views
                         // Packages are found again by virtualhostid, sitepath and sitename only.
                         // Two packages sharing all three values end up with the same id.
                         if (pack.id == 0)
+                        {
+                            pack.virtualhostid = hoster.id;
                             foreach (var item in from a in context.PackageInstalled
                                 where a.virtualhostid == pack.virtualhostid && a.sitepath == pack.sitepath &&
                                       a.sitename == pack.sitename
@@ -496,6 +499,7 @@ namespace ZENVOFEN.Views
                             {
                                 pack.id = item.id;
                             }
+                        }
                     }
                 }
             }
@@ -549,7 +553,7 @@ namespace ZENVOFEN.Views
         {
             // Sets the progress flag on whichever host is selected when the UI thread runs the
             // action, which is not necessarily the host the operation started on.
-            Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() => { data.SelectedVirtualHost.IsCloudProgress = state; }));
+            Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() => { if (data.SelectedVirtualHost != null) data.SelectedVirtualHost.IsCloudProgress = state; }));
         }
 
         /// <summary>
