@@ -46,11 +46,11 @@ namespace Suite.Tests
         public void FlushAllEmptiesTheCache()
         {
             var client = new TelnetClient("localhost", MemcachedPort);
-            Assert.Equal("STORED\r\n", client.SendCommand("set issue8key 0 0 5\r\nhello\r\n"));
+            Assert.Equal("STORED\r\n", client.SendCommand("set flushtestkey 0 0 5\r\nhello\r\n"));
 
             Assert.Contains("OK", client.SendCommand("flush_all\n"));
 
-            Assert.Equal("END\r\n", client.SendCommand("get issue8key\r\n"));
+            Assert.Equal("END\r\n", client.SendCommand("get flushtestkey\r\n"));
         }
 
         [Fact]
