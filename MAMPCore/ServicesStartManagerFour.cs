@@ -34,7 +34,7 @@ namespace MAMPCore.Utility
         /// </summary>
         internal static readonly string[][] services =
         {
-            new[] { Constants.apacheservicename, @"bin\apache\bin\httpd.exe", " -k install -n \"" + Constants.apacheservicename + "\" -f \"{0}" + Constants.apacheconfpath + "\"" },
+            new[] { Constants.apacheservicename, Constants.ApacheExePath, " -k install -n \"" + Constants.apacheservicename + "\" -f \"{0}" + Constants.apacheconfpath + "\"" },
             new[] { Constants.mysqlservicename, @"bin\mysql\bin\mysqld.exe", " --install " + Constants.mysqlservicename + " --defaults-file=\"{0}" + Constants.mysqlconfpath + "\"" },
             new[] { Constants.servicenamemamppro, Constants.MAMPPROServiceExecutable + ".exe", " -install" },
             new[] { Constants.serviceNameMampDNS, Constants.MAMPDNSServiceExecutable + ".exe", " -install" },

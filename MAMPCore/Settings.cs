@@ -72,7 +72,7 @@ namespace MAMPCore.Settings
             }
             if (Debugger.IsAttached)
             {
-                pathMAMPware = @"C:\MAMP\";
+                pathMAMPware = Constants.MAMPDefaultpath;
             }
             // Every caller appends relative parts such as "htdocs\" straight onto this value, so
             // the separator must be present.

@@ -39,7 +39,7 @@ namespace MAMPNGINX
 			components = new System.ComponentModel.Container();
 			// Must match the ServiceName set by ProjectInstaller, or the service control manager
 			// will not match this instance to the installed service.
-			this.ServiceName = "MAMPPRO-NGINX";
+			this.ServiceName = Constants.servicenamenginx;
 
 			SimpleLogger.Add2LogDirectly("Starting Nginx service");
 			string assemblyPath =Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);

@@ -18,8 +18,8 @@ namespace MAMPNGINX
         {
             Console.WriteLine("Init ProjectInstaller...");
             Description = "MAMPPRO NGINX PHP-CGI service";
-            DisplayName = "MAMPPRO-NGINX";
-            ServiceName = "MAMPPRO-NGINX";
+            DisplayName = MAMPCore.Constants.servicenamenginx;
+            ServiceName = MAMPCore.Constants.servicenamenginx;
             // Manual start: the service runs only when it is started explicitly, not at boot.
             StartType = System.ServiceProcess.ServiceStartMode.Manual;
         }

@@ -17,7 +17,7 @@ namespace MAMPDNSService
         public WindowsService()
         {
             this.ServiceName = MAMPCore.Constants.serviceNameMampDNS;
-            this.EventLog.Log = "Application";
+            this.EventLog.Log = MAMPCore.Constants.eventLog_Application;
 
             // These Flags set whether or not to handle that specific
             //  type of event. Set to true if you need it, false otherwise.

@@ -292,7 +292,7 @@ namespace ZENVOFEN {
 
                 // A service that is Running or Stopped is already installed. Pending states fall
                 // through to an install attempt.
-                if (status.ToString() == "Running" || status.ToString() == "Stopped")
+                if (status.ToString() == MAMPCore.Constants.serviceStatusRunning || status.ToString() == MAMPCore.Constants.serviceStatusStopped)
                 {
                     return;
                 }
@@ -887,7 +887,7 @@ namespace ZENVOFEN {
                         // held open by running services are left in place.
                         if (!(ServiceHelper.IsServiceActive(MAMPCore.Constants.apacheservicename) || ServiceHelper.IsServiceActive(MAMPCore.Constants.mysqlservicename)))
                         {
-                            DirectoryInfo di = new DirectoryInfo(MAMPCore.Settings.Settings.GetBaseMampPath() + "logs\\");
+                            DirectoryInfo di = new DirectoryInfo(MAMPCore.Settings.Settings.GetBaseMampPath() + MAMPCore.Constants.mainlogsPath);
                             foreach (FileInfo file in di.GetFiles())
                             {
                                 MAMPCore.Utility.FileManager.DeleteFile(MAMPCore.Settings.Settings.GetBaseMampPath() + @"\logs\" + file.Name);

@@ -246,8 +246,8 @@ namespace ZENVOFEN.Views
             // they stay unset.
             if (data.ServiceProcessType == 1)
             {
-                webprocserverApache = MAMPCore.Utility.ParserMAMPConfFiles.ChooseWebServerCustom("apache", data.apacheport, null);
-                webprocserverNginx = MAMPCore.Utility.ParserMAMPConfFiles.ChooseWebServerCustom("nginx", data.NginxPort, data.PhpVersionSelectedText);
+                webprocserverApache = MAMPCore.Utility.ParserMAMPConfFiles.ChooseWebServerCustom(Constants.apache_app, data.apacheport, null);
+                webprocserverNginx = MAMPCore.Utility.ParserMAMPConfFiles.ChooseWebServerCustom(Constants.nginx_app, data.NginxPort, data.PhpVersionSelectedText);
             }
         }
 

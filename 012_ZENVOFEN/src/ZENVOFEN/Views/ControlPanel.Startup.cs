@@ -59,11 +59,11 @@ namespace ZENVOFEN.Views
                 {
                     // A web server is only picked for an engine the user has turned on; otherwise
                     // the field keeps its earlier value.
-                    webprocserverApache = ParserMAMPConfFiles.ChooseWebServerCustom("apache", data.apacheport, null);
+                    webprocserverApache = ParserMAMPConfFiles.ChooseWebServerCustom(Constants.apache_app, data.apacheport, null);
                 }
                 if(data.ActivateNginx == true)
                 {
-                    webprocserverNginx = ParserMAMPConfFiles.ChooseWebServerCustom("nginx", data.NginxPort, data.PhpVersionSelectedText);
+                    webprocserverNginx = ParserMAMPConfFiles.ChooseWebServerCustom(Constants.nginx_app, data.NginxPort, data.PhpVersionSelectedText);
                 }
 
                 string dbfolder = Settings.Settings.GetAllUsersDBFolder();
@@ -690,7 +690,7 @@ namespace ZENVOFEN.Views
             {
                 // The tray app is started only if it is not already running, and only when neither
                 // the command-line switch nor the marker file blocks it.
-                if (ProccessHelper.IsProcessActiveByNameInMemory("MibeBex") == false)
+                if (ProccessHelper.IsProcessActiveByNameInMemory(Constants.appSysTray) == false)
                 {
                     if (Settings.Settings.DoesCommandLineContains(Constants.commandLineBlockTray) || FileManager.FileExistsInMampFolder(Constants.fileBlockTrayApp))
                     {
