@@ -26,7 +26,7 @@ namespace MibeBex
         /// </summary>
         public ContextMenuStrip Create()
         {
-            ContextMenuStrip ctxMenuSTMain = new ContextMenuStrip {Renderer = (ToolStripRenderer) new MyRenderer()};
+            ContextMenuStrip ctxMenuSTMain = new ContextMenuStrip {Renderer = (ToolStripRenderer) new StatusItemsRenderer()};
 
             ToolStripMenuItem mitemApacheLog = new ToolStripMenuItem
             {
@@ -268,7 +268,7 @@ namespace MibeBex
                 Open_Log(redisLogFile);
 
         }
-        class MyRenderer : ToolStripProfessionalRenderer
+        class StatusItemsRenderer : ToolStripProfessionalRenderer
         {
             /// <summary>
             /// Status entries get a transparent fill when selected, so hovering them shows no

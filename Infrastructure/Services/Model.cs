@@ -47,7 +47,7 @@ namespace Infrastructure.Services
             RaisePropertyChanged(propertyName);
         }
 
-        private T Made<T>(ref T storage) where T : new()
+        private T GetOrCreate<T>(ref T storage) where T : new()
         {
             if (storage == null)
             {
@@ -102,7 +102,7 @@ namespace Infrastructure.Services
         private bool _ActivateRedis;
         public bool ActivateRedis { get { return _ActivateRedis; } set { Set(ref _ActivateRedis, value, false); } }
         private SortableBindingList<Server> _ActiveServers;
-        public SortableBindingList<Server> ActiveServers { get { return Made(ref _ActiveServers); } set { Set(ref _ActiveServers, value, false); } }
+        public SortableBindingList<Server> ActiveServers { get { return GetOrCreate(ref _ActiveServers); } set { Set(ref _ActiveServers, value, false); } }
         private string _AddHostDatabaseName;
         public string AddHostDatabaseName { get { return _AddHostDatabaseName; } set { Set(ref _AddHostDatabaseName, value, false); } }
         private string _AddHostDatabasePassword;
@@ -116,13 +116,13 @@ namespace Infrastructure.Services
         private bool _AltIsPressed;
         public bool AltIsPressed { get { return _AltIsPressed; } set { Set(ref _AltIsPressed, value, false); } }
         private ObservableCollection<ApacheModule> _ApacheModulesList;
-        public ObservableCollection<ApacheModule> ApacheModulesList { get { return Made(ref _ApacheModulesList); } set { Set(ref _ApacheModulesList, value, false); } }
+        public ObservableCollection<ApacheModule> ApacheModulesList { get { return GetOrCreate(ref _ApacheModulesList); } set { Set(ref _ApacheModulesList, value, false); } }
         private int _apacheport;
         public int apacheport { get { return _apacheport; } set { Set(ref _apacheport, value, true); } }
         private bool _AskToUpdate;
         public bool AskToUpdate { get { return _AskToUpdate; } set { Set(ref _AskToUpdate, value, true); } }
         private ObservableCollection<Assets> _AssetsCollection;
-        public ObservableCollection<Assets> AssetsCollection { get { return Made(ref _AssetsCollection); } set { Set(ref _AssetsCollection, value, false); } }
+        public ObservableCollection<Assets> AssetsCollection { get { return GetOrCreate(ref _AssetsCollection); } set { Set(ref _AssetsCollection, value, false); } }
         private bool _authenticationsmtp;
         public bool authenticationsmtp { get { return _authenticationsmtp; } set { Set(ref _authenticationsmtp, value, true); } }
         private int _AutoInstallProgressMax;
@@ -138,9 +138,9 @@ namespace Infrastructure.Services
         private bool _boolDBUsersGrant;
         public bool boolDBUsersGrant { get { return _boolDBUsersGrant; } set { Set(ref _boolDBUsersGrant, value, false); } }
         private ObservableCollection<Browser> _BrowsersAll;
-        public ObservableCollection<Browser> BrowsersAll { get { return Made(ref _BrowsersAll); } set { Set(ref _BrowsersAll, value, false); } }
+        public ObservableCollection<Browser> BrowsersAll { get { return GetOrCreate(ref _BrowsersAll); } set { Set(ref _BrowsersAll, value, false); } }
         private ObservableCollection<Browser> _BrowsersAllList;
-        public ObservableCollection<Browser> BrowsersAllList { get { return Made(ref _BrowsersAllList); } set { Set(ref _BrowsersAllList, value, false); } }
+        public ObservableCollection<Browser> BrowsersAllList { get { return GetOrCreate(ref _BrowsersAllList); } set { Set(ref _BrowsersAllList, value, false); } }
         private bool _ClearLogsOnStartup;
         public bool ClearLogsOnStartup { get { return _ClearLogsOnStartup; } set { Set(ref _ClearLogsOnStartup, value, true); } }
         private bool _CloudCancelOperation;
@@ -152,9 +152,9 @@ namespace Infrastructure.Services
         private bool _CreateIndexFileRoot;
         public bool CreateIndexFileRoot { get { return _CreateIndexFileRoot; } set { Set(ref _CreateIndexFileRoot, value, false); } }
         private ObservableCollection<Databases> _DatabasesCollection;
-        public ObservableCollection<Databases> DatabasesCollection { get { return Made(ref _DatabasesCollection); } set { Set(ref _DatabasesCollection, value, false); } }
+        public ObservableCollection<Databases> DatabasesCollection { get { return GetOrCreate(ref _DatabasesCollection); } set { Set(ref _DatabasesCollection, value, false); } }
         private ObservableCollection<DatabasesMapper> _DatabasesMapperCollection;
-        public ObservableCollection<DatabasesMapper> DatabasesMapperCollection { get { return Made(ref _DatabasesMapperCollection); } set { Set(ref _DatabasesMapperCollection, value, false); } }
+        public ObservableCollection<DatabasesMapper> DatabasesMapperCollection { get { return GetOrCreate(ref _DatabasesMapperCollection); } set { Set(ref _DatabasesMapperCollection, value, false); } }
         private string _DefImageApp;
         public string DefImageApp { get { return _DefImageApp; } set { Set(ref _DefImageApp, value, false); } }
         private string _DefImageAppDerivedName;
@@ -184,15 +184,15 @@ namespace Infrastructure.Services
         private bool _DisableWarningGroupStart;
         public bool DisableWarningGroupStart { get { return _DisableWarningGroupStart; } set { Set(ref _DisableWarningGroupStart, value, false); } }
         private ObservableCollection<DNSProviders> _dnsModel;
-        public ObservableCollection<DNSProviders> dnsModel { get { return Made(ref _dnsModel); } set { Set(ref _dnsModel, value, false); } }
+        public ObservableCollection<DNSProviders> dnsModel { get { return GetOrCreate(ref _dnsModel); } set { Set(ref _dnsModel, value, false); } }
         private string _DnsOMaticPassword;
         public string DnsOMaticPassword { get { return _DnsOMaticPassword; } set { Set(ref _DnsOMaticPassword, value, true); } }
         private string _DnsOMaticUsername;
         public string DnsOMaticUsername { get { return _DnsOMaticUsername; } set { Set(ref _DnsOMaticUsername, value, true); } }
         private ObservableCollection<DNSProviders> _DNSProviders;
-        public ObservableCollection<DNSProviders> DNSProviders { get { return Made(ref _DNSProviders); } set { Set(ref _DNSProviders, value, false); } }
+        public ObservableCollection<DNSProviders> DNSProviders { get { return GetOrCreate(ref _DNSProviders); } set { Set(ref _DNSProviders, value, false); } }
         private ObservableCollection<DNSProviders> _DNSProvidersList;
-        public ObservableCollection<DNSProviders> DNSProvidersList { get { return Made(ref _DNSProvidersList); } set { Set(ref _DNSProvidersList, value, false); } }
+        public ObservableCollection<DNSProviders> DNSProvidersList { get { return GetOrCreate(ref _DNSProvidersList); } set { Set(ref _DNSProvidersList, value, false); } }
         private string _dnsservicelogfile;
         public string dnsservicelogfile { get { return _dnsservicelogfile; } set { Set(ref _dnsservicelogfile, value, true); } }
         private int _DnsStartType;
@@ -204,7 +204,7 @@ namespace Infrastructure.Services
         private string _DropBoxToken;
         public string DropBoxToken { get { return _DropBoxToken; } set { Set(ref _DropBoxToken, value, false); } }
         private ObservableCollection<VirtualHosts> _DummyHostsCollection;
-        public ObservableCollection<VirtualHosts> DummyHostsCollection { get { return Made(ref _DummyHostsCollection); } set { Set(ref _DummyHostsCollection, value, false); } }
+        public ObservableCollection<VirtualHosts> DummyHostsCollection { get { return GetOrCreate(ref _DummyHostsCollection); } set { Set(ref _DummyHostsCollection, value, false); } }
         private string _DynDnsPassword;
         public string DynDnsPassword { get { return _DynDnsPassword; } set { Set(ref _DynDnsPassword, value, true); } }
         private string _DynDNSUserName;
@@ -228,7 +228,7 @@ namespace Infrastructure.Services
         private int _EditorIndentWidth;
         public int EditorIndentWidth { get { return _EditorIndentWidth; } set { Set(ref _EditorIndentWidth, value, false); } }
         private ObservableCollection<object> _EditorItems;
-        public ObservableCollection<object> EditorItems { get { return Made(ref _EditorItems); } set { Set(ref _EditorItems, value, false); } }
+        public ObservableCollection<object> EditorItems { get { return GetOrCreate(ref _EditorItems); } set { Set(ref _EditorItems, value, false); } }
         private bool _EditorLineNum;
         public bool EditorLineNum { get { return _EditorLineNum; } set { Set(ref _EditorLineNum, value, false); } }
         private bool _EditorMatchBrac;
@@ -256,19 +256,19 @@ namespace Infrastructure.Services
         private bool _ExtraDoesHaveEmail;
         public bool ExtraDoesHaveEmail { get { return _ExtraDoesHaveEmail; } set { Set(ref _ExtraDoesHaveEmail, value, false); } }
         private ObservableCollection<string> _FTPTypesAll;
-        public ObservableCollection<string> FTPTypesAll { get { return Made(ref _FTPTypesAll); } set { Set(ref _FTPTypesAll, value, false); } }
+        public ObservableCollection<string> FTPTypesAll { get { return GetOrCreate(ref _FTPTypesAll); } set { Set(ref _FTPTypesAll, value, false); } }
         private bool _GeneralWorkingState;
         public bool GeneralWorkingState { get { return _GeneralWorkingState; } set { Set(ref _GeneralWorkingState, value, false); } }
         private ObservableCollection<VirtualHosts> _HostsCollection;
-        public ObservableCollection<VirtualHosts> HostsCollection { get { return Made(ref _HostsCollection); } set { Set(ref _HostsCollection, value, false); } }
+        public ObservableCollection<VirtualHosts> HostsCollection { get { return GetOrCreate(ref _HostsCollection); } set { Set(ref _HostsCollection, value, false); } }
         private List<VirtualHosts> _HostsToBeDeleted;
-        public List<VirtualHosts> HostsToBeDeleted { get { return Made(ref _HostsToBeDeleted); } set { Set(ref _HostsToBeDeleted, value, false); } }
+        public List<VirtualHosts> HostsToBeDeleted { get { return GetOrCreate(ref _HostsToBeDeleted); } set { Set(ref _HostsToBeDeleted, value, false); } }
         private bool _IgnoreMAMPServers;
         public bool IgnoreMAMPServers { get { return _IgnoreMAMPServers; } set { Set(ref _IgnoreMAMPServers, value, true); } }
         private bool _ImagickEnabled;
         public bool ImagickEnabled { get { return _ImagickEnabled; } set { Set(ref _ImagickEnabled, value, false); } }
         private ObservableCollection<SinglePackage> _InstalledPackagesList;
-        public ObservableCollection<SinglePackage> InstalledPackagesList { get { return Made(ref _InstalledPackagesList); } set { Set(ref _InstalledPackagesList, value, false); } }
+        public ObservableCollection<SinglePackage> InstalledPackagesList { get { return GetOrCreate(ref _InstalledPackagesList); } set { Set(ref _InstalledPackagesList, value, false); } }
         private bool _InvalidDocumentRoot;
         public bool InvalidDocumentRoot { get { return _InvalidDocumentRoot; } set { Set(ref _InvalidDocumentRoot, value, true); } }
         private bool _InvalidIPAddress;
@@ -302,13 +302,13 @@ namespace Infrastructure.Services
         private string _logmemcache;
         public string logmemcache { get { return _logmemcache; } set { Set(ref _logmemcache, value, false); } }
         private ObservableCollection<RedisLogInfo> _logRedisVariables;
-        public ObservableCollection<RedisLogInfo> logRedisVariables { get { return Made(ref _logRedisVariables); } set { Set(ref _logRedisVariables, value, false); } }
+        public ObservableCollection<RedisLogInfo> logRedisVariables { get { return GetOrCreate(ref _logRedisVariables); } set { Set(ref _logRedisVariables, value, false); } }
         private int _lstDBUsersIndex;
         public int lstDBUsersIndex { get { return _lstDBUsersIndex; } set { Set(ref _lstDBUsersIndex, value, false); } }
         private string _lstDBUsersText;
         public string lstDBUsersText { get { return _lstDBUsersText; } set { Set(ref _lstDBUsersText, value, false); } }
         private List<string> _lstPhpWarnings;
-        public List<string> lstPhpWarnings { get { return Made(ref _lstPhpWarnings); } set { Set(ref _lstPhpWarnings, value, false); } }
+        public List<string> lstPhpWarnings { get { return GetOrCreate(ref _lstPhpWarnings); } set { Set(ref _lstPhpWarnings, value, false); } }
         private string _MAMP_EXTRA_ACCOUNT_PASSWORD;
         public string MAMP_EXTRA_ACCOUNT_PASSWORD { get { return _MAMP_EXTRA_ACCOUNT_PASSWORD; } set { Set(ref _MAMP_EXTRA_ACCOUNT_PASSWORD, value, false); } }
         private string _MAMP_EXTRA_ACCOUNT_USERNAME;
@@ -336,17 +336,17 @@ namespace Infrastructure.Services
         private string _MAMP_EXTRA_SITE_START_PAGE;
         public string MAMP_EXTRA_SITE_START_PAGE { get { return _MAMP_EXTRA_SITE_START_PAGE; } set { Set(ref _MAMP_EXTRA_SITE_START_PAGE, value, false); } }
         private ObservableCollection<object> _MAMPPROLangauges;
-        public ObservableCollection<object> MAMPPROLangauges { get { return Made(ref _MAMPPROLangauges); } set { Set(ref _MAMPPROLangauges, value, false); } }
+        public ObservableCollection<object> MAMPPROLangauges { get { return GetOrCreate(ref _MAMPPROLangauges); } set { Set(ref _MAMPPROLangauges, value, false); } }
         private ObservableCollection<object> _MAMPPROSettingsSection;
-        public ObservableCollection<object> MAMPPROSettingsSection { get { return Made(ref _MAMPPROSettingsSection); } set { Set(ref _MAMPPROSettingsSection, value, false); } }
+        public ObservableCollection<object> MAMPPROSettingsSection { get { return GetOrCreate(ref _MAMPPROSettingsSection); } set { Set(ref _MAMPPROSettingsSection, value, false); } }
         private int _memcacheLogType;
         public int memcacheLogType { get { return _memcacheLogType; } set { Set(ref _memcacheLogType, value, false); } }
         private ObservableCollection<object> _MemcacheLogTypesList;
-        public ObservableCollection<object> MemcacheLogTypesList { get { return Made(ref _MemcacheLogTypesList); } set { Set(ref _MemcacheLogTypesList, value, false); } }
+        public ObservableCollection<object> MemcacheLogTypesList { get { return GetOrCreate(ref _MemcacheLogTypesList); } set { Set(ref _MemcacheLogTypesList, value, false); } }
         private int _memcacheMemoryType;
         public int memcacheMemoryType { get { return _memcacheMemoryType; } set { Set(ref _memcacheMemoryType, value, false); } }
         private ObservableCollection<object> _MemcacheMemoryTypesList;
-        public ObservableCollection<object> MemcacheMemoryTypesList { get { return Made(ref _MemcacheMemoryTypesList); } set { Set(ref _MemcacheMemoryTypesList, value, false); } }
+        public ObservableCollection<object> MemcacheMemoryTypesList { get { return GetOrCreate(ref _MemcacheMemoryTypesList); } set { Set(ref _MemcacheMemoryTypesList, value, false); } }
         private int _memcachePort;
         public int memcachePort { get { return _memcachePort; } set { Set(ref _memcachePort, value, false); } }
         private int _MySQLDBVersion;
@@ -356,7 +356,7 @@ namespace Infrastructure.Services
         private string _mysqlerrorloglocation;
         public string mysqlerrorloglocation { get { return _mysqlerrorloglocation; } set { Set(ref _mysqlerrorloglocation, value, true); } }
         private ObservableCollection<object> _MySQLMainDBVersionSource;
-        public ObservableCollection<object> MySQLMainDBVersionSource { get { return Made(ref _MySQLMainDBVersionSource); } set { Set(ref _MySQLMainDBVersionSource, value, false); } }
+        public ObservableCollection<object> MySQLMainDBVersionSource { get { return GetOrCreate(ref _MySQLMainDBVersionSource); } set { Set(ref _MySQLMainDBVersionSource, value, false); } }
         private int _MySQLOldDBVersion;
         public int MySQLOldDBVersion { get { return _MySQLOldDBVersion; } set { Set(ref _MySQLOldDBVersion, value, false); } }
         private string _mysqlpassword;
@@ -364,9 +364,9 @@ namespace Infrastructure.Services
         private int _mysqlport;
         public int mysqlport { get { return _mysqlport; } set { Set(ref _mysqlport, value, true); } }
         private ObservableCollection<object> _MySQLVersionsDestination;
-        public ObservableCollection<object> MySQLVersionsDestination { get { return Made(ref _MySQLVersionsDestination); } set { Set(ref _MySQLVersionsDestination, value, false); } }
+        public ObservableCollection<object> MySQLVersionsDestination { get { return GetOrCreate(ref _MySQLVersionsDestination); } set { Set(ref _MySQLVersionsDestination, value, false); } }
         private ObservableCollection<object> _MySQLVersionsSource;
-        public ObservableCollection<object> MySQLVersionsSource { get { return Made(ref _MySQLVersionsSource); } set { Set(ref _MySQLVersionsSource, value, false); } }
+        public ObservableCollection<object> MySQLVersionsSource { get { return GetOrCreate(ref _MySQLVersionsSource); } set { Set(ref _MySQLVersionsSource, value, false); } }
         private VirtualHosts _NewVirtualHost;
         public VirtualHosts NewVirtualHost { get { return _NewVirtualHost; } set { Set(ref _NewVirtualHost, value, false); } }
         private string _NginxLogFile;
@@ -396,7 +396,7 @@ namespace Infrastructure.Services
         private string _PhpCacheSelectedText;
         public string PhpCacheSelectedText { get { return _PhpCacheSelectedText; } set { Set(ref _PhpCacheSelectedText, value, true); } }
         private ObservableCollection<PHPCacheVersions> _PhpCacheVersions;
-        public ObservableCollection<PHPCacheVersions> PhpCacheVersions { get { return Made(ref _PhpCacheVersions); } set { Set(ref _PhpCacheVersions, value, false); } }
+        public ObservableCollection<PHPCacheVersions> PhpCacheVersions { get { return GetOrCreate(ref _PhpCacheVersions); } set { Set(ref _PhpCacheVersions, value, false); } }
         private bool _PHPDispalyErrors;
         public bool PHPDispalyErrors { get { return _PHPDispalyErrors; } set { Set(ref _PHPDispalyErrors, value, true); } }
         private bool _PHPDispalyNoticies;
@@ -414,27 +414,27 @@ namespace Infrastructure.Services
         private bool _PHPLogTo;
         public bool PHPLogTo { get { return _PHPLogTo; } set { Set(ref _PHPLogTo, value, true); } }
         private ObservableCollection<PHPVersionRepository> _PHPRepository;
-        public ObservableCollection<PHPVersionRepository> PHPRepository { get { return Made(ref _PHPRepository); } set { Set(ref _PHPRepository, value, false); } }
+        public ObservableCollection<PHPVersionRepository> PHPRepository { get { return GetOrCreate(ref _PHPRepository); } set { Set(ref _PHPRepository, value, false); } }
         private bool _PHPRepositoryLoaded;
         public bool PHPRepositoryLoaded { get { return _PHPRepositoryLoaded; } set { Set(ref _PHPRepositoryLoaded, value, false); } }
         private ObservableCollection<PHPVersionBundle> _PHPVersionList;
-        public ObservableCollection<PHPVersionBundle> PHPVersionList { get { return Made(ref _PHPVersionList); } set { Set(ref _PHPVersionList, value, false); } }
+        public ObservableCollection<PHPVersionBundle> PHPVersionList { get { return GetOrCreate(ref _PHPVersionList); } set { Set(ref _PHPVersionList, value, false); } }
         private ObservableCollection<PHPVersionBundle> _PHPVersionListHosts;
-        public ObservableCollection<PHPVersionBundle> PHPVersionListHosts { get { return Made(ref _PHPVersionListHosts); } set { Set(ref _PHPVersionListHosts, value, false); } }
+        public ObservableCollection<PHPVersionBundle> PHPVersionListHosts { get { return GetOrCreate(ref _PHPVersionListHosts); } set { Set(ref _PHPVersionListHosts, value, false); } }
         private ObservableCollection<PHPVersion> _PhpVersions;
-        public ObservableCollection<PHPVersion> PhpVersions { get { return Made(ref _PhpVersions); } set { Set(ref _PhpVersions, value, false); } }
+        public ObservableCollection<PHPVersion> PhpVersions { get { return GetOrCreate(ref _PhpVersions); } set { Set(ref _PhpVersions, value, false); } }
         private int _PhpVersionSelected;
         public int PhpVersionSelected { get { return _PhpVersionSelected; } set { Set(ref _PhpVersionSelected, value, true); } }
         private string _PhpVersionSelectedText;
         public string PhpVersionSelectedText { get { return _PhpVersionSelectedText; } set { Set(ref _PhpVersionSelectedText, value, true); } }
         private ObservableCollection<PHPVersion> _phpVersionsList;
-        public ObservableCollection<PHPVersion> phpVersionsList { get { return Made(ref _phpVersionsList); } set { Set(ref _phpVersionsList, value, false); } }
+        public ObservableCollection<PHPVersion> phpVersionsList { get { return GetOrCreate(ref _phpVersionsList); } set { Set(ref _phpVersionsList, value, false); } }
         private ObservableCollection<string> _PublicIPAddresses;
-        public ObservableCollection<string> PublicIPAddresses { get { return Made(ref _PublicIPAddresses); } set { Set(ref _PublicIPAddresses, value, false); } }
+        public ObservableCollection<string> PublicIPAddresses { get { return GetOrCreate(ref _PublicIPAddresses); } set { Set(ref _PublicIPAddresses, value, false); } }
         private bool _PythonPathEnabled;
         public bool PythonPathEnabled { get { return _PythonPathEnabled; } set { Set(ref _PythonPathEnabled, value, false); } }
         private ObservableCollection<RecentVirtualHost> _RecentHostsCollection;
-        public ObservableCollection<RecentVirtualHost> RecentHostsCollection { get { return Made(ref _RecentHostsCollection); } set { Set(ref _RecentHostsCollection, value, false); } }
+        public ObservableCollection<RecentVirtualHost> RecentHostsCollection { get { return GetOrCreate(ref _RecentHostsCollection); } set { Set(ref _RecentHostsCollection, value, false); } }
         private bool _RedisCompressChecksumTurnOff;
         public bool RedisCompressChecksumTurnOff { get { return _RedisCompressChecksumTurnOff; } set { Set(ref _RedisCompressChecksumTurnOff, value, false); } }
         private string _RedisLogFile;
@@ -468,7 +468,7 @@ namespace Infrastructure.Services
         private string _servername;
         public string servername { get { return _servername; } set { Set(ref _servername, value, true); } }
         private ObservableCollection<string> _ServiceAccounts;
-        public ObservableCollection<string> ServiceAccounts { get { return Made(ref _ServiceAccounts); } set { Set(ref _ServiceAccounts, value, false); } }
+        public ObservableCollection<string> ServiceAccounts { get { return GetOrCreate(ref _ServiceAccounts); } set { Set(ref _ServiceAccounts, value, false); } }
         private int _ServiceProcessType;
         public int ServiceProcessType { get { return _ServiceProcessType; } set { Set(ref _ServiceProcessType, value, false); } }
         private int _ServiceRunId;
@@ -486,7 +486,7 @@ namespace Infrastructure.Services
         private int _smtpRelayPort;
         public int smtpRelayPort { get { return _smtpRelayPort; } set { Set(ref _smtpRelayPort, value, true); } }
         private ObservableCollection<string> _SmtpSSLTypes;
-        public ObservableCollection<string> SmtpSSLTypes { get { return Made(ref _SmtpSSLTypes); } set { Set(ref _SmtpSSLTypes, value, false); } }
+        public ObservableCollection<string> SmtpSSLTypes { get { return GetOrCreate(ref _SmtpSSLTypes); } set { Set(ref _SmtpSSLTypes, value, false); } }
         private int _sslport;
         public int sslport { get { return _sslport; } set { Set(ref _sslport, value, true); } }
         private bool _sslsmtp;
@@ -500,7 +500,7 @@ namespace Infrastructure.Services
         private bool _SystemStartApacheMySQL;
         public bool SystemStartApacheMySQL { get { return _SystemStartApacheMySQL; } set { Set(ref _SystemStartApacheMySQL, value, true); } }
         private ObservableCollection<Tables> _TablesCollection;
-        public ObservableCollection<Tables> TablesCollection { get { return Made(ref _TablesCollection); } set { Set(ref _TablesCollection, value, false); } }
+        public ObservableCollection<Tables> TablesCollection { get { return GetOrCreate(ref _TablesCollection); } set { Set(ref _TablesCollection, value, false); } }
         private bool _TidyEnabled;
         public bool TidyEnabled { get { return _TidyEnabled; } set { Set(ref _TidyEnabled, value, false); } }
         private string _TransferMessages;
@@ -524,15 +524,15 @@ namespace Infrastructure.Services
         public bool IsThisCompareData { get; set; }
 
         private ObservableCollection<RegisteredApplication> _OpenWithMenuItemsText;
-        public ObservableCollection<RegisteredApplication> OpenWithMenuItemsText { get { return Made(ref _OpenWithMenuItemsText); } set { Set(ref _OpenWithMenuItemsText, value, false); } }
+        public ObservableCollection<RegisteredApplication> OpenWithMenuItemsText { get { return GetOrCreate(ref _OpenWithMenuItemsText); } set { Set(ref _OpenWithMenuItemsText, value, false); } }
         private ObservableCollection<RegisteredApplication> _OpenWithMenuItemsImage;
-        public ObservableCollection<RegisteredApplication> OpenWithMenuItemsImage { get { return Made(ref _OpenWithMenuItemsImage); } set { Set(ref _OpenWithMenuItemsImage, value, false); } }
+        public ObservableCollection<RegisteredApplication> OpenWithMenuItemsImage { get { return GetOrCreate(ref _OpenWithMenuItemsImage); } set { Set(ref _OpenWithMenuItemsImage, value, false); } }
         private ObservableCollection<RegisteredApplication> _OpenWithMenuItemsPDF;
-        public ObservableCollection<RegisteredApplication> OpenWithMenuItemsPDF { get { return Made(ref _OpenWithMenuItemsPDF); } set { Set(ref _OpenWithMenuItemsPDF, value, false); } }
+        public ObservableCollection<RegisteredApplication> OpenWithMenuItemsPDF { get { return GetOrCreate(ref _OpenWithMenuItemsPDF); } set { Set(ref _OpenWithMenuItemsPDF, value, false); } }
         private ObservableCollection<RegisteredApplication> _OpenWithMenuItemsMovie;
-        public ObservableCollection<RegisteredApplication> OpenWithMenuItemsMovie { get { return Made(ref _OpenWithMenuItemsMovie); } set { Set(ref _OpenWithMenuItemsMovie, value, false); } }
+        public ObservableCollection<RegisteredApplication> OpenWithMenuItemsMovie { get { return GetOrCreate(ref _OpenWithMenuItemsMovie); } set { Set(ref _OpenWithMenuItemsMovie, value, false); } }
         private ObservableCollection<RegisteredApplication> _OpenWithMenuItemsAll;
-        public ObservableCollection<RegisteredApplication> OpenWithMenuItemsAll { get { return Made(ref _OpenWithMenuItemsAll); } set { Set(ref _OpenWithMenuItemsAll, value, false); } }
+        public ObservableCollection<RegisteredApplication> OpenWithMenuItemsAll { get { return GetOrCreate(ref _OpenWithMenuItemsAll); } set { Set(ref _OpenWithMenuItemsAll, value, false); } }
         private object _DefTextAppIcon;
         public object DefTextAppIcon { get { return _DefTextAppIcon; } set { Set(ref _DefTextAppIcon, value, false); } }
         private object _DefImageAppIcon;

@@ -8,7 +8,7 @@ namespace ZENVOFEN.UserControls
     /// </summary>
     public partial class LineNumbersUserControl : UserControl
     {
-        public static DependencyProperty DescriptionProperty = DependencyProperty.Register("UserControltbtbLinenumber", typeof(string), typeof(LineNumbersUserControl),
+        public static DependencyProperty LineNumberProperty = DependencyProperty.Register("LineNumber", typeof(string), typeof(LineNumbersUserControl),
             new PropertyMetadata(null, (d, e) => ((LineNumbersUserControl)d).tbLinenumber.Text = (string)e.NewValue));
 
         public LineNumbersUserControl()
@@ -21,7 +21,7 @@ namespace ZENVOFEN.UserControls
         /// The number is stored only as the TextBlock's text, so it reads back exactly as set, with
         /// no parsing or validation.
         /// </summary>
-        public string UserControltbtbLinenumber
+        public string LineNumber
         {
             get { return tbLinenumber.Text; }
             set { tbLinenumber.Text = value; }

@@ -1811,7 +1811,7 @@ namespace ZENVOFEN.Utility
             if (String.IsNullOrEmpty(dataIn))
                 return retValObj;
 
-            ResultDataFromMetadata2 result = JsonConvert.DeserializeObject<ResultDataFromMetadata2>(dataIn);
+            RemoteScriptNumericResult result = JsonConvert.DeserializeObject<RemoteScriptNumericResult>(dataIn);
 
             if (property == "result")
             {
@@ -3064,7 +3064,7 @@ namespace ZENVOFEN.Utility
         /// Numeric shape of the script JSON; a non-numeric result or progress makes the parse
         /// throw.
         /// </summary>
-        internal class ResultDataFromMetadata2
+        internal class RemoteScriptNumericResult
         {
             public int progress { get; set; }
 

@@ -647,22 +647,22 @@ namespace ZENVOFEN.ViewModels
         }
         #endregion
 
-        #region MyAgeCommand
+        #region SelectCellCommand
 
 
-        private DelegateCommand<object> _myAgeCommand;
+        private DelegateCommand<object> _selectCellCommand;
 
-        public DelegateCommand<object> MyAgeCommand
+        public DelegateCommand<object> SelectCellCommand
         {
             get
             {
-                if (_myAgeCommand == null)
-                    _myAgeCommand = new DelegateCommand<object>(MySelectedCell);
-                return _myAgeCommand;
+                if (_selectCellCommand == null)
+                    _selectCellCommand = new DelegateCommand<object>(OnCellSelected);
+                return _selectCellCommand;
             }
         }
 
-        private void MySelectedCell(object obj)
+        private void OnCellSelected(object obj)
         {
         }
 

@@ -33,7 +33,7 @@ namespace ZENVOFEN.Views
         /// the base port, and then by PHP version inside each port. The text it builds is never
         /// shown or returned.
         /// </summary>
-        private void AnotherBump()
+        private void BuildNginxPortGroupsText()
         {
            Dictionary< int,Dictionary<string, ICollection<VirtualHosts>>> pairs = PHPSettings.GetNginxPortConfigurations(9100, this.hostController, appDataSettings);
 
