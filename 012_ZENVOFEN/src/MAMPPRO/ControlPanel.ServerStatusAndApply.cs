@@ -789,13 +789,13 @@ namespace MAMPPRO
                 // Collects document roots but skips any root that starts with a path already
                 // collected. This prefix test is order-dependent: a parent listed after its child
                 // is added as well. The first collected path that matches is used.
-                foreach (var hostzz in this.data.HostsCollection)
+                foreach (var hostEntry in this.data.HostsCollection)
                 {
-                    string test =  paths.FirstOrDefault(x => hostzz.documentroot.StartsWith(x));
+                    string test =  paths.FirstOrDefault(x => hostEntry.documentroot.StartsWith(x));
 
                     if (string.IsNullOrEmpty(test))
                     {
-                        paths.Add(hostzz.documentroot);
+                        paths.Add(hostEntry.documentroot);
                     }
                 }
 

@@ -629,7 +629,7 @@ namespace MAMPPRO
                                              .id);
                                                                                                                 if(currentvirtualhost!=null){
                                                                                                                 var newPackages = 
-                                                                                                                selectedVirtHost.installedPackages.Where((singz)=> singz.id == 0);
+                                                                                                                selectedVirtHost.installedPackages.Where((unsaved)=> unsaved.id == 0);
                                                                                                                 foreach(var packageInst in newPackages){
                                                                                                                     currentvirtualhost.installedPackages.Add(packageInst);
                                                                                                                 }
@@ -643,8 +643,8 @@ namespace MAMPPRO
                                              .selectedVirtualHostData
                                              .id);
                                                                                                                 var newPackagesAgain =
-                                                                                                                selectedVirtHost.installedPackages.Where((singz) 
-                                                                                                                => singz.id == 0);
+                                                                                                                selectedVirtHost.installedPackages.Where((unsaved) 
+                                                                                                                => unsaved.id == 0);
                                                                                                                 foreach(var pack in newPackagesAgain){
                                                                                                                     var innerpack = pack;
                                                                                                                     if(currentvirtualhostAgain!=null){

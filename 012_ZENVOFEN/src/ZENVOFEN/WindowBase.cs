@@ -281,14 +281,14 @@ namespace ZENVOFEN {
         /// </summary>
         protected void InstallServices(string servicename)
         {
-            ServiceController nmonServiceController =
+            ServiceController serviceController =
                 new ServiceController();
             try
             {
 
 
-                nmonServiceController.ServiceName = servicename;
-                var status = nmonServiceController.Status;
+                serviceController.ServiceName = servicename;
+                var status = serviceController.Status;
 
                 // A service that is Running or Stopped is already installed. Pending states fall
                 // through to an install attempt.

@@ -481,7 +481,7 @@ namespace ZENVOFEN.Controls
                 // Before the chosen entry is inserted, the prefix already typed is removed so the
                 // entry replaces it. It uses the offset and token captured when the key was
                 // entered.
-                window.CompletionList.InsertionRequested += delegate(object sn, EventArgs exaz)
+                window.CompletionList.InsertionRequested += delegate(object sn, EventArgs insertionArgs)
                 {
                     if (sn is not CompletionList list) return;
                     if (list.SelectedItem == null) return;

@@ -515,9 +515,9 @@ namespace ZENVOFEN.Utility
 
         private void SavePackageInstalledData(int virtualHostID, InstallerResult iresult)
         {
-            VirtualHosts vho = data.HostsCollection.Single<VirtualHosts>(b => b.id == virtualHostID);
+            VirtualHosts host = data.HostsCollection.Single<VirtualHosts>(b => b.id == virtualHostID);
             var description = Conversions.GetPackageDescriptionBasedOnLanguage(packWord.info);
-            var adminUrlString = NetworkHelper.GetWebUrlForSingleVirtualHost(vho, data.apacheport, data.NginxPort, data.sslport, data.NginxSSLport);
+            var adminUrlString = NetworkHelper.GetWebUrlForSingleVirtualHost(host, data.apacheport, data.NginxPort, data.sslport, data.NginxSSLport);
             if (string.IsNullOrEmpty(this.GetMampExtrasDictinoaryItem("MAMP_EXTRA_SITE_PATH"))
                 || string.IsNullOrWhiteSpace(this.GetMampExtrasDictinoaryItem("MAMP_EXTRA_SITE_PATH")))
             {
@@ -530,7 +530,7 @@ namespace ZENVOFEN.Utility
             FileManager.ClearExcessSlashes(this.GetMampExtrasDictinoaryItem("MAMP_EXTRA_SITE_PATH") + "/" + this.GetMampExtrasDictinoaryItem("MAMP_EXTRA_SITE_ADMIN_PAGE"));
 
             }
-            var openInBrowserUrlString = NetworkHelper.GetWebUrlForSingleVirtualHost(vho, data.apacheport, data.NginxPort, data.sslport, data.NginxSSLport);
+            var openInBrowserUrlString = NetworkHelper.GetWebUrlForSingleVirtualHost(host, data.apacheport, data.NginxPort, data.sslport, data.NginxSSLport);
             if (string.IsNullOrEmpty(this.GetMampExtrasDictinoaryItem("MAMP_EXTRA_SITE_PATH"))
                 || string.IsNullOrWhiteSpace(this.GetMampExtrasDictinoaryItem("MAMP_EXTRA_SITE_PATH")))
             {
@@ -543,19 +543,19 @@ namespace ZENVOFEN.Utility
             }
 
             var manifestPath = string.Format(Constants.mamprepository_resources_packages, repositoryServer, packWord.manifestPath);
-            vho.installedPackages.Add(new PackageInstalled() { virtualhostid = virtualHostID, packagename = packWord.name, version = packWord.version, sitename = this.GetMampExtrasDictinoaryItem("MAMP_EXTRA_SITE_NAME"), sitepath = this.GetMampExtrasDictinoaryItem("MAMP_EXTRA_SITE_PATH"), unistallPaths = this.CreateUninstallStringFromArray(iresult.path), startpage = this.GetMampExtrasDictinoaryItem("MAMP_EXTRA_SITE_START_PAGE"), sitepathadmin = this.GetMampExtrasDictinoaryItem("MAMP_EXTRA_SITE_ADMIN_PAGE"), dbname = iresult.database, active = true, logourl = packWord.icon, description = description, manifestUrlString = manifestPath, adminUrlString = adminUrlString, openInBrowserUrlString = openInBrowserUrlString, tablePrefix_A = GetMampExtrasDictinoaryItem("MAMP_EXTRA_DB_PREFIX"), GUID = System.Guid.NewGuid().ToString() });
+            host.installedPackages.Add(new PackageInstalled() { virtualhostid = virtualHostID, packagename = packWord.name, version = packWord.version, sitename = this.GetMampExtrasDictinoaryItem("MAMP_EXTRA_SITE_NAME"), sitepath = this.GetMampExtrasDictinoaryItem("MAMP_EXTRA_SITE_PATH"), unistallPaths = this.CreateUninstallStringFromArray(iresult.path), startpage = this.GetMampExtrasDictinoaryItem("MAMP_EXTRA_SITE_START_PAGE"), sitepathadmin = this.GetMampExtrasDictinoaryItem("MAMP_EXTRA_SITE_ADMIN_PAGE"), dbname = iresult.database, active = true, logourl = packWord.icon, description = description, manifestUrlString = manifestPath, adminUrlString = adminUrlString, openInBrowserUrlString = openInBrowserUrlString, tablePrefix_A = GetMampExtrasDictinoaryItem("MAMP_EXTRA_DB_PREFIX"), GUID = System.Guid.NewGuid().ToString() });
             Databases database = new Databases();
             database.extras = true;
             database.name = iresult.database;
-            database.virtualhostguid = vho.GUID;
+            database.virtualhostguid = host.GUID;
             database.virtualhostid = ((int)virtualHostID);
             database.GUID = Guid.NewGuid().ToString();
-            vho.VirtualHostDatabases.Add(database);
+            host.VirtualHostDatabases.Add(database);
             this.eventAggregator.GetEvent<DatabaseAddAggregator>().Publish(database);
             Databases dbtoadd = new Databases();
             dbtoadd.name = iresult.database;
-            dbtoadd.virtualhostguid = vho.GUID;
-            dbtoadd.virtualhostid = vho.id;
+            dbtoadd.virtualhostguid = host.GUID;
+            dbtoadd.virtualhostid = host.id;
             dbtoadd.GUID = database.GUID;
             dbtoadd.extras = true;
             this.eventAggregator.GetEvent<DatabaseAddMapperAggregator>().Publish(dbtoadd);
@@ -574,10 +574,10 @@ namespace ZENVOFEN.Utility
         private string CreateUninstallStringFromArray(ICollection<string> data)
         {
             var tmp = String.Empty;
-            int demm = 0;
+            int itemCount = 0;
             foreach (var item in data)
             {
-                if (demm == 0)
+                if (itemCount == 0)
                 {
                     tmp = tmp + "\"" + item + "\"";
                 }
@@ -585,7 +585,7 @@ namespace ZENVOFEN.Utility
                 {
                     tmp = tmp + ",\"" + item + "\"";
                 }
-                demm++;
+                itemCount++;
             }
             return tmp;
         }

@@ -2509,7 +2509,7 @@ namespace ZENVOFEN.Utility
             location = FileManager.ClearExcessBackSlashes(location);
 
             // Path relative to the temp root, used to name the archive's top folder.
-            string npatha = location.Replace(tempDocumentRootFullPath, string.Empty);
+            string relativePath = location.Replace(tempDocumentRootFullPath, string.Empty);
 
             if (!FileManager.IsDirectory(location))
             {
@@ -2530,7 +2530,7 @@ namespace ZENVOFEN.Utility
 
                     if (filesize <= maxArchiveSize)
                     {
-                        string currlocalname = npatha.TrimStart();
+                        string currlocalname = relativePath.TrimStart();
                         currlocalname = currlocalname.TrimStart('\\');
                         Match m = Regex.Match(currlocalname, @"^.*?(?=\\)");
                         if (m.Success)
@@ -2580,7 +2580,7 @@ namespace ZENVOFEN.Utility
         /// Writes the next numbered archive from rootItems and records it in itemsAll. The name
         /// prefix "mamparchive" is how the import tells archives apart from loose files.
         /// </summary>
-        private void SaveArchiveFileAndMetadata(bool isroot, string npatha)
+        private void SaveArchiveFileAndMetadata(bool isroot, string relativePath)
         {
             //save mamparchive files in configuration
             string newname = "mamparchive_" + countEntry.ToString() + ".zip";
@@ -2592,7 +2592,7 @@ namespace ZENVOFEN.Utility
             if (FileManager.FileExists(archivesave))
                 FileManager.DeleteFile(archivesave);
 
-            FileManagerForCloud fliedelforb = new FileManagerForCloud(ctsToken);
+            FileManagerForCloud zipper = new FileManagerForCloud(ctsToken);
 
             foreach (var rootItem in rootItems)
             {
@@ -2608,16 +2608,16 @@ namespace ZENVOFEN.Utility
                 {
                     string newroot = rootItem.Replace(patha, string.Empty);
 
-                    fliedelforb.ZipAppendDirectoryWithCancelTokenProgressHandler(archivesave, rootItem, NotifyZipProgressChange, "\\" + newroot);
+                    zipper.ZipAppendDirectoryWithCancelTokenProgressHandler(archivesave, rootItem, NotifyZipProgressChange, "\\" + newroot);
                 }
                 else
                 {
-                    fliedelforb.ZipAppendFileWithCancelToken(archivesave, rootItem, newlocation);
+                    zipper.ZipAppendFileWithCancelToken(archivesave, rootItem, newlocation);
                     NotifyZipProgressChange();
                 }
             }
 
-            KeyValuePair<string, string> itemArchiveDataMetadata = new KeyValuePair<string, string>(newname, npatha);
+            KeyValuePair<string, string> itemArchiveDataMetadata = new KeyValuePair<string, string>(newname, relativePath);
 
             itemsAll.Add(itemArchiveDataMetadata);
         }

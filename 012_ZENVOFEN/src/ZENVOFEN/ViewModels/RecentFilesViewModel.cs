@@ -242,15 +242,15 @@ namespace ZENVOFEN.ViewModels
                     TreeViewItemViewModel itemRootneighbour = FindDirectoryRootInChildren(newitem, fileSystemObject.Path);
                     if (itemRootneighbour != null)
                     {
-                        SingleItemViewModel singozzz = itemRootneighbour as SingleItemViewModel;
+                        SingleItemViewModel parentItem = itemRootneighbour as SingleItemViewModel;
 
-                        SingleItemViewModel item = new SingleItemViewModel(fileSystemObject, singozzz, fileSystemObject.IsDir, this.workspace);
+                        SingleItemViewModel item = new SingleItemViewModel(fileSystemObject, parentItem, fileSystemObject.IsDir, this.workspace);
 
                         // The tree collections are bound to the UI, so they may only be changed on
                         // the dispatcher thread.
                         System.Windows.Application.Current.Dispatcher.Invoke(() =>
                         {
-                            singozzz.Children.Add(item);
+                            parentItem.Children.Add(item);
                         });
 
 
@@ -270,16 +270,16 @@ namespace ZENVOFEN.ViewModels
             //find subdirectories from the list
             if (item.Children != null && item.Children.Count == 0) // search only in directories with no children.
             {
-                SingleItemViewModel singo = item as SingleItemViewModel;
-                if (singo != null && singo.IsDir)
+                SingleItemViewModel singleItem = item as SingleItemViewModel;
+                if (singleItem != null && singleItem.IsDir)
                 {
                     if (!FileManager.IsFile(path))
                     {
-                        string directory = FileManager.GetDirectoryPathFromFileNamePath(singo.FullPath);
+                        string directory = FileManager.GetDirectoryPathFromFileNamePath(singleItem.FullPath);
                         string directory2 = !FileManager.IsFile(path) ? FileManager.GetDirectoryParent(path) : FileManager.GetDirectoryPathFromFileNamePath(path);
                         if (directory == directory2)
                         {
-                            return singo;
+                            return singleItem;
                         }
                     }
                 }
@@ -289,26 +289,26 @@ namespace ZENVOFEN.ViewModels
                 foreach (TreeViewItemViewModel tvitem in item.Children)
                 {
 
-                    SingleItemViewModel singo = tvitem as SingleItemViewModel;
-                    if (singo != null)
+                    SingleItemViewModel singleItem = tvitem as SingleItemViewModel;
+                    if (singleItem != null)
                     {
                         bool isdir = !FileManager.IsFile(path);
-                        if (singo.IsDir && isdir)
+                        if (singleItem.IsDir && isdir)
                         {
-                            string directory = FileManager.GetDirectoryParent(singo.FullPath);
+                            string directory = FileManager.GetDirectoryParent(singleItem.FullPath);
                             string directory2 = !FileManager.IsFile(path) ? FileManager.GetDirectoryParent(path) : FileManager.GetDirectoryPathFromFileNamePath(path);
                             if (directory == directory2)
                             {
-                                return singo;
+                                return singleItem;
                             }
                         }
-                        else if (singo.IsDir)
+                        else if (singleItem.IsDir)
                         {
-                            string directory = FileManager.GetDirectoryPathFromFileNamePath(singo.FullPath);
+                            string directory = FileManager.GetDirectoryPathFromFileNamePath(singleItem.FullPath);
                             string directory2 = !FileManager.IsFile(path) ? FileManager.GetDirectoryParent(path) : FileManager.GetDirectoryPathFromFileNamePath(path);
                             if (directory == directory2)
                             {
-                                return singo;
+                                return singleItem;
                             }
                         }
                     }
@@ -336,10 +336,10 @@ namespace ZENVOFEN.ViewModels
             {
                 if (childitem == item)
                 {
-                    SingleItemViewModel singo = childitem as SingleItemViewModel;
+                    SingleItemViewModel singleItem = childitem as SingleItemViewModel;
                     System.Windows.Application.Current.Dispatcher.Invoke(() =>
                     {
-                        this.Children.Remove(singo);
+                        this.Children.Remove(singleItem);
                     });
                     break;
                 }
@@ -390,17 +390,17 @@ namespace ZENVOFEN.ViewModels
             {
                 if (childitem == item)
                 {
-                    SingleItemViewModel singo = childitem as SingleItemViewModel;
+                    SingleItemViewModel singleItem = childitem as SingleItemViewModel;
                     System.Windows.Application.Current.Dispatcher.Invoke(() =>
                     {
-                        if (singo != null)
+                        if (singleItem != null)
                         {
-                            singo.FullPath = path;
-                            singo.Name = name;
-                            if (singo.IsDir)
+                            singleItem.FullPath = path;
+                            singleItem.Name = name;
+                            if (singleItem.IsDir)
                             {
                                 //change paths of all children and their children.
-                                UpdateAllModelFilesAndFoldersPaths(singo);
+                                UpdateAllModelFilesAndFoldersPaths(singleItem);
                             }
                         }
                     });
@@ -448,15 +448,15 @@ namespace ZENVOFEN.ViewModels
             {
                 if (childitem == item)
                 {
-                    SingleItemViewModel singo = childitem as SingleItemViewModel;
-                    if (singo != null)
+                    SingleItemViewModel singleItem = childitem as SingleItemViewModel;
+                    if (singleItem != null)
                     {
-                        singo.FullPath = path;
-                        singo.Name = name;
-                        if (singo.IsDir)
+                        singleItem.FullPath = path;
+                        singleItem.Name = name;
+                        if (singleItem.IsDir)
                         {
                             //change paths of all children and their children.
-                            UpdateAllModelFilesAndFoldersPaths(singo);
+                            UpdateAllModelFilesAndFoldersPaths(singleItem);
                         }
                     }
                 }
@@ -521,12 +521,12 @@ namespace ZENVOFEN.ViewModels
                 foreach (TreeViewItemViewModel tvitem in item.Children)
                 {
 
-                    SingleItemViewModel singo = tvitem as SingleItemViewModel;
-                    if (singo != null)
+                    SingleItemViewModel singleItem = tvitem as SingleItemViewModel;
+                    if (singleItem != null)
                     {
-                        if (singo.FullPath == path)
+                        if (singleItem.FullPath == path)
                         {
-                            return singo;
+                            return singleItem;
                         }
                     }
                     if (tvitem.Children != null)
@@ -546,14 +546,14 @@ namespace ZENVOFEN.ViewModels
         {
             foreach (TreeViewItemViewModel itemchild in item.Children)
             {
-                SingleItemViewModel singo = itemchild as SingleItemViewModel;
-                if (singo != null)
+                SingleItemViewModel singleItem = itemchild as SingleItemViewModel;
+                if (singleItem != null)
                 {
-                    string directory = FileManager.GetDirectoryPathFromFileNamePath(singo.FullPath);
+                    string directory = FileManager.GetDirectoryPathFromFileNamePath(singleItem.FullPath);
                     string directory2 = FileManager.GetDirectoryPathFromFileNamePath(path);
                     if (directory == directory2)
                     {
-                        return singo;
+                        return singleItem;
                     }
                 }
                 if (itemchild.Children != null)
@@ -634,14 +634,14 @@ namespace ZENVOFEN.ViewModels
         }
         private void OpenPage(object selectedMenuItem)
         {
-            SingleItemViewModel singo = selectedMenuItem as SingleItemViewModel;
-            if (singo == null)
+            SingleItemViewModel singleItem = selectedMenuItem as SingleItemViewModel;
+            if (singleItem == null)
             {
                 return;
             }
-            if (!singo.IsDir)
+            if (!singleItem.IsDir)
             {
-                workspace.OpenFileCommand.Execute(singo);
+                workspace.OpenFileCommand.Execute(singleItem);
             }
         }
 
@@ -706,10 +706,10 @@ namespace ZENVOFEN.ViewModels
         /// </summary>
         public void DragOver(IDropInfo dropInfo)
         {
-            List<Assets> dragdropax = (dropInfo.Data as IEnumerable<Assets>)?.ToList();
-            if (dragdropax != null)
+            List<Assets> draggedAssets = (dropInfo.Data as IEnumerable<Assets>)?.ToList();
+            if (draggedAssets != null)
             {
-                dropInfo.Effects = dragdropax.Any(item => true) ? DragDropEffects.Copy : DragDropEffects.None;
+                dropInfo.Effects = draggedAssets.Any(item => true) ? DragDropEffects.Copy : DragDropEffects.None;
                 return;
             }
 
@@ -738,20 +738,20 @@ namespace ZENVOFEN.ViewModels
         {
             if (dropInfo.Data is IEnumerable<Assets>)
             {
-                var dragdropax = ((IEnumerable<Assets>)dropInfo.Data).Cast<Assets>().ToList();
-                if (dragdropax.Count() > 0)
+                var draggedAssets = ((IEnumerable<Assets>)dropInfo.Data).Cast<Assets>().ToList();
+                if (draggedAssets.Count() > 0)
                 {
-                    MessageBoxResult rusure = System.Windows.MessageBox.Show("Are you sure you want to copy?", "Confirm copy",
+                    MessageBoxResult sureAnswer = System.Windows.MessageBox.Show("Are you sure you want to copy?", "Confirm copy",
                         MessageBoxButton.YesNoCancel, MessageBoxImage.Question);
                     // Anything other than Yes, including Cancel or closing the box, aborts before
                     // anything is copied.
-                    if (rusure != MessageBoxResult.Yes)
+                    if (sureAnswer != MessageBoxResult.Yes)
                     {
                         return;
                     }
                 }
                 dropInfo.Effects = DragDropEffects.Copy;
-                foreach (Assets El in dragdropax)
+                foreach (Assets El in draggedAssets)
                 {
                     // Every item lands directly in the root, flat. Two dropped items with the same
                     // name overwrite each other after the prompt.
@@ -761,9 +761,9 @@ namespace ZENVOFEN.ViewModels
                         if (FileManager.FileExists(newPath))
                         {
 
-                            MessageBoxResult rusure = System.Windows.MessageBox.Show("Are you sure you want to overwrite file " + newPath + " ?", "Confirm overwrite",
+                            MessageBoxResult sureAnswer = System.Windows.MessageBox.Show("Are you sure you want to overwrite file " + newPath + " ?", "Confirm overwrite",
                             MessageBoxButton.YesNoCancel, MessageBoxImage.Warning);
-                            if (rusure != MessageBoxResult.Yes)
+                            if (sureAnswer != MessageBoxResult.Yes)
                             {
                                 return;
                             }
@@ -778,9 +778,9 @@ namespace ZENVOFEN.ViewModels
                         // over it and extra files already in the target are kept.
                         if (FileManager.DoesDirectoryExists(newPath))
                         {
-                            MessageBoxResult rusure = System.Windows.MessageBox.Show("Are you sure you want to overwrite folder " + newPath + " ?", "Confirm overwrite",
+                            MessageBoxResult sureAnswer = System.Windows.MessageBox.Show("Are you sure you want to overwrite folder " + newPath + " ?", "Confirm overwrite",
                             MessageBoxButton.YesNoCancel, MessageBoxImage.Warning);
-                            if (rusure != MessageBoxResult.Yes)
+                            if (sureAnswer != MessageBoxResult.Yes)
                             {
                                 return;
                             }
@@ -810,9 +810,9 @@ namespace ZENVOFEN.ViewModels
                     }
                     if (l2.Count() > 0)
                     {
-                        MessageBoxResult rusure = System.Windows.MessageBox.Show("Are you sure you want to copy?", "Confirm copy",
+                        MessageBoxResult sureAnswer = System.Windows.MessageBox.Show("Are you sure you want to copy?", "Confirm copy",
                             MessageBoxButton.YesNoCancel, MessageBoxImage.Question);
-                        if (rusure != MessageBoxResult.Yes)
+                        if (sureAnswer != MessageBoxResult.Yes)
                         {
                             return;
                         }
@@ -825,9 +825,9 @@ namespace ZENVOFEN.ViewModels
                         {
                             if (FileManager.FileExists(newPath))
                             {
-                                MessageBoxResult rusure = System.Windows.MessageBox.Show("Are you sure you want to overwrite " + newPath + " ?", "Confirm overwrite",
+                                MessageBoxResult sureAnswer = System.Windows.MessageBox.Show("Are you sure you want to overwrite " + newPath + " ?", "Confirm overwrite",
                                     MessageBoxButton.YesNoCancel, MessageBoxImage.Warning);
-                                if (rusure != MessageBoxResult.Yes)
+                                if (sureAnswer != MessageBoxResult.Yes)
                                 {
                                     return;
                                 }
@@ -838,9 +838,9 @@ namespace ZENVOFEN.ViewModels
                         {
                             if (FileManager.DoesDirectoryExists(newPath))
                             {
-                                MessageBoxResult rusure = System.Windows.MessageBox.Show("Are you sure you want to overwrite " + newPath + " ?", "Confirm overwrite",
+                                MessageBoxResult sureAnswer = System.Windows.MessageBox.Show("Are you sure you want to overwrite " + newPath + " ?", "Confirm overwrite",
                                 MessageBoxButton.YesNoCancel, MessageBoxImage.Warning);
-                                if (rusure != MessageBoxResult.Yes)
+                                if (sureAnswer != MessageBoxResult.Yes)
                                 {
                                     return;
                                 }
@@ -862,9 +862,9 @@ namespace ZENVOFEN.ViewModels
                     if (dragdropfiles.Count() > 0)
                     {
                         // HostName comes from the base class and only shapes the prompt text.
-                        MessageBoxResult rusure = System.Windows.MessageBox.Show("Are you sure you want to copy files to document root of the host " + HostName + " ?",
+                        MessageBoxResult sureAnswer = System.Windows.MessageBox.Show("Are you sure you want to copy files to document root of the host " + HostName + " ?",
                             "Confirm copy", MessageBoxButton.YesNoCancel, MessageBoxImage.Question);
-                        if (rusure != MessageBoxResult.Yes)
+                        if (sureAnswer != MessageBoxResult.Yes)
                         {
                             return;
                         }
@@ -880,9 +880,9 @@ namespace ZENVOFEN.ViewModels
                         {
                             if (FileManager.FileExists(newPath))
                             {
-                                MessageBoxResult rusure = System.Windows.MessageBox.Show("Are you sure you want to overwrite file " + newPath + " ?", "Confirm overwrite",
+                                MessageBoxResult sureAnswer = System.Windows.MessageBox.Show("Are you sure you want to overwrite file " + newPath + " ?", "Confirm overwrite",
                                     MessageBoxButton.YesNoCancel, MessageBoxImage.Warning);
-                                if (rusure != MessageBoxResult.Yes)
+                                if (sureAnswer != MessageBoxResult.Yes)
                                 {
                                     return;
                                 }
@@ -893,9 +893,9 @@ namespace ZENVOFEN.ViewModels
                         {
                             if (FileManager.DoesDirectoryExists(newPath))
                             {
-                                MessageBoxResult rusure = System.Windows.MessageBox.Show("Are you sure you want to overwrite folder " + newPath + " ?", "Confirm overwrite",
+                                MessageBoxResult sureAnswer = System.Windows.MessageBox.Show("Are you sure you want to overwrite folder " + newPath + " ?", "Confirm overwrite",
                                     MessageBoxButton.YesNoCancel, MessageBoxImage.Warning);
-                                if (rusure != MessageBoxResult.Yes)
+                                if (sureAnswer != MessageBoxResult.Yes)
                                 {
                                     return;
                                 }

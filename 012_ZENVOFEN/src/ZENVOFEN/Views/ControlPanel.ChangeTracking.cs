@@ -97,10 +97,10 @@ namespace ZENVOFEN.Views
             if (changeServiceAccess)
             {
                 ICollection<String> removeDuplicateDir = new List<String>();
-                foreach (VirtualHosts hostzz in this.data.HostsCollection)
+                foreach (VirtualHosts hostEntry in this.data.HostsCollection)
                 {
-                    if (string.IsNullOrEmpty(removeDuplicateDir.Where(x => hostzz.documentroot.StartsWith(x)).FirstOrDefault()))
-                        removeDuplicateDir.Add(hostzz.documentroot);
+                    if (string.IsNullOrEmpty(removeDuplicateDir.Where(x => hostEntry.documentroot.StartsWith(x)).FirstOrDefault()))
+                        removeDuplicateDir.Add(hostEntry.documentroot);
                 }
                 // ElementAt throws when ServiceRunId is outside the range of ServiceAccounts.
                 string user = data.ServiceAccounts.ElementAt(data.ServiceRunId);

@@ -492,7 +492,7 @@ namespace ZENVOFEN.Views {
                             else {
                                 // Any exception thrown inside this continuation faults only its
                                 // own task, and nothing awaits that task. So the upload error is
-                                // logged here, and contqw below never sees it.
+                                // logged here, and saveTask below never sees it.
                                 dropbox.LogAndSave(filename, filepath, host.servername).ContinueWith((Task<bool> contAw) => {
                                     if (contAw.Exception != null || contAw.Status == TaskStatus.Canceled || contAw.Status == TaskStatus.Faulted) {
                                         this.CloudLayerChangeState(false);
@@ -508,14 +508,14 @@ namespace ZENVOFEN.Views {
                         }
                     }
                 }
-                // The chain result is always false. contqw checks only for a fault, never for this
+                // The chain result is always false. saveTask checks only for a fault, never for this
                 // value.
                 return false;
-            }, TaskScheduler.FromCurrentSynchronizationContext()).ContinueWith((Task<bool> contqw) => {
-                if (contqw.Exception != null) { 
+            }, TaskScheduler.FromCurrentSynchronizationContext()).ContinueWith((Task<bool> saveTask) => {
+                if (saveTask.Exception != null) { 
                     this.CloudLayerChangeState(false);
                     log.Add2Log("E", "Error in packing, preUpload section afterdpl Dropbox operation");
-                    log.Add2Log("E", FileManager.GetAllMessagesFromExceptionAndInnerException(contqw.Exception));
+                    log.Add2Log("E", FileManager.GetAllMessagesFromExceptionAndInnerException(saveTask.Exception));
                 }
             }, TaskScheduler.FromCurrentSynchronizationContext());
         }

@@ -729,8 +729,8 @@ namespace ZENVOFEN.Views
         private int GetNewAliasName(int start)
         {
             start++;
-            string madeup = "alias-{0}";
-            string newaliasname = string.Format(madeup, start.ToString());
+            string aliasNameFormat = "alias-{0}";
+            string newaliasname = string.Format(aliasNameFormat, start.ToString());
             // SingleOrDefault throws when two hosts, or two aliases in one host, already have the
             // same candidate name. Alias names are therefore expected to be unique across all
             // hosts.

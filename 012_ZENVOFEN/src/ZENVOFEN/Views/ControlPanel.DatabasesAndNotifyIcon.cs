@@ -309,10 +309,10 @@ namespace ZENVOFEN.Views
                 // Removal goes by GUID, so every entry sharing the dropped database's GUID is
                 // removed and announced.
                 List<Databases> ad = data.SelectedVirtualHost.VirtualHostDatabases.Where(x => x.GUID == database.GUID).ToList();
-                foreach (Databases dbapsesForDeleting in ad)
+                foreach (Databases databaseToRemove in ad)
                 {
-                    data.SelectedVirtualHost.VirtualHostDatabases.Remove(dbapsesForDeleting);
-                    eventAggregator.GetEvent<DatabaseRemoveAggregator>().Publish(dbapsesForDeleting);
+                    data.SelectedVirtualHost.VirtualHostDatabases.Remove(databaseToRemove);
+                    eventAggregator.GetEvent<DatabaseRemoveAggregator>().Publish(databaseToRemove);
                 }
                 log.AddToLog("I", "Database mapping removed.");
             }));
@@ -471,14 +471,14 @@ namespace ZENVOFEN.Views
                                     {
                                         // Packages with id 0 are treated as not yet saved and are
                                         // attached to the host loaded from the model.
-                                        foreach (var package in vhost.installedPackages.Where(singz => singz.id == 0))
+                                        foreach (var package in vhost.installedPackages.Where(unsaved => unsaved.id == 0))
                                         {
                                             host.installedPackages.Add(package);
                                         }
                                         model.SaveChanges();
                                     }
                                     model.VirtualHosts.SingleOrDefault(a => a.id == (int)data.SelectedVirtualHost.id);
-                                    foreach (var package in vhost.installedPackages.Where(singz => singz.id == 0))
+                                    foreach (var package in vhost.installedPackages.Where(unsaved => unsaved.id == 0))
                                     {
                                         if (package.id == 0)
                                         {

@@ -168,11 +168,11 @@ namespace ZENVOFEN.Views
             version3.id = 2;
             version3.name = "5.7.11";
 
-            MySQLAppSource armpmysqlsource = new MySQLAppSource();
-            armpmysqlsource.appname = "BRIDATIA PRO";
-            armpmysqlsource.versions.Add(version1);
-            armpmysqlsource.versions.Add(version2);
-            armpmysqlsource.versions.Add(version3);
+            MySQLAppSource mysqlSource = new MySQLAppSource();
+            mysqlSource.appname = "BRIDATIA PRO";
+            mysqlSource.versions.Add(version1);
+            mysqlSource.versions.Add(version2);
+            mysqlSource.versions.Add(version3);
 
 
             MySQLVersionForAppSource version1_basic = new MySQLVersionForAppSource();
@@ -185,7 +185,7 @@ namespace ZENVOFEN.Views
 
             // The same version objects are shared by the PRO source, the main list and the
             // destination; a change to one shows in all three.
-            data.MySQLVersionsSource.Add(armpmysqlsource);
+            data.MySQLVersionsSource.Add(mysqlSource);
             data.MySQLVersionsSource.Add(mysqlsource_basic);
             // start destination versions
             data.MySQLMainDBVersionSource.Add(version1);
@@ -548,7 +548,7 @@ namespace ZENVOFEN.Views
         {
             // Checks the bitness of the Apache executable; with a 64 bit Apache, PHP 5.4.x
             // versions get no menu entry.
-            var issse4 = SytemInformation.CheckIfExeIs64bit(Settings.GetBaseMampPath() + Constants.ApacheExePath);
+            var isApache64bit = SytemInformation.CheckIfExeIs64bit(Settings.GetBaseMampPath() + Constants.ApacheExePath);
             var menuitem = MenuPHPVersions;
             // Clears old entries so that a rebuild does not list versions twice.
             menuitem.Items.Clear();
@@ -561,7 +561,7 @@ namespace ZENVOFEN.Views
                 // Dots are not allowed in a WPF element name, so for example "php7.4" becomes
                 // "php7x4".
                 mi.Name = attrname.Replace(".", "x");
-                if (issse4 && singleitem.phpversion.StartsWith("5.4."))
+                if (isApache64bit && singleitem.phpversion.StartsWith("5.4."))
                 {
                 }
                 else

@@ -84,14 +84,14 @@ namespace ZENVOFEN.Views
                          {
                              log.Add2Log("E", "VC runtimes tests failed.");
 
-                             string messboart = "System has detected corrupted VC version:";
-                             string messeend = " Please exit application, reinstall VC runtime and run again.";
+                             string messageStart = "System has detected corrupted VC version:";
+                             string messageEnd = " Please exit application, reinstall VC runtime and run again.";
 
                              // Each missing runtime gets its own message box, so up to three
                              // dialogs can appear one after another.
                              if (!runtimes.IsVC2010)
                              {
-                                 string mess = messboart + " VC++ 2010." + messeend;
+                                 string mess = messageStart + " VC++ 2010." + messageEnd;
                                  MessageBox.Show(Application.Current.MainWindow, mess, "VC runtime test failed", MessageBoxButton.OK, MessageBoxImage.Error);
                              }
                              // The VC++ 2012 and 2015 runtimes are checked only on Vista or newer.
@@ -100,12 +100,12 @@ namespace ZENVOFEN.Views
                              {
                                  if (!runtimes.IsVC2012)
                                  {
-                                     string mess = messboart + " VC++ 2012." + messeend;
+                                     string mess = messageStart + " VC++ 2012." + messageEnd;
                                      MessageBox.Show(Application.Current.MainWindow, mess, "VC runtime test failed", MessageBoxButton.OK, MessageBoxImage.Error);
                                  }
                                  if (!runtimes.IsVC2015)
                                  {
-                                     string mess = messboart + " VC++ 2015." + messeend;
+                                     string mess = messageStart + " VC++ 2015." + messageEnd;
                                      MessageBox.Show(Application.Current.MainWindow, mess, "VC runtime test failed", MessageBoxButton.OK, MessageBoxImage.Error);
                                  }
                              }
@@ -418,10 +418,10 @@ namespace ZENVOFEN.Views
                 // and never flagged as outdated. A missing or empty file is skipped the same way.
                 if (currentversion > -1)
                 {
-                    string randomm = ResourceManager.GetResourceText("MAMPCore.Resources.Templates.httpd.conf");
-                    if (!string.IsNullOrEmpty(randomm))
+                    string templateText = ResourceManager.GetResourceText("MAMPCore.Resources.Templates.httpd.conf");
+                    if (!string.IsNullOrEmpty(templateText))
                     {
-                        int actualversion = FileManager.GetTemplateVersionNumberFromString(randomm);
+                        int actualversion = FileManager.GetTemplateVersionNumberFromString(templateText);
                         // Only a strictly newer bundled version triggers the update. Equal
                         // versions leave the user template in place, and so does a bundled
                         // template older than the user's (for example bundled 3 against user 5).
@@ -443,10 +443,10 @@ namespace ZENVOFEN.Views
                 int currentversion = FileManager.GetTemplateVersionNumberFromString(contents);
                 if (currentversion > -1)
                 {
-                    string randomm = ResourceManager.GetResourceText("MAMPCore.Resources.Templates.httpd-ssl.conf");
-                    if (!string.IsNullOrEmpty(randomm))
+                    string templateText = ResourceManager.GetResourceText("MAMPCore.Resources.Templates.httpd-ssl.conf");
+                    if (!string.IsNullOrEmpty(templateText))
                     {
-                        int actualversion = FileManager.GetTemplateVersionNumberFromString(randomm);
+                        int actualversion = FileManager.GetTemplateVersionNumberFromString(templateText);
                         if (actualversion > currentversion)
                         {
                             updateTemplates = true;
@@ -465,10 +465,10 @@ namespace ZENVOFEN.Views
                 int currentversion = FileManager.GetTemplateVersionNumberFromString(contents);
                 if (currentversion > -1)
                 {
-                    string randomm = ResourceManager.GetResourceText("MAMPCore.Resources.Templates.my.ini");
-                    if (!string.IsNullOrEmpty(randomm))
+                    string templateText = ResourceManager.GetResourceText("MAMPCore.Resources.Templates.my.ini");
+                    if (!string.IsNullOrEmpty(templateText))
                     {
-                        int actualversion = FileManager.GetTemplateVersionNumberFromString(randomm);
+                        int actualversion = FileManager.GetTemplateVersionNumberFromString(templateText);
                         if (actualversion > currentversion)
                         {
                             updateTemplates = true;
@@ -494,10 +494,10 @@ namespace ZENVOFEN.Views
                 }
                 if (currentversion > -1)
                 {
-                    string randomm = ResourceManager.GetResourceText("MAMPCore.Resources.Templates.nginx.conf");
-                    if (!string.IsNullOrEmpty(randomm))
+                    string templateText = ResourceManager.GetResourceText("MAMPCore.Resources.Templates.nginx.conf");
+                    if (!string.IsNullOrEmpty(templateText))
                     {
-                        int actualversion = FileManager.GetTemplateVersionNumberFromString(randomm);
+                        int actualversion = FileManager.GetTemplateVersionNumberFromString(templateText);
                         if (actualversion > currentversion)
                         {
                             updateTemplates = true;
@@ -538,10 +538,10 @@ namespace ZENVOFEN.Views
                             {
                                 // When no embedded template matches this PHP version, the version
                                 // is compared against the generic default PHP template instead.
-                                string randomv2 = ResourceManager.GetResourceText("MAMPCore.Resources.Templates.php.default.ini");
-                                if (!string.IsNullOrEmpty(randomv2))
+                                string phpTemplateText = ResourceManager.GetResourceText("MAMPCore.Resources.Templates.php.default.ini");
+                                if (!string.IsNullOrEmpty(phpTemplateText))
                                 {
-                                    int actualversion = FileManager.GetTemplateVersionNumberFromString(randomv2);
+                                    int actualversion = FileManager.GetTemplateVersionNumberFromString(phpTemplateText);
                                     if (actualversion > currentversion)
                                     {
                                         updateTemplates = true;

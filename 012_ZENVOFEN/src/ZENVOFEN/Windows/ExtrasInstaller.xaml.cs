@@ -367,9 +367,9 @@ namespace ZENVOFEN.Windows
 
 			if (data.HostsToBeDeleted.Count == 1)
 			{
-				VirtualHosts olchost = data.HostsToBeDeleted[0];
-				lblRemovingHost.Text = string.Format(Properties.Resources.ExtrasInstall_RemoveHostCaption, olchost.servername);
-				lblCaptionRemoveDataBasesForHost.Content = string.Format(Properties.Resources.ExtrasInstall_RemoveHostDeleteFilesCaption, olchost.servername);
+				VirtualHosts hostToRemove = data.HostsToBeDeleted[0];
+				lblRemovingHost.Text = string.Format(Properties.Resources.ExtrasInstall_RemoveHostCaption, hostToRemove.servername);
+				lblCaptionRemoveDataBasesForHost.Content = string.Format(Properties.Resources.ExtrasInstall_RemoveHostDeleteFilesCaption, hostToRemove.servername);
 			}
 			else
 			{
@@ -879,10 +879,10 @@ namespace ZENVOFEN.Windows
                 ConfiguratorFour configuratorfour = new ConfiguratorFour(MAMPCore.Settings.Settings.GetAllUsersMAMPFolder(), true, (uint)0, true, false, null, null);
                 // The version key is stored with a "php" prefix; removing it gives the bare number
                 // used in both the binary folder and the ini name.
-                string nornum = currentphpversion.Value.Replace("php", "");
-                configuratorfour.UpdatePHPConfigFileForSinglePHPVersion(Constants.APP_PHP, nornum, currentphpversion, currentphpversion.Value, inisuffix);
+                string phpVersionNumber = currentphpversion.Value.Replace("php", "");
+                configuratorfour.UpdatePHPConfigFileForSinglePHPVersion(Constants.APP_PHP, phpVersionNumber, currentphpversion, currentphpversion.Value, inisuffix);
 
-                usedphpversion = nornum;
+                usedphpversion = phpVersionNumber;
 
             }
             catch (Exception eee)
@@ -1006,7 +1006,7 @@ namespace ZENVOFEN.Windows
 					   {
 						   // Only packages not yet stored (id 0) are attached, so packages already
 						   // saved are not inserted twice.
-						   foreach (PackageInstalled p in host.installedPackages.Where(singz => singz.id == 0))
+						   foreach (PackageInstalled p in host.installedPackages.Where(unsaved => unsaved.id == 0))
 						   {
 							   context.installedPackages.Add(p);
 						   }
@@ -1018,7 +1018,7 @@ namespace ZENVOFEN.Windows
 					   // After the save, each new package is matched back by site path, site name,
 					   // package name and database name to copy in its generated id. Removing it
 					   // later looks up that id.
-					   foreach (PackageInstalled package in host.installedPackages.Where(singz => singz.id == 0))
+					   foreach (PackageInstalled package in host.installedPackages.Where(unsaved => unsaved.id == 0))
 					   {
 						   if (package.id == 0)
 						   {
@@ -1399,10 +1399,10 @@ namespace ZENVOFEN.Windows
                 KeyValuePair<double, string> currentphpversion = PHPSettings.GetLatest54PHPVersion();
 
                 ConfiguratorFour configuratorfour = new ConfiguratorFour(MAMPCore.Settings.Settings.GetAllUsersMAMPFolder(), true, (uint)0, true, false, null, null);
-                string nornum = currentphpversion.Value.Replace("php", "");
-                configuratorfour.UpdatePHPConfigFileForSinglePHPVersion(Constants.APP_PHP, nornum, currentphpversion, currentphpversion.Value, inisuffix);
+                string phpVersionNumber = currentphpversion.Value.Replace("php", "");
+                configuratorfour.UpdatePHPConfigFileForSinglePHPVersion(Constants.APP_PHP, phpVersionNumber, currentphpversion, currentphpversion.Value, inisuffix);
 
-                usedphpversion = nornum;
+                usedphpversion = phpVersionNumber;
 
             }
             catch (Exception eee)
@@ -1680,10 +1680,10 @@ namespace ZENVOFEN.Windows
                 KeyValuePair<double, string> currentphpversion = PHPSettings.GetLatest54PHPVersion();
 
                 ConfiguratorFour configuratorfour = new ConfiguratorFour(MAMPCore.Settings.Settings.GetAllUsersMAMPFolder(), true, (uint)0, true, false, null, null);
-                string nornum = currentphpversion.Value.Replace("php", "");
-                configuratorfour.UpdatePHPConfigFileForSinglePHPVersion(Constants.APP_PHP, nornum, currentphpversion, currentphpversion.Value, inisuffix);
+                string phpVersionNumber = currentphpversion.Value.Replace("php", "");
+                configuratorfour.UpdatePHPConfigFileForSinglePHPVersion(Constants.APP_PHP, phpVersionNumber, currentphpversion, currentphpversion.Value, inisuffix);
 
-                usedphpversion = nornum;
+                usedphpversion = phpVersionNumber;
             }
             catch (Exception eee)
 			{
@@ -2125,13 +2125,13 @@ namespace ZENVOFEN.Windows
 					float timeusedinseconds = sw.ElapsedMilliseconds / 1000f;
 					float currentValue = (bytesToDownload / 100f * progressPercentage);
 
-					float requiredFinom = (bytesToDownload / currentValue * timeusedinseconds) - timeusedinseconds;
-					int i1 = (int)requiredFinom;
+					float secondsRemaining = (bytesToDownload / currentValue * timeusedinseconds) - timeusedinseconds;
+					int i1 = (int)secondsRemaining;
 					string secondsleft = Convert.ToString(i1) + "s";
 					if (i1 > 59)
 					{
-						TimeSpan realtater = new TimeSpan(0, 0, (int)requiredFinom);
-						secondsleft = string.Format("{0}m:{1:00}s", (int)realtater.TotalMinutes, realtater.Seconds);
+						TimeSpan timeRemaining = new TimeSpan(0, 0, (int)secondsRemaining);
+						secondsleft = string.Format("{0}m:{1:00}s", (int)timeRemaining.TotalMinutes, timeRemaining.Seconds);
 					}
 					showInstallerWait.Content = "Loading extra (" + secondsleft + " left)";
 				}
