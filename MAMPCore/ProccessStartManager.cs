@@ -75,11 +75,11 @@ namespace MAMPCore.Utility
 		{
 			// DoWork stores exceptions in Result instead of throwing, so errors surface here and
 			// not through e.Error.
-			if (e.Result is Exception) {
+			if (e.Result is Exception error) {
 				if (simpleExceptionHandler != null)
-					simpleExceptionHandler.Invoke ((Exception)e.Result);
+					simpleExceptionHandler.Invoke (error);
 				else if (exceptionHandler != null)
-					exceptionHandler.Invoke ((Exception)e.Result);
+					exceptionHandler.Invoke (error);
 			}
 		}
 

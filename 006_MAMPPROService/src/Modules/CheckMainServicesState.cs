@@ -61,7 +61,7 @@ namespace MAMPPROService.Modules
                     }
                     catch (Exception e)
                     {
-                        log.Add2Log("E", "There was an error in pipe connection: " + e.Message.ToString());
+                        log.Add2Log("E", "There was an error in pipe connection: " + e.Message);
                     }
                 }
             });
@@ -102,7 +102,7 @@ namespace MAMPPROService.Modules
                     }
                     catch (Exception e)
                     {
-                        log.Add2Log("E", "There was an error in pipe connection: " + e.Message.ToString());
+                        log.Add2Log("E", "There was an error in pipe connection: " + e.Message);
                     }
                 }
             });
@@ -147,7 +147,7 @@ namespace MAMPPROService.Modules
             }
             catch (Exception e)
             {
-                log.Add2Log("E", "There was an error in pipe connection: " + e.Message.ToString());
+                log.Add2Log("E", "There was an error in pipe connection: " + e.Message);
             }
         }
 

@@ -767,10 +767,9 @@ namespace ZENVOFEN {
 
         protected void workerLatestVersion_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
         {
-            if (e.Result is VersionResultComplex)
+            if (e.Result is VersionResultComplex version)
             {
-                VersionResultComplex version = (VersionResultComplex)e.Result;
-                if (version == null || version.version == null || version.version.latestVersion == null)
+                if (version.version == null || version.version.latestVersion == null)
                 {
                     log.Add2Log("I", "Version is Nullable from internet!");
                     return;

@@ -20,7 +20,7 @@ namespace ZENVOFEN.Helper
 
             Logger.ILogger amplog = new Logger.LoggerToFile();
 
-            amplog.AddToLog("I", string.Format("Entered convert method."));
+            amplog.AddToLog("I", "Entered convert method.");
 
             if (wpfilename != null)
             {
@@ -53,7 +53,7 @@ namespace ZENVOFEN.Helper
                     bitmap.EndInit();
                     fileStream.Dispose();
 
-                    amplog.AddToLog("I", string.Format("Loaded bitmap."));
+                    amplog.AddToLog("I", "Loaded bitmap.");
 
                     return bitmap;
                 }
@@ -70,7 +70,7 @@ namespace ZENVOFEN.Helper
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             Logger.ILogger amplog = new Logger.LoggerToFile();
-            amplog.AddToLog("I", string.Format("Convert back called."));
+            amplog.AddToLog("I", "Convert back called.");
             return null;
         }
     }

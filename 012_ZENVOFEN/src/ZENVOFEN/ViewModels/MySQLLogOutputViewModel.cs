@@ -217,10 +217,7 @@ namespace ZENVOFEN.ViewModels
                 // A faulted read leaves LogText unchanged, and nothing is logged.
                 if (obj.Exception == null)
                 {
-                    string data = obj.Result.ToString();
-
-              
-                        LogText = data;
+                    LogText = obj.Result;
                     
 
 

@@ -167,9 +167,8 @@ namespace ZENVOFEN.ViewModels
                 // previous text in place.
                 if (obj.Exception == null)
                 {
-                    string mess_done = obj.Result;
                     // LogText holds only the lines added by the latest change, not the whole log.
-                    LogText = mess_done;
+                    LogText = obj.Result;
                 }
             });
         }

@@ -454,7 +454,7 @@ namespace ZENVOFEN.Views
                             log.AddToLog("I", "Saving package installed data.");
                             if (savingDataHandler != null)
                             {
-                                savingDataHandler((int)data.SelectedVirtualHost.id, installerResult);
+                                savingDataHandler(data.SelectedVirtualHost.id, installerResult);
                                 log.AddToLog("I", "Finished saving extras data and deleting destination directory.");
                                 MAMPCore.Utility.FileManager.DeleteDirectory(data.SelectedVirtualHost.documentroot + "\\" + MAMPCore.Constants.mampinstaller_app + "\\");
 
@@ -463,10 +463,10 @@ namespace ZENVOFEN.Views
                             {
                                 // Single throws if the selected id is not exactly once in the
                                 // hosts collection.
-                                VirtualHosts vhost = data.HostsCollection.Single(b => b.id == (int)data.SelectedVirtualHost.id);
+                                VirtualHosts vhost = data.HostsCollection.Single(b => b.id == data.SelectedVirtualHost.id);
                                 using (var model = new MAMPCore.Model.Model())
                                 {
-                                    VirtualHosts host = model.VirtualHosts.SingleOrDefault(a => a.id == (int)data.SelectedVirtualHost.id);
+                                    VirtualHosts host = model.VirtualHosts.SingleOrDefault(a => a.id == data.SelectedVirtualHost.id);
                                     if (host != null)
                                     {
                                         // Packages with id 0 are treated as not yet saved and are
@@ -477,12 +477,12 @@ namespace ZENVOFEN.Views
                                         }
                                         model.SaveChanges();
                                     }
-                                    model.VirtualHosts.SingleOrDefault(a => a.id == (int)data.SelectedVirtualHost.id);
+                                    model.VirtualHosts.SingleOrDefault(a => a.id == data.SelectedVirtualHost.id);
                                     foreach (var package in vhost.installedPackages.Where(unsaved => unsaved.id == 0))
                                     {
                                         if (package.id == 0)
                                         {
-                                            var hostq = model.VirtualHosts.SingleOrDefault(a => a.id == (int)data.SelectedVirtualHost.id);
+                                            var hostq = model.VirtualHosts.SingleOrDefault(a => a.id == data.SelectedVirtualHost.id);
                                             if (hostq != null)
                                             {
                                                 // A package is matched on site path, site name,

@@ -993,14 +993,14 @@ namespace ZENVOFEN.Windows
 				   log.Add2Log("I", "Saving package installed data.");
 				   // This adds the new package to the in-memory host with id 0. Packages with id 0
 				   // are then the ones written to the database below.
-				   SavePackageInstalledData((int)data.SelectedVirtualHost.id, iresult, packageToBeInstalled);
+				   SavePackageInstalledData(data.SelectedVirtualHost.id, iresult, packageToBeInstalled);
 
 				   //Inserting to host
-				   VirtualHosts host = data.HostsCollection.Single(b => b.id == (int)data.SelectedVirtualHost.id);
+				   VirtualHosts host = data.HostsCollection.Single(b => b.id == data.SelectedVirtualHost.id);
 
 				   using (MAMPCore.Model.Model m = new MAMPCore.Model.Model())
 				   {
-					   VirtualHosts context = m.VirtualHosts.SingleOrDefault(a => a.id == (int)data.SelectedVirtualHost.id);
+					   VirtualHosts context = m.VirtualHosts.SingleOrDefault(a => a.id == data.SelectedVirtualHost.id);
 
 					   if(context != null)
 					   {
@@ -1014,7 +1014,7 @@ namespace ZENVOFEN.Windows
 						   SaveContext(m, data);
 					   }
 
-					   VirtualHosts vvvv = m.VirtualHosts.SingleOrDefault(a => a.id == (int)data.SelectedVirtualHost.id);
+					   VirtualHosts vvvv = m.VirtualHosts.SingleOrDefault(a => a.id == data.SelectedVirtualHost.id);
 					   // After the save, each new package is matched back by site path, site name,
 					   // package name and database name to copy in its generated id. Removing it
 					   // later looks up that id.
@@ -1022,7 +1022,7 @@ namespace ZENVOFEN.Windows
 					   {
 						   if (package.id == 0)
 						   {
-							   VirtualHosts hostContext = m.VirtualHosts.SingleOrDefault(a => a.id == (int)data.SelectedVirtualHost.id);
+							   VirtualHosts hostContext = m.VirtualHosts.SingleOrDefault(a => a.id == data.SelectedVirtualHost.id);
 							   if (hostContext != null)
 							   {
 								   var afterinsertigpackage = hostContext.installedPackages.SingleOrDefault(pack => pack.sitepath == package.sitepath && pack.sitename == package.sitename && pack.packagename == package.packagename && pack.dbname == package.dbname);

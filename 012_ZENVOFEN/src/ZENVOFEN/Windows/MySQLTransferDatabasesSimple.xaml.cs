@@ -145,9 +145,8 @@ namespace ZENVOFEN.Windows
                     // when none appears within a minute.
                     while (true)
                     {
-                        var al = FileManager.GetAllFileNamesFromDirectoryWithFileMask(folderPath, "*.pid");
-                        allFilesCheck = al;
-                        if (al.Count > 0)
+                        allFilesCheck = FileManager.GetAllFileNamesFromDirectoryWithFileMask(folderPath, "*.pid");
+                        if (allFilesCheck.Count > 0)
                         {
                             break;
                         }
