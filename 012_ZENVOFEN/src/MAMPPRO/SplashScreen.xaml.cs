@@ -10,8 +10,8 @@ namespace ZENVOFEN
     public partial class SplashScreen : WindowBase
     {
         /// <summary>
-        /// The constructor only loads the XAML content, so the version, beta and 64-bit labels are filled in
-        /// elsewhere.
+        /// The constructor only loads the XAML content; nothing fills its version, beta and 64-bit
+        /// labels.
         /// </summary>
         public SplashScreen()
         {

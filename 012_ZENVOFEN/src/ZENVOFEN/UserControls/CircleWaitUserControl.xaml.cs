@@ -52,7 +52,7 @@ namespace ZENVOFEN.UserControls
 
         /// <summary>
         /// The timer is created and started on Loaded and ticks every 100 ms. Each Loaded event
-        /// creates another timer.
+        /// first stops the timer of the one before, as Unloaded does.
         /// </summary>
         void OnLoaded(object sender, RoutedEventArgs e)
         {
