@@ -23,6 +23,8 @@ namespace MAMPPRO.Windows
     /// </summary>
     public partial class TextViewer
     {
+        // The summary shows a stored password as set or not, never in clear.
+        private const string PasswordMask = "********";
         private Model.Model dataCtx { get; set; }
         private bool createsummary = false;
         private string text;
@@ -306,23 +308,23 @@ namespace MAMPPRO.Windows
 
             myParagraph.Inlines.Add(space + Properties.Resources.ControlPanel_IsAlreadyRunning + ConvertBoolToString(MAMPCore.Utility.ServiceHelper.IsServiceActive(Constants.serviceNameMampDNS)));
             myParagraph.Inlines.Add(new LineBreak());
-            // A null stored value prints "-", and non-null values are decoded before display. The
-            // same rule applies to each provider line below.
+            // A null stored value prints "-"; a user name is decoded before display and a password
+            // is masked. The same rule applies to each provider line below.
             myParagraph.Inlines.Add(space + "DNS-O-Matic " + Properties.Resources.ControlPanel_DynUsername + (appDataSettings.DnsOMaticUsername == null ? "-" : Conversions.basicconverttodec(appDataSettings.DnsOMaticUsername)));
             myParagraph.Inlines.Add(new LineBreak());
-            myParagraph.Inlines.Add(space + "DNS-O-Matic " + Properties.Resources.ControlPanel_Password + (appDataSettings.DnsOMaticPassword == null ? "-" : Conversions.basicconverttodec(appDataSettings.DnsOMaticPassword)));
+            myParagraph.Inlines.Add(space + "DNS-O-Matic " + Properties.Resources.ControlPanel_Password + (appDataSettings.DnsOMaticPassword == null ? "-" : PasswordMask));
             myParagraph.Inlines.Add(new LineBreak());
             myParagraph.Inlines.Add(space + "DynDNS " + Properties.Resources.ControlPanel_DynUsername + (appDataSettings.DynDNSUserName == null ? "-" : Conversions.basicconverttodec(appDataSettings.DynDNSUserName)));
             myParagraph.Inlines.Add(new LineBreak());
-            myParagraph.Inlines.Add(space + "DynDNS " + Properties.Resources.ControlPanel_Password + (appDataSettings.DynDnsPassword == null ? "-" : Conversions.basicconverttodec(appDataSettings.DynDnsPassword)));
+            myParagraph.Inlines.Add(space + "DynDNS " + Properties.Resources.ControlPanel_Password + (appDataSettings.DynDnsPassword == null ? "-" : PasswordMask));
             myParagraph.Inlines.Add(new LineBreak());
             myParagraph.Inlines.Add(space + "easyDNS " + Properties.Resources.ControlPanel_DynUsername + (appDataSettings.EasyDynDnsUsername == null ? "-" : Conversions.basicconverttodec(appDataSettings.EasyDynDnsUsername)));
             myParagraph.Inlines.Add(new LineBreak());
-            myParagraph.Inlines.Add(space + "easyDNS " + Properties.Resources.ControlPanel_Password + (appDataSettings.EasyDynDnsPassword == null ? "-" : Conversions.basicconverttodec(appDataSettings.EasyDynDnsPassword)));
+            myParagraph.Inlines.Add(space + "easyDNS " + Properties.Resources.ControlPanel_Password + (appDataSettings.EasyDynDnsPassword == null ? "-" : PasswordMask));
             myParagraph.Inlines.Add(new LineBreak());
             myParagraph.Inlines.Add(space + "No-IP " + Properties.Resources.ControlPanel_DynUsername + (appDataSettings.NoIpUsername == null ? "-" : Conversions.basicconverttodec(appDataSettings.NoIpUsername)));
             myParagraph.Inlines.Add(new LineBreak());
-            myParagraph.Inlines.Add(space + "No-IP " + Properties.Resources.ControlPanel_Password + (appDataSettings.NoIpPassword == null ? "-" : Conversions.basicconverttodec(appDataSettings.NoIpPassword)));
+            myParagraph.Inlines.Add(space + "No-IP " + Properties.Resources.ControlPanel_Password + (appDataSettings.NoIpPassword == null ? "-" : PasswordMask));
             myParagraph.Inlines.Add(new LineBreak());
             myParagraph.Inlines.Add(space + Properties.Resources.ControlPanel_TabDynDNSlogfile + data.dnsservicelogfile);
             myParagraph.Inlines.Add(new LineBreak());
@@ -360,7 +362,7 @@ namespace MAMPPRO.Windows
             {
                 myParagraph.Inlines.Add(space + Properties.Resources.ControlPanel_Username + appDataSettings.smtpusername);
                 myParagraph.Inlines.Add(new LineBreak());
-                myParagraph.Inlines.Add(space + Properties.Resources.ControlPanel_Password + Conversions.basicconverttodec(appDataSettings.smtppassword));
+                myParagraph.Inlines.Add(space + Properties.Resources.ControlPanel_Password + PasswordMask);
                 myParagraph.Inlines.Add(new LineBreak());
                 // true is shown as the plain-text label; false or null is shown as the SSL label.
                 myParagraph.Inlines.Add(space + Properties.Resources.ControlPanel_TabSMTPAuthentication + " : " + (appDataSettings.smtpauthentication == true ? Properties.Resources.ControlPanel_SSLAuthenticationTypePlainText : Properties.Resources.ControlPanel_TabHostsSSL));

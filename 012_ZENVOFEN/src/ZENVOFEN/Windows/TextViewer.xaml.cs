@@ -21,6 +21,9 @@ namespace ZENVOFEN.Windows
 {
     public partial class TextViewer : WindowBase
     {
+        // The summary shows a stored password as set or not, never in clear.
+        const string PasswordMask = "********";
+
         bool createsummary;
         string text;
 
@@ -370,19 +373,19 @@ namespace ZENVOFEN.Windows
             p.Inlines.Add(new LineBreak());
             p.Inlines.Add("        DNS-O-Matic " + ZENVOFEN.Properties.Resources.ControlPanel_DynUsername + " " + (appDataSettings.DnsOMaticUsername == null ? "-" : appDataSettings.DnsOMaticUsername.ToString().basicconverttodec()));
             p.Inlines.Add(new LineBreak());
-            p.Inlines.Add("        DNS-O-Matic " + ZENVOFEN.Properties.Resources.ControlPanel_Password + " " + (appDataSettings.DnsOMaticPassword == null ? "-" : appDataSettings.DnsOMaticPassword.ToString().basicconverttodec()));
+            p.Inlines.Add("        DNS-O-Matic " + ZENVOFEN.Properties.Resources.ControlPanel_Password + " " + (appDataSettings.DnsOMaticPassword == null ? "-" : PasswordMask));
             p.Inlines.Add(new LineBreak());
             p.Inlines.Add("        DynDNS " + ZENVOFEN.Properties.Resources.ControlPanel_DynUsername + " " + (appDataSettings.DynDNSUserName == null ? "-" : appDataSettings.DynDNSUserName.ToString().basicconverttodec()));
             p.Inlines.Add(new LineBreak());
-            p.Inlines.Add("        DynDNS " + ZENVOFEN.Properties.Resources.ControlPanel_Password + " " + (appDataSettings.DynDnsPassword == null ? "-" : appDataSettings.DynDnsPassword.ToString().basicconverttodec()));
+            p.Inlines.Add("        DynDNS " + ZENVOFEN.Properties.Resources.ControlPanel_Password + " " + (appDataSettings.DynDnsPassword == null ? "-" : PasswordMask));
             p.Inlines.Add(new LineBreak());
             p.Inlines.Add("        easyDNS " + ZENVOFEN.Properties.Resources.ControlPanel_DynUsername + " " + (appDataSettings.EasyDynDnsUsername == null ? "-" : appDataSettings.EasyDynDnsUsername.ToString().basicconverttodec()));
             p.Inlines.Add(new LineBreak());
-            p.Inlines.Add("        easyDNS " + ZENVOFEN.Properties.Resources.ControlPanel_Password + " " + (appDataSettings.EasyDynDnsPassword == null ? "-" : appDataSettings.EasyDynDnsPassword.ToString().basicconverttodec()));
+            p.Inlines.Add("        easyDNS " + ZENVOFEN.Properties.Resources.ControlPanel_Password + " " + (appDataSettings.EasyDynDnsPassword == null ? "-" : PasswordMask));
             p.Inlines.Add(new LineBreak());
             p.Inlines.Add("        No-IP " + ZENVOFEN.Properties.Resources.ControlPanel_DynUsername + " " + (appDataSettings.NoIpUsername == null ? "-" : appDataSettings.NoIpUsername.ToString().basicconverttodec()));
             p.Inlines.Add(new LineBreak());
-            p.Inlines.Add("        No-IP " + ZENVOFEN.Properties.Resources.ControlPanel_Password + " " + (appDataSettings.NoIpPassword == null ? "-" : appDataSettings.NoIpPassword.ToString().basicconverttodec()));
+            p.Inlines.Add("        No-IP " + ZENVOFEN.Properties.Resources.ControlPanel_Password + " " + (appDataSettings.NoIpPassword == null ? "-" : PasswordMask));
             p.Inlines.Add(new LineBreak());
             p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.ControlPanel_TabDynDNSlogfile + " " + data.dnsservicelogfile);
 
@@ -460,7 +463,7 @@ namespace ZENVOFEN.Windows
             {
                 p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.ControlPanel_Username + " " + appDataSettings.smtpusername);
                 p.Inlines.Add(new LineBreak());
-                p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.ControlPanel_Password + " " + appDataSettings.smtppassword.basicconverttodec());
+                p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.ControlPanel_Password + " " + PasswordMask);
                 p.Inlines.Add(new LineBreak());
                 p.Inlines.Add(tab + ZENVOFEN.Properties.Resources.ControlPanel_TabSMTPAuthentication + ": " + (appDataSettings.smtpauthentication ? ZENVOFEN.Properties.Resources.ControlPanel_SSLAuthenticationTypePlainText : ZENVOFEN.Properties.Resources.ControlPanel_TabHostsSSL));
                 p.Inlines.Add(new LineBreak());
