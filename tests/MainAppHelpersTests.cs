@@ -82,6 +82,16 @@ namespace Suite.Tests
         }
 
         [Fact]
+        public void The_data_folders_version_text_is_read_as_the_start_checks_it()
+        {
+            // The start asks for the old release on FiveFour, offers the 5.6 to 5.7 upgrade on
+            // FiveFive and goes on with the bundled 5.7 on FiveSix.
+            Assert.Equal(ZENVOFEN.Views.MySQLVersion.FiveFour, ZENVOFEN.Utility.MySQLUpgradeInfo.GetMySQLVersionFromUpgradeText("5.5.62"));
+            Assert.Equal(ZENVOFEN.Views.MySQLVersion.FiveFive, ZENVOFEN.Utility.MySQLUpgradeInfo.GetMySQLVersionFromUpgradeText("5.6.34"));
+            Assert.Equal(ZENVOFEN.Views.MySQLVersion.FiveSix, ZENVOFEN.Utility.MySQLUpgradeInfo.GetMySQLVersionFromUpgradeText("5.7.24\n"));
+        }
+
+        [Fact]
         public void Database_names_are_checked_before_they_reach_the_server()
         {
             Assert.True(DBHelper.IsMySQLDatabaseNameValid("wp_site1"));

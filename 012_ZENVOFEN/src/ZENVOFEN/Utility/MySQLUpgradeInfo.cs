@@ -9,20 +9,20 @@ namespace ZENVOFEN.Utility
     public static class MySQLUpgradeInfo
     {
         /// <summary>
-        /// 5.4 and older give FiveFour, 5.5 FiveFive, 5.6 FiveSix; anything else FiveSeven.
+        /// 5.5 and older give FiveFour, 5.6 FiveFive, 5.7 FiveSix; anything else FiveSeven.
         /// </summary>
         public static MySQLVersion GetMySQLVersionFromUpgradeText(string text)
         {
             string version = (text ?? string.Empty).Trim();
-            if (version.StartsWith("5.5"))
+            if (version.StartsWith("5.6"))
             {
                 return MySQLVersion.FiveFive;
             }
-            if (version.StartsWith("5.6"))
+            if (version.StartsWith("5.7"))
             {
                 return MySQLVersion.FiveSix;
             }
-            if (System.Text.RegularExpressions.Regex.IsMatch(version, @"^(5\.[0-4]|[34]\.)"))
+            if (System.Text.RegularExpressions.Regex.IsMatch(version, @"^(5\.[0-5]|[34]\.)"))
             {
                 return MySQLVersion.FiveFour;
             }

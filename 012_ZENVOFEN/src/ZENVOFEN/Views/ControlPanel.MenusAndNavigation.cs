@@ -478,7 +478,7 @@ namespace ZENVOFEN.Views
             
             if (FileManager.FileExists(path))
             {
-                // A FiveSeven read from the file is returned as FiveFour here.
+                // A text that names no version (FiveSeven) is returned as 5.5 (FiveFour) here.
                 if (CheckMySQLVersion(path) == MySQLVersion.FiveFour)
                 {
                     return MySQLVersion.FiveFour;

@@ -2,7 +2,8 @@ namespace ZENVOFEN.Views
 {
     /// <summary>
     /// The MySQL version the database folder was last upgraded to (mysql_upgrade_info or
-    /// dbversion.txt): 5.4, 5.5, 5.6 or 5.7.
+    /// dbversion.txt), as the start reads it: FiveFour is 5.5 or older, FiveFive 5.6, FiveSix 5.7
+    /// (the bundled server's) and FiveSeven a text that names none of them.
     /// </summary>
     public enum MySQLVersion
     {
