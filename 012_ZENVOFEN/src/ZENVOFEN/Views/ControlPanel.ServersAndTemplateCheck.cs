@@ -171,7 +171,7 @@ namespace ZENVOFEN.Views
         private void ManualStartOfServiceOrProcess(string servicename, Server server, bool start)
         {
             // In process mode, Apache and Nginx are started and stopped through their process
-            // servers. MySQL always goes through the stop path, whatever the value of start. In
+            // servers, and MySQL is started as a program and stopped through mysqladmin. In
             // service mode, every server uses the Windows service start and stop calls.
             if (data.ServiceProcessType == (int)ServiceProcessMode.ProcessMode)
             {
@@ -217,6 +217,12 @@ namespace ZENVOFEN.Views
                 }
                 else if (servicename == Constants.mysqlservicename)
                 {
+                    if (start)
+                    {
+                        ProcessStartHelper.DoShellExecuteCommandProcessIDErrorResultHandler(Settings.GetBaseMampPath(), @"\bin\mysql\bin\mysqld.exe",
+                            " --defaults-file=\"" + Settings.GetBaseMampPath() + Constants.mysqlconfpath + "\"", mysqlstartedprocess, mysqlnotstartedprocess);
+                        return;
+                    }
                     // stoppedMAMPProcessesManual is passed as the callback that runs once the
                     // MySQL process has stopped.
                     ProccessStartManagerFour processStartMgr =
