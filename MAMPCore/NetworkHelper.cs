@@ -151,7 +151,7 @@ namespace MAMPCore.Utility
         /// PING sends an ICMP echo request packets out to test the connectivity. 
         /// ICMP stands for Internet Control Message Protocol.
         /// </summary>
-        /// <returns>true once the ping has been sent</returns>
+        /// <returns>true when the server answers the ping in time</returns>
         public static bool CheckIfInternetConnectionIsOn()
         {
             var pingSender = new Ping();
@@ -167,8 +167,14 @@ namespace MAMPCore.Utility
             var buffer = Encoding.ASCII.GetBytes(data);
             // Timeout is in milliseconds.
             var timeout = 120;
-            pingSender.Send(Constants.mampdownloadsite, timeout, buffer, options);
-            return true;
+            try
+            {
+                return pingSender.Send(Constants.mampdownloadsite, timeout, buffer, options).Status == IPStatus.Success;
+            }
+            catch (PingException)
+            {
+                return false;
+            }
         }
 
 
