@@ -127,6 +127,14 @@ namespace Suite.Tests
             }
         }
 
+        [Fact]
+        public void A_stop_that_cannot_run_nginx_reaches_the_caller()
+        {
+            // The tests' own folder is the base here, and it holds no bin\nginx\nginx.exe.
+            var server = new MAMPCore.Servers.NginxWebServer("127.0.0.1", 8080, 9100, "php8.2.0", "php.ini");
+            Assert.Contains("nginx", Assert.ThrowsAny<Exception>(() => server.StopProcesses()).Message);
+        }
+
         private static void WaitFor(InstallBase b, string text)
         {
             for (int i = 0; i < 100 && !b.Read(@"logs\" + Constants.nginxServiceLogFile).Contains(text); i++)

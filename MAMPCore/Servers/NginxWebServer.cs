@@ -105,8 +105,12 @@ namespace MAMPCore.Servers
 
         }
 
+        /// <summary>
+        /// A start or stop that failed goes on to the caller.
+        /// </summary>
         public void OperationException(Exception exc)
         {
+            throw new Exception("Could not start or stop nginx.", exc);
         }
 
         public void SetNextProgramEntity(HandleRequest request)
