@@ -43,8 +43,8 @@ namespace  ZENVOFEN.Utility
             // unsupported path.
             if (TransferFrom == 0 && TransferTo == 2)
             {
-                // The order matters here: with DbSelection 0, step 2 reads from the 5.6 folder
-                // that step 1 has just filled.
+                // The order matters here: step 2 reads from the 5.6 folder that step 1 has just
+                // filled.
                 targetDbPath.Add(1);
                 targetDbPath.Add(2);
             }
@@ -92,7 +92,8 @@ namespace  ZENVOFEN.Utility
                 }
 
                 // With DbSelection 0 the source is the shared db folder for step 1 and the 5.6
-                // folder for step 2. Any other value copies from MAMPDbFolder on every step.
+                // folder for step 2. Any other value copies from MAMPDbFolder, except step 2 of a
+                // 0 to 2 run, which copies the 5.6 folder that step 1 has just filled.
                 switch (DbSelection)
                 {
                     case 0:
@@ -107,13 +108,20 @@ namespace  ZENVOFEN.Utility
                         }
                         break;
                     default:
-                        sourcePath = MAMPDbFolder;
+                        sourcePath = target == 2 && TransferFrom == 0 ? Settings.GetAllUsersDB56Folder() : MAMPDbFolder;
                         break;
                 }
                 /// db folder
+                DateTime sourceWaitStart = DateTime.Now;
+                // A server that still holds the source after a minute stops the step with an error.
                 while (FileManager.GetAllFileNamesFromDirectoryWithFileMask(sourcePath, "*.pid").Count > 0)
                 {
                     log.Add2Log("I", "PID file still exists in:"+sourcePath);
+                    if ((DateTime.Now - sourceWaitStart).TotalSeconds > 60)
+                    {
+                        throw new Exception("MySQL server still runs on: " + sourcePath);
+                    }
+                    System.Threading.Thread.Sleep(500);
                 }
 
                 /// db folder
@@ -165,11 +173,22 @@ namespace  ZENVOFEN.Utility
                 }
                 var pidfilelocationtarget = FileManager.ChangeSlashToBackSlash(targetPath);
                 List<string> pidfiles = null;
+                DateTime pidWaitStart = DateTime.Now;
                 // The step polls until the new server writes at least one pid file into the
-                // target. This is the only readiness check made before the upgrade runs.
+                // target, and stops with an error when none appears within a minute. This is the
+                // only readiness check made before the upgrade runs.
                 do
                 {
                     pidfiles = FileManager.GetAllFileNamesFromDirectoryWithFileMask(pidfilelocationtarget, "*.pid");
+                    if (pidfiles.Count < 1)
+                    {
+                        if ((DateTime.Now - pidWaitStart).TotalSeconds > 60)
+                        {
+                            log.Add2Log("E", "No MySQL pid file found in db folder: " + pidfilelocationtarget);
+                            throw new Exception("MySQL server is not running.");
+                        }
+                        System.Threading.Thread.Sleep(500);
+                    }
                } while (pidfiles.Count < 1);
                 string pidfilelocation = string.Empty;
                 if (pidfiles.Count > 1)

@@ -145,7 +145,8 @@ namespace ZENVOFEN.Windows
                     
                     // With DbSelection 0 each pass reads from the previous version's folder:
                     // target 1 copies from the base folder, target 2 from the 5.6 folder. Any
-                    // other value uses MAMPDbFolder for every pass.
+                    // other value reads MAMPDbFolder, except the second pass of a 0 to 2 run,
+                    // which reads the 5.6 folder the first pass has just filled.
                     if (DbSelection==0)
                     {
                         if (currentDb == 1)
@@ -159,15 +160,22 @@ namespace ZENVOFEN.Windows
                     }
                     else
                     {
-                        SourceDbPath = MAMPDbFolder;
+                        SourceDbPath = currentDb == 2 && TransferFrom == 0 ? Settings.GetAllUsersDB56Folder() : MAMPDbFolder;
                     }
                     
                     log.Add2Log("I", "Checking for pid files in source folder: " + SourceDbPath);
-                    // Busy-waits with no delay or timeout until the source has no pid file, since
-                    // copying while a server still holds the files would copy them mid-write.
+                    DateTime sourceWaitStart = DateTime.Now;
+                    // Waits until the source has no pid file, since copying while a server still
+                    // holds the files would copy them mid-write; stops with an error when a server
+                    // still holds them after a minute.
                     while (FileManager.GetAllFileNamesFromDirectoryWithFileMask(SourceDbPath, "*.pid").Count > 0)
                     {
                         log.Add2Log("I", "PID file still exists in:" + SourceDbPath);
+                        if ((DateTime.Now - sourceWaitStart).TotalSeconds > 60)
+                        {
+                            throw new Exception("MySQL server still runs on: " + SourceDbPath);
+                        }
+                        System.Threading.Thread.Sleep(500);
                     }
 
                     DispatchOnMainThread("Copying database files...");
@@ -233,8 +241,9 @@ namespace ZENVOFEN.Windows
 
                     string folderPath = FileManager.ChangeSlashToBackSlash(TargetDbPath);
                     List<string> allFilesCheck = null;
-                    // Spins until the started server writes its pid file, taken here as the sign
-                    // it is up; it never ends if the server fails to start.
+                    DateTime pidWaitStart = DateTime.Now;
+                    // Waits for the started server to write its pid file, taken here as the sign
+                    // it is up; stops with an error when none appears within a minute.
                     while (true)
                     {
                         var al = FileManager.GetAllFileNamesFromDirectoryWithFileMask(folderPath, "*.pid");
@@ -243,6 +252,12 @@ namespace ZENVOFEN.Windows
                         {
                             break;
                         }
+                        if ((DateTime.Now - pidWaitStart).TotalSeconds > 60)
+                        {
+                            log.Add2Log("E", "No MySQL pid file found in db folder: " + folderPath);
+                            throw new Exception("MySQL server is not running.");
+                        }
+                        System.Threading.Thread.Sleep(500);
                     }
 
                     string pidlocation = string.Empty;
