@@ -665,9 +665,9 @@ namespace ZENVOFEN.Controls
 
         private void TextArea_TextEntering(object sender, TextCompositionEventArgs e)
         {
-            // Typing any character while the popup is open asks the list to insert its current
-            // selection.
-            if (e.Text.Length > 0 && completionWindow != null) completionWindow.CompletionList.RequestInsertion(e);
+            // Typing a character that cannot be part of a word while the popup is open asks the
+            // list to insert its current selection; letters and digits go on into the word.
+            if (e.Text.Length > 0 && completionWindow != null && !char.IsLetterOrDigit(e.Text[0])) completionWindow.CompletionList.RequestInsertion(e);
         }
 
         void textEditor_PreviewMouseWheel(object sender, MouseWheelEventArgs e)
