@@ -2471,8 +2471,8 @@ namespace ZENVOFEN.Utility
         }
         /// <summary>
         /// Depth-first walk: files first, then each subfolder entry followed by its contents. Only
-        /// entries directly under the root are marked isroot. Any exception ends the walk of that
-        /// folder silently.
+        /// entries directly under the root are marked isroot. An unreadable entry or a cancel
+        /// request ends the whole walk with its exception, so no archive leaves files out.
         /// </summary>
         public void SearchDirectoryTree(string dir, bool isroot)
         {
@@ -2494,6 +2494,7 @@ namespace ZENVOFEN.Utility
             }
             catch (Exception)
             {
+                throw;
             }
         }
 
